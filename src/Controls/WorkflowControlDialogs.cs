@@ -1,0 +1,206 @@
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using StratumWin.Native;
+using StratumWin.Theme;
+
+namespace StratumWin.Controls;
+
+internal static class WorkflowControlDialogs
+{
+    /// <summary>
+    /// Each pair holds the stored value first and the label shown for it second.
+    /// </summary>
+    private static readonly (string Value, string Label)[] Overs =
+    {
+        ("variables", "Each variable"), ("files", "Each file"),
+        ("folder", "Every file in a folder"), ("tableColumns", "Every column of a table"),
+        ("namedSets", "Every named set"),
+    };
+
+    /// <summary>Labelled rows, for a dialog's settings.</summary>
+    private static (Grid Grid, System.Action<string, UIElement> Add) Rows()
+    {
+        var grid = new Grid();
+        grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+        grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+        // Labels sit in the auto-sized first column; controls fill the second, one row per call,
+        // in call order.
+        return (grid, (label, control) =>
+        {
+            // The row index is read before the definition is added, so the first call fills row 0.
+            int row = grid.RowDefinitions.Count;
+            grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            var text = new TextBlock
+            {
+                Text = label, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 6, 10, 4),
+            };
+            Grid.SetRow(text, row); Grid.SetRow(control, row); Grid.SetColumn(control, 1);
+            grid.Children.Add(text); grid.Children.Add(control);
+        });
+    }
+
+    /// <summary>A single line of text, written back as it changes.</summary>
+    private static TextBox Box(string text, System.Action<string> set, double width = 220)
+    {
+        var box = new TextBox
+        {
+            Text = text, MinWidth = width, HorizontalAlignment = HorizontalAlignment.Left,
+            Margin = new Thickness(0, 4, 0, 4),
+        };
+        // The initial text is set before this handler is attached, so building the box never calls
+        // set; only user edits do.
+        box.TextChanged += (_, _) => set(box.Text);
+        return box;
+    }
+
+    /// <summary>
+    /// The key is looked up through Loc, so callers pass a localization key, not display text.
+    /// </summary>
+    private static TextBlock Note(string key) => new()
+    {
+        Text = Loc.T(key), Foreground = Brushes.Gray, FontSize = StratumTheme.CalloutSize,
+        TextWrapping = TextWrapping.Wrap, MaxWidth = 420, Margin = new Thickness(0, 4, 0, 4),
+    };
+
+    /// <summary>An editable list of strings: a removable line per item and an add button.</summary>
+    internal static FrameworkElement ListEditor(List<string> items, string addKey)
+    {
+        var panel = new StackPanel();
+        var list = new StackPanel();
+        void Refresh()
+        {
+            list.Children.Clear();
+            for (int i = 0; i < items.Count; i++)
+            {
+                // Copy the loop index so each row's handlers keep their own position rather than
+                // the loop variable's final value.
+                int at = i;
+                var row = new DockPanel { Margin = new Thickness(0, 2, 0, 2) };
+                var remove = new Button
+                {
+                    Content = "\uE738", FontFamily = new FontFamily("Segoe MDL2 Assets"),
+                    Padding = new Thickness(6, 0, 6, 0), Margin = new Thickness(6, 0, 0, 0),
+                    ToolTip = Loc.T("Remove"),
+                };
+                // Removing shifts every later item down by one, so the whole list is rebuilt to
+                // give each row an index that matches its item again.
+                remove.Click += (_, _) => { items.RemoveAt(at); Refresh(); };
+                DockPanel.SetDock(remove, Dock.Right);
+                row.Children.Add(remove);
+                // Each keystroke writes straight into the shared list at this row's index; the
+                // list is the only store of the values.
+                row.Children.Add(Box(items[at], v => items[at] = v, 200));
+                list.Children.Add(row);
+            }
+        }
+        Refresh();
+        var add = new Button { Content = Loc.T(addKey), HorizontalAlignment = HorizontalAlignment.Left,
+            Padding = new Thickness(8, 2, 8, 2), Margin = new Thickness(0, 4, 0, 0) };
+        // A new item starts empty and is shown at once by the rebuild, ready to be typed into.
+        add.Click += (_, _) => { items.Add(""); Refresh(); };
+        panel.Children.Add(list); panel.Children.Add(add);
+        return panel;
+    }
+    /// <summary>
+    /// Any kind not listed, including an empty one, is treated as code, and any language other than
+    /// "python" gives the R title.
+    /// </summary>
+    private static string TitleKey(WorkflowControlFormDto f) => f.Kind switch
+    {
+        "forEach" => "For Each",
+        "condition" => "If … Else",
+        "function" => "Function",
+        "invoke" => "Run Function",
+        _ => f.Language == "python" ? "Python Code" : "R Code",
+    };
+}
+
+/// <summary>A user's answers to a workflow's questions, kept so the run can be
+/// asked again, or made again, without the questions being asked again.</summary>
+public sealed class WorkflowLastRunPanel : System.Windows.Controls.StackPanel
+{
+    private readonly System.Action<WorkflowLastRunRow> _rerun;
+    private readonly System.Func<StratumWin.Native.Dataset?> _table;
+    private readonly System.Action _answered;
+    private string _shown = "";
+    public WorkflowLastRunPanel(System.Action<WorkflowLastRunRow> rerun,
+        System.Func<StratumWin.Native.Dataset?> table, System.Action answered)
+    {
+        _rerun = rerun;
+        _table = table;
+        _answered = answered;
+        Margin = new Thickness(10, 2, 10, 6);
+    }
+
+    /// <summary>
+    /// Builds one warning line for a stale row: an icon, the reason, and an optional Rerun button
+    /// that hands the row back to the caller.
+    /// </summary>
+    public static FrameworkElement StaleNote(WorkflowLastRunRow row, System.Action<WorkflowLastRunRow> rerun)
+    {
+        var line = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal,
+            Margin = new Thickness(0, 2, 0, 2) };
+        line.Children.Add(new TextBlock { Text = "\uE7BA",
+            FontFamily = new FontFamily("Segoe MDL2 Assets"),
+            Foreground = Brushes.DarkOrange, VerticalAlignment = VerticalAlignment.Center,
+            Margin = new Thickness(0, 0, 6, 0) });
+        line.Children.Add(new TextBlock
+        {
+            Text = row.Note.Length > 0 ? row.Note : Loc.T("Computed from data that has since changed"),
+            VerticalAlignment = VerticalAlignment.Center,
+        });
+        // Rerun defaults to "none", so a row only gets a button when the mode says it can be rerun
+        // or remade.
+        if (row.Rerun != "none")
+        {
+            var button = new Button { Content = Loc.T("Rerun"), Margin = new Thickness(8, 0, 0, 0),
+                Padding = new Thickness(8, 1, 8, 1) };
+            button.Click += (_, _) => rerun(row);
+            line.Children.Add(button);
+        }
+        return line;
+    }
+
+    private void Error(string m) => System.Windows.MessageBox.Show(
+        System.Windows.Window.GetWindow(this), m, Loc.T("Could not change the answer"),
+        System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+}
+
+public sealed class WorkflowLastRunRow
+{
+    public string Id { get; set; } = "";
+    public string Table { get; set; } = "";
+    public string Title { get; set; } = "";
+    public double RanAt { get; set; }
+    public List<string> Answers { get; set; } = new();
+
+    /// <summary>Why a row no longer matches the data: shown beside it, so the row
+    /// can be explained as well as flagged.</summary>
+    public string Note { get; set; } = "";
+    /// <summary>What Rerun does: rerun | remake | none.</summary>
+    public string Rerun { get; set; } = "none";
+    public bool Stale { get; set; }
+    /// <summary>The workflow's answer controls, in order.</summary>
+    public List<WorkflowAnswerControlDto> Controls { get; set; } = new();
+    /// <summary>
+    /// Property names are matched without regard to case, so camelCase JSON still fills these
+    /// PascalCase properties.
+    /// </summary>
+    internal static readonly System.Text.Json.JsonSerializerOptions Json =
+        new() { PropertyNameCaseInsensitive = true };
+}
+
+/// <summary>One answer control from the core: its kind, its prompt, its choices.</summary>
+public sealed class WorkflowAnswerControlDto
+{
+    public string Workflow { get; set; } = "";
+    public string Table { get; set; } = "";
+    public string Name { get; set; } = "";
+    public string Prompt { get; set; } = "";
+    public string Face { get; set; } = "text";
+    public List<string> Choices { get; set; } = new();
+    /// <summary>The answers given to the control.</summary>
+    public List<string> Answer { get; set; } = new();
+}

@@ -1,0 +1,80 @@
+using System;
+using System.Linq;
+using System.Runtime.InteropServices;
+using StratumWin.Native;
+
+namespace StratumWin.Export;
+
+/// <summary>
+/// The mapping from an author's typed width to the figure a journal gets,
+/// and the readback of what a written file says about itself.
+/// </summary>
+public static partial class ChartPrintFigure
+{
+    /// <summary>
+    /// Unit tokens compared by exact string; any unit other than "mm" is treated as inches by the
+    /// conversions below.
+    /// </summary>
+    public const string UnitInch = "in";
+    public const string UnitMillimeter = "mm";
+
+    public const string WidthSingleColumn = "singleColumn";
+    public const string WidthDoubleColumn = "doubleColumn";
+    public const string WidthCustom = "custom";
+
+    [DllImport("StratumBridge", EntryPoint = "stratum_chart_print_clamped_width", CallingConvention = CallingConvention.Cdecl)]
+    private static extern int ClampedWidthNative(
+        double typed,
+        [MarshalAs(UnmanagedType.LPUTF8Str)] string unit,
+        out double width);
+
+    [DllImport("StratumBridge", EntryPoint = "stratum_chart_print_clamped_resolution", CallingConvention = CallingConvention.Cdecl)]
+    private static extern int ClampedResolutionNative(double typed, out double dpi);
+
+    private static EngineConstants.PrintFigurePayload P => EngineConstants.PrintFigure;
+
+    /// <summary>Width in inches.</summary>
+    public static double Inches(double width, string unit) =>
+        unit == UnitMillimeter ? width / P.MillimetersPerInch : width;
+
+    /// <summary>Width in the author's unit.</summary>
+    public static double Width(double inches, string unit) =>
+        unit == UnitMillimeter ? inches * P.MillimetersPerInch : inches;
+
+    /// <summary>
+    /// Names the preset a width matches, so a typed width equal to a column width shows as that
+    /// preset rather than as custom.
+    /// </summary>
+    public static string WidthPreset(double width, string unit)
+    {
+        foreach (var c in new[] { WidthSingleColumn, WidthDoubleColumn })
+        {
+            var presetValue = PresetWidth(c, unit);
+            // A 1e-6 tolerance absorbs rounding from the inch and millimetre round trip; a preset
+            // with no value for the unit never matches.
+            if (presetValue is double d && Math.Abs(d - width) < 1e-6)
+            {
+                return c;
+            }
+        }
+
+        return WidthCustom;
+    }
+
+    public static double[] ResolutionPresets => P.ResolutionPresets.ToArray();
+
+    /// <summary>
+    /// What a figure will actually be.
+    /// </summary>
+    public readonly record struct Resolved(
+        double CanvasWidth, double CanvasHeight,
+        double Scale, int PixelsWide, int PixelsHigh, double TaggedDpi)
+    {
+        /// <summary>
+        /// Multiplied as long because two int pixel counts above about 46341 each would overflow
+        /// int.
+        /// </summary>
+        public bool FitsCeiling =>
+            (long)PixelsWide * PixelsHigh <= EngineConstants.PrintFigure.MaximumPixels;
+    }
+}

@@ -1,0 +1,242 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.IO.Pipes;
+using System.Linq;
+using System.Text.Json;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Input;
+
+
+using System.Windows.Threading;
+using Microsoft.Win32;
+using StratumWin.Controls;
+using StratumWin.Licensing;
+using StratumWin.Model;
+using StratumWin.Native;
+using StratumWin.Panels;
+
+
+namespace StratumWin;
+
+public partial class MainWindow : Window, IMontageHost
+{
+    private void AddTextCard_Click(object sender, RoutedEventArgs e) => AddAnalysis(Analyses.TextCard);
+
+    private void ShowTableByKey(string key) => ShowTable(key, null);
+
+    // Shows the about popup of a table tab, anchored to the element that asked for it.
+    private void ShowTableAbout(string key, FrameworkElement anchor)
+    {
+        // With no document open there are no tabs, so the request is ignored.
+        if (_document == null) return;
+        var tab = _document.Tabs.Tables.FirstOrDefault(t => t.Key == key);
+        if (tab != null)
+            TableStrip.ShowAbout(anchor, tab.Name, _document.About(key));
+    }
+
+    /// <summary>
+    /// Table keys are compared without regard to case.
+    /// </summary>
+    private bool IsCurrentTable(DocumentTab t) =>
+        string.Equals(t.Key, _dataset.TableKey, StringComparison.OrdinalIgnoreCase);
+
+    private Dataset TableForKey(string k) => _document.Table(k);
+
+    private void OnWindowGeometryChanged(object? sender, SizeChangedEventArgs e) => NoteWindowGeometryChanged();
+    private void OnWindowGeometryChanged(object? sender, EventArgs e) => NoteWindowGeometryChanged();
+
+    private bool IsLocked(WorkspaceItem item) => LockingLicence(item) != null;
+
+    private void OnExploreStateChanged(object? sender, EventArgs e) => UpdateExploreBanner();
+
+    private void StopTrialBannerClock(object? sender, EventArgs e) => _trialBannerClock.Stop();
+
+    private void CopyCard_Click(object sender, RoutedEventArgs e) => CopyCurrentCard(null);
+
+    private void AskFromAdd_Click(object sender, RoutedEventArgs e)
+    {
+        // The add popup is closed first so it does not stay open over the ask dock when focus
+        // moves to the composer.
+        if (_addPopup != null) _addPopup.IsOpen = false;
+        ShowAskDock();
+        _askPanel?.FocusComposer();
+    }
+
+    private void OnTourCardsBuilt(IReadOnlyList<string> built)
+    {
+        // The sidebar is brought into engine order before the first built card is shown.
+        SyncSidebarToEngineOrder();
+        // Assumes the tour built at least one card; an empty list throws here.
+        TourShowCard(built[0], true);
+    }
+
+    private void OpenGuideMeDefault() => OpenGuideMe(null);
+
+    private void OnWorkspaceItemsChanged(object? sender, NotifyCollectionChangedEventArgs e)
+    {
+        // Only added items get the handler; items removed from the collection are not unsubscribed
+        // here.
+        if (e.NewItems != null)
+            foreach (var item in e.NewItems.OfType<WorkspaceItem>())
+                item.PropertyChanged += OnWorkspaceItemPropertyChanged;
+        RefreshSectionHeadings();
+    }
+
+    private void OnWorkspaceItemPropertyChanged(object? sender, PropertyChangedEventArgs e)
+    {
+        // Section headings depend on which items are shown, so only that property triggers a
+        // refresh.
+        if (e.PropertyName == "IsShown") RefreshSectionHeadings();
+    }
+
+    private void AddAnalysisButton_Click(object sender, RoutedEventArgs e)
+    {
+        if (_addPopup != null) _addPopup.IsOpen = false;
+        AddAnalysis((AnalysisMode)((Button)sender).Tag);
+    }
+
+    private void OnNotebookStateChanged(object? sender, NotifyCollectionChangedEventArgs e) => NotifyTourDataMayHaveChanged();
+
+    private void SelectGridItemInSidebar()
+    {
+        var item = GridItem();
+        if (item != null) SidebarList.SelectedItem = item;
+    }
+
+    private void SelectCardInSidebar(string id)
+    {
+        var item = CardById(id);
+        if (item != null) SidebarList.SelectedItem = item;
+    }
+
+    private void CloseOrganizeDock()
+    {
+        OrganizeButton.IsChecked = false;
+        OrganizeDockHost.Visibility = Visibility.Collapsed;
+        RefreshOrganizeHints();
+    }
+
+    private string? CurrentFilePath() => _filePath;
+
+    private void CloseWorkflowDock()
+    {
+        WorkflowButton.IsChecked = false;
+        WorkflowDockHost.Visibility = Visibility.Collapsed;
+        WorkflowPaneToggled();
+    }
+
+    // Montage host used while setting up a table: cards live only in this host and are
+    // built against their home tables.
+    private sealed partial class SetupMontageHost : IMontageHost
+    {
+        private readonly MainWindow _w;
+        private readonly Dataset _table;
+        private readonly Dictionary<string, WorkspaceItem> _cards = new();
+        private readonly Dictionary<string, Dataset> _homeTables = new();
+
+        public SetupMontageHost(MainWindow w, Dataset table)
+        {
+            _w = w;
+            _table = table;
+        }
+
+        public MontagePanel? Panel { get; set; }
+
+        public string? PrefAspect => _w.PrefAspect;
+
+        public FrameworkElement? PaneContent(string cardId)
+        {
+            var card = Card(cardId);
+            if (card == null) return null;
+            // A card blocked by a licence gets the locked-feature panel in place of its content,
+            // and its content is never built.
+            if (_w.LockingLicence(card) is { } lic) return LockedFeaturePanel.Build(lic, card.Mode, _w);
+            var home = HomeTable(cardId);
+            // Content is built once and cached on the card, against the card's home table for both
+            // table arguments rather than the table being set up.
+            card.Content ??= _w.BuildContent(card, home, false, home);
+            if (card.Content is not FrameworkElement fe) return null;
+            // A WPF element can have only one logical parent, so a cached card view still held by
+            // an earlier content control is detached first; otherwise placing it in the new pane
+            // would throw.
+            if (fe.Parent is ContentControl old) old.Content = null;
+            return fe;
+        }
+
+        public string CardTitle(string cardId) => Card(cardId)?.Title ?? "";
+        public bool PaneEntitled(string cardId) => Card(cardId) is { } c && _w.LockingLicence(c) is null;
+        public INotifyPropertyChanged? CardTitleSource(string cardId) => Card(cardId);
+
+        /// <summary>
+        /// Montage membership and workflow reruns have no effect while a table is being set up.
+        /// </summary>
+        public void MembershipChanged(string montageId) { }
+
+        public void RerunWorkflow(WorkflowLastRunRow run) { }
+
+        public void DeleteCard(string cardId)
+        {
+            // The card is removed from the table's analyses and from this host before the panes
+            // are rebuilt, so the rebuild no longer finds it.
+            _table.RemoveAnalysis(cardId);
+            _cards.Remove(cardId);
+            Panel?.RebuildPanes();
+        }
+
+        public void BeginPaneDrag(string montageId, string paneId, string cardId, DependencyObject source)
+        {
+            // The drag state is begun before the blocking DoDragDrop call and ended in finally, so
+            // it is cleared even when the drop handler throws or the drag is cancelled.
+            CardDrag.Begin(cardId, new CardDrag.FromPane(montageId, paneId));
+            try
+            {
+                // DoDragDrop blocks until the drop completes; the payload carries only the card id
+                // under the card drag format.
+                DragDrop.DoDragDrop(source, new DataObject(CardDragFormat, cardId), DragDropEffects.Move);
+            }
+            finally
+            {
+                CardDrag.End();
+            }
+        }
+    }
+
+    // Marks the edge of a pane where a dragged card would land.
+    private sealed class DropBandAdorner : Adorner
+    {
+        private string _edge = "";
+
+        public DropBandAdorner(UIElement adorned) : base(adorned)
+        {
+            // The band is drawn over the pane but must not take hit tests, or it would catch the
+            // drag-over and drop events meant for the pane beneath.
+            IsHitTestVisible = false;
+        }
+
+        public string Edge
+        {
+            get => _edge;
+            set
+            {
+                // Redrawing only on a real change avoids repeated invalidation while drag-over
+                // events keep setting the same edge.
+                if (_edge == value) return;
+                _edge = value;
+                InvalidateVisual();
+            }
+        }
+    }
+
+    private sealed partial record ReportExport(Func<int, string> TextExporter, ReportTable Table,
+        List<(string, ReportTable)> Sections, string AutoTitle, string Subtitle)
+    {
+        public Func<int, string> TextExporter { get; set; } = TextExporter;
+        public ReportTable Table { get; set; } = Table;
+        public List<(string, ReportTable)> Sections { get; set; } = Sections;
+        public Func<double, double, List<DrawOp>>? LeadingChart { get; set; }
+    }
+}

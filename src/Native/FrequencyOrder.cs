@@ -1,0 +1,13 @@
+namespace StratumWin.Native;
+
+/// <summary>Sort order of a frequency table.</summary>
+public enum FrequencyOrder
+{
+    /// <summary>
+    /// Explicit values so the ints match across the native boundary.
+    /// </summary>
+    ValueAscending = 0,
+    ValueDescending = 1,
+    CountAscending = 2,
+    CountDescending = 3,
+}

@@ -1,0 +1,15 @@
+using StratumWin.Native;
+using StratumWin.Services;
+
+namespace StratumWin.Onboarding;
+
+/// <summary>The walk-through flavours.</summary>
+public enum WalkThroughFlavor
+{
+    /// <summary>
+    /// Implicit values starting at 0.
+    /// </summary>
+    Explore,
+    Trial,
+    Paid,
+}

@@ -15,8 +15,6 @@ using Microsoft.Web.WebView2.Wpf;
 using StratumWin.Model;
 using StratumWin.Native;
 using StratumWin.Panels;
-using StratumWin.Collaboration;
-using StratumWin.Tour;
 using StratumWin.Controls;
 
 namespace StratumWin;

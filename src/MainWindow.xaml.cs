@@ -11,8 +11,6 @@ using StratumWin.Panels;
 using StratumWin.Charts;
 using StratumWin.Licensing;
 using StratumWin.Onboarding;
-using StratumWin.Support;
-using StratumWin.Windowing;
 using StratumWin.Controls;
 
 namespace StratumWin

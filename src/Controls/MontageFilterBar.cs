@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
-using StratumWin.Controls.Dataviz;
 using StratumWin.Native;
 
 namespace StratumWin.Controls;

@@ -3,7 +3,6 @@ using StratumWin.Export;
 using StratumWin.Licensing;
 using StratumWin.Model;
 using StratumWin.Native;
-using StratumWin.Network;
 using StratumWin.Theme;
 using SkiaSharp;
 

@@ -6,9 +6,6 @@ using System.Windows.Automation;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
-using StratumWin.Catalog;
-using StratumWin.Fonts;
-using StratumWin.Models;
 using StratumWin.Theme;
 
 namespace StratumWin.Controls;

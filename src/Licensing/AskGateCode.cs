@@ -28,7 +28,6 @@ public enum AskGateCode
     LocalNotRunning,
     LocalModelMissing,
 }
-public enum CardLicenceStep { None, ShowGlyph, Render, }
 /// <summary>
 /// Each intent pairs a starting state with a target edition; the Annual variants mirror the first
 /// four for yearly billing.

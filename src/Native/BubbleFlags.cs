@@ -1,4 +1,3 @@
-using StratumWin.Services;
 
 namespace StratumWin.Native;
 

@@ -1,5 +1,3 @@
-using StratumWin.Menus;
-using StratumWin.Services;
 
 namespace StratumWin.Native;
 

@@ -1,9 +1,7 @@
 namespace StratumWin.Native;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using StratumWin.Core;
 using StratumWin.Model;
-using StratumWin.Services;
 
 public sealed partial class Dataset : IDisposable, IDisplayRowSource
 {

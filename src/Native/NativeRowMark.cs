@@ -1,5 +1,4 @@
 using System.Text.Json;
-using StratumWin.Services;
 
 namespace StratumWin.Native;
 

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Text.Json;
 using System.Windows;
-using StratumWin.Services;
 
 namespace StratumWin.Native;
 

@@ -1,5 +1,4 @@
 using StratumWin.Native;
-using StratumWin.Services;
 
 namespace StratumWin.Onboarding;
 

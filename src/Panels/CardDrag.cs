@@ -3,7 +3,7 @@ namespace StratumWin.Panels;
 /// <summary>
 /// Describes the source of an in-flight card drag.
 /// </summary>
-public static class CardDrag
+public static partial class CardDrag
 {
     /// <summary>
     /// Records who started this in-flight drag.

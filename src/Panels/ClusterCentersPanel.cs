@@ -1,5 +1,4 @@
 using StratumWin.Controls;
-using StratumWin.Extensions;
 using StratumWin.Native;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,7 +1,6 @@
 using Microsoft.Win32;
 using StratumWin.Charts;
 using StratumWin.Controls;
-using StratumWin.Extensions;
 using StratumWin.Native;
 using StratumWin.Theme;
 using System.Windows;

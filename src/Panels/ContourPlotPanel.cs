@@ -1,7 +1,6 @@
 using StratumWin.Charts;
 using StratumWin.Controls;
 using StratumWin.Native;
-using StratumWin.Views;
 using System;
 using System.Collections.Generic;
 using System.Linq;

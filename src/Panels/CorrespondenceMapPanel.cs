@@ -4,7 +4,6 @@ using Microsoft.Win32;
 using StratumWin.Native;
 using StratumWin;
 using StratumWin.Controls;
-using StratumWin.Dialogs;
 
 namespace StratumWin.Panels;
 

@@ -1,13 +1,10 @@
-using StratumWin.Menus;
 using StratumWin.Native;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Text.Json;
 using System.Windows;
 using Microsoft.Win32;
-using StratumWin.Commands;
 using StratumWin.Controls;
-using StratumWin.Services;
 
 namespace StratumWin.Panels;
 

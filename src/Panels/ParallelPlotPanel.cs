@@ -5,9 +5,7 @@ using System.Windows.Media;
 using StratumWin.Charts;
 using StratumWin.Controls;
 using StratumWin.Native;
-using StratumWin.Reveal;
 using StratumWin.Theme;
-using StratumWin.Utility;
 
 namespace StratumWin.Panels;
 

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
 using StratumWin.Native;
-using Stratum.Viz;
 using StratumWin.Charts;
 using StratumWin.Controls;
 

@@ -2,16 +2,9 @@ using System.Text.Json;
 using System.Windows;
 using System.Windows.Controls;
 using StratumWin.Charts;
-using StratumWin.ColorVision;
-using StratumWin.Gallery;
 using StratumWin.Native;
 using StratumWin.Controls;
 using StratumWin.Model;
-using StratumWin.Motion;
-using StratumWin.Render;
-using StratumWin.Resources;
-using StratumWin.Stats;
-using StratumWin.Style;
 using static StratumWin.Controls.StratumControlBar;
 
 namespace StratumWin.Panels;

@@ -1,19 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using StratumWin.Cards;
-using StratumWin.Cards.Results.Trend;
-using StratumWin.Commands;
-using StratumWin.Entitlements;
-using StratumWin.Graphing;
-using StratumWin.Menus;
-using StratumWin.Names;
 using StratumWin.Native;
-using StratumWin.Panes;
-using StratumWin.Records;
-using StratumWin.Services;
-using StratumWin.Services.Dialogs;
-using StratumWin.Services.Flow;
-using StratumWin.Services.Financial;
 
 namespace StratumWin.Panels;
 

@@ -1,0 +1,23 @@
+// Stand-in for SkiaSharp.Views.Desktop.SKPaintSurfaceEventArgs (the SkiaSharp.Views.WPF package is
+// not served here): the surface an element paints on and the size of its pixels.
+using System;
+
+namespace SkiaSharp.Views.Desktop
+{
+    public class SKPaintSurfaceEventArgs : EventArgs
+    {
+        public SKPaintSurfaceEventArgs(SKSurface surface, SKImageInfo info)
+            : this(surface, info, info) { }
+
+        public SKPaintSurfaceEventArgs(SKSurface surface, SKImageInfo info, SKImageInfo rawInfo)
+        {
+            Surface = surface;
+            Info = info;
+            RawInfo = rawInfo;
+        }
+
+        public SKSurface Surface { get; }
+        public SKImageInfo Info { get; }
+        public SKImageInfo RawInfo { get; }
+    }
+}

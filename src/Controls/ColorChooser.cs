@@ -30,6 +30,19 @@ public static partial class ColorChooser
         }
     }
 
+    /// <summary>Reads "#RRGGBB" (the "#" optional, surrounding spaces allowed) as an opaque colour.</summary>
+    public static bool TryParseHex(string text, out Color color)
+    {
+        color = default;
+        var hex = (text ?? "").Trim().TrimStart('#');
+        if (hex.Length != 6
+            || !int.TryParse(hex, System.Globalization.NumberStyles.AllowHexSpecifier,
+                System.Globalization.CultureInfo.InvariantCulture, out int rgb))
+            return false;
+        color = Color.FromRgb((byte)(rgb >> 16), (byte)(rgb >> 8), (byte)rgb);
+        return true;
+    }
+
     // A complete picker: the swatch grid, then an inline hex field. Enter with a valid hex
     // applies it. Callers own the placement — this returns plain content for a popup or a
     // dialog to host.

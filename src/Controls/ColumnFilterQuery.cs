@@ -16,6 +16,12 @@ public static partial class ColumnFilterQuery
     public static char? LetterForLevel(string levelKey) => Letter(ColumnSearchNative.Letters().Levels, levelKey);
     public static char? LetterForMarker(string markerKey) => Letter(ColumnSearchNative.Letters().Markers, markerKey);
 
+    /// <summary>The first letter a letter table gives <paramref name="key"/>, or null when it gives
+    /// none.</summary>
+    internal static char? Letter(Dictionary<string, string> table, string key)
+        => table.TryGetValue(key, out var letter) && !string.IsNullOrEmpty(letter)
+            ? letter[0] : null;
+
     /// <summary>Every matching decision is delegated to the native search engine. This only supplies
     /// each column's matchable text: its stored name, its resolved name, its plain label, its level
     /// string and its marker keys.

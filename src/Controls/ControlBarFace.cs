@@ -196,6 +196,13 @@ public static class ControlBarFace
         return Speaks(face, title, summary);
     }
 
+    /// <summary>A picker face: the label with the current value under it.</summary>
+    public static FrameworkElement Pill(string label, TextBlock value)
+    {
+        var over = TitleOver(label, value, 0);
+        return Speaks(over.Face, over.Title, value);
+    }
+
     private static (StackPanel Face, TextBlock Title) TitleOver(string label, TextBlock value, double minWidth)
     {
         var stack = new StackPanel
@@ -343,5 +350,38 @@ public sealed class ControlBarWrapPanel : Panel
                 return (child.DesiredSize.Width, child.DesiredSize.Height);
             });
         return (rows, children);
+    }
+
+    /// <summary>The rows' widest width, and their heights with the row spacing between them.</summary>
+    protected override Size MeasureOverride(Size availableSize)
+    {
+        var (rows, _) = Rows(availableSize.Width, true);
+        double width = 0, height = 0;
+        foreach (var row in rows)
+        {
+            width = Math.Max(width, row.Width);
+            height += row.Height;
+        }
+        if (rows.Count > 1) height += RowSpacing * (rows.Count - 1);
+        // Breaks and collapsed children take no room, but every child is measured once.
+        foreach (UIElement child in InternalChildren)
+            if (child is ControlBarGroupBreak) child.Measure(new Size(0, 0));
+        return new Size(width, height);
+    }
+
+    /// <summary>Places each row's controls at their offsets, each centred in its row's height.</summary>
+    protected override Size ArrangeOverride(Size finalSize)
+    {
+        var (rows, children) = Rows(finalSize.Width, true);
+        foreach (UIElement child in InternalChildren)
+            if (child is ControlBarGroupBreak) child.Arrange(new Rect(0, 0, 0, 0));
+        double y = 0;
+        foreach (var row in rows)
+        {
+            foreach (var placed in row.Items)
+                children[placed.Index].Arrange(new Rect(placed.X, y, placed.Width, row.Height));
+            y += row.Height + RowSpacing;
+        }
+        return finalSize;
     }
 }

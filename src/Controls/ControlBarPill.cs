@@ -37,8 +37,8 @@ public static partial class ControlBarPill
     private static Palette Current => SystemParameters.HighContrast ? HighContrast() : Standard;
 
     /// <summary>Applies the pill to a button. On a <see cref="ToggleButton"/> the checked state also
-    /// shows the pressed tint, or the accent when <paramref name="accentWhenChecked"/> is set.</summary>
-    public static T Apply<T>(T button, bool accentWhenChecked = false) where T : ButtonBase
+    /// shows the pressed tint, or the accent when <paramref name="icon"/> is set.</summary>
+    public static T Apply<T>(T button, bool icon = false) where T : ButtonBase
     {
         // The palette is read once, when Apply runs; a button styled before a High Contrast switch
         // keeps the old look until Apply runs again.
@@ -47,7 +47,7 @@ public static partial class ControlBarPill
         Control control = button;
         // A plain Button target would fail on the IsChecked triggers, so the ToggleButton check
         // picks the template's target type.
-        control.Template = TemplateFor(pal, target, accentWhenChecked && button is ToggleButton);
+        control.Template = TemplateFor(pal, target, icon && button is ToggleButton);
         control.Background = pal.Fill;
         if (pal.Text != null) control.Foreground = pal.Text;
         // Standard sets the border to null with width 0, which clears any border the button had.
@@ -125,6 +125,20 @@ public static partial class ControlBarPill
 
     /// <summary>Templates of the standard palette, one per target type and accent flavour.</summary>
     private static readonly Dictionary<(Type Target, bool Accent), ControlTemplate> StandardTemplates = new();
+
+    /// <summary>The template for a palette: the standard palette's are built once and shared, a High
+    /// Contrast palette's are built afresh so they carry the system colours of the moment.</summary>
+    private static ControlTemplate TemplateFor(Palette p, Type target, bool accent)
+    {
+        if (!ReferenceEquals(p, Standard)) return Template(p, target, accent);
+        if (!StandardTemplates.TryGetValue((target, accent), out var template))
+        {
+            template = Template(p, target, accent);
+            template.Seal();
+            StandardTemplates[(target, accent)] = template;
+        }
+        return template;
+    }
 
     private static Brush Frozen(Color c)
     {

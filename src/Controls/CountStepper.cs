@@ -23,6 +23,44 @@ public sealed class CountStepper
 
     public Button Minus => _minus; public TextBox Box => _box; public Button Plus => _plus;
 
+    /// <summary>Raised when a − or + press changed the value.</summary>
+    public event Action Stepped { add => _onChange += value; remove => _onChange -= value; }
+
+    /// <summary>Raised on Enter and on focus loss; the handler calls <see cref="Take"/>.</summary>
+    public event Action Submitted { add => _onCommit += value; remove => _onCommit -= value; }
+
+    /// <summary>
+    /// A stepper showing <paramref name="value"/> clamped to [min, max()]. <paramref name="box"/> is the
+    /// caller's own field, if any; <paramref name="format"/> and <paramref name="parse"/> default to the
+    /// whole-number field text and the engine's integer draft rule.
+    /// </summary>
+    public CountStepper(int value, int min, Func<int> max, int step = 1, TextBox? box = null,
+        Func<int, string>? format = null, Func<string, int?>? parse = null)
+    {
+        _min = min;
+        _max = max;
+        _step = step;
+        _format = format ?? (n => Native.StatsFormat.FieldTextWhole(n));
+        _parse = parse ?? ParseDraft;
+        _minus = MakeButton("\u2212");
+        _plus = MakeButton("+");
+        _box = box ?? new TextBox
+        {
+            MinWidth = 40,
+            Margin = new Thickness(4, 0, 4, 0),
+            TextAlignment = TextAlignment.Center,
+            VerticalContentAlignment = VerticalAlignment.Center,
+            VerticalAlignment = VerticalAlignment.Center,
+        };
+        Current = Math.Clamp(value, _min, Max);
+        Show(Current);
+        _box.TextChanged += OnTextChanged;
+        _box.LostFocus += OnLostFocus;
+        _box.KeyDown += OnKeyDown;
+        _minus.Click += OnMinusClick;
+        _plus.Click += OnPlusClick;
+    }
+
     private readonly int _min;
     private readonly Func<int> _max;
     private readonly int _step;

@@ -75,7 +75,7 @@ internal static partial class DataDialogUi
     }
 
     /// Choice row over `items`; `onChange` fires with the selected index.
-    public static UIElement Segmented(
+    public static FrameworkElement Segmented(
         string label,
         System.Collections.Generic.IList<string> items,
         int selected,
@@ -85,6 +85,43 @@ internal static partial class DataDialogUi
             (selected < 0 ? 0 : Math.Clamp(selected, 0, Math.Max(0, items.Count - 1)))
                 .ToString(System.Globalization.CultureInfo.InvariantCulture),
             v => onChange(int.Parse(v, System.Globalization.CultureInfo.InvariantCulture)));
+
+    /// <summary>Choice row over (label, value) pairs, labelled when <paramref name="label"/> is given;
+    /// <paramref name="onChange"/> fires with the value of a newly picked segment.</summary>
+    public static FrameworkElement Segmented(string label, (string Label, string Value)[] items,
+        string selected, Action<string> onChange)
+    {
+        var row = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal,
+            VerticalAlignment = VerticalAlignment.Center };
+        var buttons = new System.Collections.Generic.List<(Button Button, string Value)>();
+        string current = selected;
+        void Refresh()
+        {
+            foreach (var (b, v) in buttons) SegmentedLook.Apply(b, v == current);
+        }
+        for (int i = 0; i < items.Length; i++)
+        {
+            var value = items[i].Value;
+            var b = new Button
+            {
+                Content = Loc.T(items[i].Label),
+                Padding = new Thickness(12, 3, 12, 3),
+                BorderBrush = SegmentedLook.Edge,
+                BorderThickness = new Thickness(i == 0 ? 1 : 0, 1, 1, 1),
+            };
+            b.Click += (_, _) =>
+            {
+                if (value == current) return;
+                current = value;
+                Refresh();
+                onChange(value);
+            };
+            buttons.Add((b, value));
+            row.Children.Add(b);
+        }
+        Refresh();
+        return (FrameworkElement)WrapLabeled(label, row);
+    }
 
     private static UIElement WrapLabeled(string label, UIElement field)
     {

@@ -133,6 +133,32 @@ internal static partial class DataGridContextMenu
         AddSections(items, EngineConstants.DataMenu, onAction, onRows, cardFilter);
     }
 
+    /// <summary>
+    /// The sections in order, a separator between each two; an entry with a submenu becomes a
+    /// parent item whose own sections follow, and the Rows submenu's commands go to
+    /// <paramref name="onRows"/>. The Filter This Card entry is kept only for a card's menu.
+    /// </summary>
+    private static void AddSections(ItemCollection items, IReadOnlyList<List<DataMenuEntry>> sections,
+        Action<string> onAction, Action<string> onRows, bool cardFilter)
+    {
+        foreach (var section in sections)
+        {
+            var entries = section.Where(e => cardFilter || e.Tag != CardFilterTag).ToList();
+            if (entries.Count == 0) continue;
+            if (items.Count > 0) items.Add(new Separator());
+            foreach (var e in entries)
+            {
+                if (e.Submenu is { } sub)
+                {
+                    var parent = new MenuItem { Header = e.Title, Tag = e.Tag, DataContext = e };
+                    AddSections(parent.Items, sub, e.Tag == RowsTag ? onRows : onAction, onRows, cardFilter);
+                    items.Add(parent);
+                }
+                else items.Add(Item(e, onAction));
+            }
+        }
+    }
+
     private static MenuItem Item(DataMenuEntry e, Action<string> onAction)
     {
         // A shortcut letter is shown as a Ctrl+Alt chord; otherwise the entry's own gesture text

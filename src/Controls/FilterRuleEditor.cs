@@ -20,21 +20,21 @@ internal sealed partial class FilterRuleEditor
     private readonly Func<bool> _loading;
 
     public FilterRuleEditor(Dataset ds, IEnumerable<string> numericColumns,
-                            Action commit, Action commitAndRebuild,
-                            Action commitIfChanged, Func<bool> loading)
+                            Action onEdit, Action onStructureChange,
+                            Action commitIfChanged, Func<bool> isLoading)
     {
         _ds = ds;
         _allColumns = ds.ColumnNames.ToList();
         _numericColumns = new HashSet<string>(numericColumns);
-        _commit = commit;
-        _commitAndRebuild = commitAndRebuild;
+        _commit = onEdit;
+        _commitAndRebuild = onStructureChange;
         _commitIfChanged = commitIfChanged;
-        _loading = loading;
+        _loading = isLoading;
     }
 
     // --- the chosen-rule editors --------------------------------------------
 
-    public UIElement Rule(OrgFilter f, Action remove = null, bool showEnable = true)
+    public UIElement Rule(OrgFilter f, Action remove = null, bool showEnable = true, bool showsOperator = true)
     {
         var box = new Border
         {
@@ -120,7 +120,7 @@ internal sealed partial class FilterRuleEditor
             EnsureNums(f, choice?.Nums ?? 0);
             _commitAndRebuild();
         };
-        stack.Children.Add(opCombo);
+        if (showsOperator) stack.Children.Add(opCombo);
         var editors = ops.Count > 0 && ops[selectedOp].Dates
             ? DateEditor(f, ops[selectedOp])
             : ValueEditor(f, ops.Count > 0 ? ops[selectedOp] : null);

@@ -28,6 +28,19 @@ internal sealed partial class FormulaReferencePopup
 
     private void Insert(string snippet, string column) => AppendInto(_target, snippet, column);
 
+    /// <summary>
+    /// Puts <paramref name="snippet"/> in the formula box in place of its selection (at the caret
+    /// when nothing is selected) and leaves the caret after it. <paramref name="column"/> is the
+    /// parameter the snippet was built for.
+    /// </summary>
+    private static void AppendInto(TextBox target, string snippet, string column)
+    {
+        int at = target.SelectionStart;
+        target.SelectedText = snippet;
+        target.CaretIndex = at + snippet.Length;
+        target.Focus();
+    }
+
     private FormulaReferencePopup(UIElement anchor, Dataset ds, TextBox target)
     {
         _ds = ds; _target = target;

@@ -270,8 +270,8 @@ public sealed partial class GuideMeDialog : Window
             set(selection.FirstOrDefault() ?? "");
             Rebuild();
         }, allowNone, 1,
-            label: _ds.ColumnLabelFor, typeKey: _ds.ColumnTypeKey,
-            levelKey: _ds.ColumnLevelKey, markerKeys: _ds.ColumnMarkerKeys);
+            columnLabelResolver: _ds.ColumnLabelFor, columnTypeResolver: _ds.ColumnTypeKey,
+            columnLevelResolver: _ds.ColumnLevelKey, columnMarkerResolver: _ds.ColumnMarkerKeys);
         return Stacked(handle.Button);
     }
 

@@ -79,8 +79,8 @@ public static class HeldOutRowsControls
                 changed();
                 refresh();
             },
-            true, maxSelections: 1, forceCheckbox: false, noneLabel: Loc.T("None"),
-            sourceFor: ds.ColumnLabelFor);
+            true, maxSelections: 1, requireSelection: false, noneLabel: Loc.T("None"),
+            columnLabelResolver: ds.ColumnLabelFor);
         picker.Button.ToolTip = Loc.T("A column naming each row's role — 0, 1 and 2, or Training, Validation and Test. A row with any other value is left out of the fit. None = draw the roles from the fractions below.");
         box.Children.Add(StratumControlBar.LabeledChipRow(Loc.T("Validation Column"), picker.Button));
 

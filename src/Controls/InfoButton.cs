@@ -22,6 +22,74 @@ public static partial class InfoButton
         => Make(new[] { text }, title, caption);
 
     /// <summary>
+    /// The button and the popover it opens: the title, if any, over the paragraphs. A click within the
+    /// reopen guard of the last dismissal leaves it shut.
+    /// </summary>
+    public static ToggleButton Make(string[] texts, string? title = null, bool caption = false)
+    {
+        var paragraphs = InfoDisclosure.Paragraphs(texts);
+        var button = new ToggleButton
+        {
+            Content = new TextBlock
+            {
+                Text = Glyph,
+                FontFamily = GlyphFont,
+                FontSize = caption ? StratumTheme.CaptionSize : StratumTheme.BodySize,
+                VerticalAlignment = VerticalAlignment.Center,
+            },
+            Template = FlatTemplate(),
+            Padding = new Thickness(2, 0, 2, 0),
+            VerticalAlignment = VerticalAlignment.Center,
+            Foreground = StratumTheme.SecondaryText,
+        };
+        System.Windows.Automation.AutomationProperties.SetName(button, InfoDisclosure.AccessibleText(title, paragraphs));
+
+        var body = new StackPanel();
+        if (!string.IsNullOrWhiteSpace(title))
+            body.Children.Add(new TextBlock
+            {
+                Text = title!.Trim(),
+                FontWeight = FontWeights.SemiBold,
+                FontSize = StratumTheme.BodySize,
+                TextWrapping = TextWrapping.Wrap,
+                Margin = new Thickness(0, 0, 0, StratumSpacingTight),
+            });
+        for (int i = 0; i < paragraphs.Count; i++)
+            body.Children.Add(new TextBlock
+            {
+                Text = paragraphs[i],
+                FontSize = StratumTheme.BodySize,
+                TextWrapping = TextWrapping.Wrap,
+                Margin = new Thickness(0, i == 0 ? 0 : StratumSpacingItem, 0, 0),
+            });
+        var popup = new OwnedPopup
+        {
+            PlacementTarget = button,
+            Placement = PlacementMode.Bottom,
+            StaysOpen = false,
+            AllowsTransparency = true,
+            Child = new Border
+            {
+                Width = InfoDisclosure.PopoverWidth(300, StratumTheme.InterfaceScale),
+                Background = new SolidColorBrush(StratumTheme.WindowBackground),
+                BorderBrush = new SolidColorBrush(StratumTheme.Separator),
+                BorderThickness = new Thickness(1),
+                Padding = new Thickness(StratumSpacingInset),
+                Child = body,
+            },
+        };
+        int? lastClosed = null;
+        button.Checked += (_, _) =>
+        {
+            if (!InfoDisclosure.ShouldOpen(Environment.TickCount, lastClosed)) { button.IsChecked = false; return; }
+            popup.IsOpen = true;
+        };
+        button.Unchecked += (_, _) => popup.IsOpen = false;
+        popup.Closed += (_, _) => { lastClosed = Environment.TickCount; button.IsChecked = false; };
+        return button;
+    }
+
+    /// <summary>
     /// The label with the button beside it. The wrapper takes over the label's margin, alignment and visibility.
     /// </summary>
     public static UIElement Beside(UIElement label, string text, string? title = null, bool caption = false)

@@ -14,6 +14,13 @@ public sealed class PickerList : VirtualizingItemList
     /// </summary>
     public static readonly object NoneRow = new();
 
+    /// <summary>A list that scrolls past <paramref name="maxHeight"/>, optionally at a fixed width.</summary>
+    public PickerList(double maxHeight = 320, double pixelWidth = double.NaN)
+    {
+        MaxHeight = maxHeight;
+        Width = pixelWidth;
+    }
+
     /// <summary>
     /// Install the row list with a uniform row factory, replacing any prior row list.
     /// </summary>

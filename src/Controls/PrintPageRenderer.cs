@@ -123,12 +123,12 @@ public static partial class PrintPageRenderer
     /// Outer page margins for <paramref name="c"/>, owned by the engine: they depend on
     /// whether the page has a title and whether its body is a montage.
     /// </summary>
-    private static (float left, float top, float side) Margins(ResolvedChrome c)
+    private static (float side, float top, float bottom) Margins(ResolvedChrome c)
     {
         // The engine takes 0 or 1 flags; header and footer text does not affect the margins.
         EngineConstants.PrintPageMargins(c.HasTitle ? 1 : 0, c.BodyIsMontage ? 1 : 0,
-            out double left, out double top, out double side);
-        return ((float)left, (float)top, (float)side);
+            out double side, out double top, out double bottom);
+        return ((float)side, (float)top, (float)bottom);
     }
 
     /// <summary>Content rectangle that does not depend on the page's header/footer choices:

@@ -200,6 +200,77 @@ public static partial class ReportColumnKey {
     }
 
     /// <summary>
+    /// A copy of <paramref name="rt"/> with only the columns its section shows, in the
+    /// section's order: every per-column list (columns, cells, raw values, tints, header
+    /// rows and the geometry's data columns) keeps the same columns in the same order.
+    /// </summary>
+    public static Native.ReportTable Projecting(
+            Native.ReportTable rt,
+            IReadOnlySet<string> hidden,
+            IReadOnlyList<string> order) {
+        var keep = VisibleColumnIndices(rt, rt.SectionKey, hidden, order);
+        var facts = rt.GeometryFacts;
+        return new Native.ReportTable {
+            Columns = ApplyColumnKeep(rt.Columns, new Native.ReportColumn(), keep),
+            RowLabelTitles = rt.RowLabelTitles,
+            RowLabelSortKeys = rt.RowLabelSortKeys,
+            RowLabels = rt.RowLabels,
+            CellTexts = rt.CellTexts.ConvertAll(row => ApplyColumnKeep(row, "", keep)),
+            RawValues = rt.RawValues.ConvertAll(row => ApplyColumnKeep(row, null, keep)),
+            RowStyles = rt.RowStyles,
+            MarkedRows = rt.MarkedRows,
+            ColumnHeaderRows = rt.ColumnHeaderRows.ConvertAll(row => ApplyColumnKeep(row, "", keep)),
+            ColumnHeaderRowTitles = rt.ColumnHeaderRowTitles,
+            Tints = rt.Tints.ConvertAll(row => ApplyColumnKeep(row, null, keep)),
+            Footnotes = rt.Footnotes,
+            EngineFootnotes = rt.EngineFootnotes,
+            EngineOrder = rt.EngineOrder,
+            BodyQuantity = rt.BodyQuantity,
+            ApaStyled = rt.ApaStyled,
+            RowCount = rt.RowCount,
+            GeometryFacts = new Native.ReportGeometryFacts {
+                LabelColumns = facts.LabelColumns,
+                DataColumns = facts.DataColumns.Count == rt.Columns.Count
+                    ? ApplyColumnKeep(facts.DataColumns, new Native.ReportGeometryDataColumn(), keep)
+                    : facts.DataColumns,
+                HeaderBandCount = facts.HeaderBandCount,
+                RowCount = facts.RowCount,
+            },
+            BoldRowLabels = rt.BoldRowLabels,
+            SectionBreakAfterRows = rt.SectionBreakAfterRows,
+            SectionKey = rt.SectionKey,
+            SectionLabel = rt.SectionLabel,
+        };
+    }
+
+    /// <summary>
+    /// The column order after moving <paramref name="key"/> to insertion point
+    /// <paramref name="insertion"/> among the <paramref name="visible"/> columns: before the
+    /// visible column at that index, or after the last one past the end. Hidden columns keep
+    /// their places; a drop that moves nothing gives the order unchanged.
+    /// </summary>
+    public static List<string> Moving(
+            IReadOnlyList<string> all,
+            IReadOnlyList<string> visible,
+            string key,
+            int insertion) {
+        var result = new List<string>(all);
+        if (insertion < 0 || visible.Count == 0 || !result.Remove(key)) {
+            return new List<string>(all);
+        }
+        var anchor = insertion < visible.Count ? visible[insertion] : visible[visible.Count - 1];
+        if (anchor == key) {
+            return new List<string>(all);
+        }
+        var to = result.IndexOf(anchor);
+        if (to < 0) {
+            return new List<string>(all);
+        }
+        result.Insert(insertion < visible.Count ? to : to + 1, key);
+        return result;
+    }
+
+    /// <summary>
     /// An index outside the row yields the blank, so a short row still projects to exactly
     /// keep.Count cells.
     /// </summary>

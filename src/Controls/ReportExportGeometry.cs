@@ -127,6 +127,24 @@ public static partial class ReportExportGeometry {
             DrawsPValueBar = dc?.DrawsPValueBar ?? false,
         };
 
+    /// <summary>The facts the export draws: one data column per table column, in table
+    /// order, taken from the engine's facts by key; a column the facts do not head is headed
+    /// by its own label.</summary>
+    private static Native.ReportGeometryFacts DrawnFacts(Native.ReportTable rt) {
+        var facts = rt.GeometryFacts;
+        var data = new List<Native.ReportGeometryDataColumn>(rt.Columns.Count);
+        foreach (var col in rt.Columns) {
+            var dc = facts.DataColumns.Find(d => d.Key == col.Key);
+            data.Add(dc is { HeaderTexts.Count: > 0 } ? dc : Unnamed(col, dc));
+        }
+        return new Native.ReportGeometryFacts {
+            LabelColumns = facts.LabelColumns,
+            DataColumns = data,
+            HeaderBandCount = facts.HeaderBandCount,
+            RowCount = rt.Rows,
+        };
+    }
+
     /// <summary>Fallback layout when measuring is unavailable: every column
     /// just its two paddings wide and every row one line high, so a consumer
     /// always receives a complete layout.</summary>

@@ -16,4 +16,14 @@ public static class ReportExportSections {
         sections is { Count: > 0 }
             ? [.. sections]
             : single is not null ? [("", single)] : null;
+
+    /// <summary>
+    /// The sections a sectioned report exports: the given sections when there are any, else
+    /// the single table under its own section label, else null.</summary>
+    public static List<(string Heading, Native.ReportTable Table)>? ForSectionedReport(
+        IReadOnlyList<(string Heading, Native.ReportTable Table)>? sections,
+        Native.ReportTable? single) =>
+        sections is { Count: > 0 }
+            ? [.. sections]
+            : single is not null ? [(single.SectionLabel, single)] : null;
 }

@@ -44,14 +44,14 @@ public sealed partial class ReportExportSheet : Window
     public ReportExportSheet(
         Dataset ds, string analysisId, ReportTable table, Func<int, string> textExporter,
         string datasetName, string cardTitle, bool printMode = false, string? autoTitle = null,
-        string? subtitle = null, bool subReport = false,
-        IReportPresentationSource? livePresentation = null)
+        string? preserveSourceSubtitle = null, bool invisibleModifierKeys = false,
+        IReportPresentationSource? presentation = null)
     {
         // The table is projected through the live presentation before anything else reads it, so
         // page building and the form use the projected table.
-        _ds = ds; _analysisId = analysisId; _table = ProjectPresentation(ds, analysisId, table, livePresentation);
+        _ds = ds; _analysisId = analysisId; _table = ProjectPresentation(ds, analysisId, table, presentation);
         _textExporter = textExporter; _datasetName = datasetName; _cardTitle = cardTitle;
-        _autoTitle = autoTitle; _subtitle = subtitle; _subReport = subReport;
+        _autoTitle = autoTitle; _subtitle = preserveSourceSubtitle; _subReport = invisibleModifierKeys;
         // An empty analysis id means a card export, so the file name comes from the card title
         // instead of the analysis.
         _baseName = analysisId.Length > 0 ? ds.ExportFileName(analysisId)
@@ -240,6 +240,7 @@ public sealed partial class ReportExportSheet : Window
             ReportFontSize = (float)CardFilterApi.ReportTextSize(_ds.Handle, _analysisId, _prefs.ReportFontSize),
             LeadingChart = LeadingChart,
             ResolveChrome = ResolveChrome,
+            Style = TableStyleInForce(),
         });
 
     private ResolvedChrome ResolveChrome(int page, int totalPages)
@@ -380,7 +381,7 @@ public sealed partial class ReportExportSheet : Window
         var section = (StackPanel)Section(title, rows);
         // This relies on Section placing the title TextBlock first, so the title must be non-empty
         // here or the cast fails.
-        InfoButton.Beside((TextBlock)section.Children[0], Loc.T(infoKey), Loc.T(title), trailing: false);
+        InfoButton.Beside((TextBlock)section.Children[0], Loc.T(infoKey), Loc.T(title));
         return section;
     }
 

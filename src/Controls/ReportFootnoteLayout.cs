@@ -91,6 +91,12 @@ namespace StratumWin.Controls
             public float FontSize, LineHeight, GapAbove, NoteSpacing, Height;
             public List<List<string>> Notes = new();
             public bool IsEmpty => Notes.Count == 0;
+
+            /// <summary>Wrapped lines over every note.</summary>
+            public int LineCount
+            {
+                get { int n = 0; foreach (var note in Notes) n += note.Count; return n; }
+            }
         }
     }
 }

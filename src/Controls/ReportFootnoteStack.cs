@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 
 namespace StratumWin.Controls
 {
@@ -11,18 +12,22 @@ namespace StratumWin.Controls
     internal sealed class ReportFootnoteStack : Panel
     {
         /// <summary>
-        /// Desired width is 0 so the stack never widens its parent; height is the tallest child's
-        /// line.
+        /// Desired width is the first child's, so the notes never widen their table; height is
+        /// the tallest child's line.
         /// </summary>
         protected override Size MeasureOverride(Size available)
         {
-            double desired = 0;
+            double desired = 0, width = 0;
+            // The notes wrap at the width of the first child, the table they annotate, which
+            // also sets the stack's width.
             foreach (UIElement child in InternalChildren)
             {
-                child.Measure(available);
-                desired = Math.Max(desired, AlwaysAlignFootnotes.Line(child));
+                child.Measure(width > 0 ? new Size(width, available.Height) : available);
+                if (width == 0) width = child.DesiredSize.Width;
             }
-            return new Size(0, desired);
+            foreach (UIElement child in InternalChildren)
+                desired = Math.Max(desired, AlwaysAlignFootnotes.Line(child));
+            return new Size(width, desired);
         }
 
         protected override Size ArrangeOverride(Size final)
@@ -43,6 +48,28 @@ namespace StratumWin.Controls
                 child.Arrange(new Rect(0, bottom - AlwaysAlignFootnotes.Line(child), final.Width,
                                        AlwaysAlignFootnotes.Line(child)));
             return final;
+        }
+    }
+
+    /// <summary>
+    /// Where a child of a <see cref="ReportFootnoteStack"/> sits: its line is the distance from
+    /// its top to the stack's shared bottom, its own height plus the heights of the children
+    /// after it, so each child rests right above the next.
+    /// </summary>
+    internal static class AlwaysAlignFootnotes
+    {
+        /// <summary>The child's line; a child outside a panel is its own height.</summary>
+        public static double Line(UIElement child)
+        {
+            double line = child.DesiredSize.Height;
+            if (VisualTreeHelper.GetParent(child) is not Panel panel) return line;
+            bool after = false;
+            foreach (UIElement sibling in panel.Children)
+            {
+                if (after) line += sibling.DesiredSize.Height;
+                else after = ReferenceEquals(sibling, child);
+            }
+            return line;
         }
     }
 }

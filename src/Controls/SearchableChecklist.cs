@@ -14,6 +14,10 @@ public static class SearchableChecklist
     /// </summary>
     public const int MaxVisibleRows = 14;
 
+    // The names of the visible rows that are not ticked, in list order.
+    public static List<string> SelectAllNames(IReadOnlyList<Row> visible) =>
+        visible.Where(r => !r.IsOn).Select(r => r.Name).ToList();
+
     // The names of the visible rows that are ticked, in list order.
     public static List<string> ClearNames(IReadOnlyList<Row> visible) =>
         visible.Where(r => r.IsOn).Select(r => r.Name).ToList();

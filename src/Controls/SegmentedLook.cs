@@ -14,6 +14,25 @@ public static class SegmentedLook
         => SystemParameters.HighContrast ? SystemColors.ControlTextBrush : EdgeStandard;
 
     /// <summary>
+    /// Paints one segment: the accent fill and on-accent text when selected, the unselected fill
+    /// (the system control colour in high contrast) otherwise.
+    /// </summary>
+    public static void Apply(System.Windows.Controls.Button segment, bool selected)
+    {
+        bool highContrast = SystemParameters.HighContrast;
+        if (selected)
+        {
+            segment.Background = StratumTheme.AccentFillFor(highContrast);
+            segment.Foreground = StratumTheme.OnAccentTextFor(highContrast);
+        }
+        else
+        {
+            segment.Background = highContrast ? SystemColors.ControlBrush : UnselectedStandard;
+            segment.Foreground = SystemColors.ControlTextBrush;
+        }
+    }
+
+    /// <summary>
     /// Frozen brushes are read-only and can be shared across threads and controls without change
     /// tracking.
     /// </summary>

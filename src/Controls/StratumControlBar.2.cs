@@ -197,15 +197,16 @@ namespace StratumWin.Controls
             count.AddTo(stepper);
             var row = LabeledChipRow(Loc.T(label), stepper);
             row.Loaded += new RoutedEventHandler((_, _) =>
-                HostWindow(row)?.RequestChartAnalysisRun());
+                inPopup = InPopup(row));
             SetDraftCommit(row, () => Commit());
             return row;
 
             void Commit()
             {
                 // Each value is reported only once, whichever of Stepped, Submitted or the draft
-                // commit comes first; a repeat of the same value is dropped.
-                if (count.Current == committed) return;
+                // commit comes first; a repeat of the same value is dropped. A typed draft is
+                // committed first.
+                if (count.Take() == committed) return;
                 committed = count.Current;
                 onChange(committed);
             }
@@ -253,7 +254,7 @@ namespace StratumWin.Controls
             plus.Click += (_, _) => Committed(1);
             var row = LabeledChipRow(Loc.T(label), minus, valueText, plus);
             row.Loaded += new RoutedEventHandler((_, _) =>
-                HostWindow(row)?.RequestChartAnalysisRun());
+                inPopup = InPopup(row));
             // The buttons already commit every step, so this popover-close commit only fires when
             // current and committed have drifted apart.
             SetDraftCommit(row, () =>
@@ -385,7 +386,7 @@ namespace StratumWin.Controls
             // Every commit (Enter, focus loss, popover close) resolves the
             // bound — an accepted value writes, a rejected one RESETS the field
             // to the committed value.
-            row.Loaded += (_, _) => HostWindow(row)?.RequestChartAnalysisRun();
+            row.Loaded += (_, _) => inPopup = InPopup(row);
             box.LostFocus += (_, _) => Resolve();
             box.KeyDown += (_, e) =>
             {
@@ -525,7 +526,7 @@ namespace StratumWin.Controls
             };
             field.LostFocus += (_, _) => CommitTyped();
             var row = LabeledChipRow(Loc.T(label), slider, fieldHost);
-            row.Loaded += (_, _) => HostWindow(row)?.RequestChartAnalysisRun();
+            row.Loaded += (_, _) => inPopup = InPopup(row);
             SetDraftCommit(row, () => CommitTyped());
             return row;
 

@@ -81,7 +81,7 @@ public sealed partial class StratumControlBar : Border
                 || show(c).Contains(filter, StringComparison.OrdinalIgnoreCase)).ToList();
             // The callback indexes shown as it is when the row is picked. That matches the rows
             // only because Reset runs again on every filter change.
-            listPanel.Reset(shown.Count, -1, _ => false, null, (i, _) =>
+            FillIndexRows(listPanel, shown.Count, i => show(shown[i]), _ => false, null, i =>
             {
                 // The popover is closed before onAdd runs, so a handler that changes the bar or
                 // reopens a picker does not find this popover still open.
@@ -207,9 +207,8 @@ public sealed partial class StratumControlBar : Border
             // The list is rebuilt on each open so the checkmark follows current. The highlighted
             // index passed here is still the original selected, not current. With an empty list
             // nothing can be picked, so items[i] is never reached with -1.
-            listPanel.Reset(items.Count, selected, i => i == current,
-                (i, sel) => isDisabled?.Invoke(i) ?? false,
-                (i, b) => { current = i; value.Text = items[i]; onChange(i); });
+            FillIndexRows(listPanel, items.Count, i => items[i], i => i == current, isDisabled,
+                i => { popup.IsOpen = false; current = i; value.Text = items[i]; onChange(i); });
             popup.IsOpen = true;
         };
         toggle.Unchecked += (_, _) => popup.IsOpen = false;
@@ -310,7 +309,7 @@ public sealed partial class StratumControlBar : Border
             void Add(string text, bool enabled, Action onClick)
             {
                 var item = new MenuItem { Padding = new Thickness(12, 6, 12, 6) };
-                ItemText.SetTruncating(item, text);
+                item.Header = new TextBlock { Text = text, TextTrimming = TextTrimming.CharacterEllipsis };
                 item.IsEnabled = enabled;
                 // The popover closes before the action runs, so an action that opens a dialog or
                 // another popover does not compete with this one.
@@ -403,8 +402,8 @@ public sealed partial class StratumControlBar : Border
             if (Environment.TickCount - lastClosed < 250) { toggle.IsChecked = false; return; }
             // The selection is read from the handle on each open, so changes made from code
             // through the handle show up the next time the list opens.
-            listPanel.Reset(list.Count, handle.Index, i => i == handle.Index, null,
-                (i, b) => { handle.Commit(i); onChange(i); });
+            FillIndexRows(listPanel, list.Count, i => list[i], i => i == handle.SelectedIndex, null,
+                i => { popup.IsOpen = false; handle.SetSelected(i); onChange(i); });
             popup.IsOpen = true;
         };
         toggle.Unchecked += (_, _) => popup.IsOpen = false;
@@ -422,20 +421,16 @@ public sealed partial class StratumControlBar : Border
         // null.
         LiveChipHandle? handle = null;
         handle = AddLiveOptionsChip("Format",
-            () => model.Format switch
+            () => FormatChipLabel(model, hasSubgroups),
+            panel => FormatRows(panel, model, hasSubgroups, () =>
             {
-                var f when f == NBasis.Count => Loc.T("Count") + " · " + model.FormatValue(123456),
-                var f when f == NBasis.Percent => Loc.T("Percent") + " · " + model.FormatValue(0.123456),
-                _ => Loc.T("Comma") + " · " + SummaryFormatModel.Comma.ValueText(123456),
-            },
-            panel => panel.Children.Add(SummaryFormatModel.SectionHeading(model, hasSubgroups, () =>
-            {
-                // The summary is refreshed before onChanged runs, so the pill already shows the
-                // new format when the caller reacts.
+                // The summary is refreshed and the rows rebuilt before onChanged runs, so the pill
+                // already shows the new format and every toggle re-checks its enabled state.
                 if (handle?.RefreshSummary != null)
                     handle.RefreshSummary();
+                handle?.Rebuild();
                 onChanged();
-            })));
+            }));
         return new ColumnPickerHandle(handle.Button, handle.RefreshSummary);
     }
 

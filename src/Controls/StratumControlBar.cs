@@ -194,7 +194,7 @@ public sealed partial class StratumControlBar : Border
             onChanged();
         },
             false, 1, false, null,
-            otherSelected: () => new HashSet<string> { colVar(), frequency() })
+            excluded: () => new HashSet<string> { colVar(), frequency() })
             .Button.WithHint("correspondence.row");
 
         AddColumnPicker("Columns", discrete, colSel, () =>
@@ -206,7 +206,7 @@ public sealed partial class StratumControlBar : Border
             onChanged();
         },
             false, 1, false, null,
-            otherSelected: () => new HashSet<string> { rowVar(), frequency() })
+            excluded: () => new HashSet<string> { rowVar(), frequency() })
             .Button.WithHint("correspondence.column");
 
         AddCorrespondenceFrequencyPicker(frequencyColumns, frequency, setFrequency, rowVar, colVar, onChanged,
@@ -239,7 +239,7 @@ public sealed partial class StratumControlBar : Border
             onChanged();
         },
             true, 1, false, null,
-            otherSelected: () => new HashSet<string> { rowVar(), colVar() })
+            excluded: () => new HashSet<string> { rowVar(), colVar() })
             .Button.WithHint(hint);
     }
 
@@ -447,11 +447,11 @@ public sealed partial class StratumControlBar : Border
         // The last value actually delivered. A burst that ends where it started, such as 5 to 6 to
         // 5, sends nothing.
         int sent = count.Current;
-        void Changed() => settle.Push(() =>
+        void Changed() => settle.Incidental(() =>
         {
             // Reads the count when the batch runs, not when it was queued, so only the latest
-            // value is reported.
-            int v = count.Current;
+            // value is reported; a typed draft is committed first.
+            int v = count.Take();
             if (v != sent)
             {
                 sent = v;
@@ -497,7 +497,7 @@ public sealed partial class StratumControlBar : Border
             valueText.Text = Format();
             // The queued action reads current when it runs, so a burst of clicks reports the final
             // value.
-            settle.Push(() => onChange(current));
+            settle.Incidental(() => onChange(current));
         }
         minus.Click += (_, _) => Apply(current - step);
         plus.Click += (_, _) => Apply(current + step);
@@ -537,7 +537,7 @@ public sealed partial class StratumControlBar : Border
         {
             setRule(i);
             BinControlVisibility.SpecifyCount.Apply(binsStepper, widthField, i);
-        }).Button.WithHint("histogram.binRule");
+        }).WithHint("histogram.binRule");
         var limits = EngineConstants.Limits.HistogramBinCount;
         binsStepper = AddStepper("Bins", bins, limits.Lo, limits.Hi, setBins).WithHint("histogram.binCount");
         // The field shows the resolved width, and values the engine rejects are refused at the

@@ -87,6 +87,27 @@ internal sealed partial class WorkflowLogPanel : DockPanel
         Show(false);
     }
 
+    /// <summary>Dragging the grip resizes the body: up makes it taller, down shorter, never below
+    /// a few lines.</summary>
+    private void WireGrip()
+    {
+        double startY = 0, startHeight = 0;
+        _grip.MouseLeftButtonDown += (_, e) =>
+        {
+            startY = e.GetPosition(null).Y;
+            startHeight = _height;
+            _grip.CaptureMouse();
+            e.Handled = true;
+        };
+        _grip.MouseMove += (_, e) =>
+        {
+            if (!_grip.IsMouseCaptured) return;
+            _height = Math.Max(48, startHeight + startY - e.GetPosition(null).Y);
+            _body.Height = _height;
+        };
+        _grip.MouseLeftButtonUp += (_, _) => _grip.ReleaseMouseCapture();
+    }
+
     private static Button Tool(string glyph, string tip) => new()
     {
         Content = glyph,

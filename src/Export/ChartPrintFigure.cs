@@ -61,6 +61,43 @@ public static partial class ChartPrintFigure
         return WidthCustom;
     }
 
+    /// <summary>
+    /// The width a named preset selects in the unit; null for "custom", an unknown name, or a
+    /// preset with no value for the unit.
+    /// </summary>
+    public static double? PresetWidth(string preset, string unit)
+    {
+        double width = preset switch
+        {
+            WidthSingleColumn => unit == UnitMillimeter ? P.SingleColumnMillimeters : P.SingleColumnInches,
+            WidthDoubleColumn => unit == UnitMillimeter ? P.DoubleColumnMillimeters : P.DoubleColumnInches,
+            _ => 0,
+        };
+        return width > 0 ? width : null;
+    }
+
+    /// <summary>A typed width in its unit, clamped by the engine; null when it rejects the entry.</summary>
+    public static double? ClampWidth(double typed, string unit) =>
+        ClampedWidthNative(typed, unit, out var width) != 0 ? width : null;
+
+    /// <summary>A typed resolution, clamped by the engine; null when it rejects the entry.</summary>
+    public static double? ClampResolution(double typed) =>
+        ClampedResolutionNative(typed, out var dpi) != 0 ? dpi : null;
+
+    /// <summary>
+    /// The figure the aspect's canvas makes at a width in inches and a resolution; null when
+    /// either side comes to no whole pixel or more pixels than an int holds.
+    /// </summary>
+    public static Resolved? Resolve(string aspect, double widthInches, double dpi)
+    {
+        var (canvasWidth, canvasHeight) = EngineConstants.ChartCanvas(aspect);
+        double wide = Math.Round(widthInches * dpi);
+        double scale = wide / canvasWidth;
+        double high = Math.Round(canvasHeight * scale);
+        if (!(wide >= 1 && high >= 1 && wide <= int.MaxValue && high <= int.MaxValue)) return null;
+        return new Resolved(canvasWidth, canvasHeight, scale, (int)wide, (int)high, dpi);
+    }
+
     public static double[] ResolutionPresets => P.ResolutionPresets.ToArray();
 
     /// <summary>
@@ -76,5 +113,8 @@ public static partial class ChartPrintFigure
         /// </summary>
         public bool FitsCeiling =>
             (long)PixelsWide * PixelsHigh <= EngineConstants.PrintFigure.MaximumPixels;
+
+        /// <summary>The scale content is drawn at to fill the figure's pixels, never below 1.</summary>
+        public float SuperSampling => (float)Math.Max(1, Scale);
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Runtime.CompilerServices;
 
 namespace StratumWin.Export;
@@ -30,6 +31,38 @@ public static class PngResolution
     /// The inverse: 11811 pixels per metre reads back as about 299.999 dpi, not exactly 300.
     /// </summary>
     public static double DpiFromPixelsPerMeter(uint pixelsPerMeter) => pixelsPerMeter * MetersPerInch;
+
+    /// <summary>
+    /// The PNG with one pHYs chunk for the density, right after IHDR; a pHYs already there is
+    /// dropped.
+    /// </summary>
+    public static byte[] WithResolution(byte[] png, double dpiX, double dpiY)
+    {
+        var phys = PhysChunk(PixelsPerMeter(dpiX), PixelsPerMeter(dpiY));
+        var output = new MemoryStream(png.Length + phys.Length);
+        output.Write(png, 0, SignatureLength);
+        var at = SignatureLength;
+        while (at + 8 <= png.Length)
+        {
+            // A chunk is its length, its type, the data and a 4-byte CRC.
+            var size = 12 + ReadInt32(png, at);
+            var isPhys = png[at + 4] == 'p' && png[at + 5] == 'H' && png[at + 6] == 'Y' && png[at + 7] == 's';
+            var isHeader = png[at + 4] == 'I' && png[at + 5] == 'H' && png[at + 6] == 'D' && png[at + 7] == 'R';
+            if (!isPhys)
+            {
+                output.Write(png, at, size);
+            }
+
+            if (isHeader)
+            {
+                output.Write(phys, 0, phys.Length);
+            }
+
+            at += size;
+        }
+
+        return output.ToArray();
+    }
 
     // pHYs: big-endian uint32 x per metre, uint32 y per metre, byte unit
     // (1 = metre). Byte-identical across axes is the square-pixel convention.

@@ -48,4 +48,18 @@ public static partial class RasterEncoder
 
         return PngResolution.WithResolution(bytes, dpiX, dpiY);
     }
+
+    /// <summary>
+    /// The picture's premultiplied RGBA pixels as a TIFF; null when Skia cannot read them.
+    /// </summary>
+    private static byte[]? EncodeTiff(SKImage image, double dpiX, double dpiY)
+    {
+        using var bitmap = new SKBitmap(new SKImageInfo(image.Width, image.Height, SKColorType.Rgba8888, SKAlphaType.Premul));
+        if (!image.ReadPixels(bitmap.Info, bitmap.GetPixels(), bitmap.RowBytes, 0, 0))
+        {
+            return null;
+        }
+
+        return TiffEncoder.Encode(bitmap.Bytes, image.Width, image.Height, dpiX, dpiY);
+    }
 }

@@ -46,6 +46,98 @@ public static class TiffEncoder
     private const int MaxTableSize = 4096;
 
     /// <summary>
+    /// A little-endian TIFF of premultiplied RGBA pixels (<see cref="BytesPerPixel"/> bytes each,
+    /// row after row): LZW strips of about 64 KB, then the tag values and the IFD.
+    /// </summary>
+    public static byte[] Encode(byte[] rgba, int width, int height, double dpiX, double dpiY)
+    {
+        var s = new MemoryStream();
+        s.WriteByte((byte)'I');
+        s.WriteByte((byte)'I');
+        WriteUInt16(s, 42);
+        WriteUInt32(s, 0); // IFD offset, filled in at the end
+
+        var rowBytes = width * BytesPerPixel;
+        var rowsPerStrip = Math.Max(1, Math.Min(height, TargetStripBytes / Math.Max(1, rowBytes)));
+        var offsets = new List<uint>();
+        var counts = new List<uint>();
+        for (var row = 0; row < height; row += rowsPerStrip)
+        {
+            var length = Math.Min(rowsPerStrip, height - row) * rowBytes;
+            var strip = new byte[length];
+            Array.Copy(rgba, (long)row * rowBytes, strip, 0, length);
+            var packed = LzwCompress(strip);
+            offsets.Add((uint)s.Position);
+            counts.Add((uint)packed.Length);
+            s.Write(packed, 0, packed.Length);
+            PadToEven(s);
+        }
+
+        // Values longer than four bytes live outside the IFD, at the offsets noted here.
+        var bitsAt = (uint)s.Position;
+        for (var i = 0; i < BytesPerPixel; i++)
+        {
+            WriteUInt16(s, 8);
+        }
+
+        var xResAt = (uint)s.Position;
+        WriteRational(s, dpiX);
+        var yResAt = (uint)s.Position;
+        WriteRational(s, dpiY);
+        uint OutOfLine(List<uint> values)
+        {
+            if (values.Count == 1)
+            {
+                return values[0];
+            }
+
+            var at = (uint)s.Position;
+            foreach (var v in values)
+            {
+                WriteUInt32(s, v);
+            }
+
+            return at;
+        }
+
+        var offsetsAt = OutOfLine(offsets);
+        var countsAt = OutOfLine(counts);
+
+        var ifdAt = (uint)s.Position;
+        var entries = new (int Tag, int Type, uint Count, uint Value)[]
+        {
+            (TagImageWidth, TypeLong, 1, (uint)width),
+            (TagImageLength, TypeLong, 1, (uint)height),
+            (TagBitsPerSample, TypeShort, BytesPerPixel, bitsAt),
+            (TagCompression, TypeShort, 1, LzwCompression),
+            (TagPhotometric, TypeShort, 1, PhotometricRgb),
+            (TagStripOffsets, TypeLong, (uint)offsets.Count, offsetsAt),
+            (TagSamplesPerPixel, TypeShort, 1, BytesPerPixel),
+            (TagRowsPerStrip, TypeLong, 1, (uint)rowsPerStrip),
+            (TagStripByteCounts, TypeLong, (uint)counts.Count, countsAt),
+            (TagXResolution, TypeRational, 1, xResAt),
+            (TagYResolution, TypeRational, 1, yResAt),
+            (TagPlanarConfiguration, TypeShort, 1, PlanarChunky),
+            (TagResolutionUnit, TypeShort, 1, ResolutionUnitInch),
+            (TagExtraSamples, TypeShort, 1, ExtraSamplesAssociatedAlpha),
+        };
+        WriteUInt16(s, (ushort)entries.Length);
+        foreach (var (tag, type, count, value) in entries)
+        {
+            WriteUInt16(s, (ushort)tag);
+            WriteUInt16(s, (ushort)type);
+            WriteUInt32(s, count);
+            // A single SHORT sits in the low half of the field, which little-endian order puts first.
+            WriteUInt32(s, value);
+        }
+
+        WriteUInt32(s, 0); // no next IFD
+        s.Position = 4;
+        WriteUInt32(s, ifdAt);
+        return s.ToArray();
+    }
+
+    /// <summary>
     /// Code width grows as the table fills, and the table clears itself
     /// before the code width would pass 12 bits.
     /// </summary>
@@ -106,6 +198,12 @@ public static class TiffEncoder
         if (prefix >= 0)
         {
             bits.Write(prefix, codeBits);
+            // The decoder adds one more entry on reading that code and widens its codes when the
+            // entry fills the width, so the end code must be written at the wider width too.
+            if (nextCode == (1 << codeBits) - 1 && codeBits < MaxCodeBits)
+            {
+                codeBits++;
+            }
         }
 
         bits.Write(EndOfInformation, codeBits);

@@ -112,6 +112,13 @@ public enum ExploreEvent
     AskQuestion,
     AskRoute,
     MachineFit,
+    /// <summary>A load-data attempt from the welcome or the File menu (no code of its own: the fallback).</summary>
+    PickAttempt,
+    /// <summary>The welcome's load button pressed with the import guide open (the fallback code).</summary>
+    PickButton,
+    /// <summary>Other names of OnboardingFirstAnalysis and GuidePickerOpened.</summary>
+    FirstAnalysisMade = OnboardingFirstAnalysis,
+    ImportPickerOpened = GuidePickerOpened,
 }
 public interface ILocalAskProvider
 {
@@ -131,7 +138,10 @@ public interface ILocalAskProvider
     /// </summary>
     Task WarmUpAsync() { return Task.CompletedTask; }
 }
-public enum LicenseEdition { Trial, Standard, Pro, Unknown }
+/// <summary>
+/// The paid editions are Standard and Pro. Free and None are other names of Unknown: no edition held.
+/// </summary>
+public enum LicenseEdition { Trial, Standard, Pro, Unknown, Free = Unknown, None = Unknown }
 public enum LicenseFeature
 {
     Charts, ControlCharts, SummaryReports, DescriptiveStatistics,
@@ -176,12 +186,36 @@ public enum LicensingErrorCode
     IntentMismatch = 25,
     UpgradeNotFound = 26,
     Unrecognized = 27,
+    /// <summary>Another name of Unrecognized: the code read when the wire holds none this app knows.</summary>
+    None = Unrecognized,
 }
-public enum LockedFeatureUpgrade { Checkout, SubscriptionUpgrade, None }
-public enum PurchaseBilling { Annual, OneTime, }
+/// <summary>
+/// PriceNotLoaded, SubscriptionPortal and ManagedSale are other names of Checkout, SubscriptionUpgrade
+/// and None.
+/// </summary>
+public enum LockedFeatureUpgrade
+{
+    Checkout, SubscriptionUpgrade, None,
+    PriceNotLoaded = Checkout, SubscriptionPortal = SubscriptionUpgrade, ManagedSale = None,
+}
+/// <summary>
+/// Lifetime is another name of OneTime; Default (the billing a chooser starts on) of Annual.
+/// </summary>
+public enum PurchaseBilling { Annual, OneTime, Lifetime = OneTime, Default = Annual, }
 /// <summary>
 /// Observe presumably checks signatures without blocking, while Enforce acts on the result.
 /// </summary>
-public enum SignatureCheckMode { Off, Observe, Enforce, }
-public enum SignatureFreshness { Fresh, Expired, LocalClockAhead, }
-public enum SubscriptionUpgradeOutcome { NowPro, Pending, NotConfirmed }
+public enum SignatureCheckMode { Off, Observe, Enforce, RequireSigned = Enforce, }
+/// <summary>
+/// LocallyExpired and StaleClock are other names of Expired and LocalClockAhead.
+/// </summary>
+public enum SignatureFreshness { Fresh, Expired, LocalClockAhead, LocallyExpired = Expired, StaleClock = LocalClockAhead, }
+/// <summary>
+/// PaidUpdating and ConfirmPriorInvoiceInBrowser are other names of NowPro and NotConfirmed;
+/// CheckoutRetryRestored: checkout is available again after a failed confirmation.
+/// </summary>
+public enum SubscriptionUpgradeOutcome
+{
+    NowPro, Pending, NotConfirmed, CheckoutRetryRestored,
+    PaidUpdating = NowPro, ConfirmPriorInvoiceInBrowser = NotConfirmed,
+}

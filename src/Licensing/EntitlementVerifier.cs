@@ -50,6 +50,30 @@ public static class EntitlementVerifier
     }
 
     /// <summary>
+    /// The entitlement, only when its signature verifies under the built-in key its key id names,
+    /// it is complete, and it was issued to this machine's fingerprint; otherwise null.
+    /// </summary>
+    public static StratumWin.Licensing.Entitlement? Verify(SignedEntitlement? signed, string machineFingerprint) =>
+        Verify(signed, machineFingerprint, PublicKeys);
+
+    /// <summary>The check of <see cref="Verify(SignedEntitlement, string)"/> against a given key table.</summary>
+    internal static StratumWin.Licensing.Entitlement? Verify(SignedEntitlement? signed, string machineFingerprint,
+        IReadOnlyDictionary<string, Ed25519PublicKeyParameters> keys)
+    {
+        if (signed?.CanonicalJson is not { Length: > 0 } data || signed.KeyId is null) return null;
+        if (!keys.TryGetValue(signed.KeyId, out var key)) return null;
+        byte[] signature;
+        try { signature = Convert.FromBase64String(signed.SignatureB64 ?? ""); }
+        catch (FormatException) { return null; }
+        if (!Verify(key, data, signature)) return null;
+        var entitlement = RequireCompleteLegacyEntitlement(signed.Entitlement);
+        return entitlement is not null
+               && string.Equals(entitlement.MachineFingerprint, machineFingerprint, StringComparison.Ordinal)
+            ? entitlement
+            : null;
+    }
+
+    /// <summary>
     /// Returns false on a bad signature; the signer is built fresh per call, so no state is shared
     /// between verifications.
     /// </summary>

@@ -92,6 +92,7 @@ public static partial class LicenseCredentialStore
     /// </summary>
     internal static bool WithCredential(string target, string userName, byte[] blobBytes)
     {
+        if (DirectoryOverride is { } directory) return WriteOverride(directory, target, blobBytes);
         IntPtr targetPtr = Marshal.StringToCoTaskMemUni(target);
         IntPtr userPtr = Marshal.StringToCoTaskMemUni(userName);
         // Allocated even for a zero-length key, so the blob pointer is never null when CredWrite
@@ -168,6 +169,7 @@ public static partial class LicenseCredentialStore
     /// </summary>
     internal static (bool Ok, int Win32Error, byte[] Blob, bool ThrewUnexpectedly) ReadRaw(string target)
     {
+        if (DirectoryOverride is { } directory) return ReadOverride(directory, target);
         IntPtr credPtr = IntPtr.Zero;
         try
         {
@@ -213,6 +215,7 @@ public static partial class LicenseCredentialStore
     /// </summary>
     internal static bool DeleteRaw(string target)
     {
+        if (DirectoryOverride is { } directory) return DeleteOverride(directory, target);
         try
         {
             if (CredDelete(target, CRED_TYPE_GENERIC, 0)) return true;

@@ -5,7 +5,7 @@ namespace StratumWin.Licensing;
 /// <summary>
 /// A licensing operation failure any UI can catch and present.
 /// </summary>
-public sealed class LicensingException : Exception
+public sealed partial class LicensingException : Exception
 {
 	/// <summary>
 	/// Lets the UI choose a presentation without parsing the message; only Backend carries a Code.

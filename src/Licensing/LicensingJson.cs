@@ -24,6 +24,7 @@ namespace StratumWin.Licensing
             // An unrecognized status reads as Expired, so an unknown value never grants access.
             o.Converters.Add(new EnumMapConverter<LicenseStatus>(LicensingEnumMaps.Status, LicenseStatus.Expired));
             o.Converters.Add(new EnumMapConverter<LicensingErrorCode>(LicensingEnumMaps.ErrorCode, LicensingErrorCode.None));
+            o.Converters.Add(new SignedEntitlementConverter());
             return o;
         }
 

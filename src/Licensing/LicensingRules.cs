@@ -171,8 +171,9 @@ public static class LicensingRules
 
     // Login paths run the bounded retry; this is the shared predicate so
     // the login path cannot diverge.
+    // A running trial is a Licensed gate with the Trial edition.
     public static bool RateLimitedAppliesOfflineGrace(LicenseGate.GateKind gate) =>
-        gate == LicenseGate.GateKind.Trial || gate == LicenseGate.GateKind.Licensed;
+        gate == LicenseGate.GateKind.Licensed;
 
     // Licensed output is refused once the signed entitlement is past its local expiry,
     // unless bypassed.

@@ -2,11 +2,20 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 namespace StratumWin.Model;
-public enum AnalysisKind { Data, Report, Chart }
 /// <summary>
-/// Bit flags, so one card can hold several kinds at once; Chart | Report is 3.
+/// The kind of view a mode shows; None for modes with no content view. Data and Chart are other
+/// names of Datasheet and Charts.
 /// </summary>
-[Flags] public enum CardContent { None = 0, Chart = 1 << 0, Report = 1 << 1, Grid = 1 << 2 }
+public enum AnalysisKind { None, Datasheet, Report, Charts, Data = Datasheet, Chart = Charts }
+/// <summary>
+/// Bit flags, so one card can hold several kinds at once; Chart | Report is 3. Graphics, Numbers
+/// and Typography are other names of Chart, Report and Grid.
+/// </summary>
+[Flags] public enum CardContent
+{
+    None = 0, Chart = 1 << 0, Report = 1 << 1, Grid = 1 << 2,
+    Graphics = Chart, Numbers = Report, Typography = Grid
+}
 public static class ChartRole
 {
     public const string Parameters = "parameters";
@@ -31,7 +40,16 @@ internal static class ColumnTypeLabels
         ("Text", "Text"),
     ];
 }
-public enum ExternalFileRoute { StratumDataset, LabelledBinary, Excel, DelimitedText }
+/// <summary>
+/// Where an opened file goes. StratumBundle, Document and NotExternal name the native .stratum
+/// route; LabelledCsv and Labelled the labelled importer; OrdinaryCsv delimited text.
+/// </summary>
+public enum ExternalFileRoute
+{
+    StratumDataset, LabelledBinary, Excel, DelimitedText,
+    StratumBundle = StratumDataset, Document = StratumDataset, NotExternal = StratumDataset,
+    LabelledCsv = LabelledBinary, Labelled = LabelledBinary, OrdinaryCsv = DelimitedText
+}
 public interface ICloudReadingLicense
 {
     string CloudReadingState { get; }
@@ -46,14 +64,17 @@ public interface ISettleScheduler
     void Restart(TimeSpan interval, Action fire);
     void Cancel();
 }
-public enum InteractionArea { Sidebar, Card, Datasheet, Navigator, Rail, Controls, Tour, Organize, Workflow, Ask, Toolbar, Menu, Dialog, Window }
-public enum InteractionKind { Click, Scroll, Key }
+public enum InteractionArea { Sidebar, Card, Datasheet, Navigator, Rail, Controls, Tour, Organize, Workflow, Ask, Toolbar, Menu, Dialog, Window, OptionsBar }
+/// <summary>Keyboard and Wheel are other names of Key and Scroll.</summary>
+public enum InteractionKind { Click, Scroll, Key, Keyboard = Key, Wheel = Scroll }
 /// <summary>
 /// Interaction pings of one kind are sent at most once per 60 seconds.
 /// </summary>
 public static class InteractionPing { public const int ThrottleSeconds = 60; }
 /// <summary>
-/// Content covers the three data views (value 7); Everything adds Chrome (value 15).
+/// Content covers the three data views (value 7); Everything adds Chrome (value 15). General marks
+/// fields that reach no card, so it is outside both. Graphics/Chart, Numbers, Typography and
+/// Appearance/Interface are other names of Charts, Reports, Datasheet and Chrome.
 /// </summary>
 [Flags]
 public enum PreferenceScope
@@ -64,5 +85,12 @@ public enum PreferenceScope
     Datasheet  = 1 << 2,
     Chrome     = 1 << 3,
     Content    = Charts | Reports | Datasheet,
-    Everything = Content | Chrome
+    Everything = Content | Chrome,
+    General    = 1 << 4,
+    Graphics   = Charts,
+    Chart      = Charts,
+    Numbers    = Reports,
+    Typography = Datasheet,
+    Appearance = Chrome,
+    Interface  = Chrome
 }

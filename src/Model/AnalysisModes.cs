@@ -29,134 +29,99 @@ public static class Analyses
     /// <summary>
     /// Grid keeps Implemented false, unlike every other entry.
     /// </summary>
-    public static readonly AnalysisMode Grid = new("grid", "grid", AnalysisKind.Grid);
-    /// <summary>
-    /// Its Kind is Anova although its Name is "GLM"; AnalyzeMenu drops it by this key.
-    /// </summary>
-    public static readonly AnalysisMode Anova = new("anova", "GLM", AnalysisKind.Anova, Implemented: true);
+    public static readonly AnalysisMode Grid = new("grid", "grid", AnalysisKind.Datasheet);
 
     /// <summary>
-    /// Declared before AnalyzeTop because static fields initialise in text order; placed after it,
-    /// the Concat would meet a null array and throw at type load.
+    /// The report modes of the Analyze menu, in catalogue order.
     /// </summary>
-    private static readonly AnalysisMode[] AnovaSubCatalog = {
-        new("anova_test", "ANOVA", AnalysisKind.Anova, Implemented: true),
-        new("manova_test", "MANOVA", AnalysisKind.Anova, Implemented: true),
-        new("ancova_test", "ANCOVA", AnalysisKind.Anova, Implemented: true),
-        new("mancova_test", "MANCOVA", AnalysisKind.Anova, Implemented: true),
-    };
-
-    /// <summary>
-    /// Built once at type load, in this order: Grid, GLM, the four ANOVA sub-modes, then the
-    /// statistics modes; Grid and Anova must be declared above it or the array would hold nulls.
-    /// </summary>
-    public static readonly AnalysisMode[] AnalyzeTop =
-        new AnalysisMode[] { Grid, Anova }
-            .Concat(AnovaSubCatalog)
-            .Concat(new AnalysisMode[] {
-            new("mean_diff", "mean comparison", AnalysisKind.Stats, Implemented: true),
-            new("wilcoxon_test", "Wilcoxon test", AnalysisKind.Stats, Implemented: true),
-            new("vc_test", "Van der Corput", AnalysisKind.Stats, Implemented: true),
-            new("f_test", "F-test", AnalysisKind.Stats, Implemented: true),
-            new("chi_test", "χ2 test", AnalysisKind.Stats, Implemented: true),
-            new("tost_test", "equivalence test", AnalysisKind.Stats, Implemented: true),
-            new("fisher_test", "Fisher's exact test", AnalysisKind.Stats, Implemented: true),
-            new("mcnemar_test", "McNemar's test", AnalysisKind.Stats, Implemented: true),
-            new("studentized_range_test", "studentized range test", AnalysisKind.Stats, Implemented: true),
-            new("g_means_test", "G-means test", AnalysisKind.Stats, Implemented: true),
-            new("chauvenet_test", "Chauvenet criterion", AnalysisKind.Stats, Implemented: true),
-            new("glejser_test", "Glejser test", AnalysisKind.Stats, Implemented: true),
-            new("levene_test", "Levene's test", AnalysisKind.Stats, Implemented: true),
-            new("durbin_watson_test", "Durbin–Watson test", AnalysisKind.Stats, Implemented: true),
-            new("breusch_pagan_test", "Breusch–Pagan test", AnalysisKind.Stats, Implemented: true),
-            new("white_test", "White's test", AnalysisKind.Stats, Implemented: true),
-            new("kruskal_wallis_test", "Kruskal–Wallis test", AnalysisKind.Stats, Implemented: true),
-            new("friedman_test", "Friedman test", AnalysisKind.Stats, Implemented: true),
-            new("nemenyi_test", "Nemenyi test", AnalysisKind.Stats, Implemented: true),
-            new("mood_test", "Mood's median test", AnalysisKind.Stats, Implemented: true),
-            new("ks_test", "Kolmogorov–Smirnov test", AnalysisKind.Stats, Implemented: true),
-            new("shapiro_test", "Shapiro–Wilk test", AnalysisKind.Stats, Implemented: true),
-            new("jarque_bera_test", "Jarque–Bera test", AnalysisKind.Stats, Implemented: true),
-            new("anderson_darling_test", "Anderson–Darling test", AnalysisKind.Stats, Implemented: true),
-            new("lilliefors_test", "Lilliefors test", AnalysisKind.Stats, Implemented: true),
-            new("dagostino_k2_test", "D'Agostino K² test", AnalysisKind.Stats, Implemented: true),
-            new("adf_test", "ADF test", AnalysisKind.Stats, Implemented: true),
-            new("acf_ljungbox", "lag effects", AnalysisKind.Stats, Implemented: true),
-            new("exponential_smoothing", "exponential smoothing", AnalysisKind.Stats, Implemented: true),
-            new("moving_average", "moving average", AnalysisKind.Stats, Implemented: true),
-            new("linear_regression", "linear regression", AnalysisKind.Stats, Implemented: true),
-            new("multiple_regression", "multiple regression", AnalysisKind.Stats, Implemented: true),
-            new("pls_regression", "PLS regression", AnalysisKind.Stats, Implemented: true),
-            new("logistic_regression", "logistic regression", AnalysisKind.Stats, Implemented: true),
-            new("elastic_net_regression", "elastic net regression", AnalysisKind.Stats, Implemented: true),
-            new("random_forest_regression", "random forest regression", AnalysisKind.Stats, Implemented: true),
-            new("kmeans_clustering", "k-means clustering", AnalysisKind.Stats, Implemented: true),
-            new("pca_decomposition", "PCA", AnalysisKind.Stats, Implemented: true),
-            new("kalman_filter", "Kalman filter", AnalysisKind.Stats, Implemented: true),
-            new("sprt_test", "SPRT", AnalysisKind.Stats, Implemented: true),
-            new("mcmc_diagnostics", "MCMC diagnostics", AnalysisKind.Stats, Implemented: true),
-            new("gelman_rubin_test", "Gelman-Rubin statistic", AnalysisKind.Stats, Implemented: true),
-            new("odd_one_out", "odd one out", AnalysisKind.Stats, Implemented: true),
-            new("tukey_five_number_summary", "five-number summary", AnalysisKind.Stats, Implemented: true),
-            new("partial_correlation", "partial correlation", AnalysisKind.Stats, Implemented: true),
-            new("cox_proportional_hazards", "survival", AnalysisKind.Stats, Implemented: true),
-            new("decision_tree", "CHAID decision tree", AnalysisKind.Stats, Implemented: true),
-            new("mca_analysis", "multiple correspondence analysis", AnalysisKind.Stats, Implemented: true),
-            new("procrustes_test", "Procrustes test", AnalysisKind.Stats, Implemented: true),
-            new("arima_forecast", "ARIMA forecast", AnalysisKind.Stats, Implemented: true),
-            new("arma_sim", "ARMA simulation", AnalysisKind.Stats, Implemented: true),
-            new("mann_whitney_test", "Mann–Whitney test", AnalysisKind.Stats, Implemented: true),
-            new("lda_discriminant", "LDA", AnalysisKind.Stats, Implemented: true),
-            new("radar_cell", "radar", AnalysisKind.Stats, Implemented: true),
-        }).ToArray();
-
-    /// <summary>
-    /// Data mining modes are not part of AnalyzeTop, so AnalyzeMenu never lists them; they reach
-    /// AllModes through their own loop.
-    /// </summary>
-    public static readonly AnalysisMode[] DataMining = {
-        new("association_lift", "association lift", AnalysisKind.Stats, Implemented: true),
-        new("advanced_anomaly_detection", "advanced anomaly detection", AnalysisKind.Stats, Implemented: true),
-        new("hdbscan_clustering", "HDBSCAN", AnalysisKind.Stats, Implemented: true),
-        new("bayesian_network", "Bayesian network", AnalysisKind.Stats, Implemented: true),
-        new("naive_bayes", "naive Bayes", AnalysisKind.Stats, Implemented: true),
-        new("gradient_boosting_predictor", "gradient boosting predictor", AnalysisKind.Stats, Implemented: true),
-        new("random_forest_classifier", "random forest classifier", AnalysisKind.Stats, Implemented: true),
-        new("svm_classifier", "SVM classifier", AnalysisKind.Stats, Implemented: true),
+    public static readonly AnalysisMode[] AnalyzeTop = {
+        new("summary", "Summary", AnalysisKind.Report, Implemented: true),
+        new("frequencies", "Frequencies", AnalysisKind.Report, Implemented: true),
+        new("missingData", "Missing Data", AnalysisKind.Report, Implemented: true),
+        new("correlation", "Correlation", AnalysisKind.Report, Implemented: true),
+        new("contingencyTable", "Contingency Table", AnalysisKind.Report, Implemented: true),
+        new("differences", "Differences", AnalysisKind.Report, Implemented: true),
+        new("twoSample", "Two Sample Comparison", AnalysisKind.Report, Implemented: true),
+        new("anova", "One-Way ANOVA", AnalysisKind.Report, Implemented: true),
+        new("anova2", "Two-Way ANOVA", AnalysisKind.Report, Implemented: true),
+        new("manova", "MANOVA", AnalysisKind.Report, Implemented: true),
+        new("repeatedMeasures", "Repeated Measures", AnalysisKind.Report, Implemented: true),
+        new("regression", "Regression", AnalysisKind.Report, Implemented: true),
+        new("modelComparison", "Model Comparison", AnalysisKind.Report, Implemented: true),
+        new("results", "Results", AnalysisKind.Report, Implemented: true),
+        new("reliability", "Reliability", AnalysisKind.Report, Implemented: true),
+        new("pca", "PCA", AnalysisKind.Report, Implemented: true),
+        new("correspondence", "Correspondence Analysis", AnalysisKind.Report, Implemented: true),
+        new("processCapability", "Process Capability", AnalysisKind.Report, Implemented: true),
     };
 
     /// <summary>The chart families, each with its modes in catalogue order.</summary>
     public static readonly (string Family, AnalysisMode[] Modes)[] ChartFamilies =
     {
-        ("1-var", new[] {
-            new AnalysisMode("histogram", "histogram", AnalysisKind.Chart, Implemented: true),
-            new AnalysisMode("lag_return", "return plot", AnalysisKind.Chart, Implemented: true),
-            new AnalysisMode("ts", "time series", AnalysisKind.Chart, Implemented: true),
+        ("Comparison", new[] {
+            new AnalysisMode("boxWhisker", "Box-Whisker", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("barChart", "Bar Chart", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("dotPlot", "Dot Plot", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("dumbbell", "Dumbbell", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("slopegraph", "Slopegraph", AnalysisKind.Charts, Implemented: true),
         }),
-        ("2-var", new[] {
-            new AnalysisMode("biplot", "biplot", AnalysisKind.Chart, Implemented: true),
-            new AnalysisMode("qq_normality", "QQ-plot", AnalysisKind.Chart, Implemented: true),
-            new AnalysisMode("rqq_check", "rQQ check", AnalysisKind.Chart, Implemented: true),
-            new AnalysisMode("scatter", "scatter plot", AnalysisKind.Chart, Implemented: true),
+        ("Distribution", new[] {
+            new AnalysisMode("histogram", "Histogram", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("density", "Density", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("violin", "Violin", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("dotStrip", "Dot Strip", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("ecdf", "ECDF", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("qqPlot", "Q-Q Plot", AnalysisKind.Charts, Implemented: true),
         }),
-        ("diagnostics", new[] {
-            new AnalysisMode("influence_plot", "Leverage vs Studentized residuals", AnalysisKind.Chart, Implemented: true),
-            new AnalysisMode("apa_residual_plot", "residual plot", AnalysisKind.Chart, Implemented: true),
+        ("Relationship", new[] {
+            new AnalysisMode("scatter", "Scatter", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("bubble", "Bubble", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("trend", "Trend", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("heatmap", "Heatmap", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("contourPlot", "Contour Plot", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("regressionPlot", "Regression Plot", AnalysisKind.Charts, Implemented: true),
+        }),
+        ("Counts & Composition", new[] {
+            new AnalysisMode("mosaic", "Mosaic", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("pie", "Pie", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("treemap", "Treemap", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("pareto", "Pareto", AnalysisKind.Charts, Implemented: true),
+        }),
+        ("Multivariate", new[] {
+            new AnalysisMode("parallelPlot", "Parallel Plot", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("biplot", "PCA Biplot", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("scree", "PCA Scree Plot", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("correspondenceMap", "Correspondence Map", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("reliabilityPlot", "Reliability Plot", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("clustering", "Clustering", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("decisionTree", "Decision Tree", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("randomForest", "Random Forest", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("boostedTrees", "Boosted Trees", AnalysisKind.Charts, Implemented: true),
+        }),
+        ("Control Charts", new[] {
+            new AnalysisMode("xbarChart", "X-bar Chart", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("imrChart", "I-MR Chart", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("pChart", "P Chart", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("cChart", "C Chart", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("ewmaChart", "EWMA Chart", AnalysisKind.Charts, Implemented: true),
+            new AnalysisMode("cusumChart", "CUSUM Chart", AnalysisKind.Charts, Implemented: true),
         }),
     };
 
     /// <summary>The montage chart mode, as one constant instead of a
     /// "montage" literal per consumer.</summary>
     public static readonly AnalysisMode Montage =
-        new("montage", "montage", AnalysisKind.Chart, Implemented: true);
+        new("montage", "Montage", AnalysisKind.Charts, Implemented: true);
 
     /// <summary>The text card chart mode, as one constant instead of an id
     /// literal per consumer.</summary>
     public static readonly AnalysisMode TextCard =
-        new("text_card", "text card", AnalysisKind.Chart, Implemented: true);
+        new("text", "Text", AnalysisKind.Charts, Implemented: true);
 
-    /// <summary>Modes kept out of the menus.</summary>
-    public static readonly AnalysisMode[] HiddenChildModes = { };
+    /// <summary>Modes kept out of the menus: cards opened only from a parent analysis.</summary>
+    public static readonly AnalysisMode[] HiddenChildModes = {
+        new("clusterCenters", "Cluster Centers", AnalysisKind.Report, Implemented: true),
+    };
 
     /// <summary>Modes reached only through a workflow.</summary>
     public static readonly AnalysisMode[] WorkflowOnlyModes = { };
@@ -171,15 +136,15 @@ public static class Analyses
         return modes.OrderBy(display, StringComparer.CurrentCultureIgnoreCase);
     }
 
-    /// <summary>The Analyze menu: the top list without the GLM entry, in menu order.</summary>
+    /// <summary>The Analyze menu: the top list in menu order.</summary>
     public static IEnumerable<AnalysisMode> AnalyzeMenu(Func<AnalysisMode, string>? display = null) =>
-        InMenuOrder(AnalyzeTop.Where(m => m.Key != Anova.Key), display);
+        InMenuOrder(AnalyzeTop, display);
 
     /// <summary>Every chart mode of every family, in family order.</summary>
     public static IEnumerable<AnalysisMode> AllChartModes()
     {
-        // Families yield in array order and modes in their listed order, so "1-var" charts come
-        // first.
+        // Families yield in array order and modes in their listed order, so "Comparison" charts
+        // come first.
         foreach (var (_, modes) in ChartFamilies)
             foreach (var mode in modes)
                 yield return mode;
@@ -188,12 +153,9 @@ public static class Analyses
     /// <summary>Every mode in the catalogue.</summary>
     public static IEnumerable<AnalysisMode> AllModes()
     {
-        // The order here decides which record ByKey and ByName return when a key or name repeats;
-        // moving a block changes lookups only if two different records share one.
+        // Each mode appears once, so ByKey and ByName do not depend on this order.
         yield return Grid;
         foreach (var mode in AnalyzeTop) yield return mode;
-        foreach (var mode in AnovaSubCatalog) yield return mode;
-        foreach (var mode in DataMining) yield return mode;
         foreach (var mode in AllChartModes()) yield return mode;
         yield return Montage;
         yield return TextCard;
@@ -204,9 +166,6 @@ public static class Analyses
     /// <summary>The first mode with this key, or null.</summary>
     public static AnalysisMode? ByKey(string key)
     {
-        // AllModes lists Grid on its own and again inside AnalyzeTop, and the ANOVA sub-modes both
-        // inside AnalyzeTop and on their own, so keys repeat; the first match wins, which is the
-        // same record either way.
         foreach (var mode in AllModes())
         {
             // Keys compare by ordinal, case-sensitive equality, so "Anova" finds nothing; an
@@ -223,7 +182,7 @@ public static class Analyses
         // can miss when ModeDisplayName.Of changes it.
         foreach (var mode in AllModes())
         {
-            // Ordinal comparison: "anova" will not find the "ANOVA" sub-mode.
+            // Ordinal comparison: "one-way anova" will not find "One-Way ANOVA".
             if (mode.Name == name) return mode;
         }
         return null;

@@ -20,6 +20,9 @@ public static class AppInfo
     /// <summary>The founding year used in the about copy.</summary>
     public const int FoundingYear = 2026;
 
+    /// <summary>The copyright line of the about copy.</summary>
+    public static string Copyright => "© " + FoundingYear + " " + CompanyName;
+
     /// <summary>
     /// The update feed the Help pane's update check reads.
     /// </summary>

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using StratumWin.Native;
 using static StratumWin.Native.AskAnswererNative;
 using static StratumWin.Native.CloudReadingNative;
+using Outcome = StratumWin.Native.CloudReadingNative.Outcome;
 
 namespace StratumWin.Model;
 
@@ -9,8 +10,9 @@ namespace StratumWin.Model;
 /// here; the call itself is native's.</summary>
 public static class CloudReadingFlow
 {
-    private static readonly Dictionary<string, (string, string)> Kept;
-    internal static readonly string SessionToken;
+    private static readonly Dictionary<string, (string, string)> Kept = new();
+    /// <summary>This process's token, so an allowance with no reset date warns once per session.</summary>
+    internal static readonly string SessionToken = System.Guid.NewGuid().ToString("N");
 
     public static Allowance Allowance { get; private set; }
 

@@ -18,6 +18,16 @@ public static class FirstRunFlow
     public static string ChoiceToken(Choice c) => c == Choice.OwnData ? "ownData" : "sampleData";
 
     /// <summary>
+    /// The choice a stored token names; null for a missing or unknown token (an unchosen install).
+    /// </summary>
+    public static Choice? ChoiceFromToken(string? token) => token switch
+    {
+        "ownData" => Choice.OwnData,
+        "sampleData" => Choice.SampleData,
+        _ => null,
+    };
+
+    /// <summary>
     /// Anything other than ImportGuide maps to "tour".
     /// </summary>
     public static string SidebarToken(Sidebar s) => s == Sidebar.ImportGuide ? "importGuide" : "tour";

@@ -314,6 +314,15 @@ public sealed class Preferences
     /// read it and fell back to defaults.</summary>
     public static bool LastLoadWasUnreadable { get; private set; }
 
+    /// <summary>The stored preferences, or the defaults when the file is absent or cannot be
+    /// read (then <see cref="LastLoadWasUnreadable"/> is set).</summary>
+    public static Preferences Load()
+    {
+        var stored = Storage.AtomicFile.ReadJson<Preferences>(FilePath, ReadOptions);
+        LastLoadWasUnreadable = stored.State == Storage.StoredFileState.Failed;
+        return stored.Value ?? new Preferences();
+    }
+
     /// <summary>Why the last <see cref="Save"/> failed, or null when it
     /// succeeded.</summary>
     public static string? LastSaveError { get; private set; }

@@ -34,6 +34,12 @@ public sealed class SettleCoalescer
         _settle = settle;
     }
 
+    /// <summary>Settles after <paramref name="settleMilliseconds"/> on the current dispatcher.</summary>
+    public SettleCoalescer(int settleMilliseconds)
+        : this(new DispatcherSettleScheduler(), TimeSpan.FromMilliseconds(settleMilliseconds))
+    {
+    }
+
     /// <summary>Run a deliberate action now. Clears any pending settle (its repaint is the
     /// latest word) and bypasses the timer.</summary>
     public void Deliberate(Action action)
@@ -56,6 +62,10 @@ public sealed class SettleCoalescer
         _pending = action;
         _scheduler.Restart(_settle, Fire);
     }
+
+    /// <summary>The stepper's name for <see cref="Incidental"/>: batch a burst of clicks into one
+    /// deferred update.</summary>
+    public void Push(Action action) => Incidental(action);
 
     /// <summary>Run a pending settle action now if one is queued. Close-time callers use
     /// this so the settle lands before disposal tears down the chart pipeline.</summary>

@@ -5,7 +5,7 @@ namespace StratumWin.Model;
 ///
 /// Bounds follow the state: a window that is not in its normal state
 /// reports its restore bounds, a normal one its own position and size.
-public static class WindowPlacement
+public static partial class WindowPlacement
 {
     /// <summary>
     /// RestoreBounds covers both maximized and minimized, so a window closed minimized also reopens

@@ -32,4 +32,14 @@ public static class AggregateOutlierRule
 
     /// <summary>Whether <paramref name="n"/> is valid under the native bounds rule.</summary>
     public static bool IsValid(double n) => IsValidRaw(n) != 0;
+
+    /// <summary>The N an aggregate request carries: the default when the outlier statistic is not
+    /// chosen, else the typed N; null when that is not a number or not valid.</summary>
+    public static double? Resolve(bool outlierChosen, string text)
+    {
+        if (!outlierChosen) return DefaultN;
+        if (!StatsFormat.FieldIsValid(text)) return null;
+        var n = StatsFormat.FieldValue(text, DefaultN);
+        return IsValid(n) ? n : null;
+    }
 }

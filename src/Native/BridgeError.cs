@@ -72,7 +72,7 @@ public static partial class BridgeError
         return notes;
     }
 
-    private static Message? ReadMessage(JsonElement e)
+    internal static Message? ReadMessage(JsonElement e)
     {
         if (e.ValueKind != JsonValueKind.Object || Str(e, "key") is not { } key) return null;
         var message = new Message { Key = key };

@@ -87,7 +87,7 @@ public static class CardFilterApi
     private static extern IntPtr ReportPaneJson(IntPtr ds,
         [MarshalAs(UnmanagedType.LPUTF8Str)] string card);
 
-    /// <summary>Whether the card's result carries any report (tables).</summary>
+    /// <summary>The order the card presents the given report tables in, as JSON.</summary>
     [DllImport(Dll, CallingConvention = Cc, EntryPoint = "stratum_report_tables_present")]
     private static extern IntPtr ReportTablesPresent(IntPtr ds,
         [MarshalAs(UnmanagedType.LPUTF8Str)] string card,
@@ -215,6 +215,22 @@ public static class CardFilterApi
 
     public static string ChooserRowsTaken(IntPtr ds, string askedJson) =>
         Take(ChooserRowsTakenNative(ds, askedJson));
+
+    /// <summary>
+    /// The order the card presents its freshly built report tables in: entry i is the given
+    /// position of the table that goes to slot i. Null when there is no card or no usable answer.
+    /// </summary>
+    public static IReadOnlyList<int>? PresentReportTables(IntPtr ds, string card,
+        IReadOnlyList<(string Key, ReportTable Table)> tables)
+    {
+        if (card.Length == 0) return null;
+        var json = JsonSerializer.Serialize(
+            tables.Select(t => new { key = t.Key, table = t.Table.Materialize() }), WriteOpts);
+        var order = Read<List<int>>(Take(ReportTablesPresent(ds, card, json)));
+        return order.Count == tables.Count && order.All(i => i >= 0 && i < tables.Count) ? order : null;
+    }
+
+    private static readonly JsonSerializerOptions WriteOpts = new() { PropertyNamingPolicy = JsonNamingPolicy.CamelCase };
 
     /// <summary>
     /// Empty row JSON is refused locally and returns false.

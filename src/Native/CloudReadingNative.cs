@@ -331,6 +331,26 @@ public static partial class CloudReadingNative
         catch (JsonException) { return null; }
     }
 
+    /// <summary>The provider a wire entry describes, carrying the core's provider object as
+    /// JSON; its id is that object's <c>id</c>, the object itself when it is a string, or the name
+    /// of its one case. Null when there is no entry or no id.</summary>
+    private static Provider? ToProvider(ProviderWire? wire)
+    {
+        if (wire is null) return null;
+        var p = wire.Provider;
+        string? id = p.ValueKind switch
+        {
+            JsonValueKind.String => p.GetString(),
+            JsonValueKind.Object when p.TryGetProperty("id", out var v) && v.ValueKind == JsonValueKind.String => v.GetString(),
+            JsonValueKind.Object when p.EnumerateObject().Count() == 1 => p.EnumerateObject().First().Name,
+            _ => null,
+        };
+        if (string.IsNullOrEmpty(id)) return null;
+        return new Provider(id, p.GetRawText(), wire.Measured, wire.DisplayName ?? id, wire.Usable,
+            wire.NeedsKey, wire.OnThisComputer, wire.NeedsCloudConsent, wire.Timeout,
+            wire.UnusableRefusal ?? "provider_unset", wire.UnreachableRefusal ?? "provider_failed");
+    }
+
     /// <summary>Lista dostawców dla podanego potoku, w kolejności rdzenia.</summary>
     public static IReadOnlyList<Provider> Providers(string? pipelineJson)
     {

@@ -1,5 +1,8 @@
 namespace StratumWin.Native;
 
+/// <summary>What a contingency table's cell percentages are taken of.</summary>
+public enum ContingencyPercentMode { Off, Total, Row, Column }
+
 public static class ContingencyPercentModeExt
 {
     /// <summary>

@@ -10,8 +10,6 @@ namespace StratumWin.Native
     /// </summary>
     public sealed partial class Dataset : IDisposable, IDisplayRowSource
     {
-        private IntPtr _handle;
-
         // Shared by every artifact-replay path that returns display-row JSON.
         private static readonly DisplayListReplayer.MeasureDelegate _measure =
             DisplayListReplayer.Measure;
@@ -681,9 +679,6 @@ namespace StratumWin.Native
 
     public sealed partial class Dataset
     {
-        public sealed partial record CurveGalleryLayout(
-            bool Gallery,
-            List<int> Representative,
-            List<CurveGalleryCell> Cells);
+        public sealed partial record CurveGalleryLayout;
     }
 }

@@ -190,7 +190,7 @@ public sealed partial class Dataset : IDisposable, IDisplayRowSource
     /// </summary>
     public System.Collections.Generic.IReadOnlyList<string> ChooserOptions(
         string intent, string slot, ChooserSeed seed)
-        => ChooserSeed.NamesFromJson(StratumNative.TakeString(
+        => StratumWin.Model.ChooserSeed.NamesFromJson(StratumNative.TakeString(
             StratumNative.ChooserOptionsPtr(_handle, intent, slot,
                 seed.Outcome, seed.Split, seed.SecondFactor, seed.Partner, seed.MeasuresJson)));
 

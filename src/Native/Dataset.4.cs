@@ -156,8 +156,8 @@ public sealed partial class Dataset : IDisposable, IDisplayRowSource
     internal Document? Owner
     {
         // Null for a standalone dataset, which makes Release dispose this object itself.
-        get => dil;
-        set => dil = value;
+        get => _document;
+        set => _document = value;
     }
 
     public IReadOnlyList<MergeOperation> MergeOperations()

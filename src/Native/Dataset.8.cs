@@ -134,17 +134,17 @@ public sealed partial class Dataset : IDisposable, IDisplayRowSource
 
     // ----- Series tab (scatter / trend) — editable-textbox series-label extremes (item 9) ---
 
-    // (key, label, min, max, q1, q3, n, editable) per series row.
-    public List<(string Key, string Label, double Min, double Max, double Q1, double Q3, int N, System.Text.Json.Nodes.JsonObject? Editable)> SeriesTabRows(string id)
+    // (key, display, r, g, b, a, fields, default style) per series row.
+    public List<(string Key, string Display, double R, double G, double B, double A, int Fields, System.Text.Json.Nodes.JsonObject? DefaultStyle)> SeriesTabRows(string id)
         => ParseSeriesTabRows(StratumNative.TakeString(StratumNative.SeriesTabRowsPtr(_handle, id)));
 
     /// <summary>
-    /// Each row keeps its Editable object as a live JsonObject rather than a typed value, so fields
-    /// the DTO does not model still reach the Series tab.
+    /// Each row keeps its DefaultStyle object as a live JsonObject rather than a typed value, so
+    /// fields the DTO does not model still reach the Series tab.
     /// </summary>
-    private static List<(string Key, string Label, double Min, double Max, double Q1, double Q3, int N, System.Text.Json.Nodes.JsonObject? Editable)> ParseSeriesTabRows(string? json)
+    private static List<(string Key, string Display, double R, double G, double B, double A, int Fields, System.Text.Json.Nodes.JsonObject? DefaultStyle)> ParseSeriesTabRows(string? json)
         => string.IsNullOrEmpty(json) ? new()
-            : (JsonSerializer.Deserialize<List<SeriesTabRowDto>>(json, JsonOpts) ?? new()).ConvertAll(d => (d.Key, d.Label, d.Min, d.Max, d.Q1, d.Q3, d.N, d.Editable));
+            : (JsonSerializer.Deserialize<List<SeriesTabRowDto>>(json, JsonOpts) ?? new()).ConvertAll(d => (d.Key, d.Display, d.R, d.G, d.B, d.A, d.Fields, d.DefaultStyle));
 
     /// <summary>Scatter gallery sections: (label, cell count) per section, in order.</summary>
     public List<(string Label, int Count)> ScatterGallerySections(string analysisId)

@@ -617,7 +617,7 @@ namespace StratumWin.Native
 
         /// <summary>Decodes the reply to a pending question. locked null = no stance stored yet.</summary>
         public AskAnswer AskReply(string pendingJson, string typed, bool buildOutright = false, string? locked = null) =>
-            AskAnswer.Parse(StratumNative.TakeString(StratumNative.AskReplyBuildingPtr(_handle,
+            StratumWin.Model.AskAnswer.Parse(StratumNative.TakeString(StratumNative.AskReplyBuildingPtr(_handle,
                 pendingJson ?? "", typed ?? "", buildOutright ? 1 : 0, locked)));
     }
 }

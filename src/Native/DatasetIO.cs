@@ -17,6 +17,9 @@ public static class DatasetIO
     public static string WorkflowFilter => Loc.T("Stratum workflows") + " (*.stratumflow)|*.stratumflow";
     public static string OpenDialogTitle => Loc.T("Open a Stratum dataset");
 
+    /// <summary>Filter string of a dialog that opens a Stratum document or any importable file.</summary>
+    public static string LoadableFilter => StratumFilter + "|" + ImportFilter;
+
     /// <summary>Filter string of the import file dialog.</summary>
     public static string ImportFilter => ImportFileFilter.Value;
 

@@ -1,5 +1,6 @@
 using System.Runtime.InteropServices;
 using System.Text.Json;
+using StratumWin.Controls;
 using static StratumWin.Native.StratumNative;
 
 namespace StratumWin.Native;

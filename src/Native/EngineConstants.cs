@@ -670,6 +670,38 @@ namespace StratumWin.Native
         private static readonly object PickerGate = new object();
         private static readonly Dictionary<string, IReadOnlyList<LocalizedChoice>> PickerCache
             = new Dictionary<string, IReadOnlyList<LocalizedChoice>>();
+        /// <summary>A vocabulary's choices in the engine's order, read once and then cached.</summary>
+        public static IReadOnlyList<LocalizedChoice> PickerChoices(string vocabulary)
+        {
+            lock (PickerGate)
+            {
+                if (!PickerCache.TryGetValue(vocabulary, out var choices))
+                    PickerCache[vocabulary] = choices = LoadPickerChoices(vocabulary);
+                return choices;
+            }
+        }
+        /// <summary>A vocabulary's raw values and labels from stratum_picker_choices_json.</summary>
+        private static IReadOnlyList<LocalizedChoice> LoadPickerChoices(string vocabulary)
+        {
+            IntPtr p;
+            try { p = stratum_picker_choices_json(vocabulary); }
+            catch (Exception cause)
+            {
+                throw new EngineConstantsUnavailableException(
+                    "StratumBridge could not be loaded, so the picker choices are unreadable.", cause);
+            }
+            if (p == IntPtr.Zero) throw new EngineConstantsUnavailableException("stratum_picker_choices_json returned NULL.");
+            string json;
+            try { json = Marshal.PtrToStringUTF8(p); }
+            finally { stratum_string_free(p); }
+            var list = string.IsNullOrEmpty(json) ? null : JsonSerializer.Deserialize<List<PickerChoiceJson>>(json, ReadOptions);
+            if (list == null)
+                throw new EngineConstantsUnavailableException("stratum_picker_choices_json returned an unusable payload: " + json);
+            return list.Select(c => new LocalizedChoice(c.Raw, c.Label)).ToList();
+        }
+        /// <summary>APA text without its italic marks, as it prints.</summary>
+        public static string ApaPlain(string text, (string Open, string Close) marks)
+            => text.Replace(marks.Open, "").Replace(marks.Close, "");
         /// <summary>
         /// Bypasses PickerCache and reads the vocabulary straight from the bridge.
         /// </summary>

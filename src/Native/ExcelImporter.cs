@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using DocumentFormat.OpenXml.Packaging;
 
 namespace StratumWin.Native;
@@ -15,6 +16,23 @@ public static class ExcelImporter
         // path with no extension yields "" and matches nothing.
         var ext = Path.GetExtension(path).TrimStart('.');
         return ImportFileFilter.WorkbookExtensions.Contains(ext, StringComparer.OrdinalIgnoreCase);
+    }
+
+    /// <summary>Imports the workbook's first worksheet as the dataset <paramref name="name"/>: its cell text goes through a temporary file into the engine's sheet loader, which takes the last part of the progress.</summary>
+    public static Dataset Import(string path, string name, ImportProgress? progress = null)
+    {
+        var cells = Path.GetTempFileName();
+        try
+        {
+            long rows;
+            using (var doc = OpenShared(path))
+            using (var writer = new StreamWriter(cells, false, new UTF8Encoding(false)))
+                rows = ExcelSheetCells.WriteFirstSheet(doc, writer, progress);
+            progress?.Token.ThrowIfCancellationRequested();
+            progress?.SetSpan(ExcelSheetCells.WriteShare, 1);
+            return Dataset.LoadSheetCells(cells, name, rows, progress);
+        }
+        finally { File.Delete(cells); }
     }
 
     /// <summary>Opens a workbook with shared read, write and delete access, so a file another program holds open can still be read. An IOException becomes a message the user can act on.</summary>

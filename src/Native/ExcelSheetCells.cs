@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -131,6 +132,98 @@ internal static partial class ExcelSheetCells
 		return sst == null
 			? Array.Empty<string>()
 			: sst.Elements<SharedStringItem>().Select(ItemText).ToArray();
+	}
+
+	/// <summary>A shared string's text: its plain text, else its rich-text runs joined (phonetic runs left out), with escapes decoded.</summary>
+	internal static string ItemText(SharedStringItem item) => RichText(item);
+
+	/// <summary>The text of a shared or inline string element.</summary>
+	private static string RichText(OpenXmlElement item) =>
+		DecodeText(item.GetFirstChild<Text>()?.Text ?? string.Concat(item.Elements<Run>().Select(r => r.Text?.Text)));
+
+	/// <summary>Writes the workbook's first worksheet, one row per sheet row with the rows the engine counts as omitted in between, and returns the number of rows written. Reading the strings and styles is the scan phase, writing the rows the write phase; every <see cref="ReportStride"/> rows the progress advances and a cancel is honoured.</summary>
+	internal static long WriteFirstSheet(SpreadsheetDocument doc, StreamWriter writer, ImportProgress? progress)
+	{
+		var wbPart = doc.WorkbookPart;
+		if (wbPart?.Workbook?.Sheets?.Elements<Sheet>().FirstOrDefault()?.Id?.Value is not { } sheetId)
+			throw new InvalidOperationException(Loc.T("The workbook has no worksheet."));
+		var wsPart = (WorksheetPart)wbPart.GetPartById(sheetId);
+		var date1904 = wbPart.Workbook.WorkbookProperties?.Date1904?.Value == true;
+		var shared = ReadSharedStrings(wbPart);
+		var stylesheet = wbPart.WorkbookStylesPart?.Stylesheet;
+		var formats = stylesheet?.CellFormats?.Elements<CellFormat>().ToArray() ?? Array.Empty<CellFormat>();
+		var codes = new Dictionary<uint, string>();
+		foreach (var f in stylesheet?.NumberingFormats?.Elements<NumberingFormat>() ?? Enumerable.Empty<NumberingFormat>())
+			if (f.NumberFormatId?.Value is { } id) codes.TryAdd(id, f.FormatCode?.Value ?? "");
+		var kinds = new Dictionary<uint, int>();
+		int KindOf(uint style)
+		{
+			if (kinds.TryGetValue(style, out var kind)) return kind;
+			uint fmt = style < formats.Length ? formats[style].NumberFormatId?.Value ?? 0 : 0;
+			// Format 0 is General, the plain number.
+			kind = fmt == 0 ? KindNumber : NumberFormatKind(fmt, codes.TryGetValue(fmt, out var code) ? code : "");
+			return kinds[style] = kind;
+		}
+		progress?.SetSpan(ScanShare, WriteShare);
+
+		long declaredLastRow = 0, previous = 0, rows = 0;
+		using var reader = OpenXmlReader.Create(wsPart);
+		while (reader.Read())
+		{
+			if (!reader.IsStartElement) continue;
+			if (reader.ElementType == typeof(SheetDimension))
+				declaredLastRow = LastRow(((SheetDimension)reader.LoadCurrentElement()!).Reference?.Value ?? "");
+			else if (reader.ElementType == typeof(Row))
+			{
+				var row = (Row)reader.LoadCurrentElement()!;
+				long number = row.RowIndex?.Value ?? previous + 1;
+				if (number != previous + 1)
+					for (var gap = stratum_excel_omitted_rows(number, previous, rows); gap > 0; gap--, rows++)
+						writer.Write(RowSeparator);
+				WriteRow(writer, RowText(row, shared, KindOf, date1904));
+				rows++;
+				previous = number;
+				if (progress != null && rows % ReportStride == 0)
+				{
+					progress.Token.ThrowIfCancellationRequested();
+					if (RowIsInUsedRange(number, declaredLastRow))
+						progress.SetSpan(ScanShare + (WriteShare - ScanShare) * number / declaredLastRow, WriteShare);
+				}
+			}
+		}
+		return rows;
+	}
+
+	/// <summary>A row's cell texts by column; the columns a row skips are empty.</summary>
+	private static string[] RowText(Row row, string[] shared, Func<uint, int> kindOf, bool date1904)
+	{
+		var cells = new List<string>();
+		foreach (var cell in row.Elements<Cell>())
+		{
+			var col = ColumnIndex(cell.CellReference?.Value ?? "");
+			// A cell without a reference follows the one before it.
+			var at = col > 0 ? col - 1 : cells.Count;
+			while (cells.Count < at) cells.Add("");
+			var text = CellText(cell, shared, kindOf, date1904);
+			if (at < cells.Count) cells[at] = text; else cells.Add(text);
+		}
+		return cells.ToArray();
+	}
+
+	/// <summary>One cell's text as the worksheet shows it: strings looked up and decoded, booleans as TRUE/FALSE, numbers in their number format.</summary>
+	private static string CellText(Cell cell, string[] shared, Func<uint, int> kindOf, bool date1904)
+	{
+		var type = cell.DataType?.Value;
+		if (type == CellValues.InlineString) return cell.InlineString is { } inline ? RichText(inline) : "";
+		var raw = cell.CellValue?.Text ?? "";
+		if (type == CellValues.SharedString)
+			return int.TryParse(raw, System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out var i)
+				&& i < shared.Length ? shared[i] : "";
+		if (type == CellValues.Boolean) return raw == "1" ? "TRUE" : "FALSE";
+		if (type == CellValues.String) return DecodeText(raw);
+		if (type == CellValues.Error || type == CellValues.Date || raw.Length == 0) return raw;
+		var kind = kindOf(cell.StyleIndex?.Value ?? 0);
+		return kind == KindNumber ? raw : NumberCellText(raw, kind, date1904);
 	}
 
 	/// <summary>One-based column number from an A1-style reference: letters count in base 26 until the first other character. 0 for an empty or letter-less reference.</summary>

@@ -13,6 +13,8 @@ public sealed class FilterOperatorChoice
 	public bool Dates { get; set; }
 	public bool Range { get; set; }
 	public bool Inverted { get; set; }
+	/// <summary>How many numbers the operator reads.</summary>
+	public int Nums { get; set; }
 }
 
 /// <summary>A date rule as the engine states it: its summary, its numbers and its endpoints.</summary>

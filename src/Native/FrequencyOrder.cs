@@ -10,4 +10,5 @@ public enum FrequencyOrder
     ValueDescending = 1,
     CountAscending = 2,
     CountDescending = 3,
+    ValueAsc = ValueAscending, ValueDesc = ValueDescending, CountAsc = CountAscending, CountDesc = CountDescending,
 }

@@ -65,6 +65,20 @@ internal static partial class ImportFileFilter
     private static string? _value;
 
     /// <summary>
+    /// A dialog filter over the given extensions (with or without the dot, any case): one entry
+    /// for all of them, then "All files", which is the last entry.
+    /// </summary>
+    internal static string Build(IEnumerable<string> extensions)
+    {
+        var patterns = string.Join(";", extensions
+            .Select(e => e.Trim().TrimStart('.').ToLowerInvariant())
+            .Where(e => e.Length > 0)
+            .Distinct()
+            .Select(e => "*." + e));
+        return Loc.T("Supported files") + $" ({patterns})|{patterns}|" + Loc.T("All files") + " (*.*)|*.*";
+    }
+
+    /// <summary>
     /// The position of the last entry in the filter.
     /// </summary>
     internal static int AllFilesIndex(string filter) =>

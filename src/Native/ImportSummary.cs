@@ -43,6 +43,48 @@ namespace StratumWin.Native {
             return ParseReason(Take(stratum_import_review_for_last_error));
         }
 
+        /// The readout in the summary JSON: <c>review</c> (a raw reason),
+        /// <c>parts</c> (messages), <c>source_path</c> and <c>separator</c>.
+        /// Null when there is no JSON object.
+        internal static Readout? Parse(string? json) {
+            if (string.IsNullOrEmpty(json)) return null;
+            try {
+                using var doc = System.Text.Json.JsonDocument.Parse(json);
+                var root = doc.RootElement;
+                if (root.ValueKind != System.Text.Json.JsonValueKind.Object) return null;
+                var readout = new Readout();
+                if (root.TryGetProperty("review", out var review)
+                        && review.ValueKind == System.Text.Json.JsonValueKind.String)
+                    readout.Review = ParseReason(review.GetString());
+                if (root.TryGetProperty("parts", out var parts)
+                        && parts.ValueKind == System.Text.Json.JsonValueKind.Array)
+                    foreach (var part in parts.EnumerateArray())
+                        if (BridgeError.ReadMessage(part) is { } message) readout.Parts.Add(message);
+                if (root.TryGetProperty("source_path", out var path)
+                        && path.ValueKind == System.Text.Json.JsonValueKind.String)
+                    readout.SourcePath = path.GetString();
+                if (root.TryGetProperty("separator", out var separator)
+                        && separator.ValueKind == System.Text.Json.JsonValueKind.String)
+                    readout.Separator = separator.GetString() ?? readout.Separator;
+                return readout;
+            } catch (System.Text.Json.JsonException) { return null; }
+        }
+
+        /// The reason named by a raw value (bare or as a JSON string), the
+        /// inverse of <see cref="RawValue"/>; null for none or an unknown one.
+        internal static ImportReviewReason? ParseReason(string? raw) {
+            if (raw is { Length: > 1 } && raw[0] == '"') {
+                try { raw = System.Text.Json.JsonSerializer.Deserialize<string>(raw); }
+                catch (System.Text.Json.JsonException) { return null; }
+            }
+            return raw switch {
+                "undecodable_bytes" => ImportReviewReason.UndecodableBytes,
+                "one_column_despite_delimiters" => ImportReviewReason.OneColumnDespiteDelimiters,
+                "no_data_rows" => ImportReviewReason.NoDataRows,
+                _ => null,
+            };
+        }
+
         /// <summary>
         /// Any reason other than the two named maps to "no_data_rows", including values added
         /// later.

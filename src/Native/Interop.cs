@@ -50,6 +50,32 @@ namespace StratumWin.Native {
                 ? BridgeError.Render(message, translate) : null;
         }
 
+        /// A route answer: its kind by name or code ("dataset" is the text
+        /// route), then for an unreadable file the error envelope or message.
+        /// Null when the answer is missing or has no known kind.
+        internal static Decision? Parse(string? json) {
+            if (string.IsNullOrEmpty(json)) return null;
+            try {
+                using var doc = System.Text.Json.JsonDocument.Parse(json);
+                var root = doc.RootElement;
+                if (root.ValueKind != System.Text.Json.JsonValueKind.Array
+                        || root.GetArrayLength() == 0
+                        || root[0].ValueKind != System.Text.Json.JsonValueKind.String) return null;
+                var name = root[0].GetString();
+                ImportRouteKind kind;
+                if (name == "dataset") kind = ImportRouteKind.Text;
+                else if (!Enum.TryParse(name, true, out kind)
+                        || !Enum.IsDefined(kind)) return null;
+                BridgeError.Message? message = null;
+                if (root.GetArrayLength() > 1
+                        && root[1].ValueKind == System.Text.Json.JsonValueKind.Object)
+                    message = root[1].TryGetProperty("key", out _)
+                        ? BridgeError.ReadMessage(root[1])
+                        : BridgeError.Parse(root[1].GetRawText())?.Message;
+                return new Decision(kind, message);
+            } catch (System.Text.Json.JsonException) { return null; }
+        }
+
         internal sealed record Decision(
                 ImportRouteKind Kind, BridgeError.Message? Message);
     }

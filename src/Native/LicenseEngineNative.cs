@@ -67,6 +67,14 @@ namespace StratumWin.Native {
             => stratum_license_signed_already_expired(Unix(expiresAt),
                 Unix(issuedAt)) != 0;
 
+        /// A time as Unix seconds for the engine; no time is NaN.
+        private static double Unix(DateTime? time)
+            => time is { } t ? (t.ToUniversalTime() - DateTime.UnixEpoch).TotalSeconds : double.NaN;
+
+        /// A UTC time from the engine's Unix seconds.
+        private static DateTime FromUnix(double seconds)
+            => DateTime.UnixEpoch.AddSeconds(seconds);
+
         public readonly record struct OfflineGraceVerdict(
             DateTime Now, bool WithinGrace);
         /// <summary>

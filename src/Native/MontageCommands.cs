@@ -8,6 +8,15 @@ public sealed partial class MontageTabCommands(nint h, string montage, string ta
 
     public string Tab { get; } = tab;
 
+    /// <summary>The tab's position in its montage, read afresh; null when it is not there.</summary>
+    public int? Index {
+        get {
+            var tabs = MontageApi.Tabs(_h, _montage).Tabs;
+            for (int i = 0; i < tabs.Count; i++) if (tabs[i].Id == Tab) return i;
+            return null;
+        }
+    }
+
     /// <summary>
     /// Index is null when the tab cannot be located, and then no move is offered.
     /// </summary>

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace StratumWin.Native
 {
@@ -14,6 +16,15 @@ namespace StratumWin.Native
         /// "strip: hidden".
         /// </summary>
         public static readonly DocumentTabs Empty = new("", Array.Empty<DocumentTab>());
+
+        /// <summary>
+        /// Reads <c>{current, tables: [{key, name, hasRecipe, rebuildRefusal}]}</c>; an empty or
+        /// unreadable reply is <see cref="Empty"/>.
+        /// </summary>
+        public static DocumentTabs Parse(string? json) =>
+            NativeRecordJson.Read<DocumentTabs>(json) is { } tabs
+                ? new(tabs.Current ?? "", tabs.Tables ?? Array.Empty<DocumentTab>())
+                : Empty;
 
         public bool ShowsStrip => Tables.Count > 1;
 
@@ -51,7 +62,16 @@ namespace StratumWin.Native
     /// <summary>
     /// The aliases a table gives names to, shown together in the sidebar.
     /// </summary>
-    public sealed record AliasGroup(string Key, string Name, IReadOnlyList<AliasCard> Cards);
+    public sealed record AliasGroup(string Key, string Name, IReadOnlyList<AliasCard> Cards)
+    {
+        /// <summary>
+        /// Reads <c>[{key, name, cards: [{id, mode, title}]}]</c>; an empty or unreadable reply is
+        /// no groups.
+        /// </summary>
+        public static IReadOnlyList<AliasGroup> ParseList(string? json) =>
+            NativeRecordJson.Read<List<AliasGroup>>(json)?.ConvertAll(g => g with { Cards = g.Cards ?? Array.Empty<AliasCard>() })
+            ?? new List<AliasGroup>();
+    }
 
     /// <summary>
     /// What the window should ask before a recipe is rebuilt from another,
@@ -65,6 +85,15 @@ namespace StratumWin.Native
         RebuildWorkflowGates Workflow = default
     )
     {
+        /// <summary>
+        /// Reads <c>{kind, name, message, writes, workflow}</c>, the kind in snake_case
+        /// (<c>filter_changed</c>); an empty or unreadable reply asks nothing (<see cref="Kinds.None"/>).
+        /// </summary>
+        public static RebuildQuestion Parse(string? json) =>
+            NativeRecordJson.Read<RebuildQuestion>(json) is { } q
+                ? q with { Name = q.Name ?? "", Message = q.Message ?? "", Writes = q.Writes ?? Array.Empty<string>() }
+                : new(Kinds.None, "", "", Array.Empty<string>());
+
         public enum Kinds
         {
             None,
@@ -95,5 +124,36 @@ namespace StratumWin.Native
         /// An empty Lines means nothing is asked, even when Title is set.
         /// </summary>
         public bool Asks => Lines.Count > 0;
+
+        /// <summary>
+        /// Reads <c>{title, lines}</c>; an empty or unreadable reply asks nothing.
+        /// </summary>
+        public static DeleteQuestion Parse(string? json) =>
+            NativeRecordJson.Read<DeleteQuestion>(json) is { } q
+                ? new(q.Title ?? "", q.Lines ?? Array.Empty<string>())
+                : new("", Array.Empty<string>());
+    }
+
+    /// <summary>The JSON reading shared by the document records.</summary>
+    internal static class NativeRecordJson
+    {
+        /// <summary>
+        /// The bridge's camelCase names, read without regard to case (as Dataset.JsonOpts reads
+        /// them), and enums as snake_case words.
+        /// </summary>
+        static readonly JsonSerializerOptions Options = new()
+        {
+            PropertyNamingPolicy = JsonNamingPolicy.CamelCase,
+            PropertyNameCaseInsensitive = true,
+            Converters = { new JsonStringEnumConverter(JsonNamingPolicy.SnakeCaseLower) },
+        };
+
+        /// <summary>The value in <paramref name="json"/>; null when it is empty, JSON null or unreadable.</summary>
+        public static T? Read<T>(string? json) where T : class
+        {
+            if (string.IsNullOrEmpty(json)) return null;
+            try { return JsonSerializer.Deserialize<T>(json, Options); }
+            catch (JsonException) { return null; }
+        }
     }
 }

@@ -13,6 +13,16 @@ public readonly record struct StyleColor(double R, double G, double B, double A 
     public System.Windows.Media.Color ToColor() =>
         System.Windows.Media.Color.FromArgb((byte)Math.Round(A * 255), (byte)Math.Round(R * 255),
             (byte)Math.Round(G * 255), (byte)Math.Round(B * 255));
+
+    /// <summary>A colour from its RGBA slots in 0–1 (alpha 1 when only RGB is given); null when
+    /// there are fewer than three.</summary>
+    public static StyleColor? From(double[]? rgba) => rgba is { Length: >= 3 }
+        ? new StyleColor(rgba[0], rgba[1], rgba[2], rgba.Length >= 4 ? rgba[3] : 1)
+        : null;
+
+    /// <summary>A WPF colour with its channels scaled to 0–1.</summary>
+    public static StyleColor FromColor(System.Windows.Media.Color c) =>
+        new(c.R / 255.0, c.G / 255.0, c.B / 255.0, c.A / 255.0);
 }
 
 /// <summary>One item of the colour or marker menu.</summary>
@@ -192,6 +202,13 @@ public static class RowStyleApi
     public static int ApplyRowStyle(this Dataset ds, string tag, IEnumerable<int> rows) =>
         RowStyleNative.ApplyRowStyle(ds.Handle, tag, RowMarkingNative.Csv(rows));
 
+    /// <summary>Links the rows' colours or markers to a column, with the scale and its low and
+    /// high colours, and returns the bridge's code.</summary>
+    public static int ApplyRowStyleLink(this Dataset ds, bool markers, string column, string scale,
+        StyleColor low, StyleColor high) =>
+        RowStyleNative.LinkApply(ds.Handle, markers ? 1 : 0, column, scale,
+            low.R, low.G, low.B, high.R, high.G, high.B);
+
     /// <summary>The column-link dialog for the current column; null where the
     /// bridge gives none.</summary>
     public static RowStyleLinkPrompt? RowStyleLinkPrompt(this Dataset ds, bool markers) =>
@@ -275,7 +292,7 @@ public static class RowStyleApi
 public static partial class RowStyleGlyphs
 {
     /// <summary>
-    /// Not used by the methods shown here, so each call to Glyph or Swatch renders afresh.
+    /// Render's frozen images by shape, colour and size, so a repeated glyph is drawn once.
     /// </summary>
     static readonly Dictionary<string, System.Windows.Media.ImageSource> Cache = new();
 

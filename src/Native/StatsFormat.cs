@@ -178,6 +178,39 @@ public static class StatsFormat
     public static string PercentFieldText(double fraction, int fractionDigits = 0) =>
         Take(PercentFieldTextPtr(fraction, fractionDigits));
 
+    /// <summary>The value a typed draft commits within the bounds; null when the draft is absent,
+    /// does not parse or leaves <paramref name="current"/> as it is.</summary>
+    public static double? CommittedDraft(string draft, double current, double min, double max)
+    {
+        double v = CommittedDraftRaw(draft ?? "", draft is null ? 0 : 1, current, min, max);
+        return double.IsNaN(v) || v == current ? null : v;
+    }
+
+    /// <summary>The whole number a typed draft commits within the bounds; null as for
+    /// <see cref="CommittedDraft"/>, so a caller passing int.MinValue as current learns only
+    /// whether the draft parsed.</summary>
+    public static int? CommittedIntegerDraft(string draft, int current, int min, int max)
+    {
+        long v = CommittedIntegerDraftRaw(draft ?? "", draft is null ? 0 : 1, current, min, max);
+        return v == current ? null : (int)v;
+    }
+
+    /// <summary>The fraction a typed percent draft commits within the bounds; null as for
+    /// <see cref="CommittedDraft"/>.</summary>
+    public static double? CommittedPercentDraft(string typed, double current, double min, double max, int digits = 0)
+    {
+        double v = CommittedPercentDraftRaw(typed ?? "", typed is null ? 0 : 1, current, min, max, digits);
+        return double.IsNaN(v) || v == current ? null : v;
+    }
+
+    /// <summary>The number valid field text reads as, else null.</summary>
+    public static double? FieldNumber(string text)
+    {
+        if (!FieldIsValid(text)) return null;
+        double v = FieldValue(text, double.NaN);
+        return double.IsNaN(v) ? null : v;
+    }
+
     /// <summary>Parses valid, finite field text into a whole number,
     /// rounding halves away from zero. Invalid → false.</summary>
     private static bool TryFieldWhole(string text, out double whole)

@@ -10,4 +10,5 @@ public enum StratumColumnType
     Categorical = 1,
     Date = 2,
     Unknown = -1,
+    Double = Numeric, CatText = Categorical,
 }

@@ -84,6 +84,15 @@ public static partial class AtomicFile
         catch (Exception) { /* best effort, as in ClearQuarantine */ }
     }
 
+    /// <summary>A fresh scratch path in the destination's own directory (so the swap stays on one
+    /// volume), named after the destination with a random suffix.</summary>
+    public static string TemporaryPathBeside(string destination)
+    {
+        string full = Path.GetFullPath(destination);
+        return Path.Combine(Path.GetDirectoryName(full) ?? "",
+            "." + Path.GetFileName(full) + "." + Guid.NewGuid().ToString("N") + ".tmp");
+    }
+
     /// <summary>Retry pauses for transient contention, in order.</summary>
     internal static readonly int[] SwapBackoffMilliseconds = { 25, 75 };
 

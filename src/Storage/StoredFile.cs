@@ -1,16 +1,16 @@
 namespace StratumWin.Storage;
 
 /// <summary>
-/// Absent and Unreadable are kept apart so a missing file is not treated like a damaged one.
+/// Absent and Failed are kept apart so a missing file is not treated like a damaged one.
 /// </summary>
 public enum StoredFileState
 {
     /// <summary>Nothing on disk yet - first run, never saved.</summary>
     Absent,
     /// <summary>Read successfully.</summary>
-    Loaded,
+    Present,
     /// <summary>Present but unreadable, or not the shape we expect.</summary>
-    Unreadable,
+    Failed,
 }
 
 /// <summary>
@@ -21,17 +21,23 @@ public enum StoredFileState
 public readonly record struct StoredFile<T> where T : class
 {
     /// <summary>
-    /// Holds the state, despite the name.
+    /// Absent, Present or Failed.
     /// </summary>
-    public StratumWin.Storage.StoredFileState Value { get; }
+    public StratumWin.Storage.StoredFileState State { get; }
     /// <summary>
     /// Null when nothing was read.
     /// </summary>
-    public T? Body { get; }
+    public T? Value { get; }
     /// <summary>
     /// Optional text explaining the state.
     /// </summary>
     public string? Reason { get; }
-    public bool Recovered { get; }
+    /// <summary>
+    /// True when the file could not be opened at all (a hold, a refused path), as opposed to
+    /// opened and found damaged; the path is then marked unread for the session.
+    /// </summary>
+    public bool Unavailable { get; }
 
+    public StoredFile(StoredFileState state, T? value, string? reason, bool unavailable)
+        => (State, Value, Reason, Unavailable) = (state, value, reason, unavailable);
 }

@@ -25,10 +25,14 @@ public static partial class StratumTheme
     /// the pixel plane's <see cref="SKColor"/>, so no pixel colour is written as a second copy (StratumEngine.mac ADR-039 §2).</summary>
     private static SKColor Rgb(EngineConstants.Rgba c) => Rgb(c.R, c.G, c.B, c.A);
 
+    /// <summary>The WPF twin of <see cref="Rgb(EngineConstants.Rgba)"/>, for window chrome.</summary>
+    public static Color Wpf(EngineConstants.Rgba c) =>
+        Color.FromArgb((byte)(c.A * 255 + 0.5), (byte)(c.R * 255 + 0.5), (byte)(c.G * 255 + 0.5), (byte)(c.B * 255 + 0.5));
+
     /// <summary>The viridis palette as SkiaSharp colours, referencing the engine twin — the chart colour-cycle order and RGB parity are
     /// unchanged (StratumEngine.mac ADR-039 §2).</summary>
     private static readonly Lazy<SKColor[]> PaletteCache =
-        new Lazy<SKColor[]>(static () => EngineConstants.Palette.Map(Rgb).ToArray());
+        new Lazy<SKColor[]>(static () => EngineConstants.Palette.Select(Rgb).ToArray());
     public static SKColor[] Palette => PaletteCache.Value;
     public static SKColor OtherColor => Rgb(EngineConstants.OtherColor);
     public static SKColor AccentSk(byte alpha = 255) => new SKColor(AccentR, AccentG, AccentB, alpha);
@@ -99,6 +103,8 @@ public static partial class StratumTheme
 
     // Chart point size: stratum src/code/StratumSwift/Theme.swift Theme.Font.
     public const string FontFamily = "Segoe UI";
+    /// <summary>The interface family name, for WPF <see cref="System.Windows.Media.FontFamily"/>.</summary>
+    public const string FontFamilyName = FontFamily;
     /// <summary>The monospaced family for digit columns in chart drawing.</summary>
     public const string MonoFontFamily = "Consolas";
     public const float ChartTitleSize = 18;
@@ -188,6 +194,28 @@ public static partial class StratumTheme
     /// <summary>Row-mark colour and tint, converted from the engine twins.</summary>
     public static Color RowMarkColor => Wpf(EngineConstants.RowMark.Color);
     public static Color RowMarkTintColor => Wpf(EngineConstants.RowMark.Tint);
+
+    /// <summary>The legend background an "auto" legend takes: the chart's panel background.</summary>
+    public static Color LegendAutoBackground => Wpf(EngineConstants.Chrome.PanelBackground);
+
+    private const int GwlStyle = -16;
+    private const int WsSysMenu = 0x00080000;
+
+    [DllImport("user32.dll", EntryPoint = "GetWindowLongW")]
+    private static extern int GetWindowLong(nint hwnd, int index);
+
+    [DllImport("user32.dll", EntryPoint = "SetWindowLongW")]
+    private static extern int SetWindowLong(nint hwnd, int index, int value);
+
+    /// <summary>Takes the close box (the system menu) off a window once its handle exists.</summary>
+    public static void RemoveCloseBox(Window window)
+    {
+        window.SourceInitialized += (_, _) =>
+        {
+            var hwnd = new System.Windows.Interop.WindowInteropHelper(window).Handle;
+            SetWindowLong(hwnd, GwlStyle, GetWindowLong(hwnd, GwlStyle) & ~WsSysMenu);
+        };
+    }
 
     /// <summary>Makes a border fully capsule-shaped: corner radius half its height, tracked on size change.</summary>
     public static void MakeCapsule(Border border)

@@ -1,0 +1,791 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Automation;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Threading;
+using StratumWin.Native;
+using StratumWin.Theme;
+
+namespace StratumWin.Controls;
+
+/// <summary>
+/// The live chips, the column picker and the popover rows the bar's builders and the panels share.
+/// </summary>
+public sealed partial class StratumControlBar : Border
+{
+    // ------------------ Live chips ------------------
+
+    /// <summary>
+    /// A chip whose face shows a live summary and whose popover holds the label and the rows
+    /// <paramref name="build"/> adds, rebuilt on every open. Closing commits every draft in the popover.
+    /// </summary>
+    public static LiveChipHandle LiveChip(string label, Func<string> summary, Action<StackPanel> build,
+        LiveChipFace face)
+    {
+        var line = ControlBarFace.ValueLine(summary(), 160);
+        var toggle = ControlBarPill.Apply(new ToggleButton
+        {
+            Content = face switch
+            {
+                LiveChipFace.PlainSummary => ControlBarFace.ValueOnly(line),
+                LiveChipFace.ValueUpDown => ControlBarFace.ValueOnly(line, upDown: true),
+                _ => ControlBarFace.Options(label, line),
+            },
+            VerticalAlignment = VerticalAlignment.Center,
+            HorizontalContentAlignment = HorizontalAlignment.Left,
+        });
+        var list = new StackPanel { Margin = new Thickness(10, 8, 10, 8), MinWidth = 220 };
+        var popup = new OwnedPopup
+        {
+            PlacementTarget = toggle,
+            Placement = PlacementMode.Bottom,
+            StaysOpen = false,
+            AllowsTransparency = true,
+            Child = PopoverHost(list),
+        };
+
+        void Rebuild()
+        {
+            // Drafts in the old rows are committed before the rows are cleared.
+            CommitDrafts(list);
+            list.Children.Clear();
+            list.Children.Add(new TextBlock
+            {
+                Text = Loc.T(label),
+                FontWeight = FontWeights.SemiBold,
+                FontSize = StratumTheme.BodySize,
+                Margin = new Thickness(0, 0, 0, 4),
+            });
+            build(list);
+        }
+
+        int lastClosed = 0;
+        toggle.Checked += (_, _) =>
+        {
+            // The click that just closed the popover through StaysOpen=false does not reopen it.
+            if (Environment.TickCount - lastClosed < 250) { toggle.IsChecked = false; return; }
+            Rebuild();
+            popup.IsOpen = true;
+        };
+        toggle.Unchecked += (_, _) => popup.IsOpen = false;
+        popup.Closed += (_, _) =>
+        {
+            lastClosed = Environment.TickCount;
+            toggle.IsChecked = false;
+            CommitDrafts(popup.Child);
+            line.Text = summary();
+        };
+
+        return new LiveChipHandle
+        {
+            Button = toggle,
+            RefreshSummary = () => line.Text = summary(),
+            // Queued at Background priority, so rows are not replaced while one of their own
+            // handlers is still running.
+            Rebuild = () => list.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(Rebuild)),
+        };
+    }
+
+    /// <summary>An options chip on the bar whose rows get an action that refreshes the chip's summary.</summary>
+    public ToggleButton AddOptionsChip(string label, Func<string> summary, Action<StackPanel, Action> build)
+    {
+        LiveChipHandle? handle = null;
+        handle = AddLiveOptionsChip(label, summary, list => build(list, () => handle?.RefreshSummary()));
+        return handle.Button;
+    }
+
+    /// <summary>The Point Labels picker: the columns whose values label the drawn points.</summary>
+    public ColumnPickerHandle AddPointLabelsPicker(Dataset ds, string analysisId, Action changed)
+    {
+        var state = ds.GetPointLabels(analysisId) ?? new PointLabelsState();
+        var selection = new HashSet<string>(state.ColumnNames);
+        return AddColumnPicker("Point Labels", ds.ColumnNames, selection, () =>
+        {
+            // Names that no longer map to a column are dropped before the labels are stored.
+            ds.SetPointLabels(analysisId, selection.Select(ds.ColumnIndex).Where(i => i >= 0));
+            changed();
+        });
+    }
+
+    /// <summary>Which bin knob a histogram bin rule shows.</summary>
+    private sealed class BinControlVisibility
+    {
+        /// <summary>The count stepper for the user-count rule, the width field for the user-width rule.</summary>
+        public static readonly BinControlVisibility SpecifyCount = new();
+
+        /// <summary>Shows only the knob that belongs to <paramref name="rule"/>; a null knob is skipped.</summary>
+        public void Apply(FrameworkElement? binsStepper, FrameworkElement? widthField, int rule)
+        {
+            if (binsStepper != null)
+                binsStepper.Visibility = rule == EngineConstants.HistBinRuleUserCount
+                    ? Visibility.Visible : Visibility.Collapsed;
+            if (widthField != null)
+                widthField.Visibility = rule == EngineConstants.HistBinRuleUserWidth
+                    ? Visibility.Visible : Visibility.Collapsed;
+        }
+    }
+
+    // ------------------ Summary format chip rows ------------------
+
+    /// <summary>The Format chip's summary: the active layout choices, or "Default".</summary>
+    private static string FormatChipLabel(SummaryFormatModel model, Func<bool> hasSubgroups)
+    {
+        var parts = new List<string>();
+        if (model.ParamRow) parts.Add(Loc.T("Param→Row"));
+        // Sub→Row is named only when sub-groups exist, since it has no effect otherwise.
+        if (model.SubgroupRow && hasSubgroups()) parts.Add(Loc.T("Sub→Row"));
+        if (model.StatCol) parts.Add(Loc.T("Stat→Col"));
+        return parts.Count == 0 ? Loc.T("Default") : string.Join(", ", parts);
+    }
+
+    /// <summary>
+    /// The Format chip's rows: which dimensions ride as row or column identifiers. A toggle that would
+    /// leave no dimension in the columns is disabled and says why.
+    /// </summary>
+    private static void FormatRows(StackPanel list, SummaryFormatModel model, Func<bool> hasSubgroups, Action changed)
+    {
+        bool subs = hasSubgroups();
+        bool includingParameters = !model.ParamRow;
+        bool includingError = subs && !model.SubgroupRow;
+        bool includingStatistics = model.StatCol;
+        const string lastOne = "At least one dimension must remain in the columns — flip another toggle first.";
+        bool paramLast = Balanced(includingParameters, includingError, includingStatistics);
+        bool errorLast = Balanced(includingError, includingParameters, includingStatistics);
+        bool statLast = Balanced(includingStatistics, includingParameters, includingError);
+        list.Children.Add(ModelCheck("Parameter as Row Identifier", model.ParamRow, !paramLast,
+            paramLast ? lastOne : "Use the parameter dimension as a row identifier.", v => model.ParamRow = v));
+        list.Children.Add(ModelCheck("Sub-Group as Row Identifier", model.SubgroupRow, subs && !errorLast,
+            !subs ? "Pick at least one Sub-Group column to enable."
+                : errorLast ? lastOne : "Use the sub-group dimension as a row identifier.",
+            v => model.SubgroupRow = v));
+        list.Children.Add(ModelCheck("Statistics as Column Identifier", model.StatCol, !statLast,
+            statLast ? lastOne : "Use the statistic dimension as a column identifier.", v => model.StatCol = v));
+
+        CheckBox ModelCheck(string text, bool isOn, bool enabled, string tip, Action<bool> set)
+        {
+            var box = ChipCheck(text, isOn, v => { set(v); changed(); });
+            box.IsEnabled = enabled;
+            box.ToolTip = Loc.T(tip);
+            // The tooltip carries the reason a box is disabled.
+            ToolTipService.SetShowOnDisabled(box, true);
+            return box;
+        }
+    }
+
+    /// <summary>Whether the dimension named first is the only one left in the columns.</summary>
+    private static bool Balanced(bool including, bool other, bool third) => including && !other && !third;
+
+    // ------------------ Popover rows ------------------
+
+    /// <summary>A caption, then one row per choice with a checkmark on the current one; picking
+    /// another choice calls <paramref name="onPick"/> with its index.</summary>
+    public static void ChipChoiceRows(StackPanel list, string label, IList<string> labels, int current,
+        Action<int> onPick)
+    {
+        list.Children.Add(ChipCaption(label));
+        for (int i = 0; i < labels.Count; i++)
+        {
+            int idx = i;
+            list.Children.Add(PickRow(labels[i], i == current, () =>
+            {
+                if (idx != current) onPick(idx);
+            }));
+        }
+    }
+
+    /// <summary>
+    /// The statistics as a grid (one column per <see cref="IStatChoice.Column"/>, in
+    /// <see cref="IStatChoice.GridOrder"/>), then a percentile slider when the chosen statistic needs one
+    /// and a confidence field when it needs one. <paramref name="q"/> and <paramref name="conf"/> are percents.
+    /// </summary>
+    public static void StatisticChoiceGrid(StackPanel list, IReadOnlyList<IStatChoice> stats, int code, Action<int> onStat,
+        double q, Action<double> setQ, double conf, Action<double> setConf)
+    {
+        var grid = new Grid();
+        var columns = stats.Select(s => s.Column).Distinct().OrderBy(c => c).ToList();
+        for (int c = 0; c < columns.Count; c++)
+        {
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            var column = new StackPanel { Margin = new Thickness(0, 0, c < columns.Count - 1 ? 8 : 0, 0) };
+            string? group = null;
+            foreach (var stat in stats.Where(s => s.Column == columns[c]).OrderBy(s => s.GridOrder))
+            {
+                if (!string.IsNullOrEmpty(stat.Group) && stat.Group != group)
+                    column.Children.Add(ChipCaption(stat.Group));
+                group = stat.Group;
+                int statCode = stat.Code;
+                column.Children.Add(PickRow(Loc.T(stat.Label), statCode == code, () =>
+                {
+                    // Clicking the chosen statistic changes nothing.
+                    if (statCode != code) onStat(statCode);
+                }));
+            }
+            Grid.SetColumn(column, c);
+            grid.Children.Add(column);
+        }
+        list.Children.Add(grid);
+        var chosen = stats.FirstOrDefault(s => s.Code == code);
+        if (chosen is null) return;
+        if (chosen.NeedsPercentile)
+            list.Children.Add(ChipSlider("Percentile", q / 100.0, 0, 1, v => setQ(v * 100.0)));
+        if (chosen.NeedsConfidence)
+            list.Children.Add(ChipConfidenceLevelField(conf, setConf));
+    }
+
+    /// <summary>
+    /// A checkbox naming an optional number beside its field; the field is enabled while the box is
+    /// checked. In a popover both commit when it closes, elsewhere at once.
+    /// </summary>
+    public static FrameworkElement ChipToggledDoubleField(string label, bool on, double value,
+        Action<bool> onToggle, Action<double> onValue)
+    {
+        var check = new CheckBox
+        {
+            Content = Loc.T(label),
+            IsChecked = on,
+            MinWidth = 84,
+            FontSize = StratumTheme.BodySize,
+            VerticalAlignment = VerticalAlignment.Center,
+        };
+        var box = new TextBox
+        {
+            Text = StatsFormat.FieldText(value, 3),
+            Width = 64,
+            IsEnabled = on,
+            FontSize = StratumTheme.BodySize,
+            TextAlignment = TextAlignment.Right,
+            VerticalContentAlignment = VerticalAlignment.Center,
+        };
+        var row = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 2, 0, 2) };
+        row.Children.Add(check);
+        row.Children.Add(box);
+        string? draft = null;
+        bool? draftOn = null;
+        bool currentOn = on, inPopup = false;
+        double current = value;
+        box.TextChanged += (_, _) => draft = box.Text;
+        check.Checked += (_, _) => { box.IsEnabled = true; draftOn = true; if (!inPopup) Commit(); };
+        check.Unchecked += (_, _) => { box.IsEnabled = false; draftOn = false; if (!inPopup) Commit(); };
+        row.Loaded += (_, _) => inPopup = InPopup(row);
+        box.LostFocus += (_, _) => { if (!inPopup) Commit(); };
+        box.KeyDown += (_, e) => { if (!inPopup && e.Key == Key.Enter) Commit(); };
+        SetDraftCommit(row, Commit);
+        return row;
+
+        void Commit()
+        {
+            // The value is settled before the toggle, so a toggle's listeners read the new value.
+            if (draft != null && StatsFormat.CommittedDraft(draft, current, double.MinValue, double.MaxValue) is { } typed)
+            {
+                if (typed != current)
+                {
+                    current = typed;
+                    onValue(typed);
+                }
+                box.Text = StatsFormat.FieldText(current, 3);
+            }
+            draft = null;
+            if (draftOn is { } nowOn && nowOn != currentOn)
+            {
+                currentOn = nowOn;
+                onToggle(nowOn);
+            }
+            draftOn = null;
+        }
+    }
+
+    /// <summary>The confidence level field, in percent within the engine's typed range; muted when not
+    /// <paramref name="enabled"/>.</summary>
+    public static FrameworkElement ChipConfidenceLevelField(double percent, Action<double> onChange, bool enabled = true)
+    {
+        var (min, max) = EngineConstants.ConfidenceLevelTypedRange;
+        var row = ChipDoubleField("Confidence Level", percent, min, max, onChange, fractionDigits: 2);
+        SetRowEnabled(row, enabled);
+        return row;
+    }
+
+    /// <summary>A picker over plain items inside a popover: the column picker without column decoration.</summary>
+    public static UIElement ChipMenu(string label, IList<string> items, ISet<string> selection, bool multi, Action changed)
+    {
+        var handle = ColumnPicker(label, items.ToList(), selection, changed,
+            maxSelections: multi ? null : 1, keysAreIdentifiers: true);
+        handle.Button.Margin = new Thickness(0, 2, 0, 2);
+        handle.Button.HorizontalAlignment = HorizontalAlignment.Left;
+        return handle.Button;
+    }
+
+    /// <summary>A text field whose edit is handed to <paramref name="onText"/> when the popover closes,
+    /// only when it changed.</summary>
+    public static void SyncTextRow(StackPanel panel, string label, Func<string> text, Action<string> onText)
+    {
+        string original = text();
+        var box = new TextBox { Text = original, MinWidth = 220, Margin = new Thickness(0, 2, 0, 2) };
+        AutomationProperties.SetName(box, Loc.T(label));
+        SetDraftCommit(box, () =>
+        {
+            if (box.Text == original) return;
+            original = box.Text;
+            onText(box.Text);
+        });
+        panel.Children.Add(box);
+    }
+
+    /// <summary>Small- and large-step sizes for a 0–1 slider: one and ten percent.</summary>
+    public static void ApplyPercentSteps(Slider slider)
+    {
+        slider.SmallChange = 0.01;
+        slider.LargeChange = 0.1;
+    }
+
+    /// <summary>The tallest a popover grows before it scrolls: most of the screen's work area.</summary>
+    public static double PanelCeiling() => SystemParameters.WorkArea.Height * 0.8;
+
+    /// <summary>
+    /// A form label in a grid cell of the shared label width, so the labels of one form line up. The
+    /// topmost ancestor becomes the size scope once the cell is loaded, unless a scope is already there.
+    /// </summary>
+    public static FrameworkElement FormLabel(TextBlock text)
+    {
+        var cell = new Grid { VerticalAlignment = VerticalAlignment.Center };
+        cell.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto, SharedSizeGroup = FormLabelGroup });
+        text.VerticalAlignment = VerticalAlignment.Center;
+        text.Margin = new Thickness(0, 0, 8, 0);
+        cell.Children.Add(text);
+        cell.Loaded += (_, _) =>
+        {
+            DependencyObject child = cell;
+            var parent = VisualTreeHelper.GetParent(child);
+            while (parent != null)
+            {
+                if ((bool)parent.GetValue(Grid.IsSharedSizeScopeProperty)) return;
+                child = parent;
+                parent = VisualTreeHelper.GetParent(child);
+            }
+            if (child != cell) child.SetValue(Grid.IsSharedSizeScopeProperty, true);
+        };
+        return cell;
+    }
+
+    /// <summary>
+    /// Why a workflow column variable cannot be chosen in a picker, or null when it can: columns the
+    /// picker does not offer (<paramref name="here"/> counts a column's presence), more than one column
+    /// for a one-column picker, or columns excluded here or beyond the cap.
+    /// </summary>
+    public static string? VariableRowRefusal(WorkflowColumnVariableDto v, ISet<string>? excluded, int? cap,
+        Func<string, int> here)
+    {
+        var strays = v.Columns.Where(c => here(c) == 0).ToList();
+        if (strays.Count > 0)
+            return Loc.Fill("Picks columns this picker does not take: %@", string.Join(", ", strays));
+        if (cap == 1 && v.Columns.Count != 1)
+            return Loc.T("Picks more than one column");
+        if (excluded != null && v.Columns.Any(excluded.Contains) || cap is { } max && v.Columns.Count > max)
+            return Loc.T("Picks columns this picker cannot take here");
+        return null;
+    }
+
+    /// <summary>The − and + of a popover stepper.</summary>
+    private static Button ArrowStepper(string glyph) => EmoButton(glyph);
+
+    /// <summary>The − and + of a bar stepper.</summary>
+    private static Button PopupButton(string glyph) => EmoButton(glyph);
+
+    /// <summary>Fills a picker list with one check row per index; <paramref name="onPick"/> gets the index.</summary>
+    private static void FillIndexRows(PickerList list, int count, Func<int, string> text, Func<int, bool> isChecked,
+        Func<int, bool>? isDisabled, Action<int> onPick)
+    {
+        list.SetRows(Enumerable.Range(0, count).Cast<object>().ToList(), item =>
+        {
+            int i = (int)item;
+            return PickRow(text(i), isChecked(i), () => onPick(i), null, isDisabled?.Invoke(i) ?? false);
+        });
+    }
+
+    // ------------------ The column picker ------------------
+
+    /// <summary>
+    /// A toggle showing the label over the current selection that opens the column picker: a search
+    /// box, the workflow's column variables, the columns (checkboxes, or pick rows for a one-column
+    /// picker), Select All with the count, and Done. The selection is edited as a copy and committed
+    /// in place when the popover closes. <paramref name="pill"/> styles the toggle as a bar pill.
+    /// </summary>
+    public static ColumnPickerHandle ColumnPicker(
+        string label,
+        IReadOnlyList<string> columns,
+        ISet<string> selection,
+        Action onCommitted,
+        bool allowNone = true,
+        int? maxSelections = null,
+        bool requireSelection = false,
+        string? noneLabel = null,
+        Func<ISet<string>>? excluded = null,
+        string? requireSelectionDefault = null,
+        Func<string, string>? columnLabelResolver = null,
+        Func<string, string>? columnTypeResolver = null,
+        Func<string, string>? columnLevelResolver = null,
+        Func<string, IEnumerable<string>>? columnMarkerResolver = null,
+        bool keysAreIdentifiers = false,
+        bool summaryShowsCount = false,
+        ColumnPickerRowChoice? rowChoice = null,
+        bool pill = false,
+        Func<string>? requireSelectionDefaultNow = null)
+    {
+        var s = new ColumnPickerState
+        {
+            columnLabelResolver = columnLabelResolver,
+            noneText = noneLabel ?? Loc.T("None"),
+            summaryShowsCount = summaryShowsCount,
+            maxSelections = maxSelections,
+            single = maxSelections == 1,
+            keysAreIdentifiers = keysAreIdentifiers,
+            requireSelection = requireSelection,
+            rowChoice = rowChoice,
+            stagedChoices = new Dictionary<string, int>(),
+            columns = columns,
+            selection = selection,
+            columnTypeResolver = columnTypeResolver,
+            columnLevelResolver = columnLevelResolver,
+            columnMarkerResolver = columnMarkerResolver,
+            excluded = excluded,
+            allowNone = allowNone,
+            requireSelectionDefaultNow = requireSelectionDefaultNow,
+            requireSelectionDefault = requireSelectionDefault,
+            onCommitted = onCommitted,
+            staged = new HashSet<string>(selection),
+        };
+        s.showResolver = ColumnPickerLabels.Resolver(columns, columnLabelResolver);
+        s.summary = new TextBlock
+        {
+            Text = s.SummaryFor(selection),
+            FontSize = StratumTheme.CaptionSize,
+            Foreground = Secondary,
+            TextTrimming = TextTrimming.CharacterEllipsis,
+            MaxWidth = 200,
+        };
+        s.toggle = new ToggleButton
+        {
+            Content = ControlBarFace.Pill(label, s.summary),
+            VerticalAlignment = VerticalAlignment.Center,
+            HorizontalContentAlignment = HorizontalAlignment.Left,
+        };
+        if (pill) ControlBarPill.Apply(s.toggle);
+
+        s.search = new TextBox { Margin = new Thickness(0, 0, 0, 6), FontSize = StratumTheme.BodySize };
+        AutomationProperties.SetName(s.search, Loc.T("Search"));
+        s.listPanel = new PickerList();
+        s.variablesHost = new StackPanel();
+        s.countText = new TextBlock
+        {
+            FontSize = StratumTheme.CaptionSize,
+            Foreground = Secondary,
+            VerticalAlignment = VerticalAlignment.Center,
+            Margin = new Thickness(8, 0, 8, 0),
+        };
+        s.selectAll = new Button { Content = Loc.T("Select All"), Padding = new Thickness(8, 2, 8, 2) };
+        var done = new Button { Content = Loc.T("Done"), Padding = new Thickness(12, 2, 12, 2), IsDefault = true };
+        if (s.single) s.selectAll.Visibility = Visibility.Collapsed;
+
+        var footer = new DockPanel { Margin = new Thickness(0, 6, 0, 0), LastChildFill = true };
+        DockPanel.SetDock(s.selectAll, Dock.Left);
+        DockPanel.SetDock(done, Dock.Right);
+        footer.Children.Add(s.selectAll);
+        footer.Children.Add(done);
+        footer.Children.Add(s.countText);
+
+        var content = new StackPanel { Margin = new Thickness(8), MinWidth = 260 };
+        content.Children.Add(new TextBlock
+        {
+            Text = Loc.T(label),
+            FontWeight = FontWeights.SemiBold,
+            FontSize = StratumTheme.BodySize,
+            Margin = new Thickness(0, 0, 0, 6),
+        });
+        content.Children.Add(s.search);
+        content.Children.Add(s.variablesHost);
+        content.Children.Add(s.listPanel);
+        content.Children.Add(footer);
+        s.popup = new OwnedPopup
+        {
+            PlacementTarget = s.toggle,
+            Placement = PlacementMode.Bottom,
+            StaysOpen = false,
+            AllowsTransparency = true,
+            Child = PopoverHost(content),
+        };
+        FocusFilterOnOpen(s.popup, s.search);
+
+        s.search.TextChanged += s.OnSearchChanged;
+        s.selectAll.Click += s.OnSelectAllClick;
+        done.Click += s.OnDoneClick;
+        s.popup.KeyDown += s.OnKeyDown;
+        s.popup.Closed += s.OnPopupClosed;
+        s.toggle.Checked += s.OnToggleChecked;
+        s.toggle.Unchecked += s.OnDismiss;
+        return new ColumnPickerHandle(s.toggle, s.RefreshSummary);
+    }
+
+    /// <summary>The column picker's working state: the staged copy of the selection and its handlers.</summary>
+    private sealed class ColumnPickerState
+    {
+        public Func<string, string>? columnLabelResolver;
+        public Func<string, string> showResolver = n => n;
+        public string noneText = "";
+        public bool summaryShowsCount;
+        public TextBlock countText = null!;
+        public HashSet<string> staged = null!;
+        public int? maxSelections;
+        public bool single;
+        public Popup popup = null!;
+        public bool keysAreIdentifiers;
+        public bool requireSelection;
+        public ColumnPickerRowChoice? rowChoice;
+        public Dictionary<string, int> stagedChoices = null!;
+        public IReadOnlyList<string> columns = null!;
+        public ISet<string> selection = null!;
+        public TextBox search = null!;
+        public Func<string, string>? columnTypeResolver;
+        public Func<string, string>? columnLevelResolver;
+        public Func<string, IEnumerable<string>>? columnMarkerResolver;
+        public Func<ISet<string>>? excluded;
+        public bool allowNone;
+        public PickerList listPanel = null!;
+        public Button selectAll = null!;
+        public Func<string>? requireSelectionDefaultNow;
+        public string? requireSelectionDefault;
+        public TextBlock summary = null!;
+        public Action onCommitted = null!;
+        public int lastClosed;
+        public ToggleButton toggle = null!;
+        public StackPanel variablesHost = null!;
+
+        internal string Show(string name) => showResolver(name);
+
+        internal string SummaryFor(ISet<string> s) =>
+            ColumnPickerLabels.Summary(s.ToList(), noneText, Show, summaryShowsCount,
+                n => Loc.Fill("%lld selected", n), Loc.T("Multiple"));
+
+        internal void UpdateCount() => countText.Text = SelectedCountText(staged.Count, maxSelections);
+
+        internal UIElement BuildNoneRow()
+        {
+            if (single)
+                return PickRow(noneText, staged.Count == 0, () =>
+                {
+                    staged.Clear();
+                    popup.IsOpen = false;
+                });
+            var none = new CheckBox { Content = noneText, IsChecked = staged.Count == 0 };
+            none.FontSize = StratumTheme.BodySize;
+            none.Margin = new Thickness(0, 2, 0, 2);
+            none.Checked += (_, _) =>
+            {
+                staged.Clear();
+                Rebuild();
+                UpdateCount();
+            };
+            return none;
+        }
+
+        internal UIElement BuildColumnRow(string col, bool atCap)
+        {
+            bool checkedNow = staged.Contains(col);
+            string shown = Show(col);
+            // The raw name rides as a second line only when the label differs from it and keys are
+            // not identifiers.
+            string? underlying = keysAreIdentifiers || shown == col ? null : col;
+            if (single)
+                return PickRow(shown, checkedNow, () =>
+                {
+                    staged.Clear();
+                    staged.Add(col);
+                    popup.IsOpen = false;
+                }, underlying);
+            object content = shown;
+            if (underlying != null)
+                content = new StackPanel
+                {
+                    Orientation = Orientation.Vertical,
+                    Children =
+                    {
+                        new TextBlock { Text = shown, FontSize = StratumTheme.BodySize, TextWrapping = TextWrapping.Wrap },
+                        new TextBlock { Text = underlying, FontSize = StratumTheme.CaptionSize,
+                            Foreground = Secondary, TextTrimming = TextTrimming.CharacterEllipsis },
+                    },
+                };
+            var cb = new CheckBox { Content = content, IsChecked = checkedNow };
+            cb.FontSize = StratumTheme.BodySize;
+            cb.Margin = new Thickness(0, 2, 0, 2);
+            cb.IsEnabled = checkedNow || !atCap;
+            cb.Checked += (_, _) =>
+            {
+                // A box enabled in an earlier build can still fire at the cap; the tick is undone.
+                if (maxSelections is { } cap && staged.Count >= cap)
+                {
+                    cb.IsChecked = false;
+                    return;
+                }
+                staged.Add(col);
+                Rebuild();
+                UpdateCount();
+            };
+            cb.Unchecked += (_, _) =>
+            {
+                staged.Remove(col);
+                UpdateCount();
+                // A required picker keeps its last cleared box in view so it can be ticked again.
+                if (!requireSelection || staged.Count > 0)
+                    Rebuild();
+            };
+            // The segmented choice appears only on checked rows whose row choice gives a value; a
+            // choice staged in this session wins over the committed value.
+            if (!checkedNow || rowChoice is null)
+                return cb;
+            var vc = stagedChoices.TryGetValue(col, out int stg) ? stg : rowChoice.Value(col);
+            if (vc is not { } choice)
+                return cb;
+            var seg = DataDialogUi.Segmented(null!, rowChoice.Labels.ToList(), choice, i => stagedChoices[col] = i);
+            seg.Margin = new Thickness(8, 0, 4, 0);
+            var dock = new DockPanel { LastChildFill = true };
+            DockPanel.SetDock(seg, Dock.Right);
+            dock.Children.Add(seg);
+            dock.Children.Add(cb);
+            return dock;
+        }
+
+        internal void Rebuild()
+        {
+            bool atCap = maxSelections.HasValue && staged.Count >= maxSelections.GetValueOrDefault();
+            var pool = ColumnFilterQuery.Offerable(columns, selection);
+            var filtered = ColumnFilterQuery.Filter(pool, search.Text, columnTypeResolver ?? (_ => null!),
+                Show, columnLevelResolver, columnMarkerResolver, keysAreIdentifiers == false);
+            var blocked = excluded?.Invoke();
+            var rows = new List<object>();
+            // Single pickers offer None only when allowNone is set; multi pickers also when a
+            // selection is required, where it clears all and Commit refills.
+            if (single ? allowNone : allowNone || requireSelection)
+                rows.Add(PickerList.NoneRow);
+            foreach (var col in filtered)
+            {
+                if (blocked != null && blocked.Contains(col))
+                    continue;
+                rows.Add(col);
+            }
+            listPanel.SetRows(rows, item =>
+                item == PickerList.NoneRow ? BuildNoneRow() : BuildColumnRow((string)item, atCap));
+            selectAll.IsEnabled = ColumnFilterQuery.SelectAllAdditions(
+                filtered, staged, blocked, maxSelections).Count > 0;
+        }
+
+        internal void OnSearchChanged(object a, TextChangedEventArgs b) => Rebuild();
+
+        internal void SelectAllFiltered()
+        {
+            foreach (var col in ColumnFilterQuery.SelectAllAdditions(ColumnFilterQuery.Filter(
+                         columns, search.Text, columnTypeResolver ?? (_ => null!), Show,
+                         columnLevelResolver, columnMarkerResolver, matchNames: true),
+                     staged, excluded?.Invoke(), maxSelections))
+                staged.Add(col);
+            Rebuild();
+            UpdateCount();
+        }
+
+        internal void OnSelectAllClick(object a, RoutedEventArgs b) => SelectAllFiltered();
+
+        internal void OnKeyDown(object a, KeyEventArgs e)
+        {
+            if (e.Key != Key.A || (Keyboard.Modifiers & ModifierKeys.Control) == 0)
+                return;
+            // Ctrl+A in a non-empty search box selects its text instead.
+            if (search.IsKeyboardFocusWithin && search.Text.Length > 0)
+                return;
+            SelectAllFiltered();
+            e.Handled = true;
+        }
+
+        internal void Commit()
+        {
+            // A picker that requires a selection never commits an empty one while columns exist.
+            if (requireSelection && staged.Count == 0 && columns.Count > 0)
+            {
+                var exRevert = excluded?.Invoke();
+                bool valid(string c) => columns.Contains(c) && (exRevert == null || !exRevert.Contains(c));
+                string? seed = requireSelectionDefaultNow != null ? requireSelectionDefaultNow() : requireSelectionDefault;
+                bool notDate(string c) => (exRevert == null || !exRevert.Contains(c))
+                    && columnTypeResolver?.Invoke(c) != "date";
+                // The seed if still valid, else the first non-excluded non-date column, else the
+                // first non-excluded one.
+                string? pick = seed is { } sd && valid(sd) ? sd : columns.FirstOrDefault(notDate)
+                    ?? columns.FirstOrDefault(c => exRevert == null || !exRevert.Contains(c));
+                if (pick != null)
+                    staged.Add(pick);
+            }
+            if (rowChoice is not null)
+            {
+                var afterStaged = stagedChoices
+                    .Where(kv => staged.Contains(kv.Key))
+                    .ToDictionary(kv => kv.Key, kv => kv.Value);
+                // An unchanged set still commits when a staged column's choice changed.
+                if (staged.SetEquals(selection) && afterStaged.Count == 0)
+                    return;
+                summary.Text = SummaryFor(staged);
+                rowChoice.Commit(staged, afterStaged);
+                onCommitted();
+                return;
+            }
+            // The selection set is changed in place, so every holder of it sees the new contents.
+            if (!staged.SetEquals(selection))
+            {
+                selection.Clear();
+                foreach (var col in staged)
+                    selection.Add(col);
+                summary.Text = SummaryFor(selection);
+                onCommitted();
+            }
+        }
+
+        internal void OnToggleChecked(object a, RoutedEventArgs b)
+        {
+            if (Environment.TickCount - lastClosed < 250)
+            {
+                toggle.IsChecked = false;
+                return;
+            }
+            // Each open starts from the committed selection, with no staged choices.
+            staged = new HashSet<string>(selection);
+            stagedChoices.Clear();
+            showResolver = ColumnPickerLabels.Resolver(columns, columnLabelResolver);
+            search.Text = "";
+            Rebuild();
+            UpdateCount();
+            FillVariableRows(variablesHost, toggle, columns, excluded?.Invoke(), single, maxSelections,
+                cols => staged.SetEquals(cols),
+                v =>
+                {
+                    // A variable replaces the staged set outright; the close commits it.
+                    staged = new HashSet<string>(v.Columns);
+                    popup.IsOpen = false;
+                });
+            popup.IsOpen = true;
+        }
+
+        internal void OnDoneClick(object a, RoutedEventArgs b) => popup.IsOpen = false;
+
+        internal void OnDismiss(object a, RoutedEventArgs b) => popup.IsOpen = false;
+
+        internal void OnPopupClosed(object? a, EventArgs b)
+        {
+            lastClosed = Environment.TickCount;
+            toggle.IsChecked = false;
+            // Drafts inside the popover settle before the selection commits.
+            CommitDrafts(popup.Child);
+            Commit();
+        }
+
+        internal void RefreshSummary() => summary.Text = SummaryFor(selection);
+    }
+}

@@ -22,6 +22,20 @@ namespace StratumWin
             return true;
         }
 
+        // True when the program for the language (0 = R, 1 = Python) is set
+        // and still there; otherwise, when asked, offers to choose it.
+        public static bool Ensure(Window owner, int language, bool ask = true) {
+            var preferences = Preferences.Load();
+            var path = language == 0 ? preferences.WorkflowRscriptPath : preferences.WorkflowPythonPath;
+            if (!string.IsNullOrEmpty(path) && System.IO.File.Exists(path)) return true;
+            if (!ask) return false;
+            var name = language == 0 ? "R" : "Python";
+            int picked = Ask(owner, Loc.Fill("This workflow needs %@.", name),
+                Loc.Fill("Choose the %@ program on this computer to run it.", name),
+                [Loc.T("Choose…"), Loc.T("Not Now")]);
+            return picked == 0 && Choose(owner, language);
+        }
+
         // Lets the user pick the program and saves it; false when the
         // dialog is dismissed.
         private static bool Choose(
@@ -75,10 +89,6 @@ namespace StratumWin
                 Background = SystemColors.WindowBrush,
                 FontSize = StratumTheme.BodySize
             };
-            // Only a captionless question over the Launcher loses its close box, so the user must
-            // press one of the buttons.
-            if (caption == null && owner is Launcher)
-                StratumTheme.RemoveCloseBox(window);
             var body = new StackPanel { Margin = new Thickness(18), MaxWidth = 460 };
             body.Children.Add(new TextBlock {
                 Text = title, FontWeight = FontWeights.SemiBold,

@@ -30,6 +30,9 @@ public static partial class ColorChooser
         }
     }
 
+    /// <summary>The colour as "#RRGGBB", the form <see cref="TryParseHex"/> reads.</summary>
+    public static string Hex(Color c) => $"#{c.R:X2}{c.G:X2}{c.B:X2}";
+
     /// <summary>Reads "#RRGGBB" (the "#" optional, surrounding spaces allowed) as an opaque colour.</summary>
     public static bool TryParseHex(string text, out Color color)
     {

@@ -1,4 +1,3 @@
-using StratumWin.Export;
 using SkiaSharp;
 
 namespace StratumWin.Controls;
@@ -12,8 +11,8 @@ public static partial class PrintPageRenderer
                               ContentDrawer draw, float titleSize)
     {
         var (side, top, bottom) = Margins(chrome);
-        var content = ContentRect(side, top, bottom, pageW, pageH);
-        var (header, title, footer) = Baselines(top, bottom, pageH, chrome.HasTitle, titleSize);
+        var content = PrintPageGeometry.ContentRect(side, top, bottom, pageW, pageH);
+        var (header, title, footer) = PrintPageGeometry.Baselines(top, bottom, pageH, chrome.HasTitle, titleSize, ChromeSize);
         if (chrome.HasHeader)
             DrawZoneRow(canvas, chrome.headerLeft, chrome.headerCenter, chrome.headerRight, pageW, side, header);
         if (chrome.HasTitle)
@@ -31,23 +30,6 @@ public static partial class PrintPageRenderer
     public static SKRect ContentRect(ResolvedChrome chrome, float pageW, float pageH)
     {
         var (side, top, bottom) = Margins(chrome);
-        return ContentRect(side, top, bottom, pageW, pageH);
-    }
-
-    /// <summary>The page inside a side margin on the left and right, and the top and bottom
-    /// margins.</summary>
-    internal static SKRect ContentRect(float side, float top, float bottom, float pageW, float pageH)
-        => new(side, top, pageW - side, pageH - bottom);
-
-    /// <summary>Baselines of the chrome: the title just above the content, the header centred
-    /// in the top margin above the title's room, the footer centred in the bottom margin.</summary>
-    internal static (float Header, float Title, float Footer) Baselines(
-        float top, float bottom, float pageH, bool hasTitle, float titleSize)
-    {
-        float title = top - titleSize * 0.6f;
-        float band = hasTitle ? top - titleSize * 1.6f : top;
-        float header = Math.Max(ChromeSize, band / 2f + ChromeSize / 3f);
-        float footer = pageH - bottom / 2f + ChromeSize / 3f;
-        return (header, title, footer);
+        return PrintPageGeometry.ContentRect(side, top, bottom, pageW, pageH);
     }
 }

@@ -701,6 +701,14 @@ public sealed partial class ReportView : UserControl
         {
             IsHitTestVisible = false; // Allow all mouse events to pass through to underlying elements
         }
+
+        /// <summary>The line at <see cref="LineX"/> down the adorned grid; none while LineX is
+        /// negative.</summary>
+        protected override void OnRender(System.Windows.Media.DrawingContext dc)
+        {
+            if (LineX < 0) return;
+            dc.DrawLine(_pen, new Point(LineX, 0), new Point(LineX, AdornedElement.RenderSize.Height));
+        }
     }
 
     private string ElementKey(int i) => _table!.Columns[i].Key;

@@ -33,10 +33,15 @@ public sealed partial class LicenseGateWindow : Window
     private Size _lastSize;
     private string _trialEmail = "";
 
-    public LicenseGateWindow(LicenseManager manager, bool dismissible = true)
+    /// <summary>
+    /// <paramref name="entering"/>: the gate before any session, which may be closed (the app then
+    /// quits unless the licence opened). A gate over an open session refuses to close until the
+    /// licence lets the session show again.
+    /// </summary>
+    public LicenseGateWindow(LicenseManager manager, bool entering = true)
     {
         _m = manager;
-        _dismissible = dismissible;
+        _dismissible = entering;
         Title = "Stratum";
         WindowStartupLocation = WindowStartupLocation.CenterScreen;
         ResizeMode = ResizeMode.NoResize;
@@ -52,10 +57,12 @@ public sealed partial class LicenseGateWindow : Window
         Loaded += (_, _) =>
         {
             SetDialogPosition();
+            // The constructor's Render could not dismiss a window that was not loaded yet.
+            if (LicensedRootRule.ShowsAppContent(_m.Gate.Kind)) DismissGateWindow();
         };
         wireOwnWindowMoveSuppression();
         // The first Render runs in the constructor, before Loaded, so a Licensed or Exploring gate
-        // reaches DismissGateWindow while IsLoaded is false and does nothing there.
+        // reaches DismissGateWindow while IsLoaded is false; the Loaded handler dismisses it then.
         Render();
     }
 

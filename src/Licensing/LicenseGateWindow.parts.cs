@@ -49,8 +49,9 @@ public sealed partial class LicenseGateWindow
         };
         // The captured local is what Agree submits, so the checkbox, not the region default,
         // decides consent once the user toggles it.
-        marketingOptOut.Checked += (_, _) => eulaOptIn = true;
-        marketingOptOut.Unchecked += (_, _) => eulaOptIn = false;
+        marketingOptOut.Checked += (_, _) => eulaOptIn = _eulaConsent = true;
+        marketingOptOut.Unchecked += (_, _) => eulaOptIn = _eulaConsent = false;
+        _eulaConsent = eulaOptIn;
         panel.Children.Add(optIn);
         panel.Children.Add(marketingOptOut);
         var eulaErrorText = Theming.Label("", 13);
@@ -65,10 +66,11 @@ public sealed partial class LicenseGateWindow
         footer.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
         var quit = Theming.Link("eula.quit");
         quit.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
-        quit.Click += (_, _) => Theming.OpenUrl("https://stratum.example/eula");
+        quit.Click += quitClicked;
         System.Windows.Controls.Grid.SetColumn(quit, 0);
         var save = Theming.Primary("eula.agree");
         save.Margin = new Thickness(0, 0, 8, 0);
+        save.IsEnabled = false;
         save.Click += async (_, _) =>
         {
             // Success needs no UI work here: the manager raises StateChanged and Render replaces
@@ -84,12 +86,12 @@ public sealed partial class LicenseGateWindow
         };
         System.Windows.Controls.Grid.SetColumn(save, 1);
         var proceed = Theming.Secondary("eula.continue");
-        // Continue stays disabled until the first checkbox is ticked and is disabled again when it
-        // is cleared.
+        // Agree and Continue stay disabled until the first checkbox is ticked and are disabled
+        // again when it is cleared.
         proceed.IsEnabled = false;
         System.Windows.Controls.Grid.SetColumn(proceed, 2);
-        optIn.Checked += (_, _) => proceed.IsEnabled = !eulaBusy;
-        optIn.Unchecked += (_, _) => proceed.IsEnabled = false;
+        optIn.Checked += (_, _) => proceed.IsEnabled = save.IsEnabled = !eulaBusy;
+        optIn.Unchecked += (_, _) => proceed.IsEnabled = save.IsEnabled = false;
         proceed.Click += eulaContinueClicked;
         footer.Children.Add(quit);
         footer.Children.Add(save);
@@ -100,9 +102,9 @@ public sealed partial class LicenseGateWindow
 
     private void showEulaText()
     {
-        // Always shows the bundled English document with no substitutions, not the pending server
-        // copy used by the consent form.
-        var document = EulaDocument.BestBundled("en", new Dictionary<string, string>());
+        // Always shows the bundled document of this build's version with no substitutions, not the
+        // pending server copy used by the consent form.
+        var document = EulaDocument.BestBundled(LicensingConfig.BundledEulaVersion, new Dictionary<string, string>());
         var window = new Window
         {
             Title = Loc.T("eula.consent.heading"), Owner = this, Width = 560, Height = 600,
@@ -148,9 +150,9 @@ public sealed partial class LicenseGateWindow
 
     private void Window_Closing(object? sender, CancelEventArgs e)
     {
-        // Closing is refused only for a non-dismissible gate that DismissGateWindow has not
-        // released.
-        if (!_dismissible && !_allowClose) e.Cancel = true;
+        // Closing is refused only for a gate over a session that DismissGateWindow (or Quit) has
+        // not released and whose licence still calls for the licensing surface.
+        if (!_allowClose && !LicensedRootRule.GateMayClose(_dismissible, _m.Gate.Kind)) e.Cancel = true;
     }
 
     private void Window_Closed(object? sender, EventArgs e)

@@ -3,7 +3,7 @@ using System.Globalization;
 
 namespace StratumWin.Licensing
 {
-    public static class LicensingDates
+    public static partial class LicensingDates
     {
         private static readonly char[] Separators = { ' ', ',', '.', '年', '月', '-' };
 

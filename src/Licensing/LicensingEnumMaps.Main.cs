@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using StratumWin.Model;
 
 namespace StratumWin.Licensing;
 
@@ -204,38 +203,4 @@ public static partial class LicensingEnumMaps
             "This purchase does not match your license.",
         _ => "The licensing server could not complete the request. Please try again later.",
     };
-
-    /// <summary>
-    /// The feature an analysis needs, by its key where a feature names it, else by its chart family
-    /// (control charts, or charts); null for the modes no feature names.
-    /// </summary>
-    public static LicenseFeature? FeatureFor(AnalysisMode mode)
-    {
-        LicenseFeature? named = mode.Key switch
-        {
-            "summary" => LicenseFeature.SummaryReports,
-            "frequencies" => LicenseFeature.DescriptiveStatistics,
-            "missingData" => LicenseFeature.MissingData,
-            "correlation" => LicenseFeature.Correlation,
-            "contingencyTable" => LicenseFeature.ContingencyTables,
-            "anova" => LicenseFeature.AnovaOneWay,
-            "anova2" => LicenseFeature.AnovaTwoWay,
-            "manova" => LicenseFeature.Manova,
-            "repeatedMeasures" => LicenseFeature.RepeatedMeasures,
-            "regression" or "modelComparison" or "regressionPlot" => LicenseFeature.Regression,
-            "reliability" or "reliabilityPlot" => LicenseFeature.Reliability,
-            "pca" or "biplot" or "scree" => LicenseFeature.Pca,
-            "correspondence" or "correspondenceMap" => LicenseFeature.CorrespondenceAnalysis,
-            "clustering" or "clusterCenters" => LicenseFeature.Clustering,
-            "randomForest" => LicenseFeature.RandomForest,
-            "decisionTree" or "boostedTrees" => LicenseFeature.DataMining,
-            "processCapability" => LicenseFeature.ControlCharts,
-            _ => null,
-        };
-        if (named is not null) return named;
-        foreach (var (family, modes) in Analyses.ChartFamilies)
-            if (Array.Exists(modes, m => m.Key == mode.Key))
-                return family == "Control Charts" ? LicenseFeature.ControlCharts : LicenseFeature.Charts;
-        return null;
-    }
 }

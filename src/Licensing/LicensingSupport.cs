@@ -82,3 +82,17 @@ internal static class MarkdownToHtml
         return sb.Append("</body></html>").ToString();
     }
 }
+
+/// <summary>Opens licensing pages (checkout, portal, download) in the default browser.</summary>
+internal static class LicensingBrowser
+{
+    /// <summary>A browser that cannot be started is not an error the licence can act on, so it is ignored.</summary>
+    internal static void Open(string url)
+    {
+        try
+        {
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true });
+        }
+        catch (Exception) { }
+    }
+}

@@ -6,7 +6,7 @@ using StratumWin.Theme;
 
 namespace StratumWin.Licensing;
 
-public static class TrialBanners
+public static partial class TrialBanners
 {
     /// <summary>
     /// One day gets its own sentence. Larger counts are filled with invariant-culture digits, and
@@ -15,7 +15,7 @@ public static class TrialBanners
     public static string EndsSentence(int days) => days > 0 ? days == 1 ? Loc.T(StringTable.GetString705()) : Loc.Fill(StringTable.GetString706(), days.ToString(System.Globalization.CultureInfo.InvariantCulture)) : Loc.T(StringTable.GetString704());
     static Button PurchaseButton(LicenseManager m, Window w, string text = "Buy Stratum…", PurchaseBilling billing = default, CheckoutIntent[]? intents = null)
     {
-        Button button = global::A.r.B(text);
+        Button button = Theming.Secondary(text);
         button.Margin = new Thickness(8, 0, 0, 0);
         // With no intents given, both the standard and pro purchases are offered.
         CheckoutIntent[] actual = intents ?? [CheckoutIntent.NewStandard, CheckoutIntent.NewPro];
@@ -23,7 +23,7 @@ public static class TrialBanners
             new PurchaseOptionsDialog(m, m.AccountEmail, actual, billing) { Owner = w }.ShowDialog();
         return button;
     }
-    static TextBlock Caption() => new() { Text = Loc.T(StringTable.Text718()), Foreground = global::A.r.dzq, VerticalAlignment = System.Windows.VerticalAlignment.Center };
+    static TextBlock Caption() => new() { Text = Loc.T(StringTable.Text718()), Foreground = Theming.MediumLight, VerticalAlignment = System.Windows.VerticalAlignment.Center };
     /// <summary>
     /// Per-window banner state. Closed is a set, so dismissing the same kind twice keeps one entry.
     /// </summary>

@@ -115,9 +115,9 @@ public sealed partial class ControlChartPanel : AnalysisPanel
                 set(PickIndex(name));
                 Rebuild();
             },
-            clearable: !required,
-            maxSelection: 1,
-            required: required).Button;
+            allowNone: !required,
+            maxSelections: 1,
+            requireSelection: required).Button;
     }
 
     // The Limits rows: the limits source choice, the baseline phase,

@@ -63,18 +63,18 @@ public sealed class CorrespondenceMapPanel : AnalysisPanel
             var colSel = new HashSet<string>();
             if (_colVar.Length > 0) colSel.Add(_colVar);
             Bar.AddColumnPicker("Rows", names,
-                selected: rowSel,
-                onChanged: () => { if (rowSel.Count > 0) _rowVar = rowSel.First(); Rebuild(); },
-                decorate: false,
-                maxSelection: 1,
-                getDisabled: () => new HashSet<string> { _colVar, _freq })
+                selection: rowSel,
+                onCommitted: () => { if (rowSel.Count > 0) _rowVar = rowSel.First(); Rebuild(); },
+                allowNone: false,
+                maxSelections: 1,
+                excluded: () => new HashSet<string> { _colVar, _freq })
                 .Button.WithHint("correspondenceMap.rows");
             Bar.AddColumnPicker("Columns", names,
-                selected: colSel,
-                onChanged: () => { if (colSel.Count > 0) _colVar = colSel.First(); Rebuild(); },
-                decorate: false,
-                maxSelection: 1,
-                getDisabled: () => new HashSet<string> { _rowVar, _freq })
+                selection: colSel,
+                onCommitted: () => { if (colSel.Count > 0) _colVar = colSel.First(); Rebuild(); },
+                allowNone: false,
+                maxSelections: 1,
+                excluded: () => new HashSet<string> { _rowVar, _freq })
                 .Button.WithHint("correspondenceMap.columns");
 
             // ── Frequency picker ─────────────────────────────────────

@@ -140,7 +140,7 @@ namespace StratumWin.Panels
                     // whether a subgroup column is chosen.
                     _sigmaChip?.Rebuild.Invoke();   // sigma chip subtitle
                 },
-                optional: !required, maxExcept: 1, required: required).Button;
+                allowNone: !required, maxSelections: 1, requireSelection: required).Button;
         }
 
 

@@ -288,8 +288,8 @@ namespace StratumWin.Panels
             // depend on the chosen fit.
             StratumControlBar.TrendFitRows(list, _fits, _fitCode, c => { _fitCode = c; Rebuild(); _trendChip?.Rebuild(); },
                 _smooth, v => { _smooth = v; Rebuild(); }, false, null,
-                showMarks: false, maWindow: _maWindow, onMaWindow: v => { _maWindow = v; Rebuild(); },
-                maCentered: _maCentered, onMaCentered: on => { _maCentered = on; Rebuild(); });
+                window: _maWindow, onWindow: v => { _maWindow = v; Rebuild(); },
+                centered: _maCentered, onCentered: on => { _maCentered = on; Rebuild(); });
         }
 
         private void SetFitCode(int c) { _fitCode = c;

@@ -107,4 +107,25 @@ public static class GalleryGridLayout
         }
         return Math.Max(floor, natural);
     }
+
+    /// <summary>The column count for <paramref name="panels"/> cells laid
+    /// out without a saved choice: the smallest square grid that holds them,
+    /// within <see cref="MinColumns"/>..<see cref="MaxColumns"/>.</summary>
+    public static int SquareColumns(int panels)
+        => Math.Clamp((int)Math.Ceiling(Math.Sqrt(Math.Max(1, panels))), MinColumns, MaxColumns);
+
+    /// <summary>Cell <paramref name="index"/>'s rectangle (x, y, w, h) in a
+    /// grid of <paramref name="columns"/> per row drawn from
+    /// (<paramref name="x"/>, <paramref name="y"/>) across
+    /// <paramref name="width"/>, rows <paramref name="rowHeight"/> tall, with
+    /// <paramref name="spacing"/> around and between the cells.</summary>
+    public static (double X, double Y, double W, double H) CellRect(int index, int columns,
+        double rowHeight, double x, double y, double width, double spacing)
+    {
+        int columns2 = Math.Max(1, columns);
+        double cellW = PanelWidth(width, columns2, spacing);
+        int row = index / columns2, col = index % columns2;
+        return (x + spacing + col * (cellW + spacing), y + spacing + row * (rowHeight + spacing),
+            cellW, Math.Max(0, rowHeight));
+    }
 }

@@ -426,7 +426,7 @@ public sealed partial class LicenseAccountPanel : ScrollViewer
             e.Handled = true;
         };
         block.Inlines.Add(link);
-        block.Inlines.Add(new Run("SettingsQuestionAfter"));
+        block.Inlines.Add(new Run(Loc.T("SettingsQuestionAfter")));
         return block;
     }
 

@@ -77,9 +77,6 @@ public sealed partial class LicenseManager
         {
             _fingerprint = ComputeFingerprint();
             _flags = AtomicFile.ReadJson<InstallFlags>(InstallFlags.FilePath).Value ?? new InstallFlags();
-            if (api is not null) _explore = new UsageExplore(api);
-            _explore?.SetInstallationId(_fingerprint);
-            _explore?.Enabled.Set(true);
             LoadStored();
             Apply(StandingNow(DateTime.UtcNow), raise: false);
         }
@@ -87,7 +84,25 @@ public sealed partial class LicenseManager
         {
             Gate = Unreadable();
         }
+        _explore = Telemetry(api, _fingerprint);
         if (background) _ = Task.Run(() => RunBackgroundAsync(_stop.Token));
+    }
+
+    /// <summary>The usage telemetry over the API, or none when it cannot be set up; it never holds the licence up.</summary>
+    private static UsageExplore? Telemetry(LicensingApiClient? api, string fingerprint)
+    {
+        if (api is null) return null;
+        try
+        {
+            var explore = new UsageExplore(api);
+            explore.SetInstallationId(fingerprint);
+            explore.Enabled.Set(true);
+            return explore;
+        }
+        catch (Exception)
+        {
+            return null;
+        }
     }
 
     private static LicensingApiClient? DefaultClient()

@@ -118,7 +118,7 @@ public static class EmptyStateCanvas
     // The sketch glyph (`drawGlyph`): a gray ground, a curve clipped below it filling toward the
     // floor, and three small dots along the curve — geometry as percent of the glyph box.
     [System.Diagnostics.CodeAnalysis.SuppressMessage("Structure", "MA0051:Method is too long", Justification = "single-use inline logic; the split adds no behavioural value")]
-    private static void DrawGlyph(SKCanvas canvas, float x, float y, float box)
+    internal static void DrawGlyph(SKCanvas canvas, float x, float y, float box)
     {
         float PX(float v) => x + Pct(v);
         // Y is measured from the bottom of the box, so PY(12) sits 88% of the way down.

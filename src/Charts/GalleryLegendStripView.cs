@@ -28,4 +28,26 @@ public sealed class GalleryLegendStripView : SKElement
             InvalidateVisual();
         }
     }
+
+    /// <summary>The legend's height at the offered width, as the engine lays it out; none while
+    /// hidden.</summary>
+    protected override Size MeasureOverride(Size availableSize)
+    {
+        double w = double.IsInfinity(availableSize.Width) ? ActualWidth : availableSize.Width;
+        if (_legend?.IsShown != true || w <= 0) return new Size(0, 0);
+        return new Size(0, Math.Ceiling(_legend.Height(w)));
+    }
+
+    /// <summary>Replays the engine's legend list at the element's logical width.</summary>
+    protected override void OnPaintSurface(SKPaintSurfaceEventArgs e)
+    {
+        base.OnPaintSurface(e);
+        double w = ActualWidth, h = ActualHeight;
+        if (_legend?.IsShown != true || w <= 0 || h <= 0) return;
+        var canvas = e.Surface.Canvas;
+        canvas.Save();
+        canvas.Scale((float)(e.Info.Width / w), (float)(e.Info.Height / h));
+        DisplayListReplayer.Replay(canvas, _legend.DisplayList(w));
+        canvas.Restore();
+    }
 }

@@ -9,7 +9,7 @@ namespace StratumWin.Charts;
 /// The paint of a text-card thumbnail, drawn from the engine's text card
 /// content.
 /// </summary>
-public static class TextCardPainter
+public static partial class TextCardPainter
 {
     private const float LineGap = 0.08f;
     private const float Padding = 12f;

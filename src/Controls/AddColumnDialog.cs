@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using StratumWin.Model;
 using StratumWin.Native;
 using StratumWin.Theme;
 
@@ -8,7 +9,16 @@ namespace StratumWin.Controls;
 /// Formula column; a blank formula adds an empty column.
 public sealed class AddColumnDialog : Window
 {
-    private static readonly (string Title, string Tag)[] Types;
+    private static readonly (string Title, string Tag)[] Types =
+    [
+        (Loc.T("Double (64-bit)"), ColumnTypeKeys.Float),
+        (Loc.T("Integer"), ColumnTypeKeys.Integer),
+        (Loc.T("String"), ColumnTypeKeys.String),
+        (Loc.T("Boolean"), ColumnTypeKeys.Boolean),
+        (Loc.T("Nominal"), ColumnTypeKeys.Nominal),
+        (Loc.T("Date"), ColumnTypeKeys.Date),
+        (Loc.T("Time"), ColumnTypeKeys.Time),
+    ];
 
     private readonly Dataset _ds;
     private readonly TextBox _name, _formula;
@@ -20,6 +30,69 @@ public sealed class AddColumnDialog : Window
     private readonly string _then;
     private readonly string _plannedName;
     private readonly Action<AskFollowUpMade> _reportFollowUp;
+
+    /// <summary>A name, a storage type, an optional formula and whether the column is an identifier.
+    /// <paramref name="then"/> is an Ask plan to run once the column exists, with
+    /// <paramref name="plannedName"/> the name it planned; its line goes to
+    /// <paramref name="reportFollowUp"/>.</summary>
+    public AddColumnDialog(Dataset ds, string? then = null, string? plannedName = null, Action<AskFollowUpMade>? reportFollowUp = null)
+    {
+        _ds = ds;
+        _then = then ?? "";
+        _plannedName = plannedName ?? "";
+        _reportFollowUp = reportFollowUp ?? (_ => { });
+        DataDialogUi.Dress(this, "Add Column", 460);
+        _name = new TextBox { Text = _plannedName.Length > 0 ? _plannedName : ds.UniqueColumnName(Loc.T("Column")) };
+        _type = new ComboBox { HorizontalAlignment = HorizontalAlignment.Left, MinWidth = 180 };
+        foreach (var (title, tag) in Types) _type.Items.Add(new ComboBoxItem { Content = title, Tag = tag });
+        _type.SelectedIndex = 0;
+        _formula = new TextBox { AcceptsReturn = true, TextWrapping = TextWrapping.Wrap, Height = 64,
+            VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+        _identifier = new CheckBox { Content = Loc.T("Column identifier"), Margin = new Thickness(0, 4, 0, 0) };
+        _status = new TextBlock { TextWrapping = TextWrapping.Wrap, VerticalAlignment = VerticalAlignment.Center };
+        _statusInfo = InfoButton.Make(Loc.T("A formula computes each row from other columns. Reference columns as [Name]."), null, false);
+        _statusInfo.Margin = new Thickness(4, 0, 0, 0);
+        var statusRow = new DockPanel { Margin = new Thickness(0, 6, 0, 0) };
+        DockPanel.SetDock(_statusInfo, Dock.Right);
+        statusRow.Children.Add(_statusInfo);
+        statusRow.Children.Add(_status);
+
+        var body = DataDialogUi.Body();
+        body.Children.Add(DataDialogUi.Header("Add Column"));
+        body.Children.Add(LabeledRow("Name:", _name));
+        body.Children.Add(LabeledRow("Type:", _type));
+        body.Children.Add(LabeledRow("Formula:", _formula, top: true));
+        body.Children.Add(_identifier);
+        body.Children.Add(statusRow);
+        body.Children.Add(DataDialogUi.Buttons(this, "Add", Apply, out var add));
+        _add = add;
+        Content = body;
+        _name.TextChanged += (_, _) => Validate();
+        _formula.TextChanged += (_, _) => Validate();
+        Validate();
+        Loaded += (_, _) => { _name.Focus(); _name.SelectAll(); };
+    }
+
+    /// <summary>Adds the column; a refusal is shown and keeps the dialog open. A waiting plan then
+    /// runs on the new column.</summary>
+    private void Apply()
+    {
+        string name = _name.Text.Trim();
+        var (ok, message) = _ds.AddColumn(name, TypeKey, _formula.Text.Trim(), _identifier.IsChecked == true);
+        if (!ok)
+        {
+            _statusInfo.Visibility = Visibility.Collapsed;
+            _status.Text = message;
+            _status.Foreground = DataDialogUi.Orange;
+            return;
+        }
+        if (_then.Length > 0)
+        {
+            var run = _ds.RunThen(_then, _plannedName, name);
+            if (run.Line.Length > 0) _reportFollowUp(new(run.Line, _ds, run.Cards.FirstOrDefault() ?? ""));
+        }
+        DialogResult = true;
+    }
 
     private static UIElement LabeledRow(string label, UIElement field, bool top = false)
     {

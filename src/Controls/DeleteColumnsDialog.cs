@@ -15,6 +15,25 @@ public sealed class DeleteColumnsDialog : Window
     private readonly TextBlock _footer;
     private Button? _delete;
 
+    /// <summary>Offers every column, with <paramref name="seed"/> checked.</summary>
+    public DeleteColumnsDialog(Dataset ds, IEnumerable<int> seed)
+    {
+        _ds = ds;
+        DataDialogUi.Dress(this, "Delete Columns", 380);
+        _list = new ColumnCheckList(ds, _ => true, seed);
+        _footer = DataDialogUi.Readout("");
+        var body = DataDialogUi.Body();
+        body.Children.Add(DataDialogUi.Header("Delete Columns"));
+        body.Children.Add(DataDialogUi.Caption(Loc.T("The checked columns and all their values are removed.")));
+        body.Children.Add(_list);
+        body.Children.Add(_footer);
+        body.Children.Add(DataDialogUi.Buttons(this, "Delete", Apply, out var delete));
+        _delete = delete;
+        Content = body;
+        DataDialogUi.OnChecks(_list, UpdateState);
+        UpdateState();
+    }
+
     private void UpdateState()
     {
         // Selection events can fire while the list is still being built, before _list is assigned.

@@ -25,6 +25,56 @@ public sealed class FindReplaceDialog : Window
 
     internal event Action? DataEdited;
 
+    /// <summary>Opens on the worksheet scope, with <paramref name="column"/> as the column a Column
+    /// scope starts on.</summary>
+    public FindReplaceDialog(Dataset ds, int column)
+    {
+        _ds = ds;
+        DataDialogUi.Dress(this, "Find & Replace", 460);
+        _editableCols = Enumerable.Range(0, ds.ColumnCount).Where(c => !ds.ColumnTypeInfo(c).IsFormula).ToList();
+        _columnSel = _editableCols.Contains(column) ? column : _editableCols.DefaultIfEmpty(-1).First();
+        _find = new TextBox { Width = 260 };
+        _replace = new TextBox { Width = 260 };
+        _case = new CheckBox { Content = Loc.T("Match case"), Margin = new Thickness(0, 8, 0, 0) };
+        _regex = new CheckBox { Content = Loc.T("Regular expression"), Margin = new Thickness(0, 4, 0, 0) };
+        _regexHint = DataDialogUi.Readout(Loc.T("Use $1, $2… in Replace to insert the matched groups."));
+        _scope = new ComboBox { Width = 140 };
+        _scope.Items.Add(Loc.T("Worksheet"));
+        _scope.Items.Add(Loc.T("Column"));
+        _scope.Items.Add(Loc.T("Cell"));
+        _scope.SelectedIndex = 0;
+        _columnChip = DataDialogUi.SingleColumnChip(ds, _editableCols.Contains, _columnSel, c => { _columnSel = c; Validate(); });
+        _row = new TextBox { MinWidth = 60, TextAlignment = TextAlignment.Center, VerticalContentAlignment = VerticalAlignment.Center };
+        _rowStepper = new CountStepper(1, 1, () => (int)Math.Min(ds.RowCount, int.MaxValue), 1, _row);
+        _rowStepper.Stepped += Validate;
+        _rowStepper.Submitted += () => { _rowStepper.Take(); Validate(); };
+        _qualifier = new StackPanel { Orientation = Orientation.Horizontal, VerticalAlignment = VerticalAlignment.Center };
+        _result = DataDialogUi.Readout("");
+        var scopeRow = new StackPanel { Orientation = Orientation.Horizontal };
+        scopeRow.Children.Add(_scope);
+        scopeRow.Children.Add(_qualifier);
+        var body = DataDialogUi.Body();
+        body.Children.Add(DataDialogUi.Header("Find & Replace"));
+        body.Children.Add(Field("Find:", _find));
+        body.Children.Add(Field("Replace with:", _replace));
+        body.Children.Add(Field("Scope:", scopeRow));
+        body.Children.Add(_case);
+        body.Children.Add(_regex);
+        body.Children.Add(_regexHint);
+        body.Children.Add(_result);
+        body.Children.Add(DataDialogUi.Buttons(this, "Replace All", Apply, out var run));
+        _run = run;
+        Content = body;
+        _find.TextChanged += (_, _) => Validate();
+        _row.TextChanged += (_, _) => Validate();
+        _case.Click += (_, _) => Validate();
+        _regex.Click += (_, _) => Validate();
+        _scope.SelectionChanged += (_, _) => { RebuildQualifier(); Validate(); };
+        RebuildQualifier();
+        Validate();
+        Loaded += (_, _) => _find.Focus();
+    }
+
     private static UIElement Field(string label, UIElement field)
     {
         var g = new Grid { Margin = new Thickness(0, 5, 0, 0) };

@@ -17,6 +17,40 @@ public sealed class FormulaEditDialog : Window
     private readonly TextBlock _status;
     private Button _save = null!;
 
+    /// <summary>Edits the formula of column <paramref name="col"/>.</summary>
+    public FormulaEditDialog(Dataset ds, int col)
+    {
+        _ds = ds;
+        _col = col;
+        DataDialogUi.Dress(this, "Edit Formula", 460);
+        _formula = new TextBox { Text = ds.ColumnFormula(col), AcceptsReturn = true, TextWrapping = TextWrapping.Wrap,
+            Height = 80, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+        _status = new TextBlock { TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 6, 0, 0), FontSize = StratumTheme.SubheadlineSize };
+        var body = DataDialogUi.Body();
+        body.Children.Add(DataDialogUi.Header("Edit Formula"));
+        body.Children.Add(DataDialogUi.Caption(ds.ColumnNames[col]));
+        body.Children.Add(_formula);
+        body.Children.Add(_status);
+        body.Children.Add(DataDialogUi.Buttons(this, "Save", Save, out _save));
+        Content = body;
+        _formula.TextChanged += (_, _) => Validate();
+        Validate();
+        Loaded += (_, _) => { _formula.Focus(); _formula.CaretIndex = _formula.Text.Length; };
+    }
+
+    /// <summary>Writes the formula; the engine's refusal is shown and keeps the dialog open.</summary>
+    private void Save()
+    {
+        var (ok, error) = _ds.UpdateFormula(_col, _formula.Text.Trim());
+        if (!ok)
+        {
+            _status.Text = error ?? "";
+            _status.Foreground = DataDialogUi.Orange;
+            return;
+        }
+        DialogResult = true;
+    }
+
     /// <summary>
     /// Runs on each formula edit; Save is enabled only while the trimmed text is non-empty and the
     /// engine accepts it.
@@ -67,6 +101,53 @@ public sealed partial class SetParameterLabelingDialog : Window
     private Button _apply = null!;
     private readonly CheckBox _usePickers;
     private readonly TextBlock _usePickersHint;
+
+    /// <summary>The labeling expression as it stands, the option to show the labels in pickers, and
+    /// a reference menu of identifiers and label functions.</summary>
+    public SetParameterLabelingDialog(Dataset ds)
+    {
+        _ds = ds;
+        DataDialogUi.Dress(this, "Set Parameter Labeling", 480);
+        _formula = new TextBox { Text = ds.GetParameterLabelFormula(), Width = 300 };
+        var reference = new Button { Content = Loc.T("Insert…"), Margin = new Thickness(6, 0, 0, 0), Padding = new Thickness(8, 1, 8, 1) };
+        reference.Click += (_, _) => ShowReference(reference);
+        var row = new StackPanel { Orientation = Orientation.Horizontal };
+        row.Children.Add(_formula);
+        row.Children.Add(reference);
+        _preview = new StackPanel { Margin = new Thickness(0, 6, 0, 0) };
+        _usePickers = new CheckBox { Content = Loc.T("Show labels in column pickers"), IsChecked = ds.UseLabelsInPickers, Margin = new Thickness(0, 8, 0, 0) };
+        _usePickersHint = DataDialogUi.Readout(Loc.T("Pickers then list each column by its label instead of its name."));
+        var body = DataDialogUi.Body();
+        body.Children.Add(DataDialogUi.Header("Set Parameter Labeling"));
+        body.Children.Add(DataDialogUi.Caption(Loc.T("Builds each column's label from its column identifiers.")));
+        body.Children.Add(row);
+        body.Children.Add(_preview);
+        body.Children.Add(_usePickers);
+        body.Children.Add(_usePickersHint);
+        body.Children.Add(DataDialogUi.Buttons(this, "Apply", Apply, out _apply, "Clear", Clear));
+        Content = body;
+        _formula.TextChanged += (_, _) => RefreshPreview();
+        RefreshPreview();
+    }
+
+    /// <summary>Shows the labels the expression gives, or the engine's complaint, and enables Apply
+    /// only for an expression the engine accepts (or an empty one).</summary>
+    private void RefreshPreview()
+    {
+        _preview.Children.Clear();
+        var expr = _formula.Text.Trim();
+        if (expr.Length == 0) { _apply.IsEnabled = true; return; }
+        var r = _ds.LabelFormulaPreview(expr);
+        if (r.Error is { Length: > 0 } error)
+        {
+            _preview.Children.Add(new TextBlock { Text = error, Foreground = DataDialogUi.Orange, TextWrapping = TextWrapping.Wrap });
+            _apply.IsEnabled = false;
+            return;
+        }
+        foreach (var row in r.Previews.Take(5))
+            _preview.Children.Add(new TextBlock { Text = row.Name + "  →  " + row.Label, Foreground = DataDialogUi.Gray, TextTrimming = TextTrimming.CharacterEllipsis });
+        _apply.IsEnabled = true;
+    }
 
     /// <summary>
     /// The text is set after the chained constructor has built the controls; a null formula becomes
@@ -157,6 +238,21 @@ public sealed class AddColumnIdentifierDialog : Window
 {
     private readonly Dataset _ds;
     private readonly TextBox _name;
+
+    /// <summary>Asks the name of the new identifier.</summary>
+    public AddColumnIdentifierDialog(Dataset ds)
+    {
+        _ds = ds;
+        DataDialogUi.Dress(this, "Add Column Identifier", 380);
+        _name = new TextBox { Width = 220, HorizontalAlignment = HorizontalAlignment.Left };
+        var body = DataDialogUi.Body();
+        body.Children.Add(DataDialogUi.Header("Add Column Identifier"));
+        body.Children.Add(DataDialogUi.Caption(Loc.T("Each column gets its own value for the identifier, such as a unit or a source.")));
+        body.Children.Add(_name);
+        body.Children.Add(DataDialogUi.Buttons(this, "Add", Apply, out _));
+        Content = body;
+        Loaded += (_, _) => _name.Focus();
+    }
 
     private void Apply()
     {

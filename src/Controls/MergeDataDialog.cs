@@ -163,8 +163,6 @@ namespace StratumWin.Controls
         }
     }
 
-    public sealed record AskFollowUpMade(string Line, Dataset MadeIn, string MadeCard);
-
     /// <summary>Stack-columns dialog: pick the columns to stack plus optional output, value and descriptor names; adds the stacked table as a new table.</summary>
     public sealed partial class StackColumnsDialog : Window
     {

@@ -33,6 +33,10 @@ internal static class MontageFilterApi
         catch { return new MontageFilterDto(); }
     }
 
+    /// <summary>Writes the filter's fields back; false when the kernel refuses them.</summary>
+    public static bool Set(nint ds, string montage, List<MontageFilterFieldDto> fields)
+        => StratumNative.MontageFilterSet(ds, montage, JsonSerializer.Serialize(fields, Write)) != 0;
+
     /// <summary>Toggles a single filter-bar pick. The kernel validates it against the closed offer — a key the form never
     /// drew, or a label it never offered, is refused (the contract again).</summary>
     public static bool Pick(nint ds, string montage, string column, string label)

@@ -18,6 +18,37 @@ public sealed class RescaleDataDialog : Window
     private readonly TextBlock _desc;
     private Button? _apply;
 
+    /// <summary>Offers the columns that take a rescale, with <paramref name="seed"/> checked.</summary>
+    public RescaleDataDialog(Dataset ds, IEnumerable<int> seed)
+    {
+        _ds = ds;
+        DataDialogUi.Dress(this, "Rescale Data", 380);
+        _list = new ColumnCheckList(ds, ds.ColumnAcceptsRescale, seed);
+        _exponent = 1;
+        _expLabel = new TextBlock { MinWidth = 28, TextAlignment = TextAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
+        _desc = DataDialogUi.Readout("");
+        var down = new Button { Content = "\u2212", Width = 24 };
+        var up = new Button { Content = "+", Width = 24 };
+        down.Click += (_, _) => Step(-1);
+        up.Click += (_, _) => Step(1);
+        var stepRow = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 8, 0, 4) };
+        stepRow.Children.Add(StratumControlBar.FormLabel(Loc.T("Power of 10:")));
+        stepRow.Children.Add(down);
+        stepRow.Children.Add(_expLabel);
+        stepRow.Children.Add(up);
+        var body = DataDialogUi.Body();
+        body.Children.Add(DataDialogUi.Header("Rescale Data"));
+        body.Children.Add(_list);
+        body.Children.Add(stepRow);
+        body.Children.Add(_desc);
+        body.Children.Add(DataDialogUi.Buttons(this, "Rescale", Apply, out var apply));
+        _apply = apply;
+        Content = body;
+        DataDialogUi.OnChecks(_list, () => _apply.IsEnabled = _list.Any);
+        _apply.IsEnabled = _list.Any;
+        UpdateExp();
+    }
+
     private void Step(int delta)
     {
         // The exponent stays within -15 to 15, i.e. factors from 1e-15 to 1e15.

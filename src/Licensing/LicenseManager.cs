@@ -48,6 +48,7 @@ public sealed partial class LicenseManager
     private ProvisionalTrialStore.LookupKind _provisionalKind = ProvisionalTrialStore.LookupKind.Absent;
     private ProvisionalTrialStore.Record? _provisional;
     private bool _serverUnreachable;
+    private CodeSignatureResult? _tampered;
     private bool _trialEnded;
     private bool _subscriptionEnded;
 
@@ -77,6 +78,8 @@ public sealed partial class LicenseManager
         {
             _fingerprint = ComputeFingerprint();
             _flags = AtomicFile.ReadJson<InstallFlags>(InstallFlags.FilePath).Value ?? new InstallFlags();
+            var signature = CodeSignatureGuard.Verify();
+            if (signature.Kind == CodeSignatureResult.ResultKind.Tampered) _tampered = signature;
             LoadStored();
             Apply(StandingNow(DateTime.UtcNow), raise: false);
         }
@@ -139,7 +142,8 @@ public sealed partial class LicenseManager
 
     /// <summary>
     /// Reads the key, the cache (re-verifying its signed entitlement) and the provisional trial.
-    /// A provisional record that cannot be read counts as unreadable, never as absent.
+    /// A provisional record that cannot be read stands for no trial, but is never taken as absent:
+    /// no provisional trial starts over it (<see cref="StartProvisional"/>).
     /// </summary>
     private void LoadStored()
     {
@@ -174,9 +178,9 @@ public sealed partial class LicenseManager
     /// <summary>The standing of what is held now, with the code's grace and build date.</summary>
     private Standing StandingNow(DateTime now)
     {
-        if (_provisionalKind == ProvisionalTrialStore.LookupKind.Unreadable && _key is null
-            && _keyLookup.State != LicenseCredentialStore.KeyLookupState.Unreadable)
-            return new Standing(Unreadable());
+        // An executable or bridge that fails its signature check blocks whatever licence is held.
+        if (_tampered is { } damage)
+            return new Standing(LicenseGate.Blocked(new LicenseBlock(LicenseBlock.BlockKind.DamagedInstall, damage.Reason)));
         TimeSpan grace;
         DateTime? built;
         try
@@ -283,7 +287,9 @@ public sealed partial class LicenseManager
     public bool RequireUnlock(UnlockReason reason, UnlockOrigin origin)
     {
         var now = DateTime.UtcNow;
-        bool locallyExpired = _provisional is null && _entitlement?.ExpiresAt is { } end && end <= now;
+        bool locallyExpired = _key is not null && _entitlement is { } held
+            && (held.ExpiresAt is { } end && end <= now
+                || LicensingRules.Freshness(held.SignatureExpiresAt, now, null) == SignatureFreshness.LocallyExpired);
         if (Unlocks(Gate, locallyExpired)) return true;
         Note(ExploreEvent.LockedHit, reason + ":" + origin);
         if (Gate.Kind == LicenseGate.GateKind.Exploring) PresentTrialInvitation();
@@ -519,15 +525,17 @@ public sealed partial class LicenseManager
                         await SyncProvisionalAsync(stop);
                     }
                 }
-                else if (_key is not null && LicenseRevalidation.IsDue(LicenseRevalidation.Trigger.Tick, now,
-                             _cache.LastValidatedAt, _entitlement?.ExpiresAt, LicensingConfig.PeriodicValidationInterval))
-                {
-                    await ValidateAsync(stop);
-                }
                 else
                 {
+                    // A key whose standing needs the server, or whose validation is due, is validated;
+                    // otherwise the standing is re-derived, so an expiry takes effect on its own.
                     var standing = StandingNow(now);
-                    if (!standing.Gate.Equals(Gate)) await OnUi(() => Apply(standing));
+                    if (_key is not null && (standing.Gate.Kind == LicenseGate.GateKind.Checking
+                            || LicenseRevalidation.IsDue(LicenseRevalidation.Trigger.Tick, now, _cache.LastValidatedAt,
+                                _entitlement?.ExpiresAt, LicensingConfig.PeriodicValidationInterval)))
+                        await ValidateAsync(stop);
+                    else if (!standing.Gate.Equals(Gate))
+                        await OnUi(() => Apply(standing));
                 }
             }
         }

@@ -39,6 +39,20 @@ internal static class ColumnTypeLabels
         ("Nominal", "Categorical"),
         ("Text", "Text"),
     ];
+
+    /// <summary>The label of a storage type key, as the Navigator's Type column shows it; an unknown
+    /// key shows as itself.</summary>
+    internal static string Label(string typeKey) => typeKey switch
+    {
+        ColumnTypeKeys.String => Loc.T("String"),
+        ColumnTypeKeys.Integer => Loc.T("Integer"),
+        ColumnTypeKeys.Float => Loc.T("Double (64-bit)"),
+        ColumnTypeKeys.Boolean => Loc.T("Boolean"),
+        ColumnTypeKeys.Nominal => Loc.T("Nominal"),
+        ColumnTypeKeys.Date => Loc.T("Date"),
+        ColumnTypeKeys.Time => Loc.T("Time"),
+        _ => typeKey,
+    };
 }
 /// <summary>
 /// Where an opened file goes. StratumBundle, Document and NotExternal name the native .stratum

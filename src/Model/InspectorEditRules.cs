@@ -19,6 +19,18 @@ namespace StratumWin.Model
         public const string InheritWeight = "(inherit)";
 
         /// <summary>
+        /// What a commit writes: a copy of the edited style without the empty objects the editor
+        /// created and the loaded style did not have. The edited style keeps them, since its rows
+        /// still write into them.
+        /// </summary>
+        public static JsonObject Outgoing(JsonObject edited, JsonObject? loaded)
+        {
+            var copy = (JsonObject)edited.DeepClone();
+            StripPlaceholders(copy, loaded);
+            return copy;
+        }
+
+        /// <summary>
         /// Removes every nested object that ends up empty and has no counterpart in the loaded
         /// JSON, recursing through the objects it keeps.
         /// </summary>

@@ -669,6 +669,10 @@ internal static partial class StratumNative
     public static extern int TextCardSetSettings(nint ds, [MarshalAs(UnmanagedType.LPUTF8Str)] string id,
         [MarshalAs(UnmanagedType.LPUTF8Str)] string settingsJson);
 
+    /// <summary>Text card settings JSON: what set_settings last stored; a bridge string.</summary>
+    [DllImport("StratumBridge", EntryPoint = "stratum_text_card_settings_json", CallingConvention = CallingConvention.Cdecl)]
+    public static extern nint TextCardSettingsJsonPtr(nint ds, [MarshalAs(UnmanagedType.LPUTF8Str)] string id);
+
     /// <summary>Text card sources JSON; a bridge string.</summary>
     [DllImport("StratumBridge", EntryPoint = "stratum_text_card_sources_json", CallingConvention = CallingConvention.Cdecl)]
     public static extern nint TextCardSourcesJsonPtr(nint ds);

@@ -38,6 +38,17 @@ internal static partial class StratumNative
     public static extern int MontageFilterPick(nint ds, [MarshalAs(UnmanagedType.LPUTF8Str)] string montage,
         [MarshalAs(UnmanagedType.LPUTF8Str)] string column, [MarshalAs(UnmanagedType.LPUTF8Str)] string label);
 
+    /// <summary>Montage filter set: writes the filter's fields back as JSON; nonzero means it took.</summary>
+    [DllImport("StratumBridge", EntryPoint = "stratum_montage_filter_set", CallingConvention = CallingConvention.Cdecl)]
+    public static extern int MontageFilterSet(nint ds, [MarshalAs(UnmanagedType.LPUTF8Str)] string montage,
+        [MarshalAs(UnmanagedType.LPUTF8Str)] string fieldsJson);
+
+    /// <summary>Montage function run: runs one of the montage's workflow functions with its values
+    /// (a JSON object of names to strings); a bridge string.</summary>
+    [DllImport("StratumBridge", EntryPoint = "stratum_montage_function_run", CallingConvention = CallingConvention.Cdecl)]
+    public static extern nint MontageFunctionRunPtr(nint ds, [MarshalAs(UnmanagedType.LPUTF8Str)] string montage,
+        [MarshalAs(UnmanagedType.LPUTF8Str)] string function, [MarshalAs(UnmanagedType.LPUTF8Str)] string valuesJson);
+
     /// <summary>Montage mark color.</summary>
     [DllImport("StratumBridge", EntryPoint = "stratum_montage_mark_color", CallingConvention = CallingConvention.Cdecl)]
     public static extern void MontageMarkColor(nint ds, [MarshalAs(UnmanagedType.LPUTF8Str)] string montage, int index,

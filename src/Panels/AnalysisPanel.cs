@@ -226,23 +226,13 @@ namespace StratumWin.Panels
         /// Union a saved comma-separated index list into a set as names (e.g. a multi-select).
         protected void RestoreSaved(string csv, ISet<string> into)
         {
-            // A null csv reads as empty; fields that don't parse, or indices out of range, are
-            // skipped.
-            foreach (var field in (csv ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries))
-                if (int.TryParse(field, out int i) && SavedName(i) is { Length: > 0 } n)
-                    into.Add(n);
+            foreach (var n in AnalysisPanelRules.SavedNames(csv, SavedName)) into.Add(n);
         }
 
         /// The saved index list as names, in the saved order. Duplicates and unresolvable
         /// indices drop.
-        protected List<string> SavedNameList(string csv)
-        {
-            var list = new List<string>();
-            foreach (var field in (csv ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries))
-                if (int.TryParse(field, out int i) && SavedName(i) is { Length: > 0 } n
-                    && !list.Contains(n)) list.Add(n);
-            return list;
-        }
+        protected List<string> SavedNameList(string csv) =>
+            AnalysisPanelRules.SavedNames(csv, SavedName).Distinct().ToList();
 
         /// The engine's name for a saved column index, or "" when out of range.
         protected string SavedName(int index) => index >= 0 && index < Ds.ColumnNames.Count ? Ds.ColumnNames[index] : "";
@@ -266,18 +256,8 @@ namespace StratumWin.Panels
         /// A restored distribution's (primary, parameters): the parameter set persists, and the
         /// primary reconciles into it (an empty set takes the saved primary alone).
         protected (int primary, HashSet<string> parameters) RestoreDistributionParams(
-            List<(string name, int level)> axis, int savedCol, string paramsCsv)
-        {
-            var parameters = SavedNames(paramsCsv);
-            // An out-of-range saved column gives -1.
-            int primary = SavedName(savedCol).Length > 0 ? savedCol : -1;
-            // An empty saved parameter set takes the saved primary as its one member.
-            if (parameters.Count == 0 && primary >= 0) parameters.Add(SavedName(primary));
-            // With a non-empty set the primary is resolved against it, so it can change from the
-            // saved value.
-            if (parameters.Count > 0) primary = PrimaryPick(axis, parameters, primary);
-            return (primary, parameters);
-        }
+            List<(string name, int level)> axis, int savedCol, string paramsCsv) =>
+            AnalysisPanelRules.RestoreDistribution(axis, savedCol, paramsCsv, SavedName);
 
         /// Encode an ORDERED selection (names) in the sequence's own order.
         protected string PickCsvOrdered(IEnumerable<string> ordered) =>
@@ -346,7 +326,7 @@ namespace StratumWin.Panels
         /// Capture this panel's view state: inspector visibility and scope, and scroll offsets.
         public PanelViewState CaptureViewState() =>
             new(InspectorVisible, InspectorVisible ? _inspector?.Scope : null,
-                ScrollViews().Select(sv => (sv.HorizontalOffset, sv.VerticalOffset)).ToList());
+                ScrollViews().Select(sv => (sv.VerticalOffset, sv.HorizontalOffset)).ToList());
 
         /// Restore the panel's captured view state: the inspector's visibility, then its scope
         /// once it is open, then the scroll offsets once content has settled.
@@ -580,7 +560,7 @@ namespace StratumWin.Panels
             Content = dock;
             _dock = dock;
             // Labels moved on the chart count as a model change.
-            AddHandler(DisplayListChartView.LabelsMovedEvent, new RoutedEventHandler((_, _) => RaiseChanged()));
+            AddHandler(DisplayListChartView.LabelsMovedEvent, new RoutedEventHandler(OnGenerationChanged));
         }
 
         /// Wire the column-visibility and column-order filters of a report view, persisted per
@@ -643,12 +623,7 @@ namespace StratumWin.Panels
                 Ds.Handle, AnalysisId,
                 sections.Select(s => (key(s), (ReportTable)table(s))).ToList());
             if (present == null) return;
-            // The snapshot is taken first because sections is rewritten in place while the old
-            // order is read.
-            var snapshot = sections.ToList();
-            // present[i] is the old position of the section that goes to slot i; e.g. present
-            // [2,0,1] turns A,B,C into C,A,B.
-            for (int i = 0; i < snapshot.Count; i++) sections[i] = snapshot[present[i]];
+            AnalysisPanelRules.Present(sections, present);
         }
 
         /// AnovaSection adapter.
@@ -695,11 +670,9 @@ namespace StratumWin.Panels
 
         /// Inspector series rows from the engine's series tuples.
         protected static List<InspectorSeriesRow> SeriesRows(
-            List<(string title, string headline, double r, double g, double b, double a, int kind, JsonObject? attrs)> rows) =>
-            rows.ConvertAll(x => new InspectorSeriesRow
-            {
-                Title = x.title, Headline = x.headline, R = x.r, G = x.g, B = x.b, A = x.a,
-                Kind = x.kind, Attrs = x.attrs });
+            List<(string Key, string Display, double R, double G, double B, double A, int Fields, JsonObject? DefaultStyle)> rows) =>
+            rows.ConvertAll(x => new InspectorSeriesRow(x.Key, x.Display, SeriesKeyColor(x.R, x.G, x.B, x.A),
+                x.Fields, x.DefaultStyle ?? new JsonObject()));
         /// The report pane's close request hides it.
         private void OnInspectorClosedClick() => SetInspectorVisible(false);
         /// <summary>

@@ -90,6 +90,107 @@ namespace StratumWin.Panels
             return menu;
         }
 
+        public Anova2Panel(Dataset ds, string analysisId) : base(ds)
+        {
+            _analysisId = analysisId;
+            _report = new ReportView { Embedded = true };
+            _numeric = ds.NumericColumns();
+            _discrete = ds.DiscreteColumns();
+            var d = (analysisId.Length > 0 ? ds.Anova2Config(analysisId) : null) ?? ds.Anova2Defaults();
+            _responses = new HashSet<string>(d.Responses);
+            _factors = new List<string>(d.Factors);
+            _interaction = d.Interaction;
+            _robust = d.Robust;
+            _minGroupSize = d.MinGroupSize;
+            _ssType = d.SsType;
+            _showCellMeans = d.ShowCellMeans;
+            _covariates = new HashSet<string>(d.Covariates);
+            _lsMeansAdjustment = d.LsMeansAdjustment;
+            _omnibusHeader = new TextBlock { FontWeight = FontWeights.SemiBold, Foreground = System.Windows.Media.Brushes.Black, Margin = new Thickness(0, 0, 0, 6) };
+            _stack = new StackPanel { Orientation = Orientation.Vertical, HorizontalAlignment = HorizontalAlignment.Left };
+            _scroll = new ScrollViewer { HorizontalScrollBarVisibility = ScrollBarVisibility.Auto, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+
+            var numeric = _numeric.ConvertAll(c => c.name);
+            var discrete = _discrete.ConvertAll(c => c.name);
+            Hints.WithHint(Bar.AddColumnPicker("Responses", numeric, _responses, Rebuild, excluded: () => _covariates).Button, "anova2.responses");
+            var factorSel = new HashSet<string>(_factors);
+            Hints.WithHint(Bar.AddColumnPicker("Factors", discrete, factorSel, () =>
+            {
+                // Factors keep the order they were picked in; new picks follow in column order.
+                _factors.RemoveAll(f => !factorSel.Contains(f));
+                _factors.AddRange(discrete.Where(n => factorSel.Contains(n) && !_factors.Contains(n)));
+                Rebuild();
+            }, true, 2).Button, "anova2.factors");
+            Hints.WithHint(Bar.AddColumnPicker("Covariates", numeric, _covariates, () => { SyncRobustVisibility(); Rebuild(); },
+                excluded: CovariatesExcluded).Button, "anova2.covariates");
+            Bar.AddDivider();
+            Hints.WithHint(Bar.AddStepper("Min Group Size", _minGroupSize, 1, 1000, OnMinGroupSizeChanged), "anova2.minGroupSize");
+            Hints.WithHint(Bar.AddToggle("Interaction", _interaction, OnInteractionChanged), "anova2.interaction");
+            Hints.WithHint(Bar.AddToggle("Robust", _robust, OnRobustChanged), "anova2.robust");
+            var ssTypes = EngineConstants.PickerChoices("sumOfSquaresType");
+            _ssTypePicker = Hints.WithHint(Bar.AddMenuPicker("Sum of Squares", ssTypes.Select(c => c.Label).ToList(),
+                Math.Max(0, ssTypes.ToList().FindIndex(IsCurrentSsType)), i => { _ssType = ssTypes[i].Raw; Rebuild(); }), "anova2.ssType");
+            var adjustments = LsMeansAdjustments;
+            _comparisonsPicker = Hints.WithHint(Bar.AddMenuPicker("Adjusted Comparisons", adjustments.Select(c => c.Label).ToList(),
+                Math.Max(0, adjustments.ToList().FindIndex(IsCurrentLsMeansAdjustment)),
+                i => { _lsMeansAdjustment = adjustments[i].Raw; Rebuild(); }), "anova2.comparisons");
+            _cellMeansDivider = Bar.AddDivider();
+            _cellMeansToggle = Hints.WithHint(Bar.AddToggle("Cell Means", _showCellMeans, OnShowCellMeansChanged), "anova2.cellMeans");
+            SyncRobustVisibility();
+
+            _report.RowContextMenu = BuildRowMenu;
+            ApplyHeadingFontSize();
+            _stack.Children.Add(_omnibusHeader);
+            _stack.Children.Add(_report);
+            _scroll.Content = _stack;
+            AddColumnVisibility(_report, Rebuild);
+            Host.Content = _scroll;
+            ScheduleInitialRebuild(Rebuild);
+        }
+
+        /// <summary>Stores the settings, then lays out the sections: the omnibus table under its
+        /// header with the drill menu, the rest as titled sections below it.</summary>
+        private void Rebuild()
+        {
+            RebuildRaise();
+            if (_analysisId.Length > 0)
+                Ds.SetAnova2Config(_analysisId, ResponsesCsv(), FactorsCsv(), _interaction, _minGroupSize, _robust, _ssType,
+                    _showCellMeans, CovariatesCsv(), _lsMeansAdjustment);
+            var rep = Ds.Anova2Sections(ResponsesCsv(), FactorsCsv(), _interaction, _minGroupSize, _robust, _ssType,
+                _showCellMeans, CovariatesCsv(), _lsMeansAdjustment, _report.HiddenColumnKeys);
+            foreach (var h in _sectionHeaders) _stack.Children.Remove(h);
+            foreach (var v in _sectionViews) _stack.Children.Remove(v);
+            _sectionHeaders.Clear();
+            _sectionViews.Clear();
+            if (rep == null || rep.Sections.Count == 0)
+            {
+                _currentReport = null;
+                _currentBanner = null;
+                _currentSections = null;
+                _rowKeys = null;
+                Host.Content = Placeholder(Loc.T("Select at least one numeric response and two factors with at least two levels each."));
+                return;
+            }
+            ApplyCardNotes(rep.Sections);
+            _rowKeys = rep.RowKeys;
+            _currentSections = rep.Sections.Select(x => (x.Label, x.Table)).ToList();
+            _currentReport = rep.Sections[0].Table;
+            _currentBanner = rep.Banner;
+            var first = rep.Sections[0];
+            TitleSection(_omnibusHeader, first.Label);
+            _report.SectionKey = first.SectionKey;
+            _report.SectionLabel = first.Label;
+            _report.Load(first.Table, rep.Banner);
+            foreach (var x in rep.Sections.Skip(1))
+            {
+                var (header, view) = AddReportSection(_stack, x.Label, x.SectionKey, x.Table, Rebuild);
+                _sectionHeaders.Add(header);
+                _sectionViews.Add(view);
+            }
+            PutReportHeading(_stack);
+            Host.Content = _scroll;
+        }
+
         // ── AnalysisPanel hooks ─────────────────────────────────────
         protected override void ReloadContent() => Rebuild();
         /// <summary>Comma-separated source indices of the selected response columns. Values are the ORIGINAL column indices from Dataset.Columns.</summary>
@@ -172,7 +273,7 @@ namespace StratumWin.Panels
         /// <summary>
         /// This can be null until a multi-response rebuild sets it.
         /// </summary>
-        public override IReadOnlyList<(string title, ReportTable table)> CurrentReportSections => _currentSections;
+        public override IReadOnlyList<(string, ReportTable)> CurrentReportSections => _currentSections;
 
         public override ReportTable CurrentReport => _currentReport;
         public override string CurrentReportSubtitle => _currentBanner;

@@ -253,7 +253,7 @@ public sealed class AnovaPanel : AnalysisPanel
     }
 
     public override ReportTable? CurrentReport => _currentReport;
-    public override System.Collections.Generic.IReadOnlyList<(string Title, ReportTable Table)>? CurrentReportSections =>
+    public override System.Collections.Generic.IReadOnlyList<(string, ReportTable)>? CurrentReportSections =>
         _currentSections;
     public override string CurrentReportSubtitle => _currentBanner;
     private ReportTable? _currentReport;
@@ -375,6 +375,153 @@ public sealed class AnovaPanel : AnalysisPanel
                 byVarIdx, byVarValue, _minGroupSize, robust, sizes),
             fmt => Ds.ExportAnovaStandardText(responseIdx, subGroupIdx,
                 byVarIdx, byVarValue, _minGroupSize, robust, sizes, fmt)).ShowDialog();
+    }
+
+    public AnovaPanel(Dataset ds, string analysisId) : base(ds)
+    {
+        _analysisId = analysisId;
+        _numeric = ds.NumericColumns();
+        _discrete = ds.DiscreteColumns();
+        var d = (analysisId.Length > 0 ? ds.AnovaConfig(analysisId) : null) ?? ds.AnovaDefaults();
+        _responses = new HashSet<string>(d.Responses);
+        _subGroups = new HashSet<string>(d.SubGroups);
+        _byVarIdx = d.ByVariable.Length > 0 ? PickIndex(d.ByVariable) : -1;
+        _minGroupSize = d.MinGroupSize;
+        _robust = d.Robust;
+        _transposed = d.Transposed;
+        _showMeans = d.ShowMeans;
+        _showLevene = d.ShowLevene;
+        _leveneCenter = d.LeveneCenter;
+        _showTukey = d.ShowTukey;
+        _showWelch = d.ShowWelch;
+        _showGamesHowell = d.ShowGamesHowell;
+        _showDunn = d.ShowDunn;
+        _postHocConfidence = d.PostHocConfidence;
+        // Stored effect sizes are engine keys; the panel holds their symbols.
+        _effectSizeSymbols = new HashSet<string>(EffectSizeDefs.Where(e => d.EffectSizes.Contains(e.Raw) || d.EffectSizes.Contains(e.Key)).Select(e => e.Key));
+        _covariates = new HashSet<string>(d.Covariates);
+        _lsMeansAdjustment = d.LsMeansAdjustment;
+
+        var numeric = _numeric.ConvertAll(c => c.Name);
+        var discrete = _discrete.ConvertAll(c => c.Name);
+        Hints.WithHint(Bar.AddColumnPicker("Responses", numeric, _responses, Rebuild, excluded: () => _covariates).Button, "anova.responses");
+        Hints.WithHint(Bar.AddColumnPicker("Group Variables", discrete, _subGroups, Rebuild, excluded: ByVarExcluded).Button, "anova.groups");
+        var bySel = new HashSet<string>();
+        if (SavedName(_byVarIdx) is { Length: > 0 } byName) bySel.Add(byName);
+        Hints.WithHint(Bar.AddColumnPicker("By Variable", discrete, bySel, () =>
+        {
+            _byVarIdx = bySel.Count > 0 ? PickIndex(bySel.First()) : -1;
+            Rebuild();
+        }, true, 1, excluded: () => _subGroups).Button, "anova.byVariable");
+        // The pick is committed through the Pro lock first; a reverted pick does not refit.
+        CovariatesProLock covariatesLock = null;
+        var covariates = Bar.AddColumnPicker("Covariates", numeric, _covariates, () => { if (covariatesLock.Commit()) Rebuild(); },
+            excluded: () =>
+            {
+                var set = CovariatesExcluded();
+                set.UnionWith(ByVarExcluded());
+                return set;
+            });
+        covariatesLock = new CovariatesProLock(covariates.Button, _covariates);
+        Hints.WithHint(covariates.Button, "anova.covariates");
+        Bar.AddDivider();
+        Hints.WithHint(Bar.AddStepper("Min Group Size", _minGroupSize, 1, 1000, v => { _minGroupSize = v; Rebuild(); }), "anova.minGroupSize");
+        Hints.WithHint(Bar.AddToggle("Robust", _robust, on => { _robust = on; Rebuild(); }), "anova.robust");
+        Hints.WithHint(Bar.AddPopover("Sections", () =>
+        {
+            // The open list is rebuilt in place when a switch changes which rows apply.
+            var host = new ContentControl { Content = BuildSectionsPopover() };
+            _repopulateSections = () => host.Content = BuildSectionsPopover();
+            return host;
+        }), "anova.sections");
+        Hints.WithHint(Bar.AddOptionsChip("Effect Sizes", EffectSizesSummary, (list, update) =>
+        {
+            foreach (var (key, _, name) in EffectSizeDefs)
+                list.Children.Add(StratumControlBar.ChipCheck(name, _effectSizeSymbols.Contains(key), on =>
+                {
+                    if (on) _effectSizeSymbols.Add(key); else _effectSizeSymbols.Remove(key);
+                    Rebuild();
+                    update();
+                }));
+        }), "anova.effectSizes");
+        Hints.WithHint(Bar.AddToggle("Transposed", _transposed, on => { _transposed = on; Rebuild(); }), "anova.transposed");
+
+        _report.Embedded = true;
+        _report.RowContextMenu = BuildRowMenu;
+        _report.DataCellContextMenu = (_, key) =>
+            _transposed ? BuildTransposedCellMenu(_currentReport?.Columns.Find(c => c.Key == key)?.Label ?? "") : null;
+        _mainHeader.FontSize = ReportHeadingMetrics.HeadingFontSize((float)ReportBodySize);
+        _mainHeader.FontWeight = FontWeights.SemiBold;
+        _mainHeader.Foreground = System.Windows.Media.Brushes.Black;
+        _mainHeader.Margin = new Thickness(0, 0, 0, 6);
+        _stack.HorizontalAlignment = HorizontalAlignment.Left;
+        _stack.Children.Add(_mainHeader);
+        _stack.Children.Add(_report);
+        _scroll.Content = _stack;
+        AddColumnVisibility(_report, Rebuild);
+        Host.Content = _scroll;
+        ScheduleInitialRebuild(Rebuild);
+    }
+
+    private readonly TextBlock _mainHeader = new();
+
+    /// <summary>The chosen effect sizes, or None.</summary>
+    private string EffectSizesSummary()
+    {
+        var names = EffectSizeDefs.Where(e => _effectSizeSymbols.Contains(e.Key)).Select(e => e.Name).ToList();
+        return names.Count == 0 ? Loc.T("None") : string.Join(" · ", names);
+    }
+
+    /// <summary>The drill dialog's title: the Response by the group variable, and the By
+    /// Variable's level when the row has one.</summary>
+    private string PostHocTitle(string response, string subGroup, string byVarValue) =>
+        byVarValue.Length > 0
+            ? Loc.T("{0} by {1} ({2} = {3})", response, subGroup, SavedName(_byVarIdx), byVarValue)
+            : Loc.T("{0} by {1}", response, subGroup);
+
+    /// <summary>Stores the settings, then lays out the sections: the first under the main header
+    /// with the drill menus, the rest as titled sections below it.</summary>
+    private void Rebuild()
+    {
+        RebuildRaise();
+        if (_analysisId.Length > 0)
+            Ds.SetAnovaConfig(_analysisId, ResponsesCsv(), SubGroupsCsv(), _byVarIdx, _minGroupSize, _robust, _transposed,
+                _showMeans, _postHocConfidence, EffectSizesCsv(), _showLevene, _leveneCenter, _showTukey, _showWelch,
+                _showGamesHowell, _showDunn, CovariatesCsv(), _lsMeansAdjustment);
+        var rep = Ds.AnovaSections(ResponsesCsv(), SubGroupsCsv(), _byVarIdx, _minGroupSize, _robust, _transposed,
+            EffectSizesCsv(), _showMeans, _showLevene, _leveneCenter, _showTukey, _showWelch, _showGamesHowell, _showDunn,
+            _postHocConfidence, CovariatesCsv(), _lsMeansAdjustment, _report.HiddenColumnKeys);
+        foreach (var h in _sectionHeaders) _stack.Children.Remove(h);
+        foreach (var v in _sectionViews) _stack.Children.Remove(v);
+        _sectionHeaders.Clear();
+        _sectionViews.Clear();
+        if (rep == null || rep.Sections.Count == 0)
+        {
+            _currentReport = null;
+            _currentBanner = null;
+            _currentSections = null;
+            _rowKeys = null;
+            Host.Content = Placeholder(Loc.T("Select at least one numeric response and one group variable with at least two levels."));
+            return;
+        }
+        ApplyCardNotes(rep.Sections);
+        _rowKeys = rep.RowKeys;
+        _currentSections = rep.Sections.Select(x => (x.Label, x.Table)).ToList();
+        _currentReport = rep.Sections[0].Table;
+        _currentBanner = rep.Banner;
+        var first = rep.Sections[0];
+        TitleSection(_mainHeader, first.Label);
+        _report.SectionKey = first.SectionKey;
+        _report.SectionLabel = first.Label;
+        _report.Load(first.Table, rep.Banner);
+        foreach (var x in rep.Sections.Skip(1))
+        {
+            var (header, view) = AddReportSection(_stack, x.Label, x.SectionKey, x.Table, Rebuild);
+            _sectionHeaders.Add(header);
+            _sectionViews.Add(view);
+        }
+        PutReportHeading(_stack);
+        Host.Content = _scroll;
     }
 
     // ===== Per-panel data + repopulation ==============================

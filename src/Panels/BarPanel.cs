@@ -1,5 +1,7 @@
 namespace StratumWin.Panels;
 
+using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Controls;
 using Model;

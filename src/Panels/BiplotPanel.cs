@@ -8,7 +8,7 @@ using StratumWin.Controls;
 namespace StratumWin.Panels;
 
 /// <summary>Analysis Biplot sidebar panel — rebuilds the PCA biplot on any config change</summary>
-public sealed class BiplotPanel : AnalysisPanel
+public sealed partial class BiplotPanel : AnalysisPanel
 {
     /// <summary>
     /// Created outside the lines shown here and attached to the chart context menu, so it must be

@@ -179,7 +179,7 @@ public sealed partial class BubblePanel : AnalysisPanel
                 // A tile click retargets what the inspector edits; the ring has
                 // to follow it.
                 _inspector.ScopeChanged += UpdateGalleryFocusRing;
-                DockPanel.SetDock(_inspector, Dock.Right);
+                DockPanel.SetDock(_inspector, System.Windows.Controls.Dock.Right);
                 // Inserting at index zero puts the inspector first in the dock panel, so its right
                 // dock is claimed before the chart fills the rest.
                 _chartArea.Children.Insert(0, _inspector);

@@ -18,4 +18,7 @@ public static partial class CardDrag
     /// strings.
     /// </summary>
     public sealed record FromPane(string Montage, string Pane) : Origin;
+
+    /// <summary>Where the card being dragged sits; a sidebar origin between drags.</summary>
+    public static Origin Source { get; private set; } = new FromSidebar();
 }

@@ -20,6 +20,14 @@ public sealed class ClusterCentersPanel : AnalysisPanel
 
     public override string AnalysisId => _analysisId;
 
+    public ClusterCentersPanel(Dataset ds, string analysisId) : base(ds)
+    {
+        _analysisId = analysisId;
+        _report = new ReportView();
+        AddColumnVisibility(_report, Rebuild);
+        ScheduleInitialRebuild(Rebuild);
+    }
+
     protected override void ReloadContent() => Rebuild();
 
     public string ExportText(int fmt) => Ds.ExportAnalysisText(_analysisId, fmt);

@@ -144,6 +144,43 @@ public sealed partial class ContingencyPanel : AnalysisPanel
         Rebuild();
     }
 
+    /// <summary>Lays out the cross-tabulation: one table, or with a layer one titled table per
+    /// section, the first in the main view.</summary>
+    private void Rebuild()
+    {
+        RebuildRaise();
+        ResolveSelection();
+        var b = Ds.Contingency(_subGroup, _parameter, _inclMissing, _cells, _showSparse, _showStatistics, _frequency, _layer);
+        foreach (var h in _sectionHeaders) _stack.Children.Remove(h);
+        foreach (var v in _sectionViews) _stack.Children.Remove(v);
+        _sectionHeaders.Clear();
+        _sectionViews.Clear();
+        var sections = b?.Sections is { Count: > 0 } s ? s
+            : b != null && b.Table.CellTexts.Count > 0 ? new List<AnovaSection> { new AnovaSection { Table = b.Table } } : null;
+        if (sections == null)
+        {
+            _currentReport = null;
+            _currentBanner = null;
+            _currentSections = null;
+            Host.Content = Placeholder(Loc.T("Select a sub-group and a parameter, each with at least two levels."));
+            return;
+        }
+        ApplyCardNotes(sections);
+        _currentSections = sections.Select(x => (x.Label, x.Table)).ToList();
+        _currentReport = sections[0].Table;
+        _currentBanner = b.Banner;
+        _report.SectionKey = sections[0].SectionKey;
+        _report.SectionLabel = sections[0].Label;
+        _report.Load(sections[0].Table, b.Banner);
+        foreach (var x in sections.Skip(1))
+        {
+            var (header, view) = AddReportSection(_stack, x.Label, x.SectionKey, x.Table, Rebuild);
+            _sectionHeaders.Add(header);
+            _sectionViews.Add(view);
+        }
+        Host.Content = _scroll;
+    }
+
     // The "Cells" chip lists the engine's cell-content choices as bit flags;
     // the "Show" chip holds the sparse-cell and statistics toggles.
     private void AddOptionsFacet()

@@ -67,7 +67,46 @@ public sealed class CorrelationPanel : AnalysisPanel
     int _cellContents = 0;                                     // 0 r / 1 R / 2 r & P / 3 r & R & P
 
     public override string AnalysisId => _analysisId;
-    public CorrelationPanel(StatsService ds, ContentControl host, string analysisId = "") : base(ds, host) { _analysisId = analysisId; }
+    public CorrelationPanel(Dataset ds, string analysisId) : base(ds)
+    {
+        _analysisId = analysisId;
+        _eligible = ds.CorrelationColumns();
+        var d = (analysisId.Length > 0 ? ds.CorrelationConfig(analysisId) : null) ?? ds.CorrelationDefaults();
+        _selected = new HashSet<string>(d.Columns);
+        _method = d.Method;
+        _highlight = d.HighlightP;
+        _correction = d.Correction;
+        _cellContents = d.CellContents;
+        _deletion = d.Deletion;
+
+        Hints.WithHint(Bar.AddColumnPicker("Parameters", _eligible.ConvertAll(e => e.Label), _selected, Rebuild).Button, "correlation.parameters");
+        Hints.WithHint(Bar.AddMenuPicker("Method", EngineConstants.PickerLabels("correlationMethod"), _method, SetMethod), "correlation.method");
+        Hints.WithHint(Bar.AddMenuPicker("Missing rows", EngineConstants.PickerLabels("correlationDeletion"), _deletion, SetDeletion), "correlation.deletion");
+        Hints.WithHint(Bar.AddMenuPicker("Cells", EngineConstants.PickerLabels("correlationCellContents"), _cellContents, SetCellContents, IsCellContentsDisabled), "correlation.cells");
+        Bar.AddDivider();
+        Hints.WithHint(Bar.AddToggle("Highlight p", _highlight, SetHighlight), "correlation.highlight");
+        _correctionPicker = Hints.WithHint(Bar.AddMenuPicker("Correction", EngineConstants.PickerLabels("correlationCorrection"), _correction, SetCorrection), "correlation.correction");
+        UpdateEnabled();
+        _report.DataCellContextMenu = CellMenu;
+        AddColumnVisibility(_report, Rebuild);
+        ScheduleInitialRebuild(Rebuild);
+    }
+
+    /// The drill menu for a body cell: the row's parameter (its first non-empty row label) against
+    /// the column's parameter (its label).
+    ContextMenu? CellMenu(string row, string columnKey)
+    {
+        if (_currentReport == null || !int.TryParse(row, out int r) || r < 0 || r >= _currentReport.RowLabels.Count) return null;
+        var rowVar = _currentReport.RowLabels[r].FirstOrDefault(l => l.Length > 0) ?? "";
+        var colVar = _currentReport.Columns.Find(c => c.Key == columnKey)?.Label ?? "";
+        return BuildCellContextMenu(rowVar, colVar);
+    }
+
+    /// Whether a parameter is a numeric column (a scatter needs two).
+    bool IsNumeric(string name) => Ds.NumericColumns().Exists(c => c.Name == name);
+
+    /// The matrix size the confirmation is keyed on: the number of parameters.
+    string SizeKey => ParameterCount().ToString(System.Globalization.CultureInfo.InvariantCulture);
 
     protected override void ReloadContent() => Rebuild();
 

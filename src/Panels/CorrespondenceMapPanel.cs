@@ -8,7 +8,7 @@ using StratumWin.Controls;
 namespace StratumWin.Panels;
 
 /// <summary>Analysis Correspondence Map sidebar panel.</summary>
-public sealed class CorrespondenceMapPanel : AnalysisPanel
+public sealed partial class CorrespondenceMapPanel : AnalysisPanel
 {
     readonly List<(string Name, int Index)> _discrete;
     readonly string _analysisId;
@@ -144,7 +144,7 @@ public sealed class CorrespondenceMapPanel : AnalysisPanel
         // and does not rebuild.
         _chart.EnableZoom(Ds, _analysisId,
             geometry: (w, h) => Ds.CorrespondenceMapZoomGeometry(_analysisId, w, h),
-            onChanged: () => _chart.InvalidateVisual());
+            () => _chart.InvalidateVisual());
 
         Rebuild();
         _built = true;

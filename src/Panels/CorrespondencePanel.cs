@@ -10,7 +10,7 @@ public sealed partial class CorrespondencePanel : AnalysisPanel
 {
     public override ReportTable? CurrentReport => _currentReport;
     public override string? CurrentReportSubtitle => _currentBanner;
-    public override IReadOnlyList<(string Title, ReportTable Table)>? CurrentReportSections => _currentSections;
+    public override IReadOnlyList<(string, ReportTable)>? CurrentReportSections => _currentSections;
 
     public override string AnalysisId => _analysisId;
 
@@ -73,7 +73,7 @@ public sealed partial class CorrespondencePanel : AnalysisPanel
     {
         Bar.Clear();
         Bar.AddCorrespondenceColumnControls(
-            _discrete.ConvertAll(v => v.name), Ds.FrequencyColumns().ConvertAll(v => v.name),
+            _discrete.ConvertAll(v => v.name), Ds.FrequencyColumns().ConvertAll(v => v.Name),
             () => _rowVar, v => _rowVar = v,
             () => _colVar, v => _colVar = v,
             () => _freq, v => _freq = v,
@@ -112,6 +112,47 @@ public sealed partial class CorrespondencePanel : AnalysisPanel
     }
 
     protected override void ReloadContent() => Rebuild();
+
+    /// <summary>
+    /// Lays out the report for the current selection; the Dimensions picker is rebuilt when the
+    /// solution's dimension count changed.
+    /// </summary>
+    void Rebuild()
+    {
+        RebuildRaise();
+        var rep = Ds.CorrespondenceSections(RowIdx(), ColIdx(), _inclMissing, FreqIdx(), _report.HiddenColumnKeys, _dims);
+        int dims = rep == null || _analysisId.Length == 0 ? 0 : Ds.GetCorrespondenceMapDimensions(_analysisId)?.Dimensions ?? 0;
+        if (dims != _barDims) BuildBar(dims);
+        foreach (var h in _sectionHeaders) _stack.Children.Remove(h);
+        foreach (var v in _sectionViews) _stack.Children.Remove(v);
+        _sectionHeaders.Clear();
+        _sectionViews.Clear();
+        if (rep == null || rep.Sections.Count == 0)
+        {
+            _currentReport = null;
+            _currentBanner = null;
+            _currentSections = null;
+            Host.Content = Placeholder(Loc.T("Select a row variable and a column variable, each with at least two levels."));
+            return;
+        }
+        ApplyCardNotes(rep.Sections);
+        _currentSections = rep.Sections.Select(s => (s.Label, s.Table)).ToList();
+        _currentReport = rep.Sections[0].Table;
+        _currentBanner = rep.Banner;
+        var first = rep.Sections[0];
+        TitleSection(_mainHeader, first.Label);
+        _report.SectionKey = first.SectionKey;
+        _report.SectionLabel = first.Label;
+        _report.Load(first.Table, rep.Banner);
+        foreach (var s in rep.Sections.Skip(1))
+        {
+            var (header, view) = AddReportSection(_stack, s.Label, s.SectionKey, s.Table, Rebuild, BuildDrillMenu);
+            _sectionHeaders.Add(header);
+            _sectionViews.Add(view);
+        }
+        PutReportHeading(_stack);
+        Host.Content = _scroll;
+    }
 
     /// <summary>
     /// Stores column indices, not names, alongside the missing flag and dimension choice.

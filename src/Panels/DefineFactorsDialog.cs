@@ -37,6 +37,96 @@ namespace StratumWin.Panels
 
         public RepeatedMeasuresDraft Result { get; private set; }
 
+        /// <summary>Opens on a copy of <paramref name="draft"/>; <see cref="Result"/> holds the edited
+        /// draft once Done is clicked.</summary>
+        public DefineFactorsDialog(Dataset ds, RepeatedMeasuresDraft draft)
+        {
+            _ds = ds;
+            _draft = Copy(draft);
+            _design = ds.RepeatedMeasuresDesign(_draft) ?? new RepeatedMeasuresDesign();
+            _namesText = new List<string>();
+            Title = Loc.T("Define Factors");
+            Width = 640;
+            SizeToContent = SizeToContent.Height;
+            WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            ShowInTaskbar = false;
+
+            var body = DataDialogUi.Body();
+            body.Children.Add(DataDialogUi.Header("Define Factors"));
+            body.Children.Add(SectionTitle("Within-Subject Factors"));
+            _factorRows = new StackPanel();
+            body.Children.Add(_factorRows);
+            _addFactor = new Button { Content = Loc.T("Add Factor"), HorizontalAlignment = HorizontalAlignment.Left,
+                Padding = new Thickness(10, 3, 10, 3), Margin = new Thickness(0, 4, 0, 0) };
+            _addFactor.Click += OnAddFactor;
+            body.Children.Add(_addFactor);
+            _failure = new TextBlock { Foreground = DataDialogUi.Orange, TextWrapping = TextWrapping.Wrap,
+                Margin = new Thickness(0, 6, 0, 0), Visibility = Visibility.Collapsed };
+            body.Children.Add(_failure);
+
+            var cellsHead = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 16, 0, 0) };
+            cellsHead.Children.Add(SectionTitle("Cells"));
+            cellsHead.Children.Add(CellsButton("Fill by Position", OnFillByPosition));
+            cellsHead.Children.Add(CellsButton("Match Names", OnMatchNames));
+            _clearCells = CellsButton("Clear", OnClearCells);
+            cellsHead.Children.Add(_clearCells);
+            body.Children.Add(cellsHead);
+            _cells = new ContentControl();
+            body.Children.Add(new ScrollViewer
+            {
+                Content = _cells, MaxHeight = 360,
+                HorizontalScrollBarVisibility = ScrollBarVisibility.Auto, VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
+            });
+            _warningText = new TextBlock { TextWrapping = TextWrapping.Wrap, Foreground = DataDialogUi.Orange };
+            _warning = new DockPanel { Margin = new Thickness(0, 8, 0, 0), Visibility = Visibility.Collapsed };
+            _warning.Children.Add(_warningText);
+            body.Children.Add(_warning);
+            body.Children.Add(DataDialogUi.Buttons(this, "Done", Done, out _));
+            Content = body;
+            Refresh(true);
+        }
+
+        private static Button CellsButton(string label, RoutedEventHandler click)
+        {
+            var b = new Button { Content = Loc.T(label), Padding = new Thickness(8, 2, 8, 2), Margin = new Thickness(10, 0, 0, 6),
+                VerticalAlignment = VerticalAlignment.Center };
+            b.Click += click;
+            return b;
+        }
+
+        /// <summary>One factor's row: its name, its level stepper and remove button, then its level
+        /// names. Edits reach the draft through the design checks.</summary>
+        private UIElement BuildFactorRow(int index)
+        {
+            var row = new FactorRow
+            {
+                Name = new TextBox { Width = 160, VerticalContentAlignment = VerticalAlignment.Center },
+                Levels = new CountStepper(_draft.Factors[index].Levels, _design.LevelMin, () => _design.LevelMax),
+                Remove = new Button { Content = "✕", ToolTip = Loc.T("Remove this factor"), Padding = new Thickness(6, 0, 6, 0),
+                    Margin = new Thickness(10, 0, 0, 0) },
+                Names = new TextBox { Margin = new Thickness(0, 4, 0, 0), ToolTip = Loc.T("Level names, separated by commas") },
+            };
+            row.Name.TextChanged += (_, _) => { if (index < _draft.Factors.Count) _draft.Factors[index].Name = row.Name.Text; };
+            // The cell labels read the factor names, so they are recomputed once the name is left.
+            row.Name.LostFocus += (_, _) => Refresh(false);
+            row.Levels.Stepped += () => SetLevels(index, row.Levels.Current);
+            row.Levels.Submitted += () => SetLevels(index, row.Levels.Take());
+            row.Remove.Click += (_, _) => RemoveFactor(index);
+            row.Names.TextChanged += (_, _) => { if (index < _namesText.Count) _namesText[index] = row.Names.Text; };
+            row.Names.LostFocus += (_, _) => ApplyNames(index);
+            _rows.Add(row);
+
+            var line = new StackPanel { Orientation = Orientation.Horizontal };
+            line.Children.Add(row.Name);
+            line.Children.Add(new TextBlock { Text = Loc.T("Levels"), VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(12, 0, 4, 0) });
+            row.Levels.AddTo(line);
+            line.Children.Add(row.Remove);
+            var panel = new StackPanel { Margin = new Thickness(0, 0, 0, 10) };
+            panel.Children.Add(line);
+            panel.Children.Add(row.Names);
+            return panel;
+        }
+
         private static TextBlock SectionTitle(string key)
         {
             return new TextBlock

@@ -58,6 +58,26 @@ public sealed class DifferencesPanel : AnalysisPanel
         return menu;
     }
 
+    public DifferencesPanel(Dataset ds, string analysisId) : base(ds)
+    {
+        _analysisId = analysisId;
+        _discrete = ds.DiscreteColumns();
+        var d = (analysisId.Length > 0 ? ds.DifferencesConfig(analysisId) : null) ?? ds.DifferencesDefaults();
+        _subGroups = new HashSet<string>(d.SubGroups);
+        _parameters = new HashSet<string>(d.Parameters);
+        _inclMissing = d.InclMissing;
+        _showSparse = d.ShowSparse;
+        var names = _discrete.ConvertAll(c => c.Name);
+        Hints.WithHint(Bar.AddColumnPicker("Sub-Groups", names, _subGroups, Rebuild).Button, "differences.subGroups");
+        Hints.WithHint(Bar.AddColumnPicker("Parameters", names, _parameters, Rebuild).Button, "differences.parameters");
+        Bar.AddDivider();
+        Hints.WithHint(Bar.AddToggle("Include Missing", _inclMissing, OnIncludeMissingChanged), "differences.includeMissing");
+        Hints.WithHint(Bar.AddToggle("Show Sparse Cells", _showSparse, OnShowSparseChanged), "differences.showSparse");
+        _report.RowContextMenu = BuildRowMenu;
+        AddColumnVisibility(_report, Rebuild);
+        ScheduleInitialRebuild(Rebuild);
+    }
+
     /// <summary>Switch calls re-run Rebuild so the model holds the exact view.</summary>
     protected override void ReloadContent() => Rebuild();
 

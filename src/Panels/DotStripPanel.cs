@@ -24,11 +24,11 @@ public sealed partial class DotStripPanel : AnalysisPanel
     private bool _paramGallery;
     private readonly string _analysisId;
     // Role bindings that report which columns each picker excludes.
-    private readonly ChartRoleBinding _roles = new();
+    private readonly ChartRoleBinding _roles = new("dotStrip");
     private static List<string> LayoutLabels => EngineConstants.PickerLabels("dotLayout");
 
     /// <summary>The gallery view when one is shown, otherwise the single chart.</summary>
-    public override IChartImageSource? Chart => _contentHost.Content as GalleryChartView ?? _chart;
+    public override IChartImageSource? Chart => _contentHost.Content as GalleryChartView ?? (IChartImageSource)_chart;
     public override string AnalysisId => _analysisId;
 
     // Selections per role.

@@ -4,7 +4,6 @@ using StratumWin.Charts;
 using StratumWin.Controls;
 using StratumWin.Model;
 using StratumWin.Native;
-using StratumWin.Native.Dataset;
 using StratumWin.Theme;
 
 namespace StratumWin.Panels;

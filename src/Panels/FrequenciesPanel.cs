@@ -88,6 +88,16 @@ public sealed partial class FrequenciesPanel : AnalysisPanel
         void Sync()
         {
             SyncExpectedChip();
+            // Custom proportions show one editable row per category, under each variable's name.
+            rows.Children.Clear();
+            _expectedSyncs.Clear();
+            if (_expected.Count == 0) return;
+            foreach (var v in variables)
+            {
+                rows.Children.Add(new TextBlock { Text = v.DisplayName, FontWeight = FontWeights.SemiBold,
+                    FontSize = StratumTheme.BodySize, Margin = new Thickness(0, 8, 0, 2) });
+                foreach (var lv in v.Levels) rows.Children.Add(LevelRow(v, lv));
+            }
         }
         equal.Checked += (_, _) =>
         {
@@ -164,7 +174,7 @@ public sealed partial class FrequenciesPanel : AnalysisPanel
             // The raw text is stored even when it doesn't parse, so the field keeps what was
             // typed; ShownShare falls back to the committed share until it is valid.
             column[lv.Key] = field.Text;
-            SyncExpected();
+            foreach (var sync in _expectedSyncs) sync();
         };
         var text = new StackPanel { VerticalAlignment = VerticalAlignment.Center };
         text.Children.Add(new TextBlock { Text = lv.Value, FontSize = StratumTheme.BodySize });
@@ -194,7 +204,7 @@ public sealed partial class FrequenciesPanel : AnalysisPanel
         if (_expectedDrafts.TryGetValue(v.ColumnName, out var column)
             && column.TryGetValue(level, out var text)
             && StatsFormat.FieldIsValid(text))
-            return Math.Max(0.0, StatsFormat.FieldValue(text));
+            return Math.Max(0.0, StatsFormat.FieldValue(text, Share(v, level)));
         return Share(v, level);
     }
 
@@ -217,6 +227,125 @@ public sealed partial class FrequenciesPanel : AnalysisPanel
         // With no entry for this column or level, the level falls back to the equal share, in line
         // with the sparse _expected layout.
         return v.EqualShare;
+    }
+
+    public FrequenciesPanel(Dataset ds, string analysisId) : base(ds)
+    {
+        _analysisId = analysisId;
+        _discrete = ds.DiscreteColumns();
+        var d = (analysisId.Length > 0 ? ds.FrequenciesConfig(analysisId) : null) ?? ds.FrequenciesDefaults();
+        _params = new HashSet<string>(d.Parameters);
+        _subgroups = new HashSet<string>(d.Subgroups);
+        _order = d.Mode;
+        _goodnessOfFit = d.GoodnessOfFit;
+        _expected = d.Expected ?? new();
+        _sectionViews = new List<ReportView>();
+        _sectionHeaders = new List<TextBlock>();
+        _stack = new StackPanel { Orientation = Orientation.Vertical, HorizontalAlignment = HorizontalAlignment.Left };
+        _scroll = new ScrollViewer { HorizontalScrollBarVisibility = ScrollBarVisibility.Auto, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+
+        var names = _discrete.ConvertAll(c => c.Name);
+        Hints.WithHint(Bar.AddColumnPicker("Parameters", names, _params, Rebuild).Button, "frequencies.parameters");
+        Hints.WithHint(Bar.AddColumnPicker("Subgroups", names, _subgroups, Rebuild).Button, "frequencies.subgroups");
+        Hints.WithHint(Bar.AddMenuPicker("Order", EngineConstants.PickerLabels("frequencyOrder"), (int)_order, OnOrderChanged), "frequencies.order");
+        Bar.AddDivider();
+        _goodnessOfFitToggle = Hints.WithHint(Bar.AddToggle("Goodness of Fit", _goodnessOfFit, OnGoodnessOfFitChanged), "frequencies.goodnessOfFit");
+        _expectedChip = Hints.WithHint(Bar.AddLiveOptionsButton("Expected", ExpectedSummary, BuildExpectedPopover).Button, "frequencies.expected");
+        SyncExpectedChip();
+
+        _report.Embedded = true;
+        _mainHeader.FontSize = ReportHeadingMetrics.HeadingFontSize((float)ReportBodySize);
+        _mainHeader.FontWeight = FontWeights.SemiBold;
+        _mainHeader.Foreground = Brushes.Black;
+        _mainHeader.Margin = new Thickness(0, 0, 0, 6);
+        _stack.Children.Add(_mainHeader);
+        _stack.Children.Add(_report);
+        _scroll.Content = _stack;
+        AddColumnVisibility(_report, Rebuild);
+        Host.Content = _scroll;
+        ScheduleInitialRebuild(Rebuild);
+    }
+
+    private readonly TextBlock _mainHeader = new();
+
+    /// <summary>Stores the settings, then lays out one titled table per section, the first in
+    /// the main view.</summary>
+    private void Rebuild()
+    {
+        RebuildRaise();
+        var subgroups = Csv(_subgroups);
+        if (_analysisId.Length > 0)
+            Ds.SetFrequenciesConfig(_analysisId, _order, _goodnessOfFit, ParamsCsv(), subgroups, _expected);
+        var rep = Ds.FrequenciesSections(_order, _goodnessOfFit, ParamsCsv(), subgroups, _expected, _report.HiddenColumnKeys);
+        foreach (var h in _sectionHeaders) _stack.Children.Remove(h);
+        foreach (var v in _sectionViews) _stack.Children.Remove(v);
+        _sectionHeaders.Clear();
+        _sectionViews.Clear();
+        if (rep == null || rep.Sections.Count == 0)
+        {
+            _currentReport = null;
+            _currentBanner = null;
+            _currentSections = null;
+            Host.Content = Placeholder(Loc.T("Select at least one parameter."));
+            return;
+        }
+        ApplyCardNotes(rep.Sections);
+        _currentSections = rep.Sections.Select(s => (s.Label, s.Table)).ToList();
+        _currentReport = rep.Sections[0].Table;
+        _currentBanner = rep.Banner;
+        var first = rep.Sections[0];
+        TitleSection(_mainHeader, first.Label);
+        _report.SectionKey = first.SectionKey;
+        _report.SectionLabel = first.Label;
+        _report.Load(first.Table, rep.Banner);
+        foreach (var s in rep.Sections.Skip(1))
+        {
+            var (header, view) = AddReportSection(_stack, s.Label, s.SectionKey, s.Table, Rebuild);
+            _sectionHeaders.Add(header);
+            _sectionViews.Add(view);
+        }
+        PutReportHeading(_stack);
+        Host.Content = _scroll;
+    }
+
+    /// <summary>The sum of the shares a variable's rows show, drafts included.</summary>
+    private double ShownShareSum(FrequencyEditableLevels v) => v.Levels.Sum(lv => ShownShare(v, lv.Key));
+
+    /// <summary>Every variable's categories at the equal share, the null hypothesis the custom
+    /// proportions start from.</summary>
+    private static Dictionary<string, Dictionary<string, double>> SeededNulls(List<FrequencyEditableLevels> variables)
+    {
+        var seeded = new Dictionary<string, Dictionary<string, double>>();
+        foreach (var v in variables)
+        {
+            var shares = new Dictionary<string, double>();
+            foreach (var lv in v.Levels) shares[lv.Key] = v.EqualShare;
+            seeded[v.ColumnName] = shares;
+        }
+        return seeded;
+    }
+
+    /// <summary>Commits the popover's valid drafts into the expected shares (invalid text is
+    /// dropped) and rebuilds when a share changed.</summary>
+    private void CommitExpectedDrafts(List<FrequencyEditableLevels> variables)
+    {
+        bool changed = false;
+        foreach (var v in variables)
+        {
+            if (!_expectedDrafts.TryGetValue(v.ColumnName, out var column)) continue;
+            foreach (var lv in v.Levels)
+            {
+                if (!column.TryGetValue(lv.Key, out var text) || !StatsFormat.FieldIsValid(text)) continue;
+                double share = Math.Max(0.0, StatsFormat.FieldValue(text, Share(v, lv.Key)));
+                if (!_expected.TryGetValue(v.ColumnName, out var shares))
+                    shares = _expected[v.ColumnName] = new Dictionary<string, double>();
+                if (shares.TryGetValue(lv.Key, out var old) && old == share) continue;
+                shares[lv.Key] = share;
+                changed = true;
+            }
+        }
+        _expectedDrafts.Clear();
+        if (changed) Rebuild();
     }
 
     protected override void ReloadContent() => Rebuild();

@@ -17,7 +17,7 @@ namespace StratumWin.Panels;
 /// Binned heatmap panel: X/Y axis columns, an optional value column with its aggregate, palette,
 /// cell aspect and an X bin count that defaults to the engine's √N.
 /// </summary>
-public sealed class HeatmapPanel : AnalysisPanel
+public sealed partial class HeatmapPanel : AnalysisPanel
 {
     private SingleChartNotes _notes = null!;
     private readonly List<(string Name, int Index)> _axis;

@@ -33,7 +33,7 @@ public sealed partial class HistogramPanel : AnalysisPanel
     private bool _showStats;            // the statistic-values chip state
     private int _statsMask;             // STATS_* bits
     private int _normality;             // normality-test method
-    private readonly StratumWin.Controls.StratumControlBar.LiveChipHandle _statsChip;
+    private StratumWin.Controls.StratumControlBar.LiveChipHandle _statsChip;
     private ControlBarSummaries _summaries;
 
     private readonly string _analysisId;

@@ -62,6 +62,45 @@ namespace StratumWin.Panels
             return menu;
         }
 
+        public ManovaPanel(Dataset ds, string analysisId) : base(ds)
+        {
+            _analysisId = analysisId;
+            _report = new ReportView();
+            _numeric = ds.NumericColumns();
+            _discrete = ds.DiscreteColumns();
+            var d = (analysisId.Length > 0 ? ds.ManovaConfig(analysisId) : null) ?? ds.ManovaDefaults();
+            _responses = new HashSet<string>(d.Responses);
+            _subGroups = new HashSet<string>(d.SubGroups);
+            // Stored test keys are matched without regard to case against the canonical raw names.
+            _testLabels = new HashSet<string>(TestDefs.Where(t => d.Tests.Contains(t.Raw, StringComparer.OrdinalIgnoreCase)).Select(t => t.Raw));
+            _minGroupSize = d.MinGroupSize;
+            _robust = d.Robust;
+            _transposed = d.Transposed;
+            if (analysisId.Length > 0) _summaries = ds.GetControlBarSummaries(analysisId);
+
+            Hints.WithHint(Bar.AddColumnPicker("Responses", _numeric.ConvertAll(c => c.name), _responses, Rebuild,
+                excluded: () => _subGroups).Button, "manova.responses");
+            Hints.WithHint(Bar.AddColumnPicker("Sub-Group", _discrete.ConvertAll(c => c.name), _subGroups, Rebuild,
+                true, 1, excluded: () => _responses).Button, "manova.subGroup");
+            Bar.AddDivider();
+            Bar.AddStepper("Min Group Size", _minGroupSize, 1, 1000, OnMinGroupSizeChanged);
+            Hints.WithHint(Bar.AddToggle("Robust", _robust, OnRobustChanged), "manova.robust");
+            _testsChip = Bar.AddLiveOptionsChip("Tests", TestsChipBanner, list =>
+            {
+                foreach (var (raw, label) in TestDefs)
+                    list.Children.Add(StratumControlBar.ChipCheck(label, _testLabels.Contains(raw), on =>
+                    {
+                        if (on) _testLabels.Add(raw); else _testLabels.Remove(raw);
+                        Rebuild();
+                    }));
+            });
+            Hints.WithHint(_testsChip.Button, "manova.tests");
+            Hints.WithHint(Bar.AddToggle("Transposed", _transposed, OnTransposedChanged), "manova.transposed");
+            _report.RowContextMenu = BuildRowMenu;
+            AddColumnVisibility(_report, Rebuild);
+            ScheduleInitialRebuild(Rebuild);
+        }
+
         // ── AnalysisPanel hooks ─────────────────────────────────────
         protected override void ReloadContent() => Rebuild();
         /// <summary>Comma-separated source indices of the selected response columns. Values are the ORIGINAL column indices from Dataset.Columns.</summary>

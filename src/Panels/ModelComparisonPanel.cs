@@ -36,6 +36,44 @@ public sealed class ModelComparisonPanel : AnalysisPanel
         Ds.ModelComparisonCandidates(_analysisId).Select(c => (c.Id, c.Title))
             .SequenceEqual(_candidates.Select(c => (c.Id, c.Title)));
 
+    public ModelComparisonPanel(Dataset ds, string analysisId) : base(ds)
+    {
+        _analysisId = analysisId;
+        _report = new ReportView();
+        _candidates = ds.ModelComparisonCandidates(analysisId);
+        _chosen = new HashSet<string>(_candidates.Where(c => c.Chosen).Select(c => c.Id));
+        // The Models chip lists the candidate analyses; each check stores the chosen set and refits.
+        Hints.WithHint(Bar.AddOptionsChip("Models", ModelsSummary, BuildModelRows), "modelComparison.models");
+        AddColumnVisibility(_report, Rebuild);
+        ScheduleInitialRebuild(Rebuild);
+    }
+
+    /// <summary>The chosen models' titles, or None.</summary>
+    private string ModelsSummary()
+    {
+        var titles = _candidates.Where(c => _chosen.Contains(c.Id)).Select(c => c.Title).ToList();
+        return titles.Count == 0 ? Loc.T("None") : string.Join(" · ", titles);
+    }
+
+    /// <summary>One check per candidate model, re-read when the candidates changed since the last open.</summary>
+    private void BuildModelRows(System.Windows.Controls.StackPanel list, Action update)
+    {
+        if (!CandidatesMatch()) _candidates = Ds.ModelComparisonCandidates(_analysisId);
+        foreach (var c in _candidates)
+        {
+            var id = c.Id;
+            list.Children.Add(StratumControlBar.ChipCheck(c.Title, _chosen.Contains(id), on =>
+            {
+                if (on) _chosen.Add(id); else _chosen.Remove(id);
+                // Stored in candidate order, so the comparison's columns follow the list.
+                Ds.SetModelComparisonModels(_analysisId,
+                    string.Join(",", _candidates.Where(m => _chosen.Contains(m.Id)).Select(m => m.Id)));
+                Rebuild();
+                update();
+            }));
+        }
+    }
+
     protected override void ReloadContent() => Rebuild();
 
     /// <summary>Model Comparison's own export text.</summary>
@@ -43,7 +81,7 @@ public sealed class ModelComparisonPanel : AnalysisPanel
 
     /// <summary>
     /// Rebuilds the comparison. The token is taken before the fit starts, so a later rebuild or a
-    /// release makes this fit's result stale and the isFresh check drops it.
+    /// release makes this fit's result stale and the freshness check drops it.
     /// </summary>
     private void Rebuild()
     {
@@ -55,8 +93,8 @@ public sealed class ModelComparisonPanel : AnalysisPanel
         // shown straight away.
         _fitting = Ds.ComputeModelComparisonInBackground(
             _analysisId,
-            isFresh: () => token == _rebuildToken && !IsReleased,
-            render: b =>
+            () => token == _rebuildToken && !IsReleased,
+            b =>
             {
                 // The busy flag is cleared before Show, so AsyncContentPending is already false
                 // when ContentSettled runs.

@@ -1,5 +1,7 @@
 namespace StratumWin.Panels;
 
+using System.Windows;
+using System.Windows.Controls;
 using Controls;
 using Native;
 using Theme;

@@ -23,7 +23,7 @@ public sealed partial class OrganizePanel : Border
     /// <summary>Fired after every commit so the canvas refreshes its screen product.</summary>
     public event Action? Changed;
     /// <summary>Close requested by the header ✕ (pin/change live in the chrome).</summary>
-    public event Action? RequestClose;
+    public event Action? CloseRequested;
     /// <summary>"Show its parent" — select the parent card that a child's filter reads.</summary>
     public event Action<string>? SelectCardRequested;
 
@@ -122,7 +122,7 @@ public sealed partial class OrganizePanel : Border
         var bar = new DockPanel { Margin = new Thickness(12, 8, 8, 8) };
         var close = new Button { Content = "✕", FontSize = 11 * StratumTheme.InterfaceScale, Padding = new Thickness(6, 2, 6, 2),
             Background = Brushes.Transparent, BorderThickness = new Thickness(0), Cursor = Cursors.Hand, ToolTip = Loc.T("Hide Organize") };
-        close.Click += (_, _) => RequestClose?.Invoke();
+        close.Click += (_, _) => CloseRequested?.Invoke();
         DockPanel.SetDock(close, Dock.Right);
         bar.Children.Add(close);
         bar.Children.Add(new TextBlock
@@ -871,7 +871,7 @@ public sealed partial class OrganizePanel : Border
     private string SampleValueText()
         => StatsFormat.SampleSizeText(
             _state.sample.mode == "fraction" ? _state.sample.value * 100 : _state.sample.value,
-            fraction: _state.sample.mode == "fraction");
+            isPercentMode: _state.sample.mode == "fraction");
 
     private static ScrollViewer Scroll(UIElement c) => new() { VerticalScrollBarVisibility = ScrollBarVisibility.Auto, Content = c };
 

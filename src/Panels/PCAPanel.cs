@@ -17,7 +17,7 @@ public sealed partial class PCAPanel : AnalysisPanel
     private ReportTable? _currentReport;
     private List<(string Title, ReportTable Report)>? _currentSections;
     public override ReportTable? CurrentReport => _currentReport;
-    public override IReadOnlyList<(string Title, ReportTable Report)>? CurrentReportSections => _currentSections;
+    public override IReadOnlyList<(string, ReportTable)>? CurrentReportSections => _currentSections;
 
     /* Stacked report: the main header and report, plus per-section views and headers. */
     private readonly List<ReportView> _sectionViews = new();
@@ -110,6 +110,64 @@ public sealed partial class PCAPanel : AnalysisPanel
     }
 
     protected override void ReloadContent() => Rebuild();
+
+    /// <summary>The variables picker, the standardise and highlight toggles, the loading scale and
+    /// the retained count, and Add Components.</summary>
+    private void BuildBar()
+    {
+        Bar.Clear();
+        Hints.WithHint(Bar.AddColumnPicker("Variables", _numeric.ConvertAll(c => c.raw), _params, Rebuild).Button, "pca.variables");
+        Bar.AddDivider();
+        Hints.WithHint(Bar.AddToggle("Standardise", _standardise, on => { _standardise = on; Rebuild(); }), "pca.standardise");
+        Hints.WithHint(Bar.AddToggle("Highlight Loadings", _highlightLoadings, on => { _highlightLoadings = on; Rebuild(); }), "pca.highlightLoadings");
+        var scales = EngineConstants.PickerChoices("pcaLoadingScale");
+        Hints.WithHint(Bar.AddMenuPicker("Loadings", scales.Select(c => c.Label).ToList(),
+            Math.Max(0, scales.ToList().FindIndex(c => c.Raw == _loadingScale)),
+            i => { _loadingScale = scales[i].Raw; Rebuild(); }), "pca.loadingScale");
+        // Zero retains the engine's own count.
+        Hints.WithHint(Bar.AddStepper("Retain", _retain, 0, Math.Max(1, _numeric.Count), v => { _retain = v; Rebuild(); }), "pca.retain");
+        Bar.AddDivider();
+        _addComponentsBtn = Hints.WithHint(Bar.AddButton("Add Components",
+            () => AddComponentsRequested?.Invoke(ParamsCsv(), _standardise, _params.Count, _retain)), "pca.addComponents");
+    }
+
+    /// <summary>Stores the settings, then lays out the report: the first section under the main
+    /// header, the rest as titled sections below it.</summary>
+    private void Rebuild()
+    {
+        RebuildRaise();
+        if (_analysisId.Length > 0) Ds.SetPCAConfig(_analysisId, ParamsCsv(), _standardise, _highlightLoadings, _loadingScale, _retain);
+        var rep = Ds.PCASections(ParamsCsv(), _standardise, _highlightLoadings, _loadingScale, _retain, _report.HiddenColumnKeys);
+        foreach (var h in _sectionHeaders) _stack.Children.Remove(h);
+        foreach (var v in _sectionViews) _stack.Children.Remove(v);
+        _sectionHeaders.Clear();
+        _sectionViews.Clear();
+        bool empty = rep == null || rep.Sections.Count == 0;
+        if (_addComponentsBtn != null) _addComponentsBtn.IsEnabled = !empty;
+        if (empty)
+        {
+            _currentReport = null;
+            _currentSections = null;
+            Host.Content = Placeholder(Loc.T("Select at least two numeric variables."));
+            return;
+        }
+        ApplyCardNotes(rep.Sections);
+        _currentSections = rep.Sections.Select(s => (s.Label, s.Table)).ToList();
+        _currentReport = rep.Sections[0].Table;
+        var first = rep.Sections[0];
+        TitleSection(_mainHeader, first.Label);
+        _report.SectionKey = first.SectionKey;
+        _report.SectionLabel = first.Label;
+        _report.Load(first.Table, rep.Banner);
+        foreach (var s in rep.Sections.Skip(1))
+        {
+            var (header, view) = AddReportSection(_stack, s.Label, s.SectionKey, s.Table, Rebuild, BuildDrillMenu);
+            _sectionHeaders.Add(header);
+            _sectionViews.Add(view);
+        }
+        PutReportHeading(_stack);
+        Host.Content = _scroll;
+    }
 
     /// <summary>Selected variables, as CSV.</summary>
     private string ParamsCsv() => PickCsv(_numeric, _params);

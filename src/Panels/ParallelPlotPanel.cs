@@ -70,8 +70,8 @@ public sealed partial class ParallelPlotPanel : AnalysisPanel
         Bar.AddMenuPicker("Scale", EngineConstants.PickerLabels("parallelNormalization"),
             Math.Clamp(_normalization, 0, 1), i => { _normalization = i; Rebuild(); }).WithHint("parallelPlot.scale");
         Bar.AddDivider();
-        AddInteractionToggles(Rebuild, showReveal: true);
-        SetChartPlotHints("parallelPlot.interpret", updateStats: true, peek: false, "universal.zoom");
+        AddInteractionToggles(Rebuild, true);
+        SetChartPlotHints("parallelPlot.interpret", true, false, "universal.zoom");
 
         // The axis strip docks on top of the plot+inspector chart area.
         if (Content is DockPanel panel)
@@ -90,8 +90,8 @@ public sealed partial class ParallelPlotPanel : AnalysisPanel
         // The notes must exist before the context menu is built, because BuildChartContextMenu
         // attaches them.
         _notes = new SingleChartNotes(_chart, _noteOverlay, Ds, _analysisId,
-            isCardShown: () => ReferenceEquals(_contentHost.Content, _chart),
-            currentPlot: CurrentPlot, onChanged: () =>
+            () => ReferenceEquals(_contentHost.Content, _chart),
+            CurrentPlot, () =>
             {
                 // Notes can change while the panel is being built; only report a change once
                 // construction is done.

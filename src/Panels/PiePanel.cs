@@ -17,7 +17,7 @@ namespace StratumWin.Panels;
 /// Pie/donut chart panel for one category column; display options live in fields and every change
 /// funnels through Rebuild.
 /// </summary>
-public sealed class PiePanel : AnalysisPanel
+public sealed partial class PiePanel : AnalysisPanel
 {
     private SingleChartNotes _notes = null!;
     private readonly List<(string Name, int Index)> _discrete;

@@ -61,7 +61,7 @@ namespace StratumWin.Panels
         private ControlBarSummaries _summaries = new ControlBarSummaries(null);
 
         public override ReportTable CurrentReport => _currentReport;
-        public override IReadOnlyList<(string Heading, ReportTable Table)> CurrentReportSections =>
+        public override IReadOnlyList<(string, ReportTable)> CurrentReportSections =>
             _currentSections;
         public override string CurrentReportSubtitle => _currentBanner;
 
@@ -269,6 +269,81 @@ namespace StratumWin.Panels
                 _currentSections.Add((Loc.T("Distribution Fit"), r.Fit));
             _currentBanner = r.Subtitle;
             RenderReport(r);
+        }
+
+        /// <summary>The column roles, the distribution, the σ, spec-limit and statistics chips,
+        /// and the histogram's bin controls.</summary>
+        private void BuildControlBar()
+        {
+            Bar.Clear();
+            // The chips read their summaries as soon as they are made.
+            if (_analysisId.Length > 0) _summaries = Ds.GetControlBarSummaries(_analysisId);
+            Hints.WithHint(AddColumnRole("Measurement", _numeric, GetValueCol, SetValueCol, true), "processCapability.value");
+            Hints.WithHint(AddColumnRole("Subgroup", _subgroup, GetSubgroupCol, SetSubgroupCol), "processCapability.subgroup");
+            _orderPicker = Hints.WithHint(AddColumnRole("Order", _numeric, GetOrderCol, SetOrderCol), "processCapability.order");
+            Hints.WithHint(Bar.AddMenuPicker("Distribution", EngineConstants.PickerLabels("capabilityDistribution"),
+                _distribution, SetDistribution), "processCapability.distribution");
+            Bar.AddDivider();
+            _sigmaChip = Bar.AddLiveOptionsChip("σ", SigmaSummary, BuildSigmaRows);
+            Hints.WithHint(_sigmaChip.Button, "processCapability.sigma");
+            _specChip = Bar.AddLiveOptionsChip("Spec Limits", SpecLimitsSummary, BuildSpecRows);
+            Hints.WithHint(_specChip.Button, "processCapability.specLimits");
+            _statsChip = Bar.AddLiveOptionsChip("Statistics", StatisticsSummary, BuildStatisticsRows);
+            Hints.WithHint(_statsChip.Button, "processCapability.statistics");
+            Bar.AddDivider();
+            Bar.AddBinControls(_binRule, _binCount, _binWidth, SetBinRule, SetBinCount, SetBinWidth);
+        }
+
+        /// <summary>The report column: the subtitle, the histogram with its fit, then one titled
+        /// table per section.</summary>
+        private void RenderReport(ProcessCapabilityReport r)
+        {
+            var column = new StackPanel { Orientation = Orientation.Vertical };
+            if (!string.IsNullOrEmpty(r.DisplaySubtitle))
+                column.Children.Add(new TextBlock
+                {
+                    Text = r.DisplaySubtitle, TextWrapping = TextWrapping.Wrap,
+                    FontSize = ReportHeadingMetrics.HeadingFontSize((float)ReportBodySize), FontWeight = FontWeights.SemiBold,
+                    Foreground = System.Windows.Media.Brushes.Black, Margin = new Thickness(0, 0, 0, 10),
+                });
+            _histChart = new DisplayListChartView
+            {
+                Height = 320, MaxWidth = StratumWin.Theme.StratumTheme.HistogramMaxContentWidth,
+                HorizontalAlignment = HorizontalAlignment.Left,
+                Builder = (w, h) => Ds.ProcessCapabilityDisplayList(_analysisId, 0, w, h),
+            };
+            _histChart.EnableRowMarking(Ds, _analysisId, Ds.ProcessCapabilityRowMarker(_analysisId));
+            _histChart.EnableZoom(Ds, _analysisId, ZoomGeometry, _histChart.InvalidateVisual);
+            column.Children.Add(_histChart);
+            _sectionViews.Clear();
+            for (int i = 0; i < _currentSections.Count; i++)
+            {
+                var (label, table) = _currentSections[i];
+                // Empty sections (no nonconforming rows, no fit) are left out of the screen.
+                if (i > 0 && table.CellTexts.Count == 0) continue;
+                column.Children.Add(new TextBlock
+                {
+                    Text = label, FontSize = ReportHeadingMetrics.HeadingFontSize((float)ReportBodySize),
+                    FontWeight = FontWeights.SemiBold, Foreground = System.Windows.Media.Brushes.Black,
+                    Margin = new Thickness(0, 18, 0, 6),
+                });
+                var view = new ReportView { Embedded = true, SectionLabel = label };
+                SeedReportHidden(view, Rebuild);
+                view.Load(table);
+                _sectionViews.Add(view);
+                column.Children.Add(view);
+            }
+            PutReportHeading(column);
+            _scroll.Content = column;
+            if (_inspectorVisible) { ComputeInspectorConfig(); ConfigureInspector(); }
+            ContentSettled();
+        }
+
+        private void ConfigureInspector()
+        {
+            if (_inspector == null) return;
+            _inspector.Configure(new List<(string, string)>(), 1, _seriesKeysForInspector, ProcessCapabilityAnnotationKinds,
+                Ds.LegendTabShows(_analysisId), Ds.AnalysisAutoTitle(_analysisId), Ds.AxisKinds(_analysisId));
         }
 
         // ---- Export ----------------------------------------------------------

@@ -77,7 +77,7 @@ public sealed partial class RegressionPanel : AnalysisPanel
     private bool _built;
     protected override void OnReleased() => _rebuildToken++;
     public override ReportTable? CurrentReport => _currentReport;
-    public override IReadOnlyList<(string Label, ReportTable Table)>? CurrentReportSections => _currentSections;
+    public override IReadOnlyList<(string, ReportTable)>? CurrentReportSections => _currentSections;
     public override string? CurrentReportSubtitle => _currentBanner;
     public string? FitFailure { get; private set; }
     // One view per report section, rebuilt on every render.
@@ -496,7 +496,7 @@ public sealed partial class RegressionPanel : AnalysisPanel
     {
         var panel = new StackPanel { Orientation = Orientation.Vertical, HorizontalAlignment = HorizontalAlignment.Left };
         if (!string.IsNullOrEmpty(rep.Banner))
-            panel.Children.Add(new TextBlock { Text = rep.Banner, FontSize = ReportHeadingMetrics.HeadingFontSize(ReportBodySize), FontWeight = FontWeights.SemiBold, Foreground = Brushes.Black, Margin = new Thickness(0, 0, 0, 12) });
+            panel.Children.Add(new TextBlock { Text = rep.Banner, FontSize = ReportHeadingMetrics.HeadingFontSize((float)ReportBodySize), FontWeight = FontWeights.SemiBold, Foreground = Brushes.Black, Margin = new Thickness(0, 0, 0, 12) });
         // The engine's warning note, in orange.
         if (!string.IsNullOrEmpty(rep.Note))
             panel.Children.Add(new TextBlock { Text = rep.Note, FontSize = 11, TextWrapping = TextWrapping.Wrap, Foreground = DataDialogUi.Orange, Margin = new Thickness(0, 0, 0, 10) });
@@ -510,7 +510,7 @@ public sealed partial class RegressionPanel : AnalysisPanel
         {
             var section = rep.Sections[s];
             if (section.Label.Length > 0)
-                panel.Children.Add(new TextBlock { Text = section.Label, FontSize = ReportHeadingMetrics.HeadingFontSize(ReportBodySize), FontWeight = FontWeights.SemiBold, Foreground = Brushes.Black, Margin = new Thickness(0, s == 0 ? 0 : 18, 0, 6) });
+                panel.Children.Add(new TextBlock { Text = section.Label, FontSize = ReportHeadingMetrics.HeadingFontSize((float)ReportBodySize), FontWeight = FontWeights.SemiBold, Foreground = Brushes.Black, Margin = new Thickness(0, s == 0 ? 0 : 18, 0, 6) });
             var view = new ReportView { Embedded = true, SectionKey = SectionKeyFor(rep, s), SectionLabel = section.Label };
             // Hiding rows re-renders from the last applied report, not a fresh fit.
             SeedReportHidden(view, () => { if (_lastRep != null) RenderReport(_lastRep); });

@@ -102,7 +102,7 @@ namespace StratumWin.Panels
 
             Bar.AddDivider();
             Bar.AddPointLabelsPicker(Ds, _analysisId, Rebuild);
-            AddInteractionToggles(Rebuild, hasReveal: true);
+            AddInteractionToggles(Rebuild, true);
 
             _plotGrid.Children.Add(_contentHost);
             _plotGrid.Children.Add(_noteOverlay);
@@ -113,7 +113,7 @@ namespace StratumWin.Panels
             // saved notes does not mark the analysis as changed.
             _notes = new SingleChartNotes(_chart, _noteOverlay, Ds, _analysisId,
                 () => _contentHost.Content == _chart, CurrentPlot,
-                onChanged: () => { if (_built) RaiseChanged(); RefreshInspectorStyle(); });
+                () => { if (_built) RaiseChanged(); RefreshInspectorStyle(); });
 
             AttachChartContextMenu(BuildChartContextMenu());
             _chart.EnableMarquee = true;

@@ -15,6 +15,33 @@ namespace StratumWin.Panels
         private readonly HashSet<string> _reversed;
         private readonly ColumnPickerHandle _reversedPicker;
 
+        /// <summary>Adds the Items and Reversed pickers, the missing-rows menu and (when shown) the
+        /// Omega toggle to <paramref name="bar"/>; every change is stored, then <paramref name="onChanged"/> runs.</summary>
+        public ReliabilityControls(StratumControlBar bar, Dataset ds, string analysisId, Action onChanged, bool showsOmega)
+        {
+            _ds = ds;
+            _analysisId = analysisId;
+            _onChanged = onChanged;
+            _cfg = ds.GetReliability(analysisId) ?? new ReliabilityConfig();
+            _items = new List<string>(_cfg.Items);
+            _reversed = new HashSet<string>(_cfg.Reversed);
+            var numeric = ds.NumericColumns().ConvertAll(c => c.Name);
+            var itemSel = new HashSet<string>(_items);
+            bar.AddColumnPicker("Items", numeric, itemSel, () =>
+            {
+                // Items keep the dataset's column order.
+                _items.Clear();
+                _items.AddRange(numeric.Where(itemSel.Contains));
+                _cfg.Items = new List<string>(_items);
+                _reversedPicker.Refresh();
+                Commit();
+            }).Button.WithHint("reliability.items");
+            // The Reversed picker offers only the chosen items.
+            _reversedPicker = bar.AddColumnPicker("Reversed", _items, _reversed, Commit);
+            _reversedPicker.Button.WithHint("reliability.reversed");
+            AddRest(bar, showsOmega);
+        }
+
         public void ToggleReversed(string item)
         {
             // Remove returns false when the item was absent, so one call flips its reversed state.

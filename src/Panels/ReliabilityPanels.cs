@@ -36,7 +36,7 @@ public sealed partial class ReliabilityPanel : AnalysisPanel
     /// </summary>
     public override StratumWin.Native.ReportTable CurrentReport => _currentReport!;
     public override string CurrentReportSubtitle => _currentBanner!;
-    public override IReadOnlyList<(string Name, StratumWin.Native.ReportTable Table)> CurrentReportSections => _currentSections!;
+    public override IReadOnlyList<(string, StratumWin.Native.ReportTable)> CurrentReportSections => _currentSections!;
     public override string? AnalysisId => _analysisId;
 
     public ReliabilityPanel(Dataset ds, string analysisId) : base(ds)
@@ -136,6 +136,7 @@ public sealed partial class ReliabilityPlotPanel : AnalysisPanel
         plotCtx.Items.Add(new Separator());
         _notes.AttachTo(plotCtx);
         AttachChartContextMenu(plotCtx);
+        _chart.EnableZoom(ds, analysisId, Zoom, _chart.InvalidateVisual);
 
         Rebuild();
         // The flag is set only after the first Rebuild, so the notes callback and inspector
@@ -199,7 +200,7 @@ public sealed partial class RepeatedMeasuresPanel : AnalysisPanel
     private readonly StratumWin.Controls.StratumControlBar.LiveChipHandle _factorsChip, _sectionsChip;
 
     public override StratumWin.Native.ReportTable? CurrentReport => _currentReport;
-    public override IReadOnlyList<(string Name, StratumWin.Native.ReportTable Table)>? CurrentReportSections => _currentSections;
+    public override IReadOnlyList<(string, StratumWin.Native.ReportTable)>? CurrentReportSections => _currentSections;
     public override string? CurrentReportSubtitle => _currentBanner;
     public override string? AnalysisId => _analysisId;
 

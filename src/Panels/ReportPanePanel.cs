@@ -21,6 +21,12 @@ internal sealed class ReportPanePanel : Border
     private HashSet<string>? _opened;
     private Action? _closeRequested;
     private Action? _changed;
+
+    /// <summary>The header's ✕ asks to hide the pane.</summary>
+    public event Action? CloseRequested { add => _closeRequested += value; remove => _closeRequested -= value; }
+
+    /// <summary>A design change the engine took.</summary>
+    public event Action? Changed { add => _changed += value; remove => _changed -= value; }
     /// <summary>How far tables, notes and columns sit in from the pane's edge.</summary>
     private const double pane_indent = 4;
 

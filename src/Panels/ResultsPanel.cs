@@ -25,7 +25,7 @@ public sealed partial class ResultsPanel : AnalysisPanel
     /// No subtitle is shown; the main heading alone titles the report.
     /// </summary>
     public override string? CurrentReportSubtitle => null;
-    public override IReadOnlyList<(string Heading, StratumWin.Native.ReportTable T)>? CurrentReportSections => _currentSections;
+    public override IReadOnlyList<(string, StratumWin.Native.ReportTable)>? CurrentReportSections => _currentSections;
 
     private readonly List<ReportView> _sectionViews = new();
     private readonly List<TextBlock> _sectionHeaders = new();
@@ -59,6 +59,41 @@ public sealed partial class ResultsPanel : AnalysisPanel
     }
 
     protected override void ReloadContent() => Rebuild();
+
+    /// Lays out the analysis's sections: the first under the main header, the rest as titled
+    /// sections below it.
+    private void Rebuild()
+    {
+        RebuildRaise();
+        var rep = Ds.Results(_analysisId);
+        foreach (var h in _sectionHeaders) _stack.Children.Remove(h);
+        foreach (var v in _sectionViews) _stack.Children.Remove(v);
+        _sectionHeaders.Clear();
+        _sectionViews.Clear();
+        if (rep == null || rep.Sections.Count == 0)
+        {
+            _currentReport = null;
+            _currentSections = null;
+            Host.Content = Placeholder(Loc.T("No results to show yet."));
+            return;
+        }
+        ApplyCardNotes(rep.Sections);
+        _currentSections = rep.Sections.Select(s => (s.Label, s.Table)).ToList();
+        _currentReport = rep.Sections[0].Table;
+        var first = rep.Sections[0];
+        TitleSection(_mainHeader, first.Label);
+        _report.SectionKey = first.SectionKey;
+        _report.SectionLabel = first.Label;
+        _report.Load(first.Table);
+        foreach (var s in rep.Sections.Skip(1))
+        {
+            var (header, view) = AddReportSection(_stack, s.Label, s.SectionKey, s.Table, Rebuild);
+            _sectionHeaders.Add(header);
+            _sectionViews.Add(view);
+        }
+        PutReportHeading(_stack);
+        Host.Content = _scroll;
+    }
 
     /// Exports the Results grid via the engine's results export in the given format.
     public string ExportText(int fmt)

@@ -62,10 +62,13 @@ internal sealed partial class SingleChartNotes
         };
         ChartNotes.AttachNoteMenu(menu,
             () => _chartShown() && ChartNotes.PlotContains(_plot(), _menuPoint, 4.0),
-            () => _menuHit,
+            // The menu reads the hit note; editing, deleting and committing write the style it
+            // sits in.
+            () => _menuHit is { } h && h.notes[h.i] is JsonObject n ? (h.i, n, h.notes) : null,
             AddAtMenuPoint, AddShapeAtMenuPoint,
-            BeginEdit, Delete,
-            s => Commit(s),
+            (_, notes, i) => BeginEdit(_menuHit.Value.style, notes, i),
+            (notes, _, i) => Delete(notes, _menuHit.Value.style, i),
+            _ => Commit(_menuHit.Value.style),
             _supportsLoupe,
             _supportsLoupe == null ? null : AddLoupeAtMenuPoint);
     }

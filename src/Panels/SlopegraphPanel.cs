@@ -17,7 +17,7 @@ namespace StratumWin.Panels;
 /// and value columns. Saved config is restored in the constructor and every picker change ends in
 /// Rebuild.
 /// </summary>
-public sealed class SlopegraphPanel : AnalysisPanel
+public sealed partial class SlopegraphPanel : AnalysisPanel
 {
     public override IChartImageSource Chart => _chart;
     public override string AnalysisId => _analysisId;
@@ -118,43 +118,38 @@ public sealed class SlopegraphPanel : AnalysisPanel
             }), "slopegraph.lines");
 
         _entityLabelsPicker = Bar.AddColumnPicker(
-            title: "Entity Labels",
-            available: dNames,
-            selected: _labelSet,
-            rebuild: Rebuild,
-            multi: true,
-            multiMin: 1,
-            missingSelectionLabel: Loc.T("Row Number"));
+            "Entity Labels",
+            dNames,
+            _labelSet,
+            Rebuild,
+            noneLabel: Loc.T("Row Number"));
         Hints.WithHint(_entityLabelsPicker.Button, "slopegraph.entityLabels");
 
         _entityPicker = Bar.AddColumnPicker(
-            title: "Entity",
-            available: dNames,
-            selected: _entitySet,
-            rebuild: Rebuild,
-            multi: false,
-            multiMin: 1,
-            required: true);
+            "Entity",
+            dNames,
+            _entitySet,
+            Rebuild,
+            maxSelections: 1,
+            requireSelection: true);
         Hints.WithHint(_entityPicker.Button, "slopegraph.entity");
 
         _stageColPicker = Bar.AddColumnPicker(
-            title: "Stage",
-            available: sNames,
-            selected: _stageColSet,
-            rebuild: Rebuild,
-            multi: false,
-            multiMin: 1,
-            required: true);
+            "Stage",
+            sNames,
+            _stageColSet,
+            Rebuild,
+            maxSelections: 1,
+            requireSelection: true);
         Hints.WithHint(_stageColPicker.Button, "slopegraph.stageCol");
 
         _valuePicker = Bar.AddColumnPicker(
-            title: "Value",
-            available: nNames,
-            selected: _valueSet,
-            rebuild: Rebuild,
-            multi: false,
-            multiMin: 1,
-            required: true);
+            "Value",
+            nNames,
+            _valueSet,
+            Rebuild,
+            maxSelections: 1,
+            requireSelection: true);
         Hints.WithHint(_valuePicker.Button, "slopegraph.value");
 
         Bar.AddDivider();
@@ -175,8 +170,8 @@ public sealed class SlopegraphPanel : AnalysisPanel
                 Rebuild();
             }), "slopegraph.statistic");
 
-        AddInteractionToggles(Rebuild, withYLinear: true);
-        SetChartPlotHints("slopegraph.interpret", outlier: true, yAxis: true, "universal.zoom", false, false);
+        AddInteractionToggles(Rebuild, true);
+        SetChartPlotHints("slopegraph.interpret", true, true, "universal.zoom", false, false);
 
         // The stages editor is inserted at the top of the panel's DockPanel only when Content is
         // one; otherwise it is never shown.
@@ -200,7 +195,7 @@ public sealed class SlopegraphPanel : AnalysisPanel
             _analysisId,
             () => _contentHost.Content == _chart,
             CurrentPlot,
-            onChange: () =>
+            () =>
             {
                 // Changes fired during construction are not reported, because _built is set only
                 // after the first Rebuild.

@@ -33,6 +33,69 @@ namespace StratumWin.Panels
 
         public override string AnalysisId => _analysisId;
 
+        /// <summary>Create Dataset was clicked: the dataset and the analysis whose summary becomes a table.</summary>
+        public event Action<Native.Dataset, string> DatasetRequested
+        {
+            add => CreateDatasetRequested += value;
+            remove => CreateDatasetRequested -= value;
+        }
+
+        public SummaryPanel(Native.Dataset ds, string analysisId) : base(ds)
+        {
+            _analysisId = analysisId;
+            _report = new ReportView();
+            _paramCols = ds.MeasurementColumns();
+            _discreteCols = ds.DiscreteColumns();
+            _numericCols = ds.NumericColumns();
+            var defaults = ds.SummaryDefaults();
+            var d = (analysisId.Length > 0 ? ds.SummaryConfig(analysisId) : null) ?? defaults;
+            _selectedParams = new HashSet<string>(d.Params);
+            _selectedSubgroups = new HashSet<string>(d.Subgroups);
+            _selectedPicks = new List<Native.SummaryPick>(d.Picks);
+            _weight = new HashSet<string>();
+            if (d.Weight.Length > 0) _weight.Add(d.Weight);
+            var catalog = d.Catalog.Count > 0 ? d.Catalog : defaults.Catalog;
+            _weightedStats = new HashSet<string>(catalog.SelectMany(g => g.Leaves).Where(l => l.Weighted).Select(l => l.Raw));
+            _format = new SummaryFormatModel { ParamRow = d.FormatParamRow, SubgroupRow = d.FormatSubgroupRow, StatCol = d.FormatStatCol };
+
+            Hints.WithHint(Bar.AddColumnPicker("Parameters", _paramCols.ConvertAll(c => c.name), _selectedParams, Rebuild).Button, "summary.parameters");
+            Hints.WithHint(Bar.AddColumnPicker("Subgroups", _discreteCols.ConvertAll(c => c.name), _selectedSubgroups, OnHeadingsChanged).Button, "summary.subgroups");
+            Hints.WithHint(Bar.AddOptionsChip("Statistics", StatisticsSummary, (list, update) => BuildStatisticRows(list, update, catalog)), "summary.statistics");
+            _weightPicker = Hints.WithHint(Bar.AddColumnPicker("Weight", _numericCols.ConvertAll(c => c.name), _weight, Rebuild, true, 1).Button, "summary.weight");
+            Bar.AddDivider();
+            _formatHandle = Bar.AddSummaryFormatChip(_format, SubgroupExists, OnHeadingsChanged);
+            _createButton = Hints.WithHint(Bar.AddButton("Create Dataset", CreateDataset), "summary.createDataset");
+            AddColumnVisibility(_report, Rebuild);
+            ScheduleInitialRebuild(Rebuild);
+        }
+
+        /// <summary>The chosen statistics' names, or None.</summary>
+        private string StatisticsSummary() =>
+            _selectedPicks.Count == 0 ? Loc.T("None") : string.Join(" · ", _selectedPicks.Select(p => p.DisplayName));
+
+        /// <summary>One check per catalog statistic, grouped under the catalog's captions; the
+        /// hidden confidence element is left out.</summary>
+        private void BuildStatisticRows(StackPanel list, Action update, List<Native.SummaryStatGroupDto> catalog)
+        {
+            foreach (var g in catalog)
+            {
+                var leaves = g.Leaves.Where(l => !l.Confidence).ToList();
+                if (leaves.Count == 0) continue;
+                list.Children.Add(StratumControlBar.ChipCaption(g.Label));
+                foreach (var leaf in leaves)
+                {
+                    var raw = leaf.Raw;
+                    list.Children.Add(StratumControlBar.ChipCheck(leaf.Display, _selectedPicks.Any(p => p.Stat == raw), on =>
+                    {
+                        if (on) _selectedPicks.Add(new Native.SummaryPick(raw, null));
+                        else _selectedPicks.RemoveAll(p => p.Stat == raw);
+                        Rebuild();
+                        update();
+                    }));
+                }
+            }
+        }
+
         private string ParamsCsv()    => PickCsv(_paramCols, _selectedParams);
         private string SubgroupsCsv() => PickCsv(_discreteCols, _selectedSubgroups);
 

@@ -90,11 +90,37 @@ public sealed partial class TwoSamplePanel : AnalysisPanel
         _showCount = d.ShowCount; _showMean = d.ShowMean; _showMedian = d.ShowMedian;
         _showStdDev = d.ShowStdDev; _showSEM = d.ShowSEM; _showVariance = d.ShowVariance; _showNorm = d.ShowNorm; _transposed = d.Transposed;
         BuildBar();
+        AddColumnVisibility(_report, Rebuild);
         Host.Content = _report;
         Rebuild();
         ScheduleInitialRebuild(Rebuild);
     }
     protected override void ReloadContent() => Rebuild();
+
+    /// <summary>The parameters and group pickers, the group's level and pairing chips when a group
+    /// is set, the hypothesis, tests and statistics chips, and the orientation toggle.</summary>
+    private void BuildBar()
+    {
+        Bar.Clear();
+        Hints.WithHint(Bar.AddColumnPicker("Parameters", _numeric.ConvertAll(c => c.Name), _params, Rebuild).Button, "twoSample.parameters");
+        var groupSel = new HashSet<string>();
+        if (SavedName(_groupIdx) is { Length: > 0 } group) groupSel.Add(group);
+        Hints.WithHint(Bar.AddColumnPicker("Group", _discrete.ConvertAll(c => c.Name), groupSel, () => GroupChanged(groupSel), true, 1).Button, "twoSample.group");
+        if (_groupIdx >= 0)
+        {
+            Hints.WithHint(Bar.AddOptionsChip("Levels", LevelsSummary, GroupLevelsPanel), "twoSample.levels");
+            Hints.WithHint(Bar.AddOptionsChip("Pair by", () => _pairIdx < 0 ? Loc.T("Row List Order") : SavedName(_pairIdx), PairByPanel), "twoSample.pairBy");
+        }
+        Bar.AddDivider();
+        Hints.WithHint(Bar.AddOptionsChip("Hypothesis", AltString, altTestPanel), "twoSample.hypothesis");
+        Hints.WithHint(Bar.AddOptionsChip("Tests", testsSummary, testsPanel), "twoSample.tests");
+        Hints.WithHint(Bar.AddOptionsChip("Statistics", statsSummary, statisticsPanel), "twoSample.statistics");
+        Hints.WithHint(Bar.AddToggle("Transposed", _transposed, TransposedChanged), "twoSample.transposed");
+    }
+
+    /// <summary>Level I and Level II, an empty level reading All.</summary>
+    private string LevelsSummary() =>
+        (_levelI.Length > 0 ? _levelI : Loc.T("All")) + " · " + (_levelII.Length > 0 ? _levelII : Loc.T("All"));
 
     /// Whether the Confidence Level applies to anything currently turned on: the difference, Cohen's d and
     /// Hedges's g intervals of Student's t, and the Wilcoxon interval.
@@ -385,8 +411,8 @@ public sealed partial class TwoSamplePanel : AnalysisPanel
     {
         var opts = new List<string> { Loc.T("Row List Order") };
         foreach (var (name, _) in _numeric) opts.Add(name);
-        // _pairIdx indexes _numeric here; a negative index selects the row-order entry.
-        var pairSel = _pairIdx < 0 ? new HashSet<string> { Loc.T("Row List Order") } : new HashSet<string> { _numeric[_pairIdx].Name };
+        // _pairIdx is a column index; a negative index selects the row-order entry.
+        var pairSel = _pairIdx < 0 ? new HashSet<string> { Loc.T("Row List Order") } : new HashSet<string> { SavedName(_pairIdx) };
         list.Children.Add(StratumControlBar.ChipMenu(Loc.T("Column"), opts, pairSel, false, () =>
         {
             _pairIdx = pairSel.Count > 0 ? PickIndex(pairSel.First()) : -1;
@@ -399,10 +425,9 @@ public sealed partial class TwoSamplePanel : AnalysisPanel
     /// The two group levels compared as Level I and Level II; an empty choice means All.
     private void GroupLevelsPanel(StackPanel list, Action update)
     {
-        // Also guards against a saved group index beyond the current discrete columns, in which
-        // case no level menus appear.
-        if (_groupIdx < 0 || _groupIdx >= _discrete.Count) return;
-        var (_, idx) = _discrete[_groupIdx];
+        // _groupIdx is the group's column index; without a group no level menus appear.
+        if (_groupIdx < 0) return;
+        int idx = _groupIdx;
         var labels = new List<string>(Ds.DiscreteLevels(idx));
         var selI = _levelI.Length > 0 ? new HashSet<string> { _levelI } : new HashSet<string>();
         var selII = _levelII.Length > 0 ? new HashSet<string> { _levelII } : new HashSet<string>();

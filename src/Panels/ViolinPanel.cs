@@ -71,12 +71,6 @@ public sealed partial class ViolinPanel : AnalysisPanel
     private readonly ChartRoleBinding _roles;
     private bool _built;
 
-    public ViolinPanel(StatsService ds, ContentControl plotHost, string analysisId = "") : base(ds, plotHost)
-    {
-        _plotHost = plotHost; _analysisId = analysisId;
-        _axis = ColumnPickerModel.VariableColumnAxis(ColumnPickerModel.VariableColumnAxisMode.PrependNone);
-    }
-
     protected override System.Action<StackPanel>? InspectorDisplayOptions
     {
         get

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using StratumWin.Native;
+using StratumWin.Panels;
 using StratumWin.Theme;
 
 namespace StratumWin.Controls;

@@ -21,31 +21,31 @@ internal static class ChartPanelParts
         ISet<string> gallery, Func<bool> offersParameters, Func<bool> paramGallery, Action<bool> setParamGallery,
         Action onCommitted, Func<ISet<string>>? excluded)
     {
+        const string token = StratumControlBar.ParameterGalleryToken;
         var proxy = new HashSet<string>();
         void LoadProxy()
         {
             proxy.Clear();
-            proxy.UnionWith(gallery);
-            if (offersParameters() && paramGallery()) proxy.Add(StratumControlBar.ParameterGalleryToken);
+            proxy.UnionWith(ChartPanelRules.GalleryProxy(gallery, token, offersParameters(), paramGallery()));
         }
         LoadProxy();
-        var items = new List<string> { StratumControlBar.ParameterGalleryToken };
+        var items = new List<string> { token };
         items.AddRange(columns);
         var inner = StratumControlBar.ColumnPicker("Gallery", items, proxy, () =>
             {
-                if (offersParameters()) setParamGallery(proxy.Contains(StratumControlBar.ParameterGalleryToken));
+                var (picked, flag) = ChartPanelRules.CommitGalleryProxy(proxy, token, offersParameters());
+                if (flag is { } on) setParamGallery(on);
                 gallery.Clear();
-                foreach (var name in proxy)
-                    if (name != StratumControlBar.ParameterGalleryToken) gallery.Add(name);
+                gallery.UnionWith(picked);
                 onCommitted();
             },
             excluded: () =>
             {
                 var set = new HashSet<string>(excluded?.Invoke() ?? new HashSet<string>());
-                if (!offersParameters()) set.Add(StratumControlBar.ParameterGalleryToken);
+                if (!offersParameters()) set.Add(token);
                 return set;
             },
-            columnLabelResolver: name => name == StratumControlBar.ParameterGalleryToken
+            columnLabelResolver: name => name == token
                 ? Loc.T("Each Parameter") : bar.ColumnLabelResolver?.Invoke(name) ?? name,
             columnTypeResolver: bar.ColumnTypeResolver, columnLevelResolver: bar.ColumnLevelResolver,
             columnMarkerResolver: bar.ColumnMarkerResolver, pill: true);

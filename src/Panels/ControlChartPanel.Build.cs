@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
-using System.Text.Json.Nodes;
 using System.Windows.Controls;
 using StratumWin.Charts;
 using StratumWin.Controls;
@@ -153,18 +151,7 @@ public sealed partial class ControlChartPanel
     }
 
     /// <summary>Records one rule's run length in the per-rule map sent to the engine.</summary>
-    private void SetRunLength(int rule, int k) => _ruleRunLengths = WithRunLength(_ruleRunLengths, rule, k);
-
-    /// <summary>The run-length map (a JSON object keyed by rule number) with one rule set to
-    /// <paramref name="k"/>; an empty or unreadable map starts afresh.</summary>
-    internal static string WithRunLength(string map, int rule, int k)
-    {
-        JsonObject lengths;
-        try { lengths = JsonNode.Parse(string.IsNullOrEmpty(map) ? "{}" : map) as JsonObject ?? new JsonObject(); }
-        catch (System.Text.Json.JsonException) { lengths = new JsonObject(); }
-        lengths[rule.ToString(CultureInfo.InvariantCulture)] = k;
-        return lengths.ToJsonString();
-    }
+    private void SetRunLength(int rule, int k) => _ruleRunLengths = ControlChartRules.WithRunLength(_ruleRunLengths, rule, k);
 
     /// <summary>Writes the options to the engine and shows the chart, or the gallery when the
     /// engine makes one.</summary>

@@ -165,12 +165,6 @@ public partial class MainWindow : Window, IMontageHost {
         return CurrentPanel();
     }
 
-    // The one panel the button is bound to watching. Switching cards or
-    // moving in or out of a presentation retargets the binding, and check
-    // state is ours to keep: every other inspector goes through its own
-    // button.
-    private AnalysisPanel? _toolbarInspectorPanel;
-
     private void UpdateInspectorButton()
     {
         // Unsubscribes from the previous target first, so a panel that is no longer current cannot
@@ -382,7 +376,7 @@ public partial class MainWindow : Window, IMontageHost {
 
     // Called after the data or the organisation changes. Everything downstream
     // is out of date; rebuild what is on-screen and mark the rest.
-    private void OnDataChanged(bool deliberate)
+    private void OnDataChanged(bool deliberate = false, bool formulasChanged = false, bool rebuildGrid = false)
     {
         UpdateSelectionStatusStrip();
         // During undo replay the dataset is not newly marked edited; only the unsaved state is
@@ -393,15 +387,21 @@ public partial class MainWindow : Window, IMontageHost {
         // every analysis, so they advance on every sequence change, but
         // only when the content actually differs: a change that does not
         // edit data sets dirty without building.
-        bool content = _dataset != null && _columns.Advance(_dataset.ColumnsHashKey);
+        // A formula change counts as content even with the same column identities.
+        bool content = _dataset != null && (_columns.Advance(_dataset.ColumnsHashKey) || formulasChanged);
         if (content)
             RebuildPanelsFromCards();
         // A datasheet refreshes in place, so an edit there shows at once;
         // an analysis panel draws once, so it is thrown away and rebuilt.
+        // A table whose shape may have changed reloads the grid rather than refreshing it.
+        if (rebuildGrid && _dataset != null && GridItem()?.Content is DatasheetView grid)
+            grid.Load(_dataset);
         if (SidebarList.SelectedItem is WorkspaceItem current)
         {
             if (current.Content is DatasheetView datasheet)
-                datasheet.Refresh();
+            {
+                if (!rebuildGrid) datasheet.Refresh();
+            }
             else if (!content && CardViewMoved(current))
             {
                 // Another canvas's change can move this card out from
@@ -540,8 +540,13 @@ public partial class MainWindow : Window, IMontageHost {
     }
 
     private void ScheduleThumbnailRefresh(bool includeSelected = false,
-        bool deliberate = false, bool selection = false)
+        bool deliberate = false, bool selection = false,
+        bool interfaceChanged = false, bool chartChanged = false, bool growthSafe = true)
     {
+        // A change of the interface or chart look redraws the card on screen too; one that may
+        // change card sizes (not growth-safe) refreshes at once rather than after the settle.
+        if (interfaceChanged || chartChanged) includeSelected = true;
+        if (!growthSafe) deliberate = true;
         var cards = SidebarList.Items.OfType<WorkspaceItem>().ToList();
         // A selection redraw is the same picture again, only picked out in
         // another colour, so only cards that offer row marking need it.

@@ -46,6 +46,11 @@ public sealed partial class BarPanel {
             .With(ChartRole.Categories,dot?_dotGroupBy:_partitions);
 
         BuildBar();
+        // The dumbbell's endpoints editor docks above the chart area, as the slopegraph's stages do.
+        if(_isDumbbell&&Content is DockPanel panel){
+            DockPanel.SetDock(_endpointEditor,Dock.Top);
+            panel.Children.Insert(0,_endpointEditor);
+        }
         _plotGrid.Children.Add(_contentHost);
         _plotGrid.Children.Add(_galleryRing);
         _plotGrid.Children.Add(_noteOverlay);
@@ -57,7 +62,7 @@ public sealed partial class BarPanel {
         AttachChartContextMenu(BuildChartContextMenu());
         _chart.EnableMarquee=true;
         _chart.EnableRowMarking(Ds,_analysisId,Ds.BarRowMarker(_analysisId));
-        _chart.EnableZoom(Ds,_analysisId,ZoomGeometry,OnStyleChanged);
+        _chart.EnableZoom(Ds,_analysisId,ZoomGeometry,_chart.InvalidateVisual);
 
         if(_isDumbbell)RefreshEndpointEditor();
         Rebuild();
@@ -74,7 +79,6 @@ public sealed partial class BarPanel {
         if(_isDumbbell){
             Bar.AddMenuPicker("Input",EngineConstants.PickerLabels(EngineConstants.Picker.DumbbellInputForm),_dumbbellForm,
                 SetDumbbellForm);
-            Bar.AddContent(_endpointEditor);
             _endpointColPicker=Bar.AddColumnPicker("Endpoint Column",discrete,_endpointColSet,Rebuild,allowNone:false,
                 maxSelections:1);
             _valuePicker=Bar.AddColumnPicker("Value",numeric,_valueSet,Rebuild,allowNone:false,maxSelections:1);

@@ -56,7 +56,7 @@ public sealed partial class BoxWhiskerPanel
         AttachChartContextMenu(BuildChartContextMenu());
         _chart.EnableMarquee = true;
         _chart.EnableRowMarking(Ds, _analysisId, RowMark);
-        _chart.EnableZoom(Ds, _analysisId, RevealGeometry, OnRolesChanged);
+        _chart.EnableZoom(Ds, _analysisId, RevealGeometry, _chart.InvalidateVisual);
 
         Rebuild();
         _built = true;

@@ -54,7 +54,7 @@ public sealed partial class BubblePanel
         _chart.EnableMarquee = true;
         _chart.EnableRowMarking(Ds, _analysisId, Ds.BubbleRowMarker(_analysisId));
         _chart.EnableReveal(p => Ds.BubbleHitReveal(_chart.ActualWidth, _chart.ActualHeight, p.X, p.Y, _analysisId));
-        _chart.EnableZoom(Ds, _analysisId, LoupeGeometry, OnChartRendered);
+        _chart.EnableZoom(Ds, _analysisId, LoupeGeometry, _chart.InvalidateVisual);
         EnableLoupeDrag();
 
         Rebuild();

@@ -126,7 +126,7 @@ public sealed partial class DensityPanel
             _chart.HitTester = (px, py, w, h) => args.sCol < 0 ? new() : args.HitTest(px, py, w, h) ?? new();
             _chart.EnableRowMarking(Ds, _analysisId, Ds.DensityRowMarker(_col, flags, _bandwidthRule, _bandwidth,
                 partCsv, "", paramsCsv, "", _analysisId, "", 0));
-            _chart.EnableZoom(Ds, _analysisId, (w, h) => args.sCol < 0 ? "" : args.ZoomGeometry(w, h) ?? "", OnStyleChanged);
+            _chart.EnableZoom(Ds, _analysisId, (w, h) => args.sCol < 0 ? "" : args.ZoomGeometry(w, h) ?? "", _chart.InvalidateVisual);
             _contentHost.Content = _chart;
         }
         ComputeInspectorConfig();

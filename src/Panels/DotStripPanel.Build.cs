@@ -50,7 +50,7 @@ public sealed partial class DotStripPanel
                 _curDgCsv ?? "", "", _analysisId, "", 0)(w, h, op, x0, y0, x1, y1));
         _chart.EnableZoom(Ds, _analysisId, (w, h) => _curCol < 0 ? "" :
             Ds.DotStripZoomGeometry(_curCol, _curFlags, _curLayout, _curPartCsv ?? "", "", _curParamsCsv ?? "",
-                _curDgCsv ?? "", "", _analysisId, w, h), OnStyleChanged);
+                _curDgCsv ?? "", "", _analysisId, w, h), _chart.InvalidateVisual);
 
         Rebuild();
         _built = true;

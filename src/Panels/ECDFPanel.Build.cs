@@ -41,7 +41,7 @@ public sealed partial class ECDFPanel
             SupportsZoomLoupe);
         AttachChartContextMenu(BuildChartContextMenu());
         _chart.EnableMarquee = true;
-        _chart.EnableZoom(Ds, _analysisId, ZoomGeometry, OnStyleChanged);
+        _chart.EnableZoom(Ds, _analysisId, ZoomGeometry, _chart.InvalidateVisual);
         EnableLoupeDrag();
 
         Rebuild();

@@ -69,7 +69,7 @@ public sealed partial class HistogramPanel
         _chart.EnableRowMarking(Ds, _analysisId, (w, h, op, x0, y0, x1, y1) =>
             Ds.HistogramRowMarker(_curCol, _curRule, _curBins, _curBinWidth, _curFlags, _curStatsMask,
                 _curShowStats, _curNormality, _curPartCsv, "", "", _analysisId, "", 0)(w, h, op, x0, y0, x1, y1));
-        _chart.EnableZoom(Ds, _analysisId, ComputeHover, RefreshCopySignature);
+        _chart.EnableZoom(Ds, _analysisId, ComputeHover, _chart.InvalidateVisual);
 
         Rebuild();
         _built = true;

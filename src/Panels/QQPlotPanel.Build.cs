@@ -57,7 +57,7 @@ public sealed partial class QQPlotPanel
         AttachChartContextMenu(BuildChartContextMenu());
         _chart.EnableMarquee = true;
         _chart.EnableRowMarking(Ds, _analysisId, Ds.QQRowMarker(_analysisId));
-        _chart.EnableZoom(Ds, _analysisId, ZoomGeometry, OnStyleEdited);
+        _chart.EnableZoom(Ds, _analysisId, ZoomGeometry, _chart.InvalidateVisual);
         EnableLoupeDrag();
 
         Rebuild();

@@ -65,7 +65,7 @@ public sealed partial class ScatterPanel
         _chart.EnableMarquee = true;
         _chart.EnableRowMarking(Ds, _analysisId, Ds.ScatterRowMarker(_analysisId));
         _chart.EnableReveal(p => Ds.ScatterHitReveal(_chart.ActualWidth, _chart.ActualHeight, p.X, p.Y, _analysisId));
-        _chart.EnableZoom(Ds, _analysisId, ZoomGeometry, OnChartStyleChanged);
+        _chart.EnableZoom(Ds, _analysisId, ZoomGeometry, _chart.InvalidateVisual);
         EnableLoupeDrag();
 
         Rebuild();

@@ -65,7 +65,7 @@ namespace StratumWin.Panels
             _chart.EnableMarquee = true;
             _chart.EnableRowMarking(Ds, _analysisId, Ds.TrendRowMarker(_analysisId));
             _chart.EnableReveal(p => Ds.TrendHitReveal(_chart.ActualWidth, _chart.ActualHeight, p.X, p.Y, _analysisId));
-            _chart.EnableZoom(Ds, _analysisId, ZoomGeometry, OnRemoveEmptyChanged);
+            _chart.EnableZoom(Ds, _analysisId, ZoomGeometry, _chart.InvalidateVisual);
             EnableLoupeDrag();
 
             RefreshDepEditor();

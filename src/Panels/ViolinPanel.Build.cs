@@ -65,7 +65,7 @@ public sealed partial class ViolinPanel
         _chart.EnableZoom(Ds, _analysisId, (w, h) => _curCol < 0 ? "" :
             Ds.ViolinZoomGeometry(_curCol, _curFlags, _curTrend, _curStatsMask, _curInner, _curScale, _curBandwidthRule,
                 _curBandwidth, _curPartCsv ?? "", "", _curParamsCsv ?? "", _curDataGroupsCsv ?? "", _analysisId, w, h),
-            OnStyleEdited);
+            _chart.InvalidateVisual);
 
         Rebuild();
         _built = true;

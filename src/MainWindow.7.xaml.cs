@@ -203,6 +203,37 @@ public partial class MainWindow : Window, IMontageHost
                 CardDrag.End();
             }
         }
+
+        /// <summary>The card row for an id, made once from its home table's analysis list.</summary>
+        private WorkspaceItem? Card(string cardId)
+        {
+            if (_cards.TryGetValue(cardId, out var card)) return card;
+            var row = HomeTable(cardId).Analyses().FirstOrDefault(a => a.Id == cardId);
+            if (row is null || Model.Analyses.ByName(row.Mode) is not { } mode) return null;
+            card = new WorkspaceItem(mode, CardBaseTitle(row.Title, mode), cardId) { ParentId = row.ParentID };
+            _cards[cardId] = card;
+            return card;
+        }
+
+        /// <summary>The table a card lives in: the document's answer, else the table being set up.</summary>
+        private Dataset HomeTable(string cardId)
+        {
+            if (_homeTables.TryGetValue(cardId, out var home)) return home;
+            string key = _w._document?.TableOfCard(cardId) ?? "";
+            home = (key.Length > 0 ? _w._document!.Table(key) : null) ?? _table;
+            _homeTables[cardId] = home;
+            return home;
+        }
+
+        /// <summary>
+        /// Workflow answers, export and montage functions belong to the window's own montages, not
+        /// to one being set up; no workflow pane shows here.
+        /// </summary>
+        public void WorkflowAnswered() { }
+        public void ExportMontage() { }
+        public bool WorkflowPaneOpen => false;
+        public void RunMontageFunction(string montageId, string function, string label,
+            Dictionary<string, string> values) { }
     }
 
     // Marks the edge of a pane where a dragged card would land.
@@ -229,14 +260,30 @@ public partial class MainWindow : Window, IMontageHost
                 InvalidateVisual();
             }
         }
+
+        /// <summary>A translucent band over the half of the pane on the drop edge; the whole pane
+        /// for any other edge, nothing while no edge is set.</summary>
+        protected override void OnRender(System.Windows.Media.DrawingContext dc)
+        {
+            if (_edge.Length == 0) return;
+            double w = AdornedElement.RenderSize.Width, h = AdornedElement.RenderSize.Height;
+            Rect band = _edge switch
+            {
+                "left" => new Rect(0, 0, w / 2, h),
+                "right" => new Rect(w / 2, 0, w / 2, h),
+                "top" => new Rect(0, 0, w, h / 2),
+                "bottom" => new Rect(0, h / 2, w, h / 2),
+                _ => new Rect(0, 0, w, h),
+            };
+            var accent = System.Windows.SystemColors.HighlightColor;
+            var fill = new System.Windows.Media.SolidColorBrush(
+                System.Windows.Media.Color.FromArgb(0x40, accent.R, accent.G, accent.B));
+            dc.DrawRectangle(fill, new System.Windows.Media.Pen(new System.Windows.Media.SolidColorBrush(accent), 2), band);
+        }
     }
 
-    private sealed partial record ReportExport(Func<int, string> TextExporter, ReportTable Table,
-        List<(string, ReportTable)> Sections, string AutoTitle, string Subtitle)
+    private sealed partial record ReportExport
     {
-        public Func<int, string> TextExporter { get; set; } = TextExporter;
-        public ReportTable Table { get; set; } = Table;
-        public List<(string, ReportTable)> Sections { get; set; } = Sections;
         public Func<double, double, List<DrawOp>>? LeadingChart { get; set; }
     }
 }

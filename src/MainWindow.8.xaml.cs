@@ -26,6 +26,29 @@ public partial class MainWindow : Window, IMontageHost {
 	sealed class RenameTabDialog : Window {
 		private readonly TextBox _name;
 		public string TabName => _name.Text;
+		/// <summary>The tab's title above a field holding its name, with Cancel and OK.</summary>
+		public RenameTabDialog(string title, string name) {
+			Title = Loc.T("Rename Tab");
+			Width = 360;
+			SizeToContent = SizeToContent.Height;
+			ResizeMode = ResizeMode.NoResize;
+			WindowStartupLocation = WindowStartupLocation.CenterOwner;
+			ShowInTaskbar = false;
+			_name = new TextBox { Text = name, Margin = new Thickness(0, 4, 0, 0) };
+			var cancel = new Button { Content = Loc.T("Cancel"), MinWidth = 80, IsCancel = true, Margin = new Thickness(0, 0, 8, 0) };
+			var ok = new Button { Content = Loc.T("OK"), MinWidth = 80, IsDefault = true };
+			ok.Click += (_, _) => Ok();
+			Content = new StackPanel {
+				Margin = new Thickness(16),
+				Children = {
+					new TextBlock { Text = title },
+					_name,
+					new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right,
+						Margin = new Thickness(0, 12, 0, 0), Children = { cancel, ok } },
+				},
+			};
+			Loaded += OnLoaded;
+		}
 		/// <summary>
 		/// Setting DialogResult closes the window and makes ShowDialog return true.
 		/// </summary>

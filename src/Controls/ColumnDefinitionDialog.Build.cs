@@ -77,9 +77,10 @@ public sealed partial class ColumnDefinitionDialog
 
         _copyHost = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
         _tabs = new TabControl { Height = 340, Margin = new Thickness(0, 8, 0, 0) };
+        // The targets come first: the level tab names the detected level only for a single target.
+        _targets = new ColumnApplyTargets(ds, col, targets, CarriesAnyDefinition, CountReplaced);
         BuildTabs(section);
         RebuildOrderList();
-        _targets = new ColumnApplyTargets(ds, col, targets, CarriesAnyDefinition, CountReplaced);
 
         var typeRow = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 8, 0, 0) };
         typeRow.Children.Add(StratumControlBar.FormLabel(Loc.T("Type:")));

@@ -320,7 +320,7 @@ public sealed partial class DatasheetView : UserControl
             var column = new DataGridTextColumn
             {
                 Header = HeaderFor(band, c),
-                Binding = new Binding("[" + c.ToString(System.Globalization.CultureInfo.InvariantCulture) + "]") { Mode = BindingMode.OneWay },
+                Binding = new Binding("[" + c.ToString(System.Globalization.CultureInfo.InvariantCulture) + "]"),
                 IsReadOnly = ds.ColumnTypeInfo(c).IsFormula,
                 Width = WidthFor(ds, c, name, measure, family),
                 ElementStyle = style,

@@ -121,13 +121,14 @@ public sealed partial class WorkflowEditorWindow : Window
         // rebuilt each time.
         var dataset = SelectedWindow?.CurrentDataset ?? (_noTable ??= Dataset.Empty());
         _blocksHost.Content = new WorkflowBlocksPanel(
-            dataset: dataset,
+            dataset,
             // the buffer is the rule: the cards edit THIS string, the text view shows it
-            getText: () => _script, setText: t => _script = t,
-            fileProvider: () => _filePath,
+            () => _script, t => _script = t,
+            () => _filePath,
             // the chosen window builds the card, else the first open one; with none, a hint
-            build: (copy, mode, id) => (SelectedWindow ?? Application.Current.Windows.OfType<MainWindow>().FirstOrDefault())?.BuildWorkflowSetupCard(copy, mode, id)
-                    ?? new TextBlock { Text = Loc.T("Open a table to set up this card."), Margin = new Thickness(16) });
+            (copy, mode, id) => (SelectedWindow ?? Application.Current.Windows.OfType<MainWindow>().FirstOrDefault())?.BuildWorkflowSetupCard(copy, mode, id)
+                    ?? new TextBlock { Text = Loc.T("Open a table to set up this card."), Margin = new Thickness(16) },
+            canRecord: false);
     }
 
     /// <summary>The open windows with a table, after a "None" entry; the given window stays selected.</summary>

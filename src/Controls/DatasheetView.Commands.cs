@@ -152,9 +152,7 @@ public sealed partial class DatasheetView
     private void AfterColumnsChanged()
     {
         if (_ds == null) return;
-        _ds.RefreshColumns();
-        BuildColumns();
-        Refresh();
+        Reread(true);
         DataChanged?.Invoke();
     }
 
@@ -162,8 +160,7 @@ public sealed partial class DatasheetView
     private void OnNavigatorColumnsChanged()
     {
         if (_ds == null) return;
-        BuildColumns();
-        if (_ds.RowCount != _rowCount) ResetRows();
+        Reread(true);
         DataChanged?.Invoke();
     }
 
@@ -225,9 +222,8 @@ public sealed partial class DatasheetView
         bool dataChanged = ds.DataSeq != data || ds.ColumnsHashKey != columns;
         bool stylesChanged = ds.RowStylesKey() != styles;
         bool selectionChanged = !ds.SelectedRows.SequenceEqual(selection);
-        if (ds.ColumnsHashKey != columns) { ds.RefreshColumns(); BuildColumns(); }
-        if (sorted || ds.RowCount != _rowCount) ResetRows();
-        else Refresh();
+        Refresh();
+        if (sorted) ResetRows();
         if (stylesChanged) RowStylesChanged?.Invoke();
         if (selectionChanged) RowSelectionChanged?.Invoke();
         if (sorted) SortChangedByCommand?.Invoke();

@@ -117,10 +117,16 @@ public sealed partial class DatasheetView : UserControl
 
     /// <summary>Reads the dataset again after a change: new columns rebuild the grid's columns, a new
     /// row count its rows, otherwise the shown rows re-read their cells.</summary>
-    public void Refresh()
+    public void Refresh() => Reread(false);
+
+    /// <summary>As <see cref="Refresh"/>; <paramref name="columns"/> rebuilds the grid's columns even
+    /// when the column set kept its identity (a type, label or identifier changed).</summary>
+    private void Reread(bool columns)
     {
         if (_ds == null) return;
-        if (_ds.ColumnsHashKey != _columnsKey) BuildColumns();
+        // The dataset's row count and column lists are read again, since they are cached.
+        _ds.RefreshColumns();
+        if (columns || _ds.ColumnsHashKey != _columnsKey) BuildColumns();
         if (_ds.RowCount != _rowCount) ResetRows();
         else foreach (var p in RealizedRows()) { p.NotifyChanged(); p.NotifyMarkChanged(); p.NotifyStyleChanged(); }
         if (_navigatorShown) _navigator.Refresh();
@@ -152,8 +158,7 @@ public sealed partial class DatasheetView : UserControl
 
     private void AfterReplay()
     {
-        _ds!.RefreshColumns();
-        Refresh();
+        Reread(true);
         DataChanged?.Invoke();
     }
 

@@ -12,8 +12,10 @@ public sealed class WorkflowCheckResult { public bool Ok { get; set; } public st
 /// <summary>A script as blocks and the variables they write.</summary>
 public sealed class WorkflowBlocksDto { public bool Ok { get; set; } public string Error { get; set; } = ""; public List<WorkflowBlockDto> Blocks { get; set; } = []; public List<WorkflowVariableDto> Variables { get; set; } = []; }
 
-/// <summary>One drawn block; StemAbove joins it to the block before.</summary>
-public sealed class WorkflowBlockDto { public bool StemAbove { get; set; } }
+/// <summary>One drawn block: its kind, title and detail, its path in the script, the variables it
+/// reads or writes, and the lanes of blocks inside it (a loop's body, a condition's branches);
+/// StemAbove joins it to the block before.</summary>
+public sealed class WorkflowBlockDto { public string Kind { get; set; } = ""; public string Title { get; set; } = ""; public string Detail { get; set; } = ""; public List<int> Path { get; set; } = []; public List<string> Variables { get; set; } = []; public List<List<WorkflowBlockDto>> Lanes { get; set; } = []; public bool StemAbove { get; set; } }
 
 /// <summary>One column variable on the blocks shelf.</summary>
 public sealed class WorkflowVariableDto { public string Name { get; set; } = ""; }

@@ -90,6 +90,7 @@ public sealed partial class WorkflowBlocksPanel : Grid
         _splitter = new GridSplitter { Background = Brushes.LightGray, ResizeBehavior = GridResizeBehavior.PreviousAndNext };
 
         Arrange(Side());
+        Loaded += (_, _) => Refresh();
 
         KeyDown += (_, e) =>
         {

@@ -20,7 +20,7 @@ internal sealed class AliasRow : ListBoxItem
     private Point? _pressedAt;
 
     /// <summary>The card row's thumbnail; null on a header.</summary>
-    public Image? Picture { get; }
+    public Image? Picture { get; private init; }
 
     private AliasRow(Action open, Action<DependencyObject>? drag)
     {

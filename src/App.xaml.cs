@@ -260,8 +260,7 @@ public partial class App : Application
             "Stratum", MessageBoxButton.OK, MessageBoxImage.Warning);
     }
 
-    private static string _lastMessage;
-    private static int _logCount;
+    private static readonly CrashLog.Gate _logGate = new();
     private static bool _benignLogged;
 
     private static void Log(string source, Exception ex)
@@ -269,11 +268,12 @@ public partial class App : Application
         if (ex is null) return;
         // A message equal to the previous one is skipped, and once 201 entries are written,
         // nothing more is logged. The benign path above bypasses this cap.
-        if (ex.Message == _lastMessage || _logCount > 200) return;   // cap noise
-        _lastMessage = ex.Message;
-        _logCount++;
+        if (!_logGate.Admit(ex.Message)) return;   // cap noise
         WriteLogEntry(source, ex);
     }
+
+    /// <summary>Appends one timestamped entry to the crash log at <see cref="CrashLogPath"/>.</summary>
+    private static void WriteLogEntry(string source, Exception ex) => CrashLog.Append(CrashLogPath, source, ex);
 
     private bool _dialogShown;
 
@@ -316,6 +316,6 @@ public partial class App : Application
     {
         // Keyboard notes carry no target, so neither the key nor the element is recorded.
         License?.NoteInteraction(kind, kind == InteractionKind.Keyboard
-            ? null : InteractionTargets.Of(args.OriginalSource, sender as Window));
+            ? null : InteractionTargets.Of(args.OriginalSource, sender as Window)?.ToString());
     }
 }

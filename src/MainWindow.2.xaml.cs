@@ -107,7 +107,7 @@ public partial class MainWindow
     // Scope-filtered: interface and chart font changes are applied for the
     // given scope, then only the cards whose content the scope affects are
     // refreshed.
-    private void ApplyPreferencesToThisWindow(PreferenceScope scope)
+    internal void ApplyPreferencesToThisWindow(PreferenceScope scope)
     {
         // An empty scope does nothing, not even a preference load.
         if (scope == PreferenceScope.None) return;
@@ -374,13 +374,13 @@ public partial class MainWindow
                 ExportReport(item, corr.CurrentReport, i => corr.ExportText(i), corr.ReportAutoTitle);
                 break;
             case "frequencies" when item.Content is FrequenciesPanel freq:
-                ExportSectionedReport(item, freq, i => freq.ExportText(i), includeLevels: false);
+                ExportSectionedReport(item, freq, i => freq.ExportText(i));
                 break;
             case "missingData" when item.Content is MissingDataPanel md:
-                ExportSectionedReport(item, md, i => md.ExportText(i), includeLevels: false);
+                ExportSectionedReport(item, md, i => md.ExportText(i));
                 break;
             case "reliability" when item.Content is ReliabilityPanel rel:
-                ExportSectionedReport(item, rel, i => rel.ExportText(i), includeLevels: false);
+                ExportSectionedReport(item, rel, i => rel.ExportText(i));
                 break;
             case "differences" when item.Content is DifferencesPanel diff:
                 ExportReport(item, diff.CurrentReport, i => diff.ExportText(i), null, diff.CurrentReportSubtitle);
@@ -389,7 +389,7 @@ public partial class MainWindow
                 ExportReport(item, mc.CurrentReport, i => mc.ExportText(i));
                 break;
             case "results" when item.Content is ResultsPanel res:
-                ExportSectionedReport(item, res, i => res.ExportText(i), withBestModel: true);
+                ExportSectionedReport(item, res, i => res.ExportText(i), stacked: true);
                 break;
             case "contingencyTable" when item.Content is ContingencyPanel cont:
                 // More than one table exports as sections, one table as a plain report.
@@ -415,22 +415,22 @@ public partial class MainWindow
             case "processCapability" when _exportAsFormat is { } pcFormat
                                           && ExportAsKindFor(item) == WindowsParityNative.ExportAsKind.Chart:
                 var pcSheet = new ChartExportSheet(_dataset, item.AnalysisId, new ProcessCapabilityImageSource(_dataset, item.AnalysisId),
-                                                   _dataset.ExportFileName(item.AnalysisId, 0), plotInReport: false) { Owner = this };
+                                                   _dataset.ExportFileName(item.AnalysisId, 0), printMode: false) { Owner = this };
                 // The sheet is built with an owner but never shown, so the chosen format is
                 // written without a preview.
                 RunUnshown(pcSheet, () => pcSheet.ExportAs(pcFormat, this));
                 break;
             case "processCapability" when item.Content is ProcessCapabilityPanel pc:
-                ExportProcessCapabilityReport(item, pc, plotInReport: false);
+                ExportProcessCapabilityReport(item, pc, printMode: false);
                 break;
             case "regression" when item.Content is RegressionPanel reg:
-                ExportRegressionReport(item, reg, plotInReport: false);
+                ExportRegressionReport(item, reg, printMode: false);
                 break;
             case "anova" when item.Content is AnovaPanel anova:
-                ExportAnovaReport(item, anova, plotInReport: false);
+                ExportAnovaReport(item, anova, printMode: false);
                 break;
             case "anova2" when item.Content is Anova2Panel anova2:
-                ExportAnova2Report(item, anova2, plotInReport: false);
+                ExportAnova2Report(item, anova2, printMode: false);
                 break;
             case "manova" when item.Content is ManovaPanel man:
                 ExportReport(item, man.CurrentReport, i => man.ExportText(i));
@@ -453,7 +453,7 @@ public partial class MainWindow
                     // Export As ▸ a format skips the preview: the sheet is
                     // built but never shown.
                     var ga = GalleryGridOf(ap);
-                    var sheet = new ChartExportSheet(_dataset, ap.AnalysisId, img, _dataset.ExportFileName(ap.AnalysisId, 0), plotInReport: false) { Owner = this };
+                    var sheet = new ChartExportSheet(_dataset, ap.AnalysisId, img, _dataset.ExportFileName(ap.AnalysisId, 0), printMode: false) { Owner = this };
                     if (_exportAsFormat is { } afmt) RunUnshown(sheet, () => sheet.ExportAs(afmt, this));
                     else sheet.ShowDialog();
                     // The export sheet may move the panel's gallery grid; the layout captured

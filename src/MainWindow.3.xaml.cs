@@ -317,7 +317,7 @@ public partial class MainWindow
 
     // Multi-section reports in one sheet, in stacked or sectioned layout.
     private void ExportSectionedReport(WorkspaceItem item, AnalysisPanel panel,
-                                       Func<int, string?> exportText, bool printMode,
+                                       Func<int, string?> exportText, bool printMode = false,
                                        bool stacked = false)
     {
         if (_dataset is null)
@@ -447,7 +447,7 @@ private void BuildDataMenu() =>
             selectedCard,
             grid?.IsFrozen ?? false,
             grid?.ShowFilteredRows ?? true,
-            rowStyleStates: _dataset is null
+            styleStates: _dataset is null
                 ? null
                 // The cursor row's style state.
                 : RowStyleApi.DatasheetRowStyleStates(_dataset,

@@ -485,9 +485,8 @@ public partial class MainWindow : Window, IMontageHost {
     // is what the thumbnail looks like.
     private void RenderComparisonThumbnail(WorkspaceItem item, Dataset ds)
     {
-        // The indexer throws when the item has no entry, so every card reaching this path has to
-        // be registered in _comparisonThumbnailRuns.
-        int run = _comparisonThumbnailRuns[item];
+        // Each generation is a new run for the card; an older run still in flight stops delivering.
+        int run = _comparisonThumbnailRuns[item] = _comparisonThumbnailRuns.GetValueOrDefault(item) + 1;
         if (!ds.ComputeModelComparisonInBackground(item.AnalysisId,
                 () => ReferenceEquals(_dataset, ds)
                       && _comparisonThumbnailRuns.TryGetValue(item, out var current)

@@ -34,10 +34,10 @@ namespace StratumWin
             // and no analysis id is registered.
             if (t == null) return MakePlaceholder(Loc.T("Open a dataset to begin."));
 
-            // An item for an analysis mode with no engine id yet gets one registered on the table
+            // An item for an analysis mode (not the datasheet) with no engine id yet gets one registered on the table
             // first, so every panel below is constructed with a real id. An empty id from
             // AddAnalysis leaves the item unchanged and the panel receives the empty id.
-            if (item.AnalysisId.Length == 0 && item.Mode.Kind != AnalysisKind.None)
+            if (item.AnalysisId.Length == 0 && item.Mode.Kind != AnalysisKind.None && !item.IsDataSheet)
             {
                 string id = t.AddAnalysis(item.Mode.Name);
                 if (id.Length > 0) item.AnalysisId = id;
@@ -220,7 +220,7 @@ namespace StratumWin
                         // Context availability follows the selection only while this montage is
                         // the active one, so a montage in the background leaves it alone.
                         if (wired) mp.SelectionChanged += () => {
-                            if (_activeMontagePanel == mp) UpdateContextAvailability();
+                            if (ReferenceEquals(MontageInFront, mp)) UpdateContextAvailability();
                         };
                         return mp;
                     }

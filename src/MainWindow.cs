@@ -71,13 +71,13 @@ public partial class MainWindow
         {
             switch (CardLicenceRefresh.For(wasLocked.Contains(item), nowLocked.Contains(item)))
             {
-                case CardLicenceStep.Generate:
+                case CardLicenceStep.ShowSecond:
                     item.Thumbnail = null;
                     GenerateThumbnail(item);
                     // Only a change to the selected card's lock state makes the pane redraw.
                     showing |= item == SidebarList.SelectedItem;
                     break;
-                case CardLicenceStep.Regenerate:
+                case CardLicenceStep.RetestQuiet:
                     GenerateThumbnail(item);
                     showing |= item == SidebarList.SelectedItem;
                     break;
@@ -172,9 +172,8 @@ public partial class MainWindow
         }
         // The guided open's own event, then the open itself.
         App.License?.NoteOutputProduced(LicenseManager.UnlockReason.ImportOwnData, Path.GetExtension(path),
-            new LicenseManager.DataShape(imported.RowCount, imported.ColumnCount));
-        // Passes selectCard: false.
-        OpenDataset(imported, path, selectCard: false);
+            new LicenseManager.DataShape((int)Math.Min(imported.RowCount, int.MaxValue), imported.ColumnCount));
+        OpenDataset(imported, path);
     }
 
     private void FillExploreBannerSentence()
@@ -278,7 +277,7 @@ public partial class MainWindow
     private void OpenLoaded(Native.Dataset ds, string path)
     {
         App.License?.NoteOutputProduced(LicenseManager.UnlockReason.ImportOwnData, Path.GetExtension(path),
-            new LicenseManager.DataShape(ds.RowCount, ds.ColumnCount));
+            new LicenseManager.DataShape((int)Math.Min(ds.RowCount, int.MaxValue), ds.ColumnCount));
         // When another window already shows this path, the freshly loaded copy is released and not
         // opened.
         if (ActivateWindowShowing(path))

@@ -115,6 +115,33 @@ namespace StratumWin
         // granted to the row the moment it appears.
         WorkspaceItem _sidebarPendingSelect;
 
+        /// <summary>
+        /// An empty window: its menus, table strip, canvas drops, rows line and sidebar headings
+        /// wired, following the licence and its own geometry. A document comes in through
+        /// <see cref="OpenDataset"/>.
+        /// </summary>
+        public MainWindow()
+        {
+            InitializeComponent();
+            _columns = new ColumnIdentityWatch();
+            FontSize = Theme.StratumTheme.BodySize;
+            BuildMenus();
+            SetupTableStrip();
+            SetupCanvasDrops();
+            WireCanvasRowsLine();
+            WatchSectionHeadings();
+            ((System.Collections.Specialized.INotifyCollectionChanged)SidebarList.Items).CollectionChanged += OnWorkspaceItemsChanged;
+            if (App.License is { } license)
+            {
+                license.StateChanged += OnLicenceStateChanged;
+                Closed += (_, _) => license.StateChanged -= OnLicenceStateChanged;
+            }
+            SizeChanged += OnWindowGeometryChanged;
+            LocationChanged += OnWindowGeometryChanged;
+            PreviewKeyDown += OnMenuShortcut;
+            RefreshTableStrip();
+        }
+
         private MontagePanel MontageInFront
         {
             get
@@ -591,11 +618,11 @@ namespace StratumWin
 
         void SetupTableStrip()
         {
-            TableStripHost.TabChosen += TableStrip_TabChosen;
+            TableStripHost.TabChosen += ShowTableByKey;
             TableStripHost.RenameCommitted += RenameTable;
             TableStripHost.MoveRequested += MoveTable;
             TableStripHost.RebuildRequested += RebuildTable;
-            TableStripHost.AboutRequested += TableStrip_AboutRequested;
+            TableStripHost.AboutRequested += ShowTableAbout;
             TableStripHost.MoveToNewWindowRequested += MoveTableToNewWindow;
             TableStripHost.DeleteRequested += DeleteTable;
         }

@@ -81,7 +81,7 @@ namespace StratumWin
                 // maps to the import-guide sidebar. An unparseable choice token means no guide.
                 if (license == null || license.Gate.Kind != LicenseGate.GateKind.Licensed)
                     return false;
-                if (license.Edition != LicenseEdition.Full)
+                if (license.Edition is not (LicenseEdition.Standard or LicenseEdition.Pro))
                     return false;
                 return FirstRunFlow.ChoiceFromToken(license.FirstRunChoice)
                            is { } choice
@@ -181,7 +181,7 @@ namespace StratumWin
         private static bool ShouldOfferTour =>
             App.License is { } license
             && license.Gate.Kind == LicenseGate.GateKind.Licensed
-            && license.Edition != LicenseEdition.Full
+            && license.Edition is LicenseEdition.Standard or LicenseEdition.Pro
             && !license.OnboardingCompleted
             && !license.OnboardingDismissed
             && !license.PaidTourOffered;
@@ -428,6 +428,8 @@ namespace StratumWin
             }
         }
 
+        private void LoadData_Click(object sender, RoutedEventArgs e) => LoadData();
+
         // Welcome menu:
         private void MenuOpen_Click(object sender, RoutedEventArgs e) => LoadData(MenuPick.Open);
         private void MenuImport_Click(object sender, RoutedEventArgs e) => LoadData(MenuPick.Import);
@@ -603,6 +605,8 @@ namespace StratumWin
             // highlight.
             if (show) ScheduleDropTargetCleanup();
         }
+
+        private void Window_DragLeave(object sender, DragEventArgs e) => ShowDropTarget(false);
 
         private void Window_Drop(object sender, DragEventArgs e)
         {

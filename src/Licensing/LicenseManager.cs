@@ -27,7 +27,7 @@ public sealed partial class LicenseManager
     public enum UnlockOrigin { ExternalFile, FileMenu, ImportGuide, Welcome, Window, Button, Menu }
 
     /// <summary>The size of a table that was imported or put out.</summary>
-    public readonly record struct DataShape(int Rows, int Columns);
+    public readonly record struct DataShape(long Rows, int Columns);
 
     /// <summary>What the stored state stands for: the gate, and why the app fell back to Explore.</summary>
     internal readonly record struct Standing(LicenseGate Gate, bool TrialEnded = false, bool SubscriptionEnded = false);

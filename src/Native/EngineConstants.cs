@@ -1047,7 +1047,7 @@ namespace StratumWin.Native
 
         // MARK: The Ask panel's settings
 
-        public sealed class AskPayload
+        public sealed partial class AskPayload
         {
             public bool LogQuestions { get; set; }
             public bool LocalThinks { get; set; }

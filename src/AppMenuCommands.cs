@@ -19,6 +19,33 @@ internal static partial class AppMenuCommands
         => new AboutWindow { Owner = owner }.ShowDialog();
     public static void CheckForUpdates() => Updater.CheckForUpdates();
 
+    /// <summary>The preferences window over <paramref name="owner"/>, on <paramref name="page"/>
+    /// when one is named.</summary>
+    public static void ShowPreferences(Window owner, string? page = null)
+        => PreferencesWindow.Present(owner, page);
+
+    /// <summary>Help ▸ Housing Dashboards: the installed demo document, opened as a sample in a
+    /// window of its own.</summary>
+    public static void OpenHousingDashboard(Window owner)
+    {
+        try
+        {
+            var ds = SampleDataset.Load(SampleDataset.HousingDashboards);
+            var window = new MainWindow();
+            window.OpenDataset(ds, SampleDataset.HousingDashboards);
+            window.Show();
+        }
+        catch (Exception ex)
+        {
+            MessageBox.Show(owner, Loc.T(ex.Message), Loc.T("Could not open the dashboards"),
+                MessageBoxButton.OK, MessageBoxImage.Warning);
+        }
+    }
+
+    /// <summary>A message to support, in the user's mail program.</summary>
+    public static void ContactSupport()
+        => Web.Open("mailto:" + (App.License?.SupportEmail ?? Licensing.LicensingConfig.FallbackSupportEmail));
+
     /// <summary>The Recent chooser, identical in every window: the most
     /// recently opened files, then the clear command. Rebuilt when the
     /// submenu opens so it reflects the work just done.</summary>
@@ -62,6 +89,19 @@ internal static partial class AppMenuCommands
         // A false result means some window cancelled its close, and the application keeps running.
         if (CloseDocumentWindows())
             Application.Current?.Shutdown();
+    }
+
+    /// <summary>Closes every document window, each asking about its unsaved work; false as soon
+    /// as one stays open.</summary>
+    public static bool CloseDocumentWindows()
+    {
+        if (Application.Current is not { } app) return true;
+        foreach (var window in app.Windows.OfType<MainWindow>().ToList())
+        {
+            window.Close();
+            if (!window.HasClosed) return false;
+        }
+        return true;
     }
 
     /// <summary>Whether any session window holds work the cascade would

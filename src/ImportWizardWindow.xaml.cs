@@ -1,10 +1,12 @@
 using System.Collections.ObjectModel;
 using System.Globalization;
+using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
 using StratumWin.Controls;
+using StratumWin.Model;
 using StratumWin.Native;
 using StratumWin.Theme;
 
@@ -126,6 +128,322 @@ public partial class ImportWizardWindow : Window {
         }
         // else the in-flight worker disposes it when it returns (OnWorker's continuation)
         base.OnClosed(e);
+    }
+
+    /// <summary>
+    /// Opens the file on a worker, reads its encoding and runs the first analysis, then shows the
+    /// Format step. A file that cannot be opened leaves the placeholder up with the error.
+    /// </summary>
+    private async void Window_Loaded(object sender, RoutedEventArgs e) {
+        Loaded -= Window_Loaded;
+        ImportSession session;
+        try {
+            session = await OnWorker(() => ImportSession.Open(_path)
+                ?? throw new IOException(StratumNative.LastError() ?? Loc.T("This file could not be read.")));
+        } catch (Exception ex) {
+            ShowImportError(Loc.T(ex.Message));
+            return;
+        }
+        // Closed while the file was opening: the new session is nobody's yet, so it is released here.
+        if (_closed) {
+            session.Dispose();
+            return;
+        }
+        _session = session;
+        try {
+            _encoding = await OnWorker(() => session.Encoding);
+        } catch (Exception ex) {
+            ShowImportError(Loc.T(ex.Message));
+        }
+        await RefreshAsync();
+        if (_abandoned) {
+            return;
+        }
+        NextButton.IsEnabled = true;
+        ShowStep(0);
+    }
+
+    /// <summary>Moves to <paramref name="step"/>: the breadcrumb marks it, Back shows after the first
+    /// step and Next reads Import on the last.</summary>
+    private void ShowStep(int step) {
+        _step = step;
+        Breadcrumb.Children.Clear();
+        for (int i = 0; i < StepNames.Length; i++) {
+            if (i > 0) {
+                Breadcrumb.Children.Add(new TextBlock { Text = "›", Foreground = Gray, Margin = new Thickness(6, 0, 6, 0) });
+            }
+            Breadcrumb.Children.Add(new TextBlock {
+                Text = StepNames[i],
+                Foreground = i == step ? DarkGray : Gray,
+                FontWeight = i == step ? FontWeights.SemiBold : FontWeights.Normal
+            });
+        }
+        BackButton.Visibility = step > 0 ? Visibility.Visible : Visibility.Collapsed;
+        NextButton.Content = step < StepNames.Length - 1 ? Loc.T("Next") : Loc.T("Import");
+        BuildBody();
+    }
+
+    /// <summary>
+    /// Re-analyses the file with the current settings on a worker. Only the latest request is
+    /// applied; the first answer seeds the date format, decimal separator and layout once, and a
+    /// requested detection applies the skipped and header lines found.
+    /// </summary>
+    private async Task RefreshAsync() {
+        if (_session is not { } session) {
+            return;
+        }
+        int seq = ++_analyzeSeq;
+        var json = ImportSession.Serialize(_config);
+        ImportAnalysis analysis;
+        try {
+            analysis = await OnWorker(() => session.AnalyzeJson(json));
+        } catch (Exception ex) {
+            if (seq == _analyzeSeq && !_abandoned) {
+                ShowImportError(Loc.T(ex.Message));
+            }
+            return;
+        }
+        // A newer request supersedes this answer, and a closed window takes none.
+        if (seq != _analyzeSeq || _abandoned) {
+            return;
+        }
+        _analysis = analysis;
+        _config.AdoptColumns(analysis);
+
+        var date = ImportAnalysisSeeding.Seed(_dateFormatSeeded, _config.DateFormat, analysis.DateFormat ?? "");
+        _dateFormatSeeded = date.Seeded;
+        _config.DateFormat = date.Value;
+        var separator = ImportAnalysisSeeding.Seed(_decimalSeparatorSeeded, _config.DecimalSeparator, analysis.DecimalSeparator ?? "");
+        _decimalSeparatorSeeded = separator.Seeded;
+        _config.DecimalSeparator = separator.Value;
+        var layout = ImportAnalysisSeeding.Seed(_layoutSeeded, _config.FieldLayout, analysis.FieldLayout);
+        _layoutSeeded = layout.Seeded;
+        _config.FieldLayout = layout.Value;
+        bool again = date.Changed || separator.Changed || layout.Changed;
+
+        if (_detectRequested) {
+            _detectRequested = false;
+            _detectFoundNothing = analysis.DetectedSkipLines is null && analysis.DetectedHeaderRows is null;
+            if (analysis.DetectedSkipLines is { } skip && skip != _config.SkipLines) {
+                _config.SkipLines = skip;
+                again = true;
+            }
+            if (analysis.DetectedHeaderRows is { } headers && headers != _config.HeaderRows) {
+                _config.HeaderRows = headers;
+                again = true;
+            }
+        }
+        // A fixed-width file starts from the breaks the engine proposes.
+        if (IsFixedWidth && _config.ColumnBreaks.Count == 0 && analysis.ColumnBreaks.Count > 0) {
+            _config.ColumnBreaks = new List<int>(analysis.ColumnBreaks);
+            again = true;
+        }
+
+        _columns.Clear();
+        foreach (var column in analysis.ColumnConfigs) {
+            _columns.Add(column);
+        }
+        if (!_building) {
+            BuildBody();
+        }
+        // A seeded or detected setting changes what the file reads as, so it is analysed once more.
+        if (again) {
+            await RefreshAsync();
+        }
+    }
+
+    private static readonly LocalizedChoice[] DelimiterChoices = LocalizedChoice.For([",", "\t", ";", " ", "|"], d => d switch {
+        "," => Loc.T("Comma"),
+        "\t" => Loc.T("Tab"),
+        ";" => Loc.T("Semicolon"),
+        " " => Loc.T("Space"),
+        _ => Loc.T("Vertical bar")
+    });
+
+    private static readonly LocalizedChoice[] DecimalChoices = LocalizedChoice.For([".", ","], d => d == "."
+        ? Loc.T("Point (1.5)")
+        : Loc.T("Comma (1,5)"));
+
+    /// <summary>
+    /// The Format step's settings: encoding, delimited or fixed-width layout with its delimiter or
+    /// typed breaks, the lines to skip and read, detection of leading lines, and how numbers and
+    /// dates read.
+    /// </summary>
+    private UIElement BuildFormatPanel() {
+        var panel = Panel();
+
+        panel.Children.Add(Header(Loc.T("Encoding")));
+        var encodings = ImportSession.TextEncodings;
+        var encoding = new ComboBox {
+            ItemsSource = encodings, DisplayMemberPath = "Name", SelectedValuePath = "Id",
+            SelectedValue = _encoding, FontSize = 13 * StratumTheme.InterfaceScale, Margin = new Thickness(0, 2, 0, 0)
+        };
+        encoding.SelectionChanged += async (_, _) => {
+            if (encoding.SelectedValue is not string id || id == _encoding || _session is not { } session) {
+                return;
+            }
+            _encoding = id;
+            try {
+                await OnWorker(() => { session.SetEncoding(id); return true; });
+            } catch (Exception ex) {
+                ShowImportError(Loc.T(ex.Message));
+                return;
+            }
+            Changed();
+        };
+        panel.Children.Add(encoding);
+
+        panel.Children.Add(Header(Loc.T("Field Layout")));
+        panel.Children.Add(Radio(Loc.T("Delimited"), "layout", !IsFixedWidth, () => {
+            _config.FieldLayout = "Delimited";
+            BuildBody();
+            Changed();
+        }));
+        panel.Children.Add(Radio(Loc.T("Fixed width"), "layout", IsFixedWidth, () => {
+            _config.FieldLayout = "Fixed Width";
+            BuildBody();
+            Changed();
+        }));
+
+        if (IsFixedWidth) {
+            panel.Children.Add(SubLabel(Loc.T("Click the ruler to add a break, drag one to move it, or type the positions:")));
+            var row = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 2, 0, 0) };
+            var breaks = new TextBox {
+                Text = ImportFixedWidthRules.Format(_config.ColumnBreaks), Width = 220,
+                FontSize = 12 * StratumTheme.InterfaceScale, VerticalContentAlignment = VerticalAlignment.Center
+            };
+            breaks.KeyDown += (_, e) => {
+                if (e.Key == System.Windows.Input.Key.Enter) {
+                    ApplyTypedBreaks(breaks);
+                    e.Handled = true;
+                }
+            };
+            var apply = new Button { Content = Loc.T("Apply"), Margin = new Thickness(6, 0, 0, 0), Padding = new Thickness(8, 1, 8, 1) };
+            apply.Click += (_, _) => ApplyTypedBreaks(breaks);
+            row.Children.Add(breaks);
+            row.Children.Add(apply);
+            panel.Children.Add(row);
+        } else {
+            var delimiter = _config.Delimiter.Length > 0 ? _config.Delimiter : _analysis.Delimiter;
+            panel.Children.Add(LabeledCombo(Loc.T("Delimiter:"), DelimiterChoices, delimiter, v => {
+                _config.Delimiter = v;
+                BuildBody();
+                Changed();
+            }));
+            panel.Children.Add(Check(Loc.T("Treat consecutive delimiters as one"), _config.ConsecutiveDelimiters, v => {
+                _config.ConsecutiveDelimiters = v;
+                Changed();
+            }));
+            panel.Children.Add(LabeledCombo(Loc.T("Text qualifier:"), QualifierChoices, _config.TextQualifier, v => {
+                _config.TextQualifier = v;
+                Changed();
+            }));
+        }
+
+        panel.Children.Add(Sep());
+        panel.Children.Add(Header(Loc.T("Lines")));
+        panel.Children.Add(Stepper(Loc.T("Skip lines:"), _config.SkipLines, 0, 10000, v => { _config.SkipLines = v; Changed(); }, zeroLabel: Loc.T("None")));
+        panel.Children.Add(Check(Loc.T("Read at most a number of lines"), _config.MaxLinesEnabled, v => {
+            _config.MaxLinesEnabled = v;
+            BuildBody();
+            Changed();
+        }));
+        if (_config.MaxLinesEnabled) {
+            panel.Children.Add(Stepper(Loc.T("Lines to read:"), _config.MaxLinesValue, 1, int.MaxValue, v => { _config.MaxLinesValue = v; Changed(); }, step: 1000));
+        }
+        var detect = new Button {
+            Content = Loc.T("Detect Leading Lines"), HorizontalAlignment = HorizontalAlignment.Left,
+            Margin = new Thickness(0, 8, 0, 0), Padding = new Thickness(10, 2, 10, 2)
+        };
+        detect.Click += (_, _) => {
+            _detectRequested = true;
+            _detectFoundNothing = false;
+            Changed();
+        };
+        panel.Children.Add(InfoButton.Beside(detect, Loc.T("Finds the lines before the data and the header rows, and sets Skip lines and Header rows to match.")));
+        if (_detectFoundNothing) {
+            panel.Children.Add(SubLabel(Loc.T("Nothing to skip was found: the file starts with its data.")));
+        }
+
+        panel.Children.Add(Sep());
+        panel.Children.Add(Header(Loc.T("Numbers and Dates")));
+        panel.Children.Add(LabeledCombo(Loc.T("Decimal separator:"), DecimalChoices, _config.DecimalSeparator, v => {
+            _config.DecimalSeparator = v;
+            Changed();
+        }));
+        if (_analysis.DecimalExampleRaw is { } raw && _analysis.DecimalExampleParsed is { } parsed) {
+            panel.Children.Add(SubLabel(Loc.T("“{0}” reads as {1}", raw, parsed)));
+        }
+        panel.Children.Add(LabeledCombo(Loc.T("Date format:"), DateFormatChoices, _config.DateFormat, v => {
+            _config.DateFormat = v;
+            Changed();
+        }));
+
+        return panel;
+    }
+
+    /// <summary>
+    /// The file as the current settings read it, one cell per field. With header styling, header
+    /// rows carry the header tint and identifier columns the identifier tint.
+    /// </summary>
+    private FrameworkElement BuildPreview(bool headerStyling) {
+        var grid = new Grid { Margin = new Thickness(8) };
+        var rows = _analysis.PreviewRows;
+        int columns = rows.Count == 0 ? 0 : rows.Max(r => r.Count);
+        // Column 0 numbers the rows; the fields follow.
+        for (int c = 0; c <= columns; c++) {
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+        }
+        for (int r = 0; r < rows.Count; r++) {
+            grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto, MinHeight = MinRowHeight });
+            bool headerRow = headerStyling && r < _config.HeaderRows;
+            var number = Cell((r + 1).ToString(CultureInfo.CurrentCulture), Gray, Brushes.Transparent, false, true);
+            Grid.SetRow(number, r);
+            grid.Children.Add(number);
+            for (int c = 0; c < columns; c++) {
+                var text = c < rows[r].Count ? rows[r][c] : "";
+                var background = headerRow ? HeaderTint
+                    : headerStyling && c < _config.RowDescrCols ? IdentifierColTint
+                    : Brushes.Transparent;
+                var cell = Cell(text, DarkGray, background, IsFixedWidth, false);
+                Grid.SetRow(cell, r);
+                Grid.SetColumn(cell, c + 1);
+                grid.Children.Add(cell);
+            }
+        }
+        return new ScrollViewer {
+            HorizontalScrollBarVisibility = ScrollBarVisibility.Auto,
+            VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
+            Content = grid
+        };
+    }
+
+    /// <summary>Builds the table from the settings on a worker and closes with it; a failure is
+    /// shown and the wizard stays open.</summary>
+    private async void FinishImport() {
+        if (_session is not { } session || _building) {
+            return;
+        }
+        _building = true;
+        NextButton.IsEnabled = false;
+        var json = ImportSession.Serialize(_config);
+        try {
+            var built = await OnWorker(() => session.BuildJson(json));
+            // Cancelled while building: the table is not wanted.
+            if (_abandoned) {
+                built.Dispose();
+                return;
+            }
+            Result = built;
+            DialogResult = true;
+        } catch (Exception ex) {
+            ShowImportError(Loc.T(ex.Message));
+        } finally {
+            _building = false;
+            if (!_closed) {
+                NextButton.IsEnabled = true;
+            }
+        }
     }
 
     private void Back_Click(object sender, RoutedEventArgs e) {

@@ -34,9 +34,9 @@ namespace StratumWin
             // and no analysis id is registered.
             if (t == null) return MakePlaceholder(Loc.T("Open a dataset to begin."));
 
-            // An item for an analysis mode (not the datasheet) with no engine id yet gets one registered on the table
-            // first, so every panel below is constructed with a real id. An empty id from
-            // AddAnalysis leaves the item unchanged and the panel receives the empty id.
+            // An item for an analysis mode (not the datasheet) with no engine id yet gets one
+            // registered on the table first, so every panel below is constructed with a real id. An
+            // empty id from AddAnalysis leaves the item unchanged and the panel receives the empty id.
             if (item.AnalysisId.Length == 0 && item.Mode.Kind != AnalysisKind.None && !item.IsDataSheet)
             {
                 string id = t.AddAnalysis(item.Mode.Name);

@@ -257,6 +257,32 @@ namespace StratumWin.Controls
         private Button _add;
         private readonly string _default;
 
+        /// <summary>Names the new column of cluster numbers, starting from <paramref name="defaultName"/>;
+        /// a name already among <paramref name="existing"/> is refused.</summary>
+        public AddClusterColumnDialog(string defaultName, IEnumerable<string> existing)
+        {
+            Title = Loc.T("Add Cluster Column");
+            Width = 360;
+            SizeToContent = SizeToContent.Height;
+            ResizeMode = ResizeMode.NoResize;
+            WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            ShowInTaskbar = false;
+            _default = defaultName;
+            _existing = new HashSet<string>(existing);
+            _name = new TextBox { Text = defaultName };
+            _name.TextChanged += NameChanged;
+            _warn = new TextBlock { Foreground = DataDialogUi.Orange, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 6, 0, 0) };
+            var body = DataDialogUi.Body();
+            body.Children.Add(DataDialogUi.Header("Add Cluster Column"));
+            body.Children.Add(new TextBlock { Text = Loc.T("Column name:"), Margin = new Thickness(0, 6, 0, 4) });
+            body.Children.Add(_name);
+            body.Children.Add(_warn);
+            body.Children.Add(DataDialogUi.Buttons(this, "Add", Confirm, out _add));
+            Content = body;
+            UpdateWarning();
+            Loaded += (_, _) => { _name.Focus(); _name.SelectAll(); };
+        }
+
         /// <summary>
         /// A blank name falls back to the default, yet UpdateWarning keeps Add disabled while the
         /// box is blank, so this fallback is only seen if the property is read without confirming.

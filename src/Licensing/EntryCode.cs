@@ -11,6 +11,7 @@ using System.Text.Json.Serialization;
 using System.Security.Cryptography;
 using StratumWin.Model;
 using StratumWin.Native;
+using StratumWin.UI;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Diagnostics;
@@ -59,7 +60,7 @@ namespace StratumWin.Licensing
     /// </summary>
     public sealed partial class LocalAskClient : ILocalAskProvider
     {
-        // Resolved from EngineConstants.Ask (jaltator.json "local ask").
+        // Resolved from EngineConstants.Ask (the engine's "local ask" constants).
         private Uri _chat;
         private Uri _gate;
         private string? _availability;
@@ -75,9 +76,7 @@ namespace StratumWin.Licensing
         public string? LogDirectory { get; set; }
 
         // Where the ask exchange log goes; one place for every caller.
-        public static string DefaultLogDirectory => System.IO.Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-            "Jaltator", "Ask", "Logs");
+        public static string DefaultLogDirectory => AskExchangeLog.DefaultDirectory;
 
         private void Log(string path, Uri endpoint, string question, string? reply, int status, double ms)
             => AskExchangeLog.Write(LogDirectory, path, endpoint.ToString(), question, reply, status, ms);
@@ -179,12 +178,6 @@ namespace StratumWin.Licensing
             var endpoint = ResolveChat();
             if (await Probe(endpoint, EngineConstants.Ask.AvailabilityTimeoutSeconds, CancellationToken.None).ConfigureAwait(false))
                 return "";
-            // Authenticated gateway (bearer token, no local daemon running):
-            // treat as ready. The gateway manages its own model lifecycle server-side.
-            var tok = StratumWin.Preferences.AuthToken();
-            // With an auth token set, an unreachable endpoint still counts as ready.
-            if (!string.IsNullOrEmpty(tok))
-                return "";
             return RuntimeSetup.NotRunningMessage;
         }
 
@@ -207,13 +200,13 @@ namespace StratumWin.Licensing
                 // A failing active-model query is logged and rethrown, so removal stops before any
                 // unload.
                 try { active = StratumWin.Native.InferenceServiceLauncher.ActiveModel(); }
-                catch (Exception ex) { new AppLog().Write($"active.model.query.failed endpoint={endpoint.ToString() ?? ""} {ex}"); throw; }
+                catch (Exception ex) { AppLog.Write($"active.model.query.failed endpoint={endpoint.ToString() ?? ""} {ex}"); throw; }
                 // This returns true without any request only when the service runs and reports no
                 // active model. If it is stopped, the unload is still sent.
                 if (StratumWin.Native.InferenceServiceLauncher.IsRunning && active == null)
                 {
                     // Service running, nothing loaded.
-                    new AppLog().Write($"local.model.remove.nomodel endpoint={endpoint.ToString() ?? ""}");
+                    AppLog.Write($"local.model.remove.nomodel endpoint={endpoint.ToString() ?? ""}");
                     return true;
                 }
             }
@@ -252,7 +245,7 @@ namespace StratumWin.Licensing
                     cancel.ThrowIfCancellationRequested();
                     StratumResult<string?>? status;
                     try { status = StratumWin.Native.InferenceServiceLauncher.PullStatus(); }
-                    catch (Exception ex) { new AppLog().Write($"file.pull.status.failed model={runtime.Model} {ex}"); throw; }
+                    catch (Exception ex) { AppLog.Write($"file.pull.status.failed model={runtime.Model} {ex}"); throw; }
                     string? detail = status is StratumResult<string?>.Failure failure ? failure.Detail : null;
                     // A failure with a blank detail is read as "no backend answering". A failure
                     // that carries a detail is treated as a running backend that reported a
@@ -277,7 +270,7 @@ namespace StratumWin.Licensing
                             {
                                 // A throwing status query inside the retry window is logged and
                                 // counted as still absent. Only the elapsed window ends this loop.
-                                new AppLog().Write($"file.pull.status.retry.failed model={runtime.Model} waited_ms={wait.Elapsed.TotalMilliseconds:0} {ex}");
+                                AppLog.Write($"file.pull.status.retry.failed model={runtime.Model} waited_ms={wait.Elapsed.TotalMilliseconds:0} {ex}");
                                 continue;
                             }
                             backendAbsent = status is StratumResult<string?>.Failure && string.IsNullOrWhiteSpace(detail);
@@ -346,7 +339,7 @@ namespace StratumWin.Licensing
             // A native status failure with no detail means no backend.
             StratumWin.Native.StratumResult<string?> pullStatus;
             try { pullStatus = StratumWin.Native.InferenceServiceLauncher.PullStatus(); }
-            catch (Exception ex) { new AppLog().Write($"file.pull.status.failed model={EngineConstants.Ask.LocalModel} {ex}"); throw; }
+            catch (Exception ex) { AppLog.Write($"file.pull.status.failed model={EngineConstants.Ask.LocalModel} {ex}"); throw; }
             string? statusDetail = pullStatus is StratumWin.Native.StratumResult<string?>.Failure statusFailure ? statusFailure.Detail : null;
             if (pullStatus is StratumWin.Native.StratumResult<string?>.Failure && string.IsNullOrWhiteSpace(statusDetail)) return RuntimeSetup.NotRunningMessage;
             if (pullStatus is StratumWin.Native.StratumResult<string?>.Success pulled && pulled.Value.Trim().Length > 0)
@@ -374,7 +367,7 @@ namespace StratumWin.Licensing
                 if (response.StatusCode == HttpStatusCode.NotFound) return false;
                 if (!response.IsSuccessStatusCode) throw new StratumException(StratumError.ServiceProcessExited, $"The model release command returned {response.StatusCode}.");
             }
-            catch (Exception ex) { if (ex is not OperationCanceledException) new AppLog().Write($"model.release.failed endpoint={endpoint.ToString() ?? ""} {ex}"); throw; }
+            catch (Exception ex) { if (ex is not OperationCanceledException) AppLog.Write($"model.release.failed endpoint={endpoint.ToString() ?? ""} {ex}"); throw; }
             return true;
         }
 
@@ -406,7 +399,7 @@ namespace StratumWin.Licensing
             catch (Exception ex)
             {
                 if (ex is not OperationCanceledException)
-                    new AppLog().Write($"ollama.router.check.failed {ex}");
+                    AppLog.Write($"ollama.router.check.failed {ex}");
             }
             // Routing goes ahead even when the router check above failed. That failure is only
             // logged.
@@ -429,7 +422,7 @@ namespace StratumWin.Licensing
             catch (Exception ex)
             {
                 if (ex is not OperationCanceledException)
-                    new AppLog().Write($"ollama.router.parse.failed {ex}");
+                    AppLog.Write($"ollama.router.parse.failed {ex}");
             }
             return responseText ?? "";
         }
@@ -470,7 +463,7 @@ namespace StratumWin.Licensing
                 // Cancellation propagates. Any other failure returns null and is logged with
                 // status 0 and the reply "error".
                 if (ex is OperationCanceledException) throw;
-                new AppLog()
+                AppLog
                     .Write($"ask.post.failed path={path} endpoint={endpoint.ToString() ?? ""} {ex.GetType().Name}");
                 Log(path, endpoint, body, "error", 0, (DateTime.UtcNow - started).TotalMilliseconds);
                 return null;

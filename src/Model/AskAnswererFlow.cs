@@ -6,7 +6,7 @@ using StratumWin.Native;
 /// <summary>The answerer's host-side flow (spiral 435.3): the effective-provider pair with its
 /// readiness, the panel's decision reading, and the consent facts. Engine logic is the seam's
 /// (Rust's AskFlow), never re-derived here (spiral 434).</summary>
-public static class AskAnswererFlow
+public static partial class AskAnswererFlow
 {
     // ---- Naming and availability ----
 

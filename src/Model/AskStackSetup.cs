@@ -228,4 +228,16 @@ public sealed class AskCard
     /// VARIANCES fan and a nested strata tiling (SUM N). `row` is the statistic's axis key over the
     /// result's own rows in order; `width` is that one axis point's own iteration count.</summary>
     [JsonPropertyName("tableRows")] public JsonElement? TableRows { get; set; }
+
+    /// <summary>The chooser seed this card names, for Guide Me to open on: its outcome, split, second
+    /// factor, partner and measures, and its asked object (an asked body of another shape is none).</summary>
+    public ChooserSeed ToSeed() => new()
+    {
+        Outcome = Outcome ?? "",
+        Split = Split ?? "",
+        SecondFactor = SecondFactor ?? "",
+        Partner = Partner ?? "",
+        Measures = Measures is null ? new List<string>() : new List<string>(Measures),
+        AskedJson = Asked is { ValueKind: JsonValueKind.Object } asked ? asked.GetRawText() : "",
+    };
 }

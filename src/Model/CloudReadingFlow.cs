@@ -8,7 +8,7 @@ namespace StratumWin.Model;
 
 /// <summary>What sits above the connection to the cloud endpoint: the consent and the usage allowance live
 /// here; the call itself is native's.</summary>
-public static class CloudReadingFlow
+public static partial class CloudReadingFlow
 {
     private static readonly Dictionary<string, (string, string)> Kept = new();
     /// <summary>This process's token, so an allowance with no reset date warns once per session.</summary>

@@ -1,0 +1,176 @@
+using System.Globalization;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using StratumWin.Licensing;
+using StratumWin.Model;
+
+namespace StratumWin;
+
+/// <summary>
+/// Preferences: every setting <see cref="PreferenceScopes"/> names, one field each, on a page by
+/// what it changes (general, numbers, charts, datasheet), and the licence page. An edit is saved,
+/// handed to the engine and repainted in the open windows through <see cref="PreferenceEditPipeline"/>.
+/// </summary>
+internal sealed class PreferencesWindow : Window
+{
+    public const string GeneralPage = "general";
+    public const string NumbersPage = "numbers";
+    public const string ChartsPage = "charts";
+    public const string DatasheetPage = "datasheet";
+    public const string LicensePage = "license";
+
+    private static PreferencesWindow? _open;
+
+    private readonly Preferences _prefs = Preferences.Load();
+    private readonly PreferenceEditPipeline _pipeline;
+    private readonly TabControl _tabs = new() { Margin = new Thickness(8) };
+
+    private PreferencesWindow()
+    {
+        Title = Loc.T("Preferences");
+        Width = 640;
+        Height = 600;
+        WindowStartupLocation = WindowStartupLocation.CenterOwner;
+        _pipeline = new PreferenceEditPipeline(Persist, _prefs.ApplyToEngine, Repaint,
+            new DispatcherSettleScheduler(), TimeSpan.FromMilliseconds(250));
+        foreach (var (page, title) in new[] { (GeneralPage, Loc.T("General")), (NumbersPage, Loc.T("Numbers")),
+                     (ChartsPage, Loc.T("Charts")), (DatasheetPage, Loc.T("Datasheet")) })
+            _tabs.Items.Add(new TabItem { Header = title, Tag = page, Content = BuildPage(page) });
+        if (App.License is { } license)
+            _tabs.Items.Add(new TabItem { Header = Loc.T("License"), Tag = LicensePage, Content = new LicenseAccountPanel(license, this) });
+        Content = _tabs;
+        // A repaint still waiting for its settle lands before the window goes.
+        Closed += (_, _) =>
+        {
+            _pipeline.Flush();
+            _open = null;
+        };
+    }
+
+    /// <summary>Shows the one preferences window over <paramref name="owner"/>, on
+    /// <paramref name="page"/> when one is named.</summary>
+    public static void Present(Window owner, string? page)
+    {
+        if (_open is null)
+        {
+            _open = new PreferencesWindow();
+            if (owner.IsVisible) _open.Owner = owner;
+            _open.Show();
+        }
+        _open.Activate();
+        if (page is not null && _open._tabs.Items.OfType<TabItem>().FirstOrDefault(t => (string)t.Tag == page) is { } tab)
+            tab.IsSelected = true;
+    }
+
+    /// <summary>The page a setting is shown on: appearance with the general settings, then numbers,
+    /// charts and datasheet by the first part of the window they change.</summary>
+    private static string PageOf(PreferenceScope scope) =>
+        (scope & PreferenceScope.Appearance) != 0 ? GeneralPage
+        : (scope & PreferenceScope.Numbers) != 0 ? NumbersPage
+        : (scope & PreferenceScope.Graphics) != 0 ? ChartsPage
+        : (scope & PreferenceScope.Typography) != 0 ? DatasheetPage
+        : GeneralPage;
+
+    private UIElement BuildPage(string page)
+    {
+        var grid = new Grid { Margin = new Thickness(12) };
+        grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+        grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+        foreach (var (key, scope) in PreferenceScopes.All)
+        {
+            if (PageOf(scope) != page) continue;
+            var property = typeof(Preferences).GetProperty(key);
+            if (property is null || Editor(property, scope) is not { } editor) continue;
+            int row = grid.RowDefinitions.Count;
+            grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            var label = new TextBlock { Text = Loc.EnumLabel(key), VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 3, 12, 3) };
+            Grid.SetRow(label, row);
+            Grid.SetRow(editor, row);
+            Grid.SetColumn(editor, 1);
+            grid.Children.Add(label);
+            grid.Children.Add(editor);
+        }
+        return new ScrollViewer { VerticalScrollBarVisibility = ScrollBarVisibility.Auto, Content = grid };
+    }
+
+    /// <summary>The field of one setting, by its type; null for a setting kept as a list.</summary>
+    private FrameworkElement? Editor(PropertyInfo property, PreferenceScope scope)
+    {
+        var key = property.Name;
+        if (property.PropertyType == typeof(bool))
+        {
+            var box = new CheckBox { IsChecked = (bool)property.GetValue(_prefs)!, Margin = new Thickness(0, 3, 0, 3), VerticalAlignment = VerticalAlignment.Center };
+            box.Checked += (_, _) => Commit(scope, () => property.SetValue(_prefs, true));
+            box.Unchecked += (_, _) => Commit(scope, () => property.SetValue(_prefs, false));
+            return box;
+        }
+        bool fontSize = property.PropertyType == typeof(double) && (key.EndsWith("FontSize") || key.EndsWith("TextSize"));
+        Func<string>? show = property.PropertyType switch
+        {
+            _ when fontSize => () => FontSizeField.Text((double)property.GetValue(_prefs)!),
+            var t when t == typeof(int) => () => ((int)property.GetValue(_prefs)!).ToString(CultureInfo.CurrentCulture),
+            var t when t == typeof(double) => () => ((double)property.GetValue(_prefs)!).ToString(CultureInfo.CurrentCulture),
+            var t when t == typeof(string) => () => (string)property.GetValue(_prefs)! ?? "",
+            _ => null,
+        };
+        if (show is null) return null;
+        var field = new TextBox { Text = show(), Margin = new Thickness(0, 3, 0, 3), MinWidth = 160, HorizontalAlignment = HorizontalAlignment.Left };
+        void Take()
+        {
+            if (field.Text != show() && Parse(property, fontSize, field.Text) is { } value)
+                Commit(scope, () => Store(property, value));
+            // A rejected entry shows the stored value again; an accepted one shows it as stored.
+            field.Text = show();
+        }
+        field.LostFocus += (_, _) => Take();
+        field.KeyDown += (_, e) => { if (e.Key == Key.Enter) Take(); };
+        return field;
+    }
+
+    /// <summary>The typed text as the setting's value; null when it is not one.</summary>
+    private static object? Parse(PropertyInfo property, bool fontSize, string text)
+    {
+        if (fontSize)
+            return FontSizeField.Read(text, out double size) == FontSizeField.Result.Size ? size : null;
+        if (property.PropertyType == typeof(int))
+            return int.TryParse(text, NumberStyles.Integer, CultureInfo.CurrentCulture, out int n) ? n : null;
+        if (property.PropertyType == typeof(double))
+            return double.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out double d) ? d : null;
+        return text;
+    }
+
+    /// <summary>Stores a value; the print figure's width, unit and resolution go through their own
+    /// setters, which keep them in bounds.</summary>
+    private void Store(PropertyInfo property, object value)
+    {
+        switch (property.Name)
+        {
+            case nameof(Preferences.ChartPrintWidth): _prefs.SetChartPrintWidth((double)value); break;
+            case nameof(Preferences.ChartPrintDpi): _prefs.SetChartPrintResolution((double)value); break;
+            case nameof(Preferences.ChartPrintWidthUnit): _prefs.SetChartPrintWidthUnit((string)value); break;
+            default: property.SetValue(_prefs, value); break;
+        }
+    }
+
+    private void Commit(PreferenceScope scope, Action change)
+    {
+        change();
+        _pipeline.Edit(scope, incidental: false);
+    }
+
+    private void Persist()
+    {
+        if (!_prefs.Save())
+            MessageBox.Show(this, Preferences.LastSaveError ?? "", Loc.T("Could not save the preferences"),
+                MessageBoxButton.OK, MessageBoxImage.Warning);
+    }
+
+    /// <summary>Every open document window takes the change for the scopes edited.</summary>
+    private static void Repaint(PreferenceScope scope)
+    {
+        foreach (var window in Application.Current.Windows.OfType<MainWindow>())
+            window.ApplyPreferencesToThisWindow(scope);
+    }
+}

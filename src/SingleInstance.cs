@@ -77,17 +77,22 @@ internal static class SingleInstance
     {
         _stop = new CancellationTokenSource();
         var stop = _stop.Token;
-        Task.Run(() => Listen(post, stop));
+        // The first pipe is open before this returns, so a copy started right after finds it.
+        var first = NewServer();
+        Task.Run(() => Listen(post, stop, first));
     }
 
-    private static async Task Listen(Action<Action> post, CancellationToken stop)
+    private static NamedPipeServerStream NewServer() =>
+        new(Name, PipeDirection.In, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous | PipeOptions.CurrentUserOnly);
+
+    private static async Task Listen(Action<Action> post, CancellationToken stop, NamedPipeServerStream? first)
     {
         while (!stop.IsCancellationRequested)
         {
             try
             {
-                using var server = new NamedPipeServerStream(Name, PipeDirection.In, 1,
-                    PipeTransmissionMode.Byte, PipeOptions.Asynchronous | PipeOptions.CurrentUserOnly);
+                using var server = first ?? NewServer();
+                first = null;
                 await server.WaitForConnectionAsync(stop);
                 using var reader = new StreamReader(server, Encoding.UTF8);
                 var args = JsonSerializer.Deserialize<string[]>(await reader.ReadToEndAsync(stop)) ?? [];

@@ -606,7 +606,14 @@ namespace StratumWin
             if (show) ScheduleDropTargetCleanup();
         }
 
-        private void Window_DragLeave(object sender, DragEventArgs e) => ShowDropTarget(false);
+        private void Window_DragLeave(object sender, DragEventArgs e)
+        {
+            // Moving between the window's own elements raises this too; only a drag that left the
+            // window's content turns the highlight off.
+            var at = e.GetPosition(WindowRoot);
+            if (at.X >= 0 && at.Y >= 0 && at.X < WindowRoot.ActualWidth && at.Y < WindowRoot.ActualHeight) return;
+            ShowDropTarget(false);
+        }
 
         private void Window_Drop(object sender, DragEventArgs e)
         {

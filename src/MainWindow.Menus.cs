@@ -133,6 +133,7 @@ public partial class MainWindow
             {
                 Header = favorite.Title,
                 InputGestureText = favorite.Shortcut is { } n ? "Ctrl+Shift+" + n : "",
+                ToolTip = favorite.Exists ? path : WorkflowFavoritesMenu.MissingText(path),
                 IsEnabled = _dataset is not null,
             };
             menuItem.Click += (_, _) => RunFavorite(path);

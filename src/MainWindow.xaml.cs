@@ -126,6 +126,13 @@ namespace StratumWin
             _columns = new ColumnIdentityWatch();
             FontSize = Theme.StratumTheme.BodySize;
             BuildMenus();
+            // The card menus' Copy, Export and Explain reach the selected card's actions.
+            CommandBindings.Add(new CommandBinding(Panels.CardMenu.Copy, (_, _) => CopySelectedCard()));
+            CommandBindings.Add(new CommandBinding(Panels.CardMenu.Export, (_, _) => ExportSelectedCard()));
+            CommandBindings.Add(new CommandBinding(Panels.CardMenu.Explain, (_, _) =>
+            {
+                if (SidebarList.SelectedItem is WorkspaceItem card) ExplainCard(card.AnalysisId, card.Title);
+            }));
             SetupTableStrip();
             SetupCanvasDrops();
             WireCanvasRowsLine();

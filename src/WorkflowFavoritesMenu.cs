@@ -56,37 +56,6 @@ internal static class WorkflowFavoritesMenu
 
     private static readonly JsonSerializerOptions Opts = new() { PropertyNameCaseInsensitive = true };
 
-    /// <summary>Fills File ▸ Favorite Workflows as it opens: a row per favorite, with its number
-    /// shortcut; a click hands the path to <paramref name="run"/>.</summary>
-    public static void Fill(System.Windows.Controls.MenuItem menu, Action<string> run)
-    {
-        menu.Items.Clear();
-        var favorites = Menu();
-        if (favorites.Count == 0)
-            menu.Items.Add(new System.Windows.Controls.MenuItem { Header = Loc.T("No favorite workflows"), IsEnabled = false });
-        foreach (var favorite in favorites)
-        {
-            var path = favorite.Path;
-            var item = new System.Windows.Controls.MenuItem
-            {
-                Header = favorite.Title,
-                InputGestureText = favorite.Shortcut is { } n ? "Ctrl+Alt+" + n : "",
-                ToolTip = favorite.Exists ? path : MissingText(path),
-            };
-            item.Click += (_, _) => run(path);
-            menu.Items.Add(item);
-        }
-    }
-
-    /// <summary>The favorite number a key press asks for (Ctrl+Alt and a digit), else null.</summary>
-    public static int? ShortcutNumber(System.Windows.Input.Key key, System.Windows.Input.ModifierKeys modifiers)
-    {
-        if (modifiers != (System.Windows.Input.ModifierKeys.Control | System.Windows.Input.ModifierKeys.Alt)) return null;
-        if (key is >= System.Windows.Input.Key.D0 and <= System.Windows.Input.Key.D9) return key - System.Windows.Input.Key.D0;
-        if (key is >= System.Windows.Input.Key.NumPad0 and <= System.Windows.Input.Key.NumPad9) return key - System.Windows.Input.Key.NumPad0;
-        return null;
-    }
-
     internal sealed class Item
     {
         public string Path { get; set; } = "";

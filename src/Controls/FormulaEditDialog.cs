@@ -30,6 +30,11 @@ public sealed class FormulaEditDialog : Window
         body.Children.Add(DataDialogUi.Header("Edit Formula"));
         body.Children.Add(DataDialogUi.Caption(ds.ColumnNames[col]));
         body.Children.Add(_formula);
+        // Columns and functions to insert at the caret.
+        var functions = new Button { Content = Loc.T("Columns and Functions…"), HorizontalAlignment = HorizontalAlignment.Left,
+            Margin = new Thickness(0, 6, 0, 0), Padding = new Thickness(8, 1, 8, 1) };
+        functions.Click += (_, _) => FormulaReferencePopup.Show(functions, ds, _formula);
+        body.Children.Add(functions);
         body.Children.Add(_status);
         body.Children.Add(DataDialogUi.Buttons(this, "Save", Save, out _save));
         Content = body;

@@ -66,23 +66,7 @@ public partial class MainWindow
     /// <summary>Runs a workflow file on this window's table (File ▸ Run Workflow, a favorite).</summary>
     private void RunWorkflowFile(string path)
     {
-        if (_dataset is null) return;
-        string script;
-        try
-        {
-            script = File.ReadAllText(path);
-        }
-        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
-        {
-            MessageBox.Show(this, ex.Message, Loc.T("Run Workflow"), MessageBoxButton.OK, MessageBoxImage.Warning);
-            return;
-        }
-        WorkflowRunFlow.Run(this, this, script, path, path,
-            (text, error) =>
-            {
-                if (error) MessageBox.Show(this, text, Loc.T("Run Workflow"), MessageBoxButton.OK, MessageBoxImage.Warning);
-            },
-            log: NoteWorkflowLog, asNew: false, identity: WorkflowCodeTrustQuestion.IdentityOf(path));
+        if (_dataset is not null) WorkflowRunFlow.RunFile(this, _dataset, path);
     }
 
     /// <summary>Runs a recorded workflow run again on the table it ran over, in the workflow pane.</summary>

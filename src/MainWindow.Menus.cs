@@ -110,10 +110,15 @@ public partial class MainWindow
     }
 
     /// <summary>Data menu column commands run on the datasheet (its dialogs, its cursor and
-    /// selected columns).</summary>
+    /// selected columns); Filter This Card filters the selected card.</summary>
     private void RunColumnsFromMenuBar(string tag)
     {
         if (_dataset is null) return;
+        if (tag == Controls.DataGridContextMenu.CardFilterTag)
+        {
+            if (CanFilterSelectedCard && SidebarList.SelectedItem is WorkspaceItem card) RunCardFilterCommand(card, tag);
+            return;
+        }
         Datasheet()?.RunColumnsCommand(tag);
     }
 

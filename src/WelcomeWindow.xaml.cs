@@ -181,7 +181,7 @@ namespace StratumWin
         private static bool ShouldOfferTour =>
             App.License is { } license
             && license.Gate.Kind == LicenseGate.GateKind.Licensed
-            && license.Edition is LicenseEdition.Standard or LicenseEdition.Pro
+            && license.Edition is not (LicenseEdition.Standard or LicenseEdition.Pro)
             && !license.OnboardingCompleted
             && !license.OnboardingDismissed
             && !license.PaidTourOffered;

@@ -778,7 +778,7 @@ public static partial class Thumbnails
         }
     }
 
-    private static ImageSource ToBitmap(byte[] png)
+    internal static ImageSource ToBitmap(byte[] png)
     {
         using var ms = new MemoryStream(png);
         var bmp = new BitmapImage();

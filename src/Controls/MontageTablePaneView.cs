@@ -61,15 +61,7 @@ public sealed class MontageTablePaneView : FrameworkElement
         if (w < 1 || h < 1 || _info == null) return;
         var png = EncodeBitmap(w, h, (float)VisualTreeHelper.GetDpi(this).PixelsPerDip, _scale);
         if (png == null) return;
-        var image = new BitmapImage();
-        using (var ms = new MemoryStream(png))
-        {
-            image.BeginInit();
-            image.CacheOption = BitmapCacheOption.OnLoad;
-            image.StreamSource = ms;
-            image.EndInit();
-        }
-        dc.DrawImage(image, new Rect(0, 0, w, h));
+        dc.DrawImage(Thumbnails.ToBitmap(png), new Rect(0, 0, w, h));
     }
 
     internal byte[]? EncodeBitmap(double w, double h, float pixels, double scale,

@@ -63,10 +63,6 @@ public sealed class SettleCoalescer
         _scheduler.Restart(_settle, Fire);
     }
 
-    /// <summary>The stepper's name for <see cref="Incidental"/>: batch a burst of clicks into one
-    /// deferred update.</summary>
-    public void Push(Action action) => Incidental(action);
-
     /// <summary>Run a pending settle action now if one is queued. Close-time callers use
     /// this so the settle lands before disposal tears down the chart pipeline.</summary>
     public void Flush()

@@ -195,14 +195,6 @@ public static class StatsFormat
         return v == current ? null : (int)v;
     }
 
-    /// <summary>The fraction a typed percent draft commits within the bounds; null as for
-    /// <see cref="CommittedDraft"/>.</summary>
-    public static double? CommittedPercentDraft(string typed, double current, double min, double max, int digits = 0)
-    {
-        double v = CommittedPercentDraftRaw(typed ?? "", typed is null ? 0 : 1, current, min, max, digits);
-        return double.IsNaN(v) || v == current ? null : v;
-    }
-
     /// <summary>The number valid field text reads as, else null.</summary>
     public static double? FieldNumber(string text)
     {

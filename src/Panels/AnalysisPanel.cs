@@ -226,13 +226,23 @@ namespace StratumWin.Panels
         /// Union a saved comma-separated index list into a set as names (e.g. a multi-select).
         protected void RestoreSaved(string csv, ISet<string> into)
         {
-            foreach (var n in AnalysisPanelRules.SavedNames(csv, SavedName)) into.Add(n);
+            // A null csv reads as empty; fields that don't parse, or indices out of range, are
+            // skipped.
+            foreach (var field in (csv ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries))
+                if (int.TryParse(field, out int i) && SavedName(i) is { Length: > 0 } n)
+                    into.Add(n);
         }
 
         /// The saved index list as names, in the saved order. Duplicates and unresolvable
         /// indices drop.
-        protected List<string> SavedNameList(string csv) =>
-            AnalysisPanelRules.SavedNames(csv, SavedName).Distinct().ToList();
+        protected List<string> SavedNameList(string csv)
+        {
+            var list = new List<string>();
+            foreach (var field in (csv ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries))
+                if (int.TryParse(field, out int i) && SavedName(i) is { Length: > 0 } n
+                    && !list.Contains(n)) list.Add(n);
+            return list;
+        }
 
         /// The engine's name for a saved column index, or "" when out of range.
         protected string SavedName(int index) => index >= 0 && index < Ds.ColumnNames.Count ? Ds.ColumnNames[index] : "";
@@ -256,8 +266,18 @@ namespace StratumWin.Panels
         /// A restored distribution's (primary, parameters): the parameter set persists, and the
         /// primary reconciles into it (an empty set takes the saved primary alone).
         protected (int primary, HashSet<string> parameters) RestoreDistributionParams(
-            List<(string name, int level)> axis, int savedCol, string paramsCsv) =>
-            AnalysisPanelRules.RestoreDistribution(axis, savedCol, paramsCsv, SavedName);
+            List<(string name, int level)> axis, int savedCol, string paramsCsv)
+        {
+            var parameters = SavedNames(paramsCsv);
+            // An out-of-range saved column gives -1.
+            int primary = SavedName(savedCol).Length > 0 ? savedCol : -1;
+            // An empty saved parameter set takes the saved primary as its one member.
+            if (parameters.Count == 0 && primary >= 0) parameters.Add(SavedName(primary));
+            // With a non-empty set the primary is resolved against it, so it can change from the
+            // saved value.
+            if (parameters.Count > 0) primary = PrimaryPick(axis, parameters, primary);
+            return (primary, parameters);
+        }
 
         /// Encode an ORDERED selection (names) in the sequence's own order.
         protected string PickCsvOrdered(IEnumerable<string> ordered) =>
@@ -623,7 +643,12 @@ namespace StratumWin.Panels
                 Ds.Handle, AnalysisId,
                 sections.Select(s => (key(s), (ReportTable)table(s))).ToList());
             if (present == null) return;
-            AnalysisPanelRules.Present(sections, present);
+            // The snapshot is taken first because sections is rewritten in place while the old
+            // order is read.
+            var snapshot = sections.ToList();
+            // present[i] is the old position of the section that goes to slot i; e.g. present
+            // [2,0,1] turns A,B,C into C,A,B.
+            for (int i = 0; i < snapshot.Count; i++) sections[i] = snapshot[present[i]];
         }
 
         /// AnovaSection adapter.

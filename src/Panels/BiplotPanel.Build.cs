@@ -30,7 +30,7 @@ public sealed partial class BiplotPanel
         Host.Content = _chartArea;
 
         _notes = new SingleChartNotes(_chart, _noteOverlay, Ds, _analysisId,
-            IsChartShown, CurrentPlot, OnStyleChanged, SupportsLoupe);
+            IsChartShown, () => ChartPanelParts.PlotOf(_chart), OnStyleChanged, SupportsLoupe);
         AttachChartContextMenu(BuildChartContextMenu());
         _chart.EnableMarquee = true;
         _chart.EnableRowMarking(Ds, _analysisId, Ds.BiplotRowMarker(_analysisId));
@@ -84,13 +84,5 @@ public sealed partial class BiplotPanel
         if (_inspector == null) return;
         _inspector.Configure(new List<(string, string)>(), 1, _seriesKeysForInspector ?? new(), BiplotAnnotationKinds,
             _hasLegendForInspector, Ds.AnalysisAutoTitle(_analysisId), Ds.AxisKinds(_analysisId));
-    }
-
-    /// <summary>The plot the notes sit on: the clipped plot of the drawn biplot, or the whole chart.</summary>
-    private (double x0, double y0, double w, double h)? CurrentPlot()
-    {
-        double w = _chart.ActualWidth, h = _chart.ActualHeight;
-        if (w <= 0 || h <= 0) return null;
-        return (BuildDisplayList(w, h) is { } ops ? DisplayListGeometry.Plot(ops) : null) ?? (0, 0, w, h);
     }
 }

@@ -51,7 +51,7 @@ public sealed partial class ClusteringPanel
         Host.Content = _chartArea;
 
         _notes = new SingleChartNotes(_chart, _noteOverlay, Ds, _analysisId,
-            ZoomTruthActive, CurrentPlot, RefreshAfterAnnotations);
+            ZoomTruthActive, () => ChartPanelParts.PlotOf(_chart), RefreshAfterAnnotations);
         AttachChartContextMenu(BuildChartContextMenu());
         _chart.EnableMarquee = true;
         _chart.EnableRowMarking(Ds, _analysisId, Ds.ClusteringRowMarker(_analysisId));
@@ -151,14 +151,6 @@ public sealed partial class ClusteringPanel
         if (_inspector == null) return;
         _inspector.Configure(new List<(string, string)>(), 1, _seriesKeysForInspector ?? new(), NoAnnotationKinds,
             Ds.LegendTabShows(_analysisId), Ds.AnalysisAutoTitle(_analysisId), Ds.AxisKinds(_analysisId));
-    }
-
-    /// <summary>The plot the notes sit on: the clipped plot of the drawn chart, or the whole chart.</summary>
-    private (double x0, double y0, double w, double h)? CurrentPlot()
-    {
-        double w = _chart.ActualWidth, h = _chart.ActualHeight;
-        if (w <= 0 || h <= 0) return null;
-        return (ClusterADisplayList(w, h) is { } ops ? Charts.DisplayListGeometry.Plot(ops) : null) ?? (0, 0, w, h);
     }
 
     /// <summary>Names the new column of cluster numbers and appends it to the data; an engine

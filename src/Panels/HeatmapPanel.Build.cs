@@ -38,7 +38,7 @@ public sealed partial class HeatmapPanel
         Host.Content = _chartArea;
 
         _notes = new SingleChartNotes(_chart, _noteOverlay, Ds, _analysisId,
-            ChartIsCurrent, CurrentPlot, OnAfterScopeCommit);
+            ChartIsCurrent, () => ChartPanelParts.PlotOf(_chart), OnAfterScopeCommit);
         AttachChartContextMenu(BuildChartContextMenu());
         _chart.EnableMarquee = true;
         _chart.EnableRowMarking(Ds, _analysisId, Ds.HeatmapRowMarker(_analysisId));
@@ -121,13 +121,5 @@ public sealed partial class HeatmapPanel
         _inspector.Configure(_galleryPanelDisplay, _galleryView.Columns, SeriesRows(Ds.SeriesTabRows(_analysisId)),
             HeatmapAnnotationKinds, Ds.LegendTabShows(_analysisId), Ds.AnalysisAutoTitle(_analysisId),
             Ds.AxisKinds(_analysisId), legendColorScale: true);
-    }
-
-    /// <summary>The plot the notes sit on: the clipped plot of the drawn heatmap, or the whole chart.</summary>
-    private (double x0, double y0, double w, double h)? CurrentPlot()
-    {
-        double w = _chart.ActualWidth, h = _chart.ActualHeight;
-        if (w <= 0 || h <= 0) return null;
-        return (PartitionDisplayList(w, h) is { } ops ? DisplayListGeometry.Plot(ops) : null) ?? (0, 0, w, h);
     }
 }

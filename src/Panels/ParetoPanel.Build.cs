@@ -43,7 +43,7 @@ public sealed partial class ParetoPanel
         Host.Content = _chartArea;
 
         _notes = new SingleChartNotes(_chart, _noteOverlay, Ds, _analysisId,
-            ShowingChart, CurrentPlot, NotePresentation);
+            ShowingChart, () => ChartPanelParts.PlotOf(_chart), NotePresentation);
         AttachChartContextMenu(BuildChartContextMenu());
         _chart.EnableMarquee = true;
         _chart.EnableRowMarking(Ds, _analysisId, Ds.ParetoRowMarker(_analysisId));
@@ -128,13 +128,5 @@ public sealed partial class ParetoPanel
         if (_inspector == null) return;
         _inspector.Configure(_galleryPanelDisplay, _galleryView.Columns, _seriesKeysForInspector ?? new(),
             ParetoAnnotationKinds(), _hasLegendForInspector, Ds.AnalysisAutoTitle(_analysisId), Ds.AxisKinds(_analysisId));
-    }
-
-    /// <summary>The plot the notes sit on: the clipped plot of the drawn chart, or the whole chart.</summary>
-    private (double x0, double y0, double w, double h)? CurrentPlot()
-    {
-        double w = _chart.ActualWidth, h = _chart.ActualHeight;
-        if (w <= 0 || h <= 0) return null;
-        return (AuthoredSeriesDisplayList(w, h) is { } ops ? DisplayListGeometry.Plot(ops) : null) ?? (0, 0, w, h);
     }
 }

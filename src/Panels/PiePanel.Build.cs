@@ -45,7 +45,7 @@ public sealed partial class PiePanel
         Host.Content = _chartArea;
 
         _notes = new SingleChartNotes(_chart, _noteOverlay, Ds, _analysisId,
-            ChartIsCurrent, CurrentPlot, OnAfterScopeCommit);
+            ChartIsCurrent, () => ChartPanelParts.PlotOf(_chart), OnAfterScopeCommit);
         AttachChartContextMenu(BuildChartContextMenu());
         _chart.EnableMarquee = true;
         _chart.EnableRowMarking(Ds, _analysisId, Ds.PieRowMarker(_analysisId));
@@ -120,13 +120,5 @@ public sealed partial class PiePanel
         if (_inspector == null) return;
         _inspector.Configure(_galleryPanelDisplay, _galleryView.Columns, _seriesKeysForInspector ?? new(),
             PieAnnotationKinds, _hasLegendForInspector, Ds.AnalysisAutoTitle(_analysisId), Ds.AxisKinds(_analysisId));
-    }
-
-    /// <summary>The plot the notes sit on: the clipped plot of the drawn pie, or the whole chart.</summary>
-    private (double x0, double y0, double w, double h)? CurrentPlot()
-    {
-        double w = _chart.ActualWidth, h = _chart.ActualHeight;
-        if (w <= 0 || h <= 0) return null;
-        return (PartitionDisplayList(w, h) is { } ops ? DisplayListGeometry.Plot(ops) : null) ?? (0, 0, w, h);
     }
 }

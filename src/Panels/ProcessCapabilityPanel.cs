@@ -310,7 +310,7 @@ namespace StratumWin.Panels
             {
                 Height = 320, MaxWidth = StratumWin.Theme.StratumTheme.HistogramMaxContentWidth,
                 HorizontalAlignment = HorizontalAlignment.Left,
-                Builder = (w, h) => Ds.ProcessCapabilityDisplayList(_analysisId, 0, w, h),
+                Builder = ZoomDisplayList,
             };
             _histChart.EnableRowMarking(Ds, _analysisId, Ds.ProcessCapabilityRowMarker(_analysisId));
             _histChart.EnableZoom(Ds, _analysisId, ZoomGeometry, _histChart.InvalidateVisual);

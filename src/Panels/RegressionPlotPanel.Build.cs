@@ -39,13 +39,7 @@ namespace StratumWin.Panels
         }
 
         /// <summary>The plot the notes sit on: the clipped plot of the drawn chart, or the whole chart.</summary>
-        private (double x0, double y0, double w, double h)? CurrentPlot()
-        {
-            double w = _chart.ActualWidth, h = _chart.ActualHeight;
-            if (w <= 0 || h <= 0) return null;
-            return (Ds.RegressionPlotDisplayList(w, h, _analysisId) is { } ops ? DisplayListGeometry.Plot(ops) : null)
-                ?? (0, 0, w, h);
-        }
+        private (double x0, double y0, double w, double h)? CurrentPlot() => ChartPanelParts.PlotOf(_chart);
 
         /// <summary>The Ctrl+click reveal: the row under the point, at the response column.</summary>
         private (int Id, string Column)? HitRevealAt(System.Windows.Point p)

@@ -33,7 +33,7 @@ namespace StratumWin.Panels
             Host.Content = _chartArea;
 
             _notes = new SingleChartNotes(_chart, _noteOverlay, Ds, _analysisId,
-                IsChartShown, CurrentPlot, OnDisplayChanged);
+                IsChartShown, () => ChartPanelParts.PlotOf(_chart), OnDisplayChanged);
             AttachChartContextMenu(BuildChartContextMenu());
             _chart.EnableMarquee = true;
             _chart.EnableZoom(Ds, _analysisId, ZoomGeometry, _chart.InvalidateVisual);
@@ -87,14 +87,6 @@ namespace StratumWin.Panels
             if (_inspector == null) return;
             _inspector.Configure(new List<(string, string)>(), 1, _seriesKeysForInspector, ScreeAnnotationKinds,
                 Ds.LegendTabShows(_analysisId), Ds.AnalysisAutoTitle(_analysisId), Ds.AxisKinds(_analysisId));
-        }
-
-        /// <summary>The plot the notes sit on: the clipped plot of the drawn chart, or the whole chart.</summary>
-        private (double x0, double y0, double w, double h)? CurrentPlot()
-        {
-            double w = _chart.ActualWidth, h = _chart.ActualHeight;
-            if (w <= 0 || h <= 0) return null;
-            return (ZoomDisplayList(w, h) is { } ops ? DisplayListGeometry.Plot(ops) : null) ?? (0, 0, w, h);
         }
     }
 }

@@ -1,9 +1,7 @@
-using System.IO;
 using System.Text.Json.Nodes;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using System.Windows.Media.Imaging;
 using SkiaSharp;
 using StratumWin.Charts;
 using StratumWin.Native;
@@ -83,15 +81,7 @@ public sealed class TextCardPanel : AnalysisPanel
             var png = picture.EncodeBitmap(w, h, (float)VisualTreeHelper.GetDpi(this).PixelsPerDip,
                 SKEncodedImageFormat.Png, 100);
             if (png == null) return;
-            var image = new BitmapImage();
-            using (var ms = new MemoryStream(png))
-            {
-                image.BeginInit();
-                image.CacheOption = BitmapCacheOption.OnLoad;
-                image.StreamSource = ms;
-                image.EndInit();
-            }
-            dc.DrawImage(image, new Rect(0, 0, w, h));
+            dc.DrawImage(Thumbnails.ToBitmap(png), new Rect(0, 0, w, h));
         }
     }
 }

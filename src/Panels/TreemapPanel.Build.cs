@@ -97,10 +97,5 @@ public sealed partial class TreemapPanel
     }
 
     /// <summary>The plot the notes sit on: the clipped plot of the drawn treemap, or the whole chart.</summary>
-    private (double x0, double y0, double w, double h)? CurrentPlot()
-    {
-        double w = _chart.ActualWidth, h = _chart.ActualHeight;
-        if (w <= 0 || h <= 0) return null;
-        return DisplayListGeometry.Plot(ChartDisplayList(w, h)) ?? (0, 0, w, h);
-    }
+    private (double x0, double y0, double w, double h)? CurrentPlot() => ChartPanelParts.PlotOf(_chart);
 }

@@ -240,7 +240,7 @@ public sealed partial class TwoSamplePanel : AnalysisPanel
             cb.IsEnabled = !paired;
             list.Children.Add(cb);
         }
-        var pairCb = StratumControlBar.ChipCheck("Pair Data", paired, v => { _pairData = v; Rebuild(); update(); });
+        var pairCb = StratumControlBar.ChipCheck("Pair Data", paired, v => { _pairData = v; Rebuild(); update(); SyncLeveneRow(); });
         // With a grouping column the Pair by column decides pairing, so this check is disabled and
         // its value is not consulted by PairedNow.
         pairCb.IsEnabled = !grouped;

@@ -103,8 +103,6 @@ public static partial class StratumTheme
 
     // Chart point size: stratum src/code/StratumSwift/Theme.swift Theme.Font.
     public const string FontFamily = "Segoe UI";
-    /// <summary>The interface family name, for WPF <see cref="System.Windows.Media.FontFamily"/>.</summary>
-    public const string FontFamilyName = FontFamily;
     /// <summary>The monospaced family for digit columns in chart drawing.</summary>
     public const string MonoFontFamily = "Consolas";
     public const float ChartTitleSize = 18;
@@ -197,25 +195,6 @@ public static partial class StratumTheme
 
     /// <summary>The legend background an "auto" legend takes: the chart's panel background.</summary>
     public static Color LegendAutoBackground => Wpf(EngineConstants.Chrome.PanelBackground);
-
-    private const int GwlStyle = -16;
-    private const int WsSysMenu = 0x00080000;
-
-    [DllImport("user32.dll", EntryPoint = "GetWindowLongW")]
-    private static extern int GetWindowLong(nint hwnd, int index);
-
-    [DllImport("user32.dll", EntryPoint = "SetWindowLongW")]
-    private static extern int SetWindowLong(nint hwnd, int index, int value);
-
-    /// <summary>Takes the close box (the system menu) off a window once its handle exists.</summary>
-    public static void RemoveCloseBox(Window window)
-    {
-        window.SourceInitialized += (_, _) =>
-        {
-            var hwnd = new System.Windows.Interop.WindowInteropHelper(window).Handle;
-            SetWindowLong(hwnd, GwlStyle, GetWindowLong(hwnd, GwlStyle) & ~WsSysMenu);
-        };
-    }
 
     /// <summary>Makes a border fully capsule-shaped: corner radius half its height, tracked on size change.</summary>
     public static void MakeCapsule(Border border)

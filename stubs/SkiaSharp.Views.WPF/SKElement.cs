@@ -12,15 +12,8 @@ namespace SkiaSharp.Views.WPF
     {
         private WriteableBitmap? _bitmap;
 
-        /// <summary>Size in pixels of the last surface painted.</summary>
-        public SKSize CanvasSize { get; private set; }
-
-        /// <summary>When true the surface is sized in logical units, not device pixels.</summary>
-        public bool IgnorePixelScaling { get; set; }
-
-        public event EventHandler<SKPaintSurfaceEventArgs>? PaintSurface;
-
-        protected virtual void OnPaintSurface(SKPaintSurfaceEventArgs e) => PaintSurface?.Invoke(this, e);
+        /// <summary>Paints the surface; the subclass draws on <see cref="SKPaintSurfaceEventArgs.Surface"/>.</summary>
+        protected virtual void OnPaintSurface(SKPaintSurfaceEventArgs e) { }
 
         protected override void OnRender(DrawingContext drawingContext)
         {
@@ -28,14 +21,13 @@ namespace SkiaSharp.Views.WPF
             if (Visibility != Visibility.Visible || ActualWidth <= 0 || ActualHeight <= 0)
                 return;
             var dpi = VisualTreeHelper.GetDpi(this);
-            double scaleX = IgnorePixelScaling ? 1 : dpi.DpiScaleX;
-            double scaleY = IgnorePixelScaling ? 1 : dpi.DpiScaleY;
+            double scaleX = dpi.DpiScaleX;
+            double scaleY = dpi.DpiScaleY;
             int width = (int)Math.Ceiling(ActualWidth * scaleX);
             int height = (int)Math.Ceiling(ActualHeight * scaleY);
             if (width <= 0 || height <= 0)
                 return;
             var info = new SKImageInfo(width, height, SKColorType.Bgra8888, SKAlphaType.Premul);
-            CanvasSize = new SKSize(width, height);
             if (_bitmap == null || _bitmap.PixelWidth != width || _bitmap.PixelHeight != height)
                 _bitmap = new WriteableBitmap(width, height, 96 * scaleX, 96 * scaleY, PixelFormats.Pbgra32, null);
             _bitmap.Lock();

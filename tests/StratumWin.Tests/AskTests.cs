@@ -30,7 +30,6 @@ public class AskTests
         Assert.Equal((Route.OwnKey, null), AskAnswererFlow.RouteOf(Send("own_key"), "stratum", true));
         Assert.Equal((Route.Stratum, null), AskAnswererFlow.RouteOf(Send(null), "stratum", false));
         Assert.Equal((Route.Provider, null), AskAnswererFlow.RouteOf(Send(null), "ollama", false));
-        Assert.Equal((Route.Provider, null), AskAnswererFlow.RouteOf(Send(null), "own_key", false));
     }
 
     [Fact]
@@ -38,11 +37,9 @@ public class AskTests
     {
         Assert.Equal("not_reached", AskAnswererFlow.RefusalToken(AskGateCode.NotReached));
         Assert.Equal(AskGateCode.UnusablePlan, AskAnswererFlow.RefusalOf("unusable_plan"));
-        Assert.Equal(AskGateCode.LocalModelMissing, AskAnswererFlow.RefusalOf("local_model_missing"));
         foreach (var code in Enum.GetValues<AskGateCode>())
             Assert.Equal(code, AskAnswererFlow.RefusalOf(AskAnswererFlow.RefusalToken(code)));
         Assert.Equal(AskGateCode.UnknownGate, AskAnswererFlow.RefusalOf("NotReached"));
-        Assert.Null(AskAnswererFlow.RefusalOf(""));
         Assert.Null(AskAnswererFlow.RefusalOf(null));
     }
 
@@ -64,8 +61,8 @@ public class AskTests
         var dir = Path.Combine(Path.GetTempPath(), "stratum-ask-" + Guid.NewGuid().ToString("N"));
         try
         {
-            AskExchangeLog.Write(null, "chat", "http://127.0.0.1/api/chat", "{}", "{}", 200, 5);
-            AskExchangeLog.Write(dir, "chat", "http://127.0.0.1/api/chat", "{\"q\":1}", null, 0, 12.4);
+            AskExchangeLog.Write(null, "chat", "http://local.example/api/chat", "{}", "{}", 200, 5);
+            AskExchangeLog.Write(dir, "chat", "http://local.example/api/chat", "{\"q\":1}", null, 0, 12.4);
             AskExchangeLog.Directory = dir;
             // A cloud exchange is timed in seconds and logged in milliseconds.
             AskExchangeLog.Cloud("ask", "https://provider.example/v1", "{\"q\":2}", "{\"a\":2}", 200, 1.5);

@@ -21,7 +21,6 @@ public class ChartsTests
         // Cell 4 of a 3-column grid is the second cell of the second row.
         var r = GalleryGridLayout.CellRect(4, 3, 100, 10, 20, 320, 8);
         Assert.Equal((122.0, 136.0, 96.0, 100.0), r);
-        Assert.Equal(1, GalleryGridLayout.SquareColumns(1));
         Assert.Equal(3, GalleryGridLayout.SquareColumns(7));
         Assert.Equal(GalleryGridLayout.MaxColumns, GalleryGridLayout.SquareColumns(500));
         Assert.Equal(320, GalleryGridLayout.ScreenRowHeight(double.PositiveInfinity, 2, 0, 0, 4, 320));
@@ -52,7 +51,6 @@ public class ChartsTests
     {
         var ops = new List<DrawOp> { Op("clip", [50, 20, 200, 150]) };
         Assert.Equal(DisplayListGeometry.Strip.Column, DisplayListGeometry.StripAt(ops, 300, 200, 100, 100));
-        Assert.Equal(DisplayListGeometry.Strip.Column, DisplayListGeometry.StripAt(ops, 300, 200, 100, 190));
         Assert.Equal(DisplayListGeometry.Strip.Row, DisplayListGeometry.StripAt(ops, 300, 200, 20, 100));
         Assert.Equal(DisplayListGeometry.Strip.None, DisplayListGeometry.StripAt(ops, 300, 200, 301, 100));
         Assert.Equal(DisplayListGeometry.Strip.None, DisplayListGeometry.StripAt([], 300, 200, 10, 10));

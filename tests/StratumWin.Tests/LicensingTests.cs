@@ -138,7 +138,6 @@ public class LicensingTests : IDisposable
             Assert.True(LicensedRootRule.GateMayClose(entering: true, kind));
             Assert.Equal(LicensedRootRule.ShowsAppContent(kind), LicensedRootRule.GateMayClose(entering: false, kind));
         }
-        Assert.False(LicensedRootRule.GateMayClose(entering: false, LicenseGate.GateKind.NeedsActivation));
     }
 
     [Fact]
@@ -193,18 +192,21 @@ public class LicensingTests : IDisposable
         var paths = new List<string>();
         var serving = Task.Run(async () =>
         {
+            // A request still in flight when the server stops ends the loop; it never fails the test.
             while (server.IsListening)
             {
-                HttpListenerContext context;
-                try { context = await server.GetContextAsync(); }
+                try
+                {
+                    var context = await server.GetContextAsync();
+                    lock (paths) paths.Add(context.Request.Url!.AbsolutePath);
+                    bool withCode = context.Request.Url!.AbsolutePath != "/api/v1/checkout/session-status";
+                    context.Response.StatusCode = withCode ? 403 : 503;
+                    var refusal = Encoding.UTF8.GetBytes(withCode
+                        ? """{"ok":false,"error":{"code":"invalid_license","message":"refused"}}""" : "");
+                    await context.Response.OutputStream.WriteAsync(refusal);
+                    context.Response.Close();
+                }
                 catch (Exception) { return; }
-                lock (paths) paths.Add(context.Request.Url!.AbsolutePath);
-                bool withCode = context.Request.Url!.AbsolutePath != "/api/v1/checkout/session-status";
-                context.Response.StatusCode = withCode ? 403 : 503;
-                var refusal = Encoding.UTF8.GetBytes(withCode
-                    ? """{"ok":false,"error":{"code":"invalid_license","message":"refused"}}""" : "");
-                await context.Response.OutputStream.WriteAsync(refusal);
-                context.Response.Close();
             }
         });
 

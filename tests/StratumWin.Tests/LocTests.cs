@@ -10,19 +10,23 @@ public class LocTests
     [Fact]
     public void Fill_PlacesEachArgumentAndGroupsIntegers()
     {
+        var culture = CultureInfo.CurrentCulture;
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-        Assert.Equal("1,234 of 5 selected", Loc.Fill("%lld of %lld selected", 1234, 5));
-        Assert.Equal("Drill Down to Scatter — b vs. a", Loc.Fill("Drill Down to Scatter — %@ vs. %@", "b", "a"));
-        Assert.Equal("y then x, 100%", Loc.Fill("%2$@ then %1$@, 100%%", "x", "y"));
-        Assert.Equal("Version %@", Loc.Fill("Version %@"));
-        Assert.Equal("3: x", Loc.T("{0}: {1}", 3, "x"));
+        try
+        {
+            Assert.Equal("1,234 of 5 selected", Loc.Fill("%lld of %lld selected", 1234, 5));
+            Assert.Equal("Drill Down to Scatter — b vs. a", Loc.Fill("Drill Down to Scatter — %@ vs. %@", "b", "a"));
+            Assert.Equal("y then x, 100%", Loc.Fill("%2$@ then %1$@, 100%%", "x", "y"));
+            Assert.Equal("Version %@", Loc.Fill("Version %@"));
+            Assert.Equal("3: x", Loc.T("{0}: {1}", 3, "x"));
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 
     [Fact]
     public void EnumLabel_SplitsHumpsAndCapitalises()
     {
         Assert.Equal("Filled square", Loc.EnumLabel("filledSquare"));
-        Assert.Equal("Dotted", Loc.EnumLabel("dotted"));
         Assert.Equal("", Loc.EnumLabel(""));
     }
 

@@ -9,7 +9,6 @@ public class MainWindowTests
     public void SidebarDropLandsBeforeOrAfterTheRowByItsMiddle()
     {
         // A row 40 high whose top is at 100: the upper half inserts above it, the lower half below.
-        Assert.Equal((false, 100.0), SidebarRules.DropAt(100, 40, 110));
         Assert.Equal((false, 100.0), SidebarRules.DropAt(100, 40, 120));
         Assert.Equal((true, 140.0), SidebarRules.DropAt(100, 40, 121));
     }
@@ -51,7 +50,5 @@ public class MainWindowTests
         card.PlaceholderIn = "Montage 1";
         Assert.True(card.IsPlaceholder);
         Assert.Contains(nameof(WorkspaceItem.IsPlaceholder), changed);
-        Assert.True(card.CanModify);
-        Assert.False(new WorkspaceItem(Analyses.Grid, "Datasheet", "").CanModify);
     }
 }

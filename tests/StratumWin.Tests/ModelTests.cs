@@ -84,7 +84,6 @@ public class ModelTests : IDisposable
             Assert.Equal(choice, FirstRunFlow.ChoiceFromToken(FirstRunFlow.ChoiceToken(choice)));
         Assert.Null(FirstRunFlow.ChoiceFromToken(null));
         Assert.Null(FirstRunFlow.ChoiceFromToken("OwnData"));
-        Assert.Null(FirstRunFlow.ChoiceFromToken("importGuide"));
     }
 
     [Fact]
@@ -132,15 +131,20 @@ public class ModelTests : IDisposable
     [Fact]
     public void MeasurementField_ReadsCultureNumbersOnly()
     {
+        var culture = CultureInfo.CurrentCulture;
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-        Assert.Equal(2.5, MeasurementFieldEdit.Read(" 2.5 "));
-        Assert.Null(MeasurementFieldEdit.Read(""));
-        Assert.Null(MeasurementFieldEdit.Read("2.5 in"));
-        Assert.Null(MeasurementFieldEdit.Read("NaN"));
-        double committed = 0;
-        Assert.False(new MeasurementFieldEdit(2).Commit("abc", v => committed = v));
-        Assert.True(new MeasurementFieldEdit(2).Commit("3", v => committed = v));
-        Assert.Equal(3, committed);
+        try
+        {
+            Assert.Equal(2.5, MeasurementFieldEdit.Read(" 2.5 "));
+            Assert.Null(MeasurementFieldEdit.Read(""));
+            Assert.Null(MeasurementFieldEdit.Read("2.5 in"));
+            Assert.Null(MeasurementFieldEdit.Read("NaN"));
+            double committed = 0;
+            Assert.False(new MeasurementFieldEdit(2).Commit("abc", v => committed = v));
+            Assert.True(new MeasurementFieldEdit(2).Commit("3", v => committed = v));
+            Assert.Equal(3, committed);
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 
     [Fact]

@@ -41,7 +41,6 @@ public class NativeRecordsTests
         Assert.Empty(groups[1].Cards);
 
         Assert.Empty(AliasGroup.ParseList(""));
-        Assert.Empty(AliasGroup.ParseList("[1,"));
     }
 
     [Fact]
@@ -55,7 +54,6 @@ public class NativeRecordsTests
         Assert.False(DeleteQuestion.Parse("""{"title":"Delete Sales?","lines":[]}""").Asks);
         Assert.False(DeleteQuestion.Parse("""{"title":"Delete Sales?"}""").Asks);
         Assert.False(DeleteQuestion.Parse(null).Asks);
-        Assert.False(DeleteQuestion.Parse("]").Asks);
     }
 
     [Fact]

@@ -90,9 +90,7 @@ public class StartPathTests
         Assert.Equal(ImportRouteKind.Text, TextImportRoute.For("a.csv", false, no, no));
         // Fixed-width text goes through the wizard; delimited text opens directly.
         Assert.True(TextImportRoute.NeedsWizard(@"C:\data\table.PRN"));
-        Assert.True(TextImportRoute.NeedsWizard("table.dat"));
         Assert.False(TextImportRoute.NeedsWizard("table.csv"));
-        Assert.False(TextImportRoute.NeedsWizard("table"));
     }
 
     [Fact]

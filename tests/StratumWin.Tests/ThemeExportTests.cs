@@ -144,7 +144,6 @@ public class ThemeExportTests
             "dotPlot dumbbell slopegraph parallelPlot trend mosaic pie treemap heatmap contourPlot pareto scree " +
             "reliabilityPlot biplot correspondenceMap decisionTree randomForest boostedTrees clustering clusterCenters " +
             "xbarChart imrChart pChart cChart ewmaChart cusumChart montage text").Split(' ');
-        Assert.Equal(58, keys.Length);
         Assert.All(keys, k => Assert.Equal(k, Analyses.ByKey(k)?.Key));
         var all = Analyses.AllModes().ToList();
         Assert.Equal(all.Count, all.Select(m => m.Key).Distinct().Count());

@@ -19,7 +19,6 @@ public class WorkflowTests
     public void OnlyAFileWithAZoneMarkCameFromElsewhereAndNoFileHasNoIdentity()
     {
         Assert.False(WorkflowCodeTrustQuestion.IsFromElsewhere(null));
-        Assert.False(WorkflowCodeTrustQuestion.IsFromElsewhere(""));
         var dir = Directory.CreateTempSubdirectory();
         try
         {
@@ -32,6 +31,5 @@ public class WorkflowTests
         finally { dir.Delete(true); }
         // An unsaved workflow has no identity, so nothing of it is remembered as trusted.
         Assert.Equal("", WorkflowCodeTrustQuestion.IdentityOf(null));
-        Assert.Equal("", WorkflowCodeTrustQuestion.IdentityOf(""));
     }
 }

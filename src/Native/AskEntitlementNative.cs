@@ -37,4 +37,22 @@ public static class AskEntitlementNative
 
     /// <summary>Whether this build contains cloud at all. Fixed at build, not store state.</summary>
     public static bool CloudShips => stratum_ask_cloud_ships() != 0;
+
+    /// <summary>
+    /// The availability the engine reads for the licence state, whether the licence grants the Ask,
+    /// and its update coverage. A reply with no token of <see cref="AskAnswererNative.EntitlementToken"/>
+    /// reads as <see cref="Availability.Unlicensed"/>.
+    /// </summary>
+    public static Availability Entitlement(string state, bool grants, DateTime? updatesUntil, DateTime now)
+    {
+        var p = stratum_ask_entitlement(state, grants ? 1 : 0,
+            LicenseEngineNative.Unix(updatesUntil), LicenseEngineNative.Unix(now));
+        if (p == nint.Zero) return Availability.Unlicensed;
+        string? token;
+        try { token = Marshal.PtrToStringUTF8(p); }
+        finally { stratum_string_free(p); }
+        foreach (var availability in Enum.GetValues<Availability>())
+            if (AskAnswererNative.EntitlementToken(availability) == token) return availability;
+        return Availability.Unlicensed;
+    }
 }

@@ -68,7 +68,7 @@ namespace StratumWin.Native {
                 Unix(issuedAt)) != 0;
 
         /// A time as Unix seconds for the engine; no time is NaN.
-        private static double Unix(DateTime? time)
+        internal static double Unix(DateTime? time)
             => time is { } t ? (t.ToUniversalTime() - DateTime.UnixEpoch).TotalSeconds : double.NaN;
 
         /// A UTC time from the engine's Unix seconds.

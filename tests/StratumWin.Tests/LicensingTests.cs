@@ -145,8 +145,10 @@ public class LicensingTests : IDisposable
     {
         var manager = new LicenseManager(null, background: false);
         Assert.Equal(LicenseGate.GateKind.NeedsActivation, manager.Gate.Kind);
+        Assert.Equal("other", manager.CloudReadingState);
         manager.ChooseExplore();
         Assert.Equal(LicenseGate.GateKind.Exploring, manager.Gate.Kind);
+        Assert.Equal("explore", manager.CloudReadingState);
         Assert.False(manager.RequireUnlock(LicenseManager.UnlockReason.Save, LicenseManager.UnlockOrigin.Window));
         Assert.Equal(LicenseGate.GateKind.NeedsActivation, manager.Gate.Kind);
         Assert.Equal(LicenseEdition.Unknown, manager.Edition);
@@ -219,6 +221,9 @@ public class LicensingTests : IDisposable
         Assert.Equal(LicensingEnumMaps.UserMessageKey(LicensingErrorCode.InvalidLicense), message);
         var http = await Assert.ThrowsAsync<LicensingException>(() => client.CheckoutSessionStatus("s1"));
         Assert.Equal((LicensingException.ErrorKind.Http, 503), (http.Kind, http.HttpStatus));
+
+        // Without a key the hosted Ask sends nothing and reads as not reached.
+        Assert.Same(StratumWin.Native.AskAnswererNative.ServerReply.NotReached, await manager.AskCloudAsync("{}", ""));
 
         Assert.Equal(new[] { "/api/v1/checkout", "/api/v1/checkout/session-status" }, paths);
         Assert.Equal(before, manager.Gate);

@@ -121,6 +121,9 @@ public sealed partial class MontagePanel
         var dock = new DockPanel();
         DockPanel.SetDock(header, Dock.Top);
         dock.Children.Add(header);
+        // A card a workflow made from data that has since changed says so under its header, with Rerun.
+        if (Document.MontageStaleRun(Ds, card) is { } stale)
+            dock.Children.Add(Controls.WorkflowLastRunPanel.StaleNote(stale, _host.RerunWorkflow).DockTop());
         dock.Children.Add(body);
         var grid = new Grid();
         grid.Children.Add(dock);

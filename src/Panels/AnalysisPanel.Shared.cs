@@ -19,6 +19,28 @@ namespace StratumWin.Panels
         protected static int PrimaryPick(List<(string Name, int Index)> axis, ISet<string> picked, int current) =>
             AnalysisPanelRules.PrimaryPick(axis, picked, current);
 
+        /// Lays a sectioned report out: the first section in <paramref name="main"/> under
+        /// <paramref name="mainHeader"/>, each further one as a titled section added to
+        /// <paramref name="stack"/> and handed to <paramref name="added"/>, then the report heading.
+        protected void LayOutSections(System.Windows.Controls.StackPanel stack, System.Windows.Controls.TextBlock mainHeader,
+            Controls.ReportView main, IReadOnlyList<AnovaSection> sections, string? banner, Action rebuild,
+            Action<System.Windows.Controls.TextBlock, Controls.ReportView> added,
+            Func<AnovaSection, Func<int, System.Windows.Controls.ContextMenu?>?>? rowMenu = null)
+        {
+            var first = sections[0];
+            TitleSection(mainHeader, first.Label);
+            main.SectionKey = first.SectionKey;
+            main.SectionLabel = first.Label;
+            main.Load(first.Table, banner);
+            for (int i = 1; i < sections.Count; i++)
+            {
+                var s = sections[i];
+                var (header, view) = AddReportSection(stack, s.Label, s.SectionKey, s.Table, rebuild, rowMenu?.Invoke(s));
+                added(header, view);
+            }
+            PutReportHeading(stack);
+        }
+
         /// One report table through the card's presentation, as the list overload does for sections.
         protected void ApplyCardNotes(ReportTable table) =>
             ApplyCardNotes(new[] { table }, t => t.SectionKey, t => t);

@@ -176,18 +176,8 @@ namespace StratumWin.Panels
             _currentSections = rep.Sections.Select(x => (x.Label, x.Table)).ToList();
             _currentReport = rep.Sections[0].Table;
             _currentBanner = rep.Banner;
-            var first = rep.Sections[0];
-            TitleSection(_omnibusHeader, first.Label);
-            _report.SectionKey = first.SectionKey;
-            _report.SectionLabel = first.Label;
-            _report.Load(first.Table, rep.Banner);
-            foreach (var x in rep.Sections.Skip(1))
-            {
-                var (header, view) = AddReportSection(_stack, x.Label, x.SectionKey, x.Table, Rebuild);
-                _sectionHeaders.Add(header);
-                _sectionViews.Add(view);
-            }
-            PutReportHeading(_stack);
+            LayOutSections(_stack, _omnibusHeader, _report, rep.Sections, rep.Banner, Rebuild,
+                (header, view) => { _sectionHeaders.Add(header); _sectionViews.Add(view); });
             Host.Content = _scroll;
         }
 

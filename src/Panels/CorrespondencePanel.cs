@@ -139,18 +139,8 @@ public sealed partial class CorrespondencePanel : AnalysisPanel
         _currentSections = rep.Sections.Select(s => (s.Label, s.Table)).ToList();
         _currentReport = rep.Sections[0].Table;
         _currentBanner = rep.Banner;
-        var first = rep.Sections[0];
-        TitleSection(_mainHeader, first.Label);
-        _report.SectionKey = first.SectionKey;
-        _report.SectionLabel = first.Label;
-        _report.Load(first.Table, rep.Banner);
-        foreach (var s in rep.Sections.Skip(1))
-        {
-            var (header, view) = AddReportSection(_stack, s.Label, s.SectionKey, s.Table, Rebuild, BuildDrillMenu);
-            _sectionHeaders.Add(header);
-            _sectionViews.Add(view);
-        }
-        PutReportHeading(_stack);
+        LayOutSections(_stack, _mainHeader, _report, rep.Sections, rep.Banner, Rebuild,
+            (header, view) => { _sectionHeaders.Add(header); _sectionViews.Add(view); }, _ => BuildDrillMenu);
         Host.Content = _scroll;
     }
 

@@ -42,20 +42,10 @@ public sealed partial class ReliabilityPanel
         _currentSections = rep.Sections.Select(s => (s.Label, s.Table)).ToList();
         _currentReport = rep.Sections[0].Table;
         _currentBanner = rep.Banner;
-        var first = rep.Sections[0];
-        TitleSection(_mainHeader, first.Label);
-        _report.SectionKey = first.SectionKey;
-        _report.SectionLabel = first.Label;
-        _report.Load(first.Table, rep.Banner);
-        foreach (var s in rep.Sections.Skip(1))
-        {
-            // Item tables list one row per item, so their rows offer the scoring toggle.
-            Func<int, ContextMenu> menu = s.SectionKey.Contains("item", StringComparison.OrdinalIgnoreCase) ? ItemMenu : SectionMenu;
-            var (header, view) = AddReportSection(_stack, s.Label, s.SectionKey, s.Table, Rebuild, menu);
-            _sectionHeaders.Add(header);
-            _sectionViews.Add(view);
-        }
-        PutReportHeading(_stack);
+        // Item tables list one row per item, so their rows offer the scoring toggle.
+        LayOutSections(_stack, _mainHeader, _report, rep.Sections, rep.Banner, Rebuild,
+            (header, view) => { _sectionHeaders.Add(header); _sectionViews.Add(view); },
+            s => s.SectionKey.Contains("item", StringComparison.OrdinalIgnoreCase) ? ItemMenu : SectionMenu);
         Host.Content = _scroll;
     }
 }
@@ -177,18 +167,8 @@ public sealed partial class RepeatedMeasuresPanel
         _currentSections = rep.Sections.Select(s => (s.Label, s.Table)).ToList();
         _currentReport = rep.Sections[0].Table;
         _currentBanner = rep.Banner;
-        var first = rep.Sections[0];
-        TitleSection(_firstHeader, first.Label);
-        _first.SectionKey = first.SectionKey;
-        _first.SectionLabel = first.Label;
-        _first.Load(first.Table, rep.Banner);
-        foreach (var s in rep.Sections.Skip(1))
-        {
-            var (header, view) = AddReportSection(_stack, s.Label, s.SectionKey, s.Table, Rebuild);
-            _sectionElements.Add(header);
-            _sectionElements.Add(view);
-        }
-        PutReportHeading(_stack);
+        LayOutSections(_stack, _firstHeader, _first, rep.Sections, rep.Banner, Rebuild,
+            (header, view) => { _sectionElements.Add(header); _sectionElements.Add(view); });
         Host.Content = _scroll;
     }
 }

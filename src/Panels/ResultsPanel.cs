@@ -80,18 +80,8 @@ public sealed partial class ResultsPanel : AnalysisPanel
         ApplyCardNotes(rep.Sections);
         _currentSections = rep.Sections.Select(s => (s.Label, s.Table)).ToList();
         _currentReport = rep.Sections[0].Table;
-        var first = rep.Sections[0];
-        TitleSection(_mainHeader, first.Label);
-        _report.SectionKey = first.SectionKey;
-        _report.SectionLabel = first.Label;
-        _report.Load(first.Table);
-        foreach (var s in rep.Sections.Skip(1))
-        {
-            var (header, view) = AddReportSection(_stack, s.Label, s.SectionKey, s.Table, Rebuild);
-            _sectionHeaders.Add(header);
-            _sectionViews.Add(view);
-        }
-        PutReportHeading(_stack);
+        LayOutSections(_stack, _mainHeader, _report, rep.Sections, null, Rebuild,
+            (header, view) => { _sectionHeaders.Add(header); _sectionViews.Add(view); });
         Host.Content = _scroll;
     }
 

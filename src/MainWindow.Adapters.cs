@@ -35,11 +35,15 @@ public partial class MainWindow
     /// <summary>A card's picture changed without a model change.</summary>
     private void OnPreviewChanged(WorkspaceItem item) => GenerateThumbnail(item);
 
-    /// <summary>A report made a table of its own: it opens in a new window, unsaved.</summary>
-    private void LoadDerivedTable(Dataset table, string name)
+    /// <summary>A report made a table of its own (the engine's table of the summary stored under
+    /// <paramref name="analysisId"/>): it opens in a new window, unsaved.</summary>
+    private void LoadDerivedTable(Dataset table, string analysisId)
     {
+        nint handle = StratumNative.SummaryCreateDataset(table.Handle, analysisId);
+        if (handle == nint.Zero) return;
+        var made = Dataset.FromHandle(handle);
         var window = new MainWindow();
-        window.OpenDataset(table, name, true);
+        window.OpenDataset(made, made.Name, true);
         window.Show();
     }
 
@@ -69,7 +73,7 @@ public partial class MainWindow
 
     private void DrillPairMarks(string rowVariable, string columnVariable)
     {
-        if (_dataset is { } ds && DrillParent() is { } parent) DrillDownToScatter(ds, parent, rowVariable, columnVariable);
+        if (_dataset is { } ds && DrillParent() is { } parent) DrillDownToScatter(ds, parent, columnVariable, rowVariable);
     }
 
     private void DrillMosaicCell(string columns, string stacked, bool inclMissing)

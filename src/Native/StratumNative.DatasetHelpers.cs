@@ -42,6 +42,10 @@ internal static partial class StratumNative
         int formatParamRow, int formatSubgroupRow, int formatStatCol, int weightCol, int fmt,
         [MarshalAs(UnmanagedType.LPUTF8Str)] string analysisId);
 
+    /// <summary>A new table made from the Summary stored under an analysis id; zero when the engine refuses.</summary>
+    [DllImport("StratumBridge", EntryPoint = "stratum_summary_create_dataset", CallingConvention = CallingConvention.Cdecl)]
+    public static extern nint SummaryCreateDataset(nint ds, [MarshalAs(UnmanagedType.LPUTF8Str)] string analysisId);
+
     /// <summary>Adds a Scatter child; {id, title} JSON.</summary>
     [DllImport("StratumBridge", EntryPoint = "stratum_dataset_add_scatter_child", CallingConvention = CallingConvention.Cdecl)]
     public static extern nint AddScatterChildPtr(nint ds, [MarshalAs(UnmanagedType.LPUTF8Str)] string parentId,

@@ -139,9 +139,7 @@ namespace StratumWin
                     {
                         var reg = new RegressionPanel(t, item.AnalysisId);
                         if (wired) reg.PlotDrillRequested += AddScatterWithFit;
-                        // The request is handled by the panel itself, so only the click is routed
-                        // here.
-                        if (wired) reg.AddPredictedColumnRequested += () => reg.AddPredictedColumn();
+                        if (wired) reg.AddPredictedColumnRequested += () => AddRegressionPredictedColumn(reg, owner);
                         return reg;
                     }
                     case "regressionPlot": return new RegressionPlotPanel(t, item.AnalysisId);

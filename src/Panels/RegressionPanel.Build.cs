@@ -6,17 +6,18 @@ using StratumWin.Native;
 
 namespace StratumWin.Panels;
 
-/// <summary>The regression panel's restored state, control bar, term list, drill menus and the
-/// added prediction columns.</summary>
+/// <summary>The regression panel's restored state, control bar, term list and drill menus.</summary>
 public sealed partial class RegressionPanel
 {
     static RegressionPanel()
     {
         // 90, 95 and 99 percent.
         CiPresetAlphas = new[] { 0.10, 0.05, 0.01 };
+        // A picked predictor enters the model as one of these; the engine's kinds use the same names.
+        PredictorKinds = new[] { "Numeric", "Categorical" };
     }
 
-    /// <summary>Add Predicted Values was picked; MainWindow routes it back to <see cref="AddPredictedColumn"/>.</summary>
+    /// <summary>Add Predicted Values was picked; MainWindow adds the columns.</summary>
     public event Action? AddPredictedColumnRequested;
 
     // The Validation chip's rows, moved into the chip's popover on each open.
@@ -109,10 +110,10 @@ public sealed partial class RegressionPanel
         AddModelResponseControls(numNames);
         Bar.AddDivider();
 
-        Hints.WithHint(Bar.AddColumnPicker("Numeric Predictors", numNames, _numericPreds, OnPredictorsCommitted,
-            excluded: () => new HashSet<string>(_categoricalPreds.Concat(PolynomialColumns).Append(_response))).Button, "regression.numeric");
-        Hints.WithHint(Bar.AddColumnPicker("Categorical Predictors", catNames, _categoricalPreds, OnPredictorsCommitted,
-            excluded: () => new HashSet<string>(_numericPreds.Append(_response))).Button, "regression.categorical");
+        RefreshPredictorOptions();
+        Hints.WithHint(Bar.AddColumnPicker("Predictors", _predictorColumns, new HashSet<string>(_numericPreds.Concat(_categoricalPreds)),
+            OnPredictorsCommitted, excluded: () => new HashSet<string>(PolynomialColumns.Append(_response)),
+            rowChoice: new ColumnPickerRowChoice(PredictorKinds, PredictorKindRow, SetPredictors)).Button, "regression.predictors");
         if (_categoricalPreds.Count > 0)
             Hints.WithHint(Bar.AddOptionsChip("Reference Levels", ReferenceSummary, BuildReferenceRows), "regression.references");
         Hints.WithHint(Bar.AddButton("＋ Formula…", OpenFormulaSheet), "regression.formula");
@@ -175,6 +176,25 @@ public sealed partial class RegressionPanel
         });
         Hints.WithHint(actions.Button, "regression.actions");
         _refreshPredictMenu = actions.RefreshSummary;
+    }
+
+    /// <summary>A predictor's row in the kind menu: the engine's kind for it, or none when the engine
+    /// offers it as one kind only.</summary>
+    private int? PredictorKindRow(string name) =>
+        _predictorOptions.TryGetValue(name, out var o) && o.Kinds.Count > 1 ? Array.IndexOf(PredictorKinds, o.Kind) : null;
+
+    /// <summary>The picked predictors, each put in the numeric or categorical set by its chosen kind,
+    /// else by the engine's kind for it.</summary>
+    private void SetPredictors(ISet<string> picked, IReadOnlyDictionary<string, int> chosen)
+    {
+        _numericPreds.Clear();
+        _categoricalPreds.Clear();
+        foreach (var name in picked)
+        {
+            var kind = chosen.TryGetValue(name, out var i) ? PredictorKinds[i]
+                : _predictorOptions.TryGetValue(name, out var o) ? o.Kind : PredictorKinds[0];
+            (kind == PredictorKinds[1] ? _categoricalPreds : _numericPreds).Add(name);
+        }
     }
 
     /// <summary>The factors whose reference level is set, or Default.</summary>
@@ -290,33 +310,5 @@ public sealed partial class RegressionPanel
         _operation = 0;
         BuildBar();
         Rebuild();
-    }
-
-    /// <summary>Adds the fitted model's predictions to the dataset: the generalized families'
-    /// own columns, or the fitted and residual columns named in the dialog.</summary>
-    public void AddPredictedColumn()
-    {
-        var owner = Window.GetWindow(this);
-        if (IsGeneralized)
-        {
-            var glmNames = Ds.RegressionGlmPredictionNames(_analysisId);
-            if (glmNames.Count == 0) return;
-            if (new AddGlmPredictionsDialog(glmNames) { Owner = owner }.ShowDialog() != true) return;
-            if (Ds.AddRegressionGlmPredictions(_analysisId).Count > 0) RaiseDataColumnsAdded();
-            return;
-        }
-        string responseName = _response.Length > 0 ? _response : "Y";
-        var dlg = new AddRegressionPredictionDialog(
-            Ds.UniqueColumnName(responseName + " (fitted)"),
-            Ds.UniqueColumnName(responseName + " (resid)")) { Owner = owner };
-        if (dlg.ShowDialog() != true) return;
-        if (Ds.AddRegressionPredictions(ResponseIdx, NumericCsv, CategoricalCsv, FormulasJson, _intercept,
-                dlg.FittedName, dlg.ResidualName, ReferencesJson, HeldOut, _operation, ModelJson, _analysisId).Count == 0)
-        {
-            MessageBox.Show(owner, Loc.T("No columns were added — the names already exist."),
-                Loc.T("Add Predicted Values"), MessageBoxButton.OK, MessageBoxImage.Information);
-            return;
-        }
-        RaiseDataColumnsAdded();
     }
 }

@@ -16,7 +16,7 @@ public static partial class Thumbnails
         {
             if (window.CurrentDataset is not { } ds) continue;
             var row = ds.Analyses().FirstOrDefault(a => a.Id == analysisId);
-            if (row != null) return Render(ds, row.Mode, analysisId, window.PaneEntitled, w, h);
+            if (row != null) return Render(ds, Model.Analyses.ByName(row.Mode)?.Key, analysisId, window.PaneEntitled, w, h);
         }
         return null;
     }

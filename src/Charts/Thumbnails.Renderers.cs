@@ -68,7 +68,7 @@ public static partial class Thumbnails
             }
             byte[] png = MontageApi.IsTablePane(ds.Handle, pane.Card)
                 ? Report(MontageApi.Table(ds.Handle, pane.Card), pw, ph)
-                : RenderPng(ds, MontageApi.CardMode(ds.Handle, pane.Card), pane.Card, pw, ph, cellMode,
+                : RenderPng(ds, Model.Analyses.ByName(MontageApi.CardMode(ds.Handle, pane.Card))?.Key, pane.Card, pw, ph, cellMode,
                     paneEntitled: paneEntitled);
             if (png is not { Length: > 0 }) continue;
             using var bitmap = SKBitmap.Decode(png);

@@ -219,7 +219,7 @@ internal sealed partial class MontageFilterBar : Border
             export.Click += (_, _) => put(new { label = Loc.T("Export…"), export = true });
             menu.Items.Add(export);
             // Each tab, by name.
-            var tabs = StratumNative.MontageTabs(_handle(), _montage);
+            var tabs = MontageApi.Tabs(_handle(), _montage).Tabs.Select(t => t.Name);
             var tabsItem = new MenuItem { Header = Loc.T("Show tab") };
             foreach (var t in tabs)
             {

@@ -63,10 +63,6 @@ internal static partial class StratumNative
     [DllImport("StratumBridge", EntryPoint = "stratum_montage_columns_json", CallingConvention = CallingConvention.Cdecl)]
     private static extern nint MontageColumnsJsonPtr(nint ds, [MarshalAs(UnmanagedType.LPUTF8Str)] string montage);
 
-    /// <summary>The montage's tab names, as a JSON bridge string.</summary>
-    [DllImport("StratumBridge", EntryPoint = "stratum_montage_tabs_json", CallingConvention = CallingConvention.Cdecl)]
-    private static extern nint MontageTabsJsonPtr(nint ds, [MarshalAs(UnmanagedType.LPUTF8Str)] string montage);
-
     /// <summary>The montage's row-mark names, as a JSON bridge string.</summary>
     [DllImport("StratumBridge", EntryPoint = "stratum_montage_mark_names_json", CallingConvention = CallingConvention.Cdecl)]
     private static extern nint MontageMarkNamesJsonPtr(nint ds, [MarshalAs(UnmanagedType.LPUTF8Str)] string montage);
@@ -92,9 +88,6 @@ internal static partial class StratumNative
 
     /// <summary>The montage's column names; empty when the bridge gives none.</summary>
     public static IReadOnlyList<string> MontageColumns(nint ds, string montage) => MontageStringList(MontageColumnsJsonPtr(ds, montage));
-
-    /// <summary>The montage's tab names; empty when the bridge gives none.</summary>
-    public static IReadOnlyList<string> MontageTabs(nint ds, string montage) => MontageStringList(MontageTabsJsonPtr(ds, montage));
 
     /// <summary>The montage's row-mark names; empty when the bridge gives none.</summary>
     public static IReadOnlyList<string> MontageMarkNames(nint ds, string montage) => MontageStringList(MontageMarkNamesJsonPtr(ds, montage));

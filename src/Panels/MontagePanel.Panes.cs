@@ -91,7 +91,24 @@ public sealed partial class MontagePanel
             HorizontalAlignment = HorizontalAlignment.Center,
         });
         stack.Children.Add(MontageEmptyLayoutButton.Build(this));
-        return new Grid { Background = Brushes.Transparent, Children = { stack } };
+        var prompt = new Grid { Background = Brushes.Transparent, AllowDrop = true, Children = { stack } };
+        // A card dragged from the sidebar is added to the empty montage; a pane of another montage is not.
+        bool Can() => CardDrag.CardId is { } card && CardDrag.Source is not CardDrag.FromPane
+            && MontageApi.CanAdd(Handle, Id, card, Prefs);
+        prompt.DragOver += (_, e) =>
+        {
+            e.Handled = true;
+            e.Effects = Can() ? DragDropEffects.Copy : DragDropEffects.None;
+        };
+        prompt.Drop += (_, e) =>
+        {
+            e.Handled = true;
+            bool done = Can() && MontageApi.Add(Handle, Id, CardDrag.CardId!, Prefs);
+            e.Effects = done ? DragDropEffects.Copy : DragDropEffects.None;
+            // The panes are laid out after the drop returns, while the drag source may still be finishing.
+            if (done) _ = Dispatcher.BeginInvoke(TreeChanged);
+        };
+        return prompt;
     }
 
     /// <summary>A frame for a card: a header that selects, drags and opens the pane's menu,

@@ -21,7 +21,7 @@ public sealed class TextCardPanel : AnalysisPanel
     {
         _id = id;
         _view = new TextCardView(new TextCardImageSource(ds, id));
-        _format = new TextCardInspector(settings: Settings, edit: Edit) { Visibility = Visibility.Collapsed };
+        _format = new TextCardInspector(settings: Settings, edit: Edit) { Sources = ds, Visibility = Visibility.Collapsed };
         _format.CloseRequested += () => SetInspectorVisible(false);
         // A text card has no options of its own to put on a bar.
         Bar.Visibility = Visibility.Collapsed;

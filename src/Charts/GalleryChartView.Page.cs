@@ -55,6 +55,18 @@ public sealed partial class GalleryChartView
         GalleryComposer.DrawCells(canvas, 0, top, w, h, count, cols, rows, fit,
             (i, cw, ch) => start + i < _builders.Count ? _builders[start + i](cw, ch) : null);
 
+    /// <summary>Page <paramref name="page"/> of the cells, <paramref name="rows"/> ×
+    /// <paramref name="cols"/> a page, under the chrome, into the rectangle.</summary>
+    public void RenderCellPageInto(SKCanvas canvas, float x, float y, float w, float h, int page, int rows, int cols)
+    {
+        int start = page * rows * cols;
+        canvas.Save();
+        canvas.Translate(x, y);
+        canvas.ClipRect(new SKRect(0, 0, w, h));
+        DrawGrid(canvas, w, h, start, Math.Min(rows * cols, _builders.Count - start), rows, cols, true);
+        canvas.Restore();
+    }
+
     /// <summary>One section's page: the chrome, the section's parent label, and its cells fitted
     /// to the rest.</summary>
     private void DrawSection(SKCanvas canvas, float w, float h, int i)

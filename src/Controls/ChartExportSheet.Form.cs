@@ -36,6 +36,11 @@ public sealed partial class ChartExportSheet
 
     private void PrintButton_Click(object sender, RoutedEventArgs e)
     {
+        if (MontageTableRefusal() is { } refusal)
+        {
+            MessageBox.Show(this, refusal, Loc.T("Could not print"), MessageBoxButton.OK, MessageBoxImage.Warning);
+            return;
+        }
         try
         {
             if (Print()) DialogResult = true;
@@ -69,8 +74,9 @@ public sealed partial class ChartExportSheet
         return images;
     }
 
-    /// <summary>The chart's pages: one per montage page, one per decision-tree band, else one
-    /// page with the chart in its content.</summary>
+    /// <summary>The chart's pages: one per montage page, one per decision-tree band, one per
+    /// gallery section or Rows × Columns cells of a gallery, else one page with the chart in its
+    /// content.</summary>
     private List<PrintPageRenderer.PdfPage> ChartPages(float pw, float ph)
     {
         if (_chart is MontageImageSource montage)
@@ -82,6 +88,16 @@ public sealed partial class ChartExportSheet
             int n = tree.PageCount(content.Width, content.Height);
             return PrintPageRenderer.Pages(n, pw, ph, p => PageChrome(p, n),
                 p => (canvas, rect) => tree.RenderPageInto(canvas, rect.Left, rect.Top, rect.Width, rect.Height, p));
+        }
+        if (_chart is GalleryChartView gallery && _chrome.isGalleryCapable)
+        {
+            int rows = Math.Max(1, _chrome.galleryRows), cols = Math.Max(1, _chrome.galleryCols);
+            int n = gallery.SectionCount > 0 ? gallery.SectionCount : GalleryGridLayout.Rows(gallery.CellCount, rows * cols);
+            return PrintPageRenderer.Pages(n, pw, ph, p => PageChrome(p, n), p => (canvas, rect) =>
+            {
+                if (gallery.SectionCount > 0) gallery.RenderSectionPageInto(canvas, rect.Left, rect.Top, rect.Width, rect.Height, p);
+                else gallery.RenderCellPageInto(canvas, rect.Left, rect.Top, rect.Width, rect.Height, p, rows, cols);
+            });
         }
         return PrintPageRenderer.Pages(1, pw, ph, _ => PageChrome(0, 1), _ => DrawChart);
     }
@@ -137,6 +153,11 @@ public sealed partial class ChartExportSheet
             Warn(PrintFigureRefusalNote());
             return;
         }
+        if (MontageTableRefusal() is { } refusal)
+        {
+            Warn(refusal);
+            return;
+        }
         var ext = FileExtension(fmt);
         var dlg = new Microsoft.Win32.SaveFileDialog
         {
@@ -151,6 +172,8 @@ public sealed partial class ChartExportSheet
         var figure = ShowsPrintFigure ? PrintFigure() : null;
         if (MontageTabPictures(fmt) is { } montage)
         {
+            // A print figure's width and dpi set the pictures' width in pixels.
+            if (figure is { } f) scale = f.PixelsWide / layout.CanvasWidth;
             if (WriteMontageTabPictures(montage, dlg.FileName, ext, layout.CanvasWidth, layout.CanvasHeight, scale, fmt, figure))
                 Finished();
             return;
@@ -161,6 +184,11 @@ public sealed partial class ChartExportSheet
             bool landscape = _prefs.ExportOrientation == "Landscape";
             float pw = landscape ? PortraitH : PortraitW, ph = landscape ? PortraitW : PortraitH;
             var pages = ChartPages(pw, ph);
+            if (fmt != "PDF" && pages.Count > 1)
+            {
+                if (WritePagePictures(pages, dlg.FileName, ext, pw, ph, scale, fmt)) Finished();
+                return;
+            }
             bytes = fmt == "PDF"
                 ? PrintPageRenderer.EncodePdf(pages)
                 : PrintPageRenderer.EncodeBitmap(pages[0].Chrome, pw, ph, scale, fmt, pages[0].Draw);
@@ -183,6 +211,22 @@ public sealed partial class ChartExportSheet
         }
         Finished();
     }
+
+    /// <summary>Write each page as its own picture, numbered after the chosen file name, as the
+    /// montage's tabs are written.</summary>
+    private bool WritePagePictures(List<PrintPageRenderer.PdfPage> pages, string file, string ext,
+        float pw, float ph, float scale, string fmt)
+    {
+        int n = pages.Count;
+        var result = GalleryPageWriter.Write(n, Path.GetDirectoryName(file) ?? ".", Path.GetFileNameWithoutExtension(file), ext,
+            p => PrintPageRenderer.EncodeBitmap(pages[p].Chrome, pw, ph, scale, fmt, pages[p].Draw), File.WriteAllBytes);
+        if (GalleryPageWriter.WarningFor(result, n, Loc.T) is { } warning) Warn(warning);
+        return Dataset.PagedExportCountsAsOutput(n, result.FailedPages.Count);
+    }
+
+    /// <summary>Why a montage's table no longer fits its pane on some page, or null.</summary>
+    private string? MontageTableRefusal() =>
+        _chart is MontageImageSource montage ? montage.EveryPageTableRefusal(ExportAspect()) : null;
 
     /// <summary>Close a modal sheet with a result; an unshown sheet has none to give.</summary>
     private void Finished()
@@ -221,7 +265,7 @@ public sealed partial class ChartExportSheet
             if (!ok) Warn(error);
             return;
         }
-        try { File.WriteAllText(dlg.FileName, body); }
+        try { ExportEncoding.WriteText(dlg.FileName, body, ext); }
         catch (Exception ex) { Warn(Loc.T("Could not export") + "\n\n" + ex.Message); }
     }
 

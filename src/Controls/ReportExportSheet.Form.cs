@@ -173,7 +173,7 @@ public sealed partial class ReportExportSheet
             Finished();
             return;
         }
-        try { File.WriteAllText(dlg.FileName, _textExporter(code) ?? ""); }
+        try { ExportEncoding.WriteText(dlg.FileName, _textExporter(code) ?? "", ext); }
         catch (Exception ex)
         {
             Warn(Loc.T("Could not export") + "\n\n" + ex.Message);

@@ -185,9 +185,10 @@ public sealed partial class MontagePanel : AnalysisPanel
     private void ReadHeading() => GalleryHeading.Apply(_heading, Heading());
 
     /// <summary>A pane card's picture: its montage table, else its chart. A card on a tab not
-    /// shown is asked of the host.</summary>
+    /// shown is asked of the host, and a table pane there draws its own table.</summary>
     private IChartImageSource? PaneChart(string cardId) =>
-        (_frames.ContainsKey(cardId) ? PanelOf(cardId) : _host.PaneContent(cardId) as AnalysisPanel) is { } p ? p.MontageTablePicture ?? p.Chart : null;
+        (_frames.ContainsKey(cardId) ? PanelOf(cardId) : _host.PaneContent(cardId) as AnalysisPanel) is { } p
+            ? p.MontageTablePicture ?? (MontageApi.IsTablePane(Handle, cardId) ? new MontageTablePaneView(Ds, cardId).Picture : p.Chart) : null;
 
     /// <summary>Shows the montage inspector, or the inspected pane's own while the engine points
     /// the inspector at a pane. While a pane is selected either one offers the other.</summary>

@@ -698,11 +698,12 @@ public partial class MainWindow : Window, IMontageHost {
         _sidebarDragStart = e.GetPosition(SidebarList);
         _sidebarDragItem = SidebarItemAt(_sidebarDragStart);
         _sidebarPendingSelect = null;
-        if (_sidebarDragItem is { } pressed && !ReferenceEquals(SidebarList.SelectedItem, pressed))
+        if (_sidebarDragItem is { } pressed && !ReferenceEquals(SidebarList.SelectedItem, pressed)
+            && e.OriginalSource is not FrameworkElement { Name: "Disclosure" })
         {
             _sidebarPendingSelect = pressed;
             // Handling the press stops the ListBox from selecting on mouse-down; the selection is
-            // made on release instead.
+            // made on release instead. A press on the disclosure glyph goes on to Disclosure_Click.
             e.Handled = true;
         }
     }

@@ -39,7 +39,7 @@ public partial class MainWindow
         if (App.License is { } license)
         {
             license.NoteOutputProduced(LicenseManager.UnlockReason.Save, Path.GetExtension(path),
-                new LicenseManager.DataShape((int)Math.Min(_dataset.RowCount, int.MaxValue), _dataset.ColumnCount));
+                new LicenseManager.DataShape(_dataset.RowCount, _dataset.ColumnCount));
             // A trial's first save may bring its after-save banner.
             TrialBanners.NoteSaved(license, _trialBanner);
             UpdateExploreBanner();

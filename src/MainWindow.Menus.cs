@@ -186,8 +186,8 @@ public partial class MainWindow
         _addPopup.IsOpen = !_addPopup.IsOpen;
     }
 
-    /// <summary>The menu shortcuts: Ctrl+O, I, S, Shift+S, E, P and comma; F1; Ctrl+Shift+1…9 run the
-    /// favorite workflow with that number.</summary>
+    /// <summary>The menu shortcuts: Ctrl+O, I, S, Shift+S, E, P, C (outside a text box) and comma; F1;
+    /// Ctrl+Shift+1…9 run the favorite workflow with that number.</summary>
     private void OnMenuShortcut(object sender, KeyEventArgs e)
     {
         var mods = Keyboard.Modifiers;
@@ -219,6 +219,7 @@ public partial class MainWindow
             case Key.S: Save_Click(this, args); break;
             case Key.E: Export_Click(this, args); break;
             case Key.P: Print_Click(this, args); break;
+            case Key.C when Keyboard.FocusedElement is not TextBoxBase: Copy_Click(this, args); break;
             case Key.OemComma: Preferences_Click(this, args); break;
             default: return;
         }

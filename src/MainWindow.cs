@@ -172,7 +172,7 @@ public partial class MainWindow
         }
         // The guided open's own event, then the open itself.
         App.License?.NoteOutputProduced(LicenseManager.UnlockReason.ImportOwnData, Path.GetExtension(path),
-            new LicenseManager.DataShape((int)Math.Min(imported.RowCount, int.MaxValue), imported.ColumnCount));
+            new LicenseManager.DataShape(imported.RowCount, imported.ColumnCount));
         OpenDataset(imported, path);
     }
 
@@ -277,7 +277,7 @@ public partial class MainWindow
     private void OpenLoaded(Native.Dataset ds, string path)
     {
         App.License?.NoteOutputProduced(LicenseManager.UnlockReason.ImportOwnData, Path.GetExtension(path),
-            new LicenseManager.DataShape((int)Math.Min(ds.RowCount, int.MaxValue), ds.ColumnCount));
+            new LicenseManager.DataShape(ds.RowCount, ds.ColumnCount));
         // When another window already shows this path, the freshly loaded copy is released and not
         // opened.
         if (ActivateWindowShowing(path))

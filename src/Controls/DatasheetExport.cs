@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Windows;
 using StratumWin.Licensing;
 using StratumWin.Model;
@@ -11,9 +10,8 @@ using StratumWin.Native;
 namespace StratumWin.Controls;
 
 /// <summary>
-/// File ▸ Export of the datasheet: the whole table as delimited text (written here, quoted only where
-/// a field would be ambiguous, with the byte-order mark the format takes) or as a workbook or a
-/// statistics file (written by the engine).
+/// File ▸ Export of the datasheet: the whole table as delimited text (the engine's text, written with
+/// the byte-order mark the format takes) or as a workbook or a statistics file (written by the engine).
 /// </summary>
 internal static class DatasheetExport
 {
@@ -38,9 +36,9 @@ internal static class DatasheetExport
         var (code, extension) = DataExportFormats.Data(chosen);
         string? error = null;
         List<string> notes = new();
-        if (Delimiter(chosen) is char delimiter)
+        if (chosen is "CSV" or "TSV")
         {
-            try { ExportEncoding.WriteText(dlg.FileName, Text(ds, delimiter), extension); }
+            try { ExportEncoding.WriteText(dlg.FileName, ds.ExportDatasheetText(code), extension); }
             catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { error = ex.Message; }
         }
         else
@@ -55,36 +53,8 @@ internal static class DatasheetExport
             return;
         }
         LicenseManager.Shared?.NoteOutputProduced(LicenseManager.UnlockReason.Export, "." + extension,
-            new LicenseManager.DataShape((int)Math.Min(ds.RowCount, int.MaxValue), ds.ColumnCount));
+            new LicenseManager.DataShape(ds.RowCount, ds.ColumnCount));
         if (notes.Count > 0)
             MessageBox.Show(owner, string.Join("\n", notes), Loc.T("Export"), MessageBoxButton.OK, MessageBoxImage.Information);
-    }
-
-    /// <summary>The field separator of a delimited format token; null for the other formats.</summary>
-    internal static char? Delimiter(string token) => token switch
-    {
-        "CSV" => ',',
-        "TSV" => '\t',
-        _ => null,
-    };
-
-    /// <summary>The table as delimited text: the column names, then every row's raw values.</summary>
-    private static string Text(Dataset ds, char delimiter)
-        => Delimited(ds.ColumnNames, Enumerable.Range(0, (int)Math.Min(ds.RowCount, int.MaxValue))
-            .Select(r => (IReadOnlyList<string>)Enumerable.Range(0, ds.ColumnCount).Select(c => ds.RawCell(r, c)).ToList()), delimiter);
-
-    /// <summary>A header line and one line per row, each ended by CRLF, fields joined by
-    /// <paramref name="delimiter"/> and quoted only where a field would be ambiguous.</summary>
-    internal static string Delimited(IReadOnlyList<string> header, IEnumerable<IReadOnlyList<string>> rows, char delimiter)
-    {
-        var sb = new StringBuilder();
-        void Line(IEnumerable<string> fields)
-        {
-            sb.AppendJoin(delimiter, fields.Select(DelimitedText.CsvEscape));
-            sb.Append("\r\n");
-        }
-        Line(header);
-        foreach (var row in rows) Line(row);
-        return sb.ToString();
     }
 }

@@ -175,7 +175,8 @@ public sealed partial class DatasheetView
     {
         if (_ds == null) return;
         var ds = _ds;
-        var owner = Window.GetWindow(this);
+        // Run from the menu bar while another card is in front, the card is in no window.
+        Window? owner = Window.GetWindow(this) ?? MainWindow.WindowHolding(ds);
         if (Entry(tag) is { Toggle: true })
         {
             _showFilteredRows = !_showFilteredRows;

@@ -79,7 +79,7 @@ public sealed partial class DatasheetView : UserControl
         };
         VirtualizingPanel.SetIsVirtualizing(_grid, true);
         VirtualizingPanel.SetVirtualizationMode(_grid, VirtualizationMode.Recycling);
-        _grid.LoadingRow += (_, e) => e.Row.Header = e.Row.Item is RowProxy p ? (p.AbsoluteRow + 1).ToString(System.Globalization.CultureInfo.CurrentCulture) : "";
+        _grid.LoadingRow += (_, e) => e.Row.Header = e.Row.Item is RowProxy p ? RowHeader(p) : "";
         _grid.PreparingCellForEdit += OnPreparingCellForEdit;
         _grid.CellEditEnding += OnCellEditEnding;
         _grid.PreviewMouseLeftButtonDown += OnPreviewMouseDown;
@@ -322,6 +322,10 @@ public sealed partial class DatasheetView : UserControl
             var style = new Style(typeof(TextBlock));
             style.Setters.Add(new Setter(TextBlock.TextAlignmentProperty, align));
             style.Setters.Add(new Setter(TextBlock.PaddingProperty, new Thickness(4, 1, 4, 1)));
+            var missing = new DataTrigger { Binding = new Binding("UserMissing[" + c.ToString(System.Globalization.CultureInfo.InvariantCulture) + "]"), Value = true };
+            missing.Setters.Add(new Setter(TextBlock.ForegroundProperty, DataDialogUi.Gray));
+            missing.Setters.Add(new Setter(TextBlock.FontStyleProperty, FontStyles.Italic));
+            style.Triggers.Add(missing);
             var column = new DataGridTextColumn
             {
                 Header = HeaderFor(band, c),
@@ -386,8 +390,35 @@ public sealed partial class DatasheetView : UserControl
     {
         var ds = _ds!;
         _rowCount = ds.RowCount;
+        _grid.RowHeaderWidth = 56 + EngineConstants.RowStyle.StyledGutterWidth;
         _grid.RowStyle = RowStyle();
         _grid.ItemsSource = new VirtualRowList(ds);
+    }
+
+    /// <summary>A row's header: the gutter with the row style's glyph and, while the row is marked,
+    /// the mark dot, then the row's number.</summary>
+    private static FrameworkElement RowHeader(RowProxy p)
+    {
+        var look = EngineConstants.RowStyle;
+        var mark = EngineConstants.RowMark;
+        var glyph = new Image
+        {
+            Width = look.GlyphSize, Height = look.GlyphSize,
+            HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Center,
+            Margin = new Thickness(look.GlyphCenterX - look.GlyphSize / 2, 0, 0, 0),
+        };
+        glyph.SetBinding(Image.SourceProperty, nameof(RowProxy.StyleGlyph));
+        var dot = new System.Windows.Shapes.Ellipse
+        {
+            Width = mark.DotDiameter, Height = mark.DotDiameter,
+            Fill = new SolidColorBrush(Color.FromArgb(Byte(mark.Color.A), Byte(mark.Color.R), Byte(mark.Color.G), Byte(mark.Color.B))),
+            HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Center,
+        };
+        dot.SetBinding(MarginProperty, nameof(RowProxy.DotMargin));
+        dot.SetBinding(VisibilityProperty, new Binding(nameof(RowProxy.IsMarked)) { Converter = new BooleanToVisibilityConverter() });
+        var gutter = new Grid { Width = look.StyledGutterWidth, Children = { glyph, dot } };
+        var number = new TextBlock { Text = (p.AbsoluteRow + 1).ToString(System.Globalization.CultureInfo.CurrentCulture), VerticalAlignment = VerticalAlignment.Center };
+        return new StackPanel { Orientation = Orientation.Horizontal, DataContext = p, Children = { gutter, number } };
     }
 
     /// <summary>Marked rows take the mark tint and selected rows the selection fill; rows the filter

@@ -18,7 +18,7 @@ namespace StratumWin.Controls
             _place = place;
             _ops = left.MergeOperations();
             DataDialogUi.Dress(this, "Merge Data", 560);
-            foreach (var t in (place ?? Document.Of(left)).AllTables())
+            foreach (var t in (place ?? left.Owner)?.AllTables() ?? [])
                 if (t.Handle != left.Handle) _others.Add(t);
             _other = new ComboBox();
             foreach (var t in _others) _other.Items.Add(new ComboBoxItem { Content = t.Name, Tag = t });

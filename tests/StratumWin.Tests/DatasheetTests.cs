@@ -1,4 +1,3 @@
-using StratumWin.Controls;
 using StratumWin.Model;
 using Xunit;
 
@@ -22,24 +21,5 @@ public class DatasheetTests
         Assert.Equal(2, frozen.FrozenCount);
 
         Assert.Empty(DatasheetFreezeRules.Compute(true, null).Order);
-    }
-
-    [Fact]
-    public void DelimitedExport_QuotesOnlyAmbiguousFieldsOnCrlfLines()
-    {
-        string[] header = ["name", "note"];
-        IReadOnlyList<string>[] rows = [["a", "x,y"], ["b", "z"]];
-
-        Assert.Equal("name,note\r\na,\"x,y\"\r\nb,z\r\n", DatasheetExport.Delimited(header, rows, ','));
-        // Under a tab delimiter a comma is still quoted, so the field reads the same in either format.
-        Assert.Equal("name\tnote\r\na\t\"x,y\"\r\n", DatasheetExport.Delimited(header, [rows[0]], '\t'));
-    }
-
-    [Fact]
-    public void DelimitedExport_OnlyCsvAndTsvAreWrittenAsText()
-    {
-        Assert.Equal(',', DatasheetExport.Delimiter("CSV"));
-        Assert.Equal('\t', DatasheetExport.Delimiter("TSV"));
-        Assert.Null(DatasheetExport.Delimiter("Excel"));
     }
 }

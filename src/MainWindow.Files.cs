@@ -66,6 +66,8 @@ public partial class MainWindow
     /// <summary>Runs a workflow file on this window's table (File ▸ Run Workflow, a favorite).</summary>
     private void RunWorkflowFile(string path)
     {
+        // As File ▸ Run Workflow: when workflows are locked the pane shows the locked panel instead.
+        if (LockedFeaturePanel.LockingWorkflows() != null) { ShowWorkflowPane(); return; }
         if (_dataset is not null) WorkflowRunFlow.RunFile(this, _dataset, path);
     }
 

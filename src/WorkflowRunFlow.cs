@@ -27,6 +27,11 @@ internal static class WorkflowRunFlow
         Action<string, bool> say, Action<IReadOnlyList<string>> log, bool asNew = false, string identity = "",
         IReadOnlyDictionary<string, List<string>>? answers = null)
     {
+        if (Licensing.LockedFeaturePanel.LockingWorkflows() != null)
+        {
+            say(Loc.T("Workflows are not included in your license."), true);
+            return;
+        }
         var ds = window?.CurrentDataset;
         var check = WorkflowScripts.Check(ds, script, file, answers, 0, asNew, identity);
         if (!check.Ok) { say(Failed(check.Error, "The workflow has a problem."), true); return; }

@@ -82,9 +82,10 @@ public static class ChartActions
     }
 
     /// <summary>Copy the chart to the clipboard as an image in <paramref name="format"/>,
-    /// or in the format the preferences remember when null.</summary>
+    /// or in the format the preferences remember when null. Nothing is copied when the licence refuses.</summary>
     public static void Copy(IChartImageSource chart, string? format, Dataset ds, string analysisId)
     {
+        if (!ReportClipboard.AllowedOut()) return;
         var prefs = StratumWin.Model.Preferences.Load();
         var fmt = format ?? StratumWin.Model.ChartCopyMenu.HintRow(prefs.ChartExportFormat);
         var layout = Layout(prefs, ds, analysisId, prefs.ChartExportAspect);

@@ -70,7 +70,6 @@ public sealed partial class LicenseGateWindow
         System.Windows.Controls.Grid.SetColumn(quit, 0);
         var save = Theming.Primary("eula.agree");
         save.Margin = new Thickness(0, 0, 8, 0);
-        save.IsEnabled = false;
         save.Click += async (_, _) =>
         {
             // Success needs no UI work here: the manager raises StateChanged and Render replaces
@@ -86,12 +85,12 @@ public sealed partial class LicenseGateWindow
         };
         System.Windows.Controls.Grid.SetColumn(save, 1);
         var proceed = Theming.Secondary("eula.continue");
-        // Agree and Continue stay disabled until the first checkbox is ticked and are disabled
-        // again when it is cleared.
+        // Continue stays disabled until the first checkbox is ticked and is disabled again when it
+        // is cleared.
         proceed.IsEnabled = false;
         System.Windows.Controls.Grid.SetColumn(proceed, 2);
-        optIn.Checked += (_, _) => proceed.IsEnabled = save.IsEnabled = !eulaBusy;
-        optIn.Unchecked += (_, _) => proceed.IsEnabled = save.IsEnabled = false;
+        optIn.Checked += (_, _) => proceed.IsEnabled = !eulaBusy;
+        optIn.Unchecked += (_, _) => proceed.IsEnabled = false;
         proceed.Click += eulaContinueClicked;
         footer.Children.Add(quit);
         footer.Children.Add(save);
@@ -150,9 +149,9 @@ public sealed partial class LicenseGateWindow
 
     private void Window_Closing(object? sender, CancelEventArgs e)
     {
-        // Closing is refused only for a gate over a session that DismissGateWindow (or Quit) has
-        // not released and whose licence still calls for the licensing surface.
-        if (!_allowClose && !LicensedRootRule.GateMayClose(_dismissible, _m.Gate.Kind)) e.Cancel = true;
+        // Closing is refused only for a non-dismissible gate that DismissGateWindow has not
+        // released.
+        if (!_dismissible && !_allowClose) e.Cancel = true;
     }
 
     private void Window_Closed(object? sender, EventArgs e)

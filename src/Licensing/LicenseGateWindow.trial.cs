@@ -204,7 +204,8 @@ public sealed partial class LicenseGateWindow
         _keyError.Margin = new Thickness(0, 8, 0, 0);
         panel.Children.Add(_keyInput);
         panel.Children.Add(_keyError);
-        Loaded += (_, _) => _keyInput?.Focus();
+        // The window is already loaded when the form replaces its content, so the box focuses on its own Loaded.
+        _keyInput.Loaded += (_, _) => _keyInput?.Focus();
         return panel;
     }
 

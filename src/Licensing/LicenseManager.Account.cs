@@ -175,19 +175,29 @@ public sealed partial class LicenseManager
         catch (Exception) { }
     }
 
-    /// <summary>Frees this machine's activation, then forgets the key and the cache.</summary>
+    /// <summary>
+    /// Frees this machine's activation, then forgets the key and the cache. A refused or failed
+    /// deactivation throws, with the message to show, and keeps both.
+    /// </summary>
     public async Task DeactivateAsync()
     {
-        if (_api is null || _key is not { } key) return;
+        if (_key is not { } key) return;
+        if (_api is null) throw new InvalidOperationException(Loc.T("The licensing server cannot be reached from this copy of Stratum."));
+        string? failure;
         try
         {
             var ack = await _api.Deactivate(key, _fingerprint);
-            if (!ack.Ok) return;
+            failure = ack.Ok ? null : Loc.T(LicensingEnumMaps.UserMessageKey(ack.Error?.Code ?? LicensingErrorCode.Unrecognized));
+        }
+        catch (LicensingException refusal) when (refusal.Code is { } code)
+        {
+            failure = Loc.T(LicensingEnumMaps.UserMessageKey(code));
         }
         catch (Exception)
         {
-            return;
+            failure = Loc.T("The licensing server could not be reached. Check your connection and try again.");
         }
+        if (failure is not null) throw new InvalidOperationException(failure);
         LicenseCredentialStore.Delete();
         LicenseCache.Clear();
         await OnUi(() =>

@@ -15,6 +15,7 @@ public sealed partial class LicenseManager
     private bool _trialFormPresented;
     private bool _trialFormEmailTyped;
     private bool _trialAbandonNoted;
+    private bool _invitedFromExplore;   // the trial form was presented from Explore (the trial invitation)
 
     /// <summary>A trial has been refused for this machine, so the gate offers the recovery instead of the form.</summary>
     public bool TrialUsedHere => _trialUsedHere;
@@ -35,7 +36,7 @@ public sealed partial class LicenseManager
     {
         var given = TrialStart.OptionalEmail(email);
         if (!TrialStart.EmailIsAcceptable(given)) return Loc.T("Please enter a valid email address.");
-        bool fromExplore = Gate.Kind == LicenseGate.GateKind.Exploring;
+        bool fromExplore = _invitedFromExplore;
         try
         {
             var outcome = await StartTrialOnlineAsync(given, fromExplore, cancel);
@@ -78,7 +79,7 @@ public sealed partial class LicenseManager
             _provisional?.StartedAt, cancel);
         if (!response.TrialAllowed || string.IsNullOrEmpty(response.LicenseKey))
             throw LicensingException.Backend(LicensingErrorCode.TrialAlreadyUsed, "trial not allowed");
-        if (BundledEula() is { } eula)
+        if (BundledEula(response.CurrentEulaVersion, response.CurrentEulaSha256s) is { } eula)
             await _api.EulaAccept(response.LicenseKey, _fingerprint, eula.Version, eula.Sha256, eula.Locale,
                 false, Loc.Locale, MarketingConsent.Region, MarketingConsent.DefaultOptInForCurrentRegion, cancel);
         return await KeepVerifiedKeyAsync(response.LicenseKey, cancel);
@@ -102,6 +103,7 @@ public sealed partial class LicenseManager
             return Loc.T("The license was confirmed but could not be stored on this computer.");
         _keyLookup = LicenseCredentialStore.KeyLookup.Found(key);
         _flags.LicenseKeyEverStored = true;
+        _flags.FirstRunChoice ??= FirstRunFlow.ChoiceToken(FirstRunFlow.Choice.OwnData);
         _flags.Save();
         await OnUi(() =>
         {
@@ -129,6 +131,7 @@ public sealed partial class LicenseManager
             if (!saved) return Loc.T("The trial could not be started on this computer.");
             _provisional = record;
             _provisionalKind = ProvisionalTrialStore.LookupKind.Found;
+            FirstRunChoice ??= FirstRunFlow.ChoiceToken(FirstRunFlow.Choice.OwnData);
             Note(ExploreEvent.StartTrialStarted, TrialStart.StartedDetail(email is not null, provisional: true));
             RequestStartTour();
         }
@@ -200,13 +203,17 @@ public sealed partial class LicenseManager
         }
     }
 
-    /// <summary>The bundled EULA of this build's version for the UI language, or null when none ships.</summary>
-    private static EulaDocument? BundledEula() =>
-        EulaDocument.BestBundled(LicensingConfig.BundledEulaVersion, new Dictionary<string, string>());
+    /// <summary>
+    /// The bundled EULA for the UI language: of the version the server requires, verified against its
+    /// per-locale hashes, when it named them; else of this build's version. Null when none ships.
+    /// </summary>
+    private static EulaDocument? BundledEula(string? version, Dictionary<string, string>? hashes) =>
+        EulaDocument.BestBundled(version ?? LicensingConfig.BundledEulaVersion, hashes ?? new Dictionary<string, string>());
 
     /// <summary>The EULA awaiting acceptance, with the key it binds; null when none is pending or none ships.</summary>
     public PendingEula? PendingEula =>
-        Gate.Kind == LicenseGate.GateKind.NeedsEula && _key is { } key && BundledEula() is { } document
+        Gate.Kind == LicenseGate.GateKind.NeedsEula && _key is { } key
+        && BundledEula(_lastValidation?.Eula?.Version, _lastValidation?.Eula?.CurrentEulaSha256s) is { } document
             ? new PendingEula(document, key)
             : null;
 
@@ -242,6 +249,7 @@ public sealed partial class LicenseManager
     public void ExploreAfterEndedTrial()
     {
         Note(ExploreEvent.ChoiceMade, "explore");
+        FirstRunChoice ??= FirstRunFlow.ChoiceToken(FirstRunFlow.Choice.SampleData);
         Apply(new Standing(LicenseGate.Exploring(), TrialEnded: _trialEnded || _trialUsedHere || _provisional is not null,
             SubscriptionEnded: _subscriptionEnded));
     }
@@ -251,6 +259,7 @@ public sealed partial class LicenseManager
     {
         if (Gate.Kind != LicenseGate.GateKind.NeedsActivation) return;
         Note(ExploreEvent.ChoiceMade, "explore");
+        FirstRunChoice ??= FirstRunFlow.ChoiceToken(FirstRunFlow.Choice.SampleData);
         Apply(new Standing(LicenseGate.Exploring(), _trialEnded, _subscriptionEnded));
     }
 
@@ -259,6 +268,7 @@ public sealed partial class LicenseManager
     {
         if (Gate.Kind != LicenseGate.GateKind.Exploring) return;
         Note(ExploreEvent.TrialPrompted, null);
+        _invitedFromExplore = true;
         Apply(new Standing(LicenseGate.NeedsActivation(), _trialEnded, _subscriptionEnded));
     }
 

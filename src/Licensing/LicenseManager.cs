@@ -37,7 +37,6 @@ public sealed partial class LicenseManager
     private readonly UsageExplore? _explore;
     private readonly string _fingerprint = "";
     private readonly CancellationTokenSource _stop = new();
-    private readonly DateTime _sessionStart = DateTime.UtcNow;
 
     private InstallFlags _flags = new();
     private LicenseCredentialStore.KeyLookup _keyLookup;
@@ -496,9 +495,9 @@ public sealed partial class LicenseManager
     }
 
     /// <summary>
-    /// The background: validates a stored key at once, then every tick re-derives the standing (so
-    /// an expiry or a lapsed provisional trial takes effect), counts the provisional trial's use,
-    /// revalidates when due and offers a provisional trial to the server.
+    /// The background: validates a stored key at once, then every tick outside Explore re-derives the
+    /// standing (so an expiry or a lapsed provisional trial takes effect), counts the provisional
+    /// trial's use, revalidates when due and offers a provisional trial to the server.
     /// </summary>
     private async Task RunBackgroundAsync(CancellationToken stop)
     {
@@ -515,6 +514,9 @@ public sealed partial class LicenseManager
                 var now = DateTime.UtcNow;
                 var elapsed = now - lastTick;
                 lastTick = now;
+                // Explore stands until the user leaves it (a trial, a key, or quit): no re-derived
+                // standing and no unanswered validation replaces it.
+                if (Gate.Kind == LicenseGate.GateKind.Exploring) continue;
                 if (_provisional is not null && _key is null)
                 {
                     await OnUi(() => CountProvisional(elapsed < TimeSpan.Zero ? TimeSpan.Zero : elapsed, now));

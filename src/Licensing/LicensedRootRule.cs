@@ -31,12 +31,5 @@ namespace StratumWin.Licensing
         /// </summary>
         public static bool ShowsLicensingSurface(LicenseGate.GateKind kind) =>
             !ShowsAppContent(kind);
-
-        /// <summary>
-        /// Whether the gate window may be closed: the entry gate may (the app quits after it unless
-        /// the licence opened); a gate over an open session only once the app content may show.
-        /// </summary>
-        public static bool GateMayClose(bool entering, LicenseGate.GateKind kind) =>
-            entering || ShowsAppContent(kind);
     }
 }

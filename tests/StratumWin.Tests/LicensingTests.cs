@@ -121,7 +121,7 @@ public class LicensingTests : IDisposable
     }
 
     [Fact]
-    public void OnlyAnUnexpiredLicensedGateUnlocks_AndTheGateOverASessionCannotBeDismissed()
+    public void OnlyAnUnexpiredLicensedGateUnlocks()
     {
         var gates = new[]
         {
@@ -132,12 +132,6 @@ public class LicensingTests : IDisposable
             Assert.False(LicenseManager.Unlocks(gate, locallyExpired: false));
         Assert.False(LicenseManager.Unlocks(LicenseGate.Licensed(), locallyExpired: true));
         Assert.True(LicenseManager.Unlocks(LicenseGate.Licensed(), locallyExpired: false));
-
-        foreach (var kind in Enum.GetValues<LicenseGate.GateKind>())
-        {
-            Assert.True(LicensedRootRule.GateMayClose(entering: true, kind));
-            Assert.Equal(LicensedRootRule.ShowsAppContent(kind), LicensedRootRule.GateMayClose(entering: false, kind));
-        }
     }
 
     [Fact]
@@ -148,6 +142,7 @@ public class LicensingTests : IDisposable
         Assert.Equal("other", manager.CloudReadingState);
         manager.ChooseExplore();
         Assert.Equal(LicenseGate.GateKind.Exploring, manager.Gate.Kind);
+        Assert.Equal(FirstRunFlow.ChoiceToken(FirstRunFlow.Choice.SampleData), manager.FirstRunChoice);
         Assert.Equal("explore", manager.CloudReadingState);
         Assert.False(manager.RequireUnlock(LicenseManager.UnlockReason.Save, LicenseManager.UnlockOrigin.Window));
         Assert.Equal(LicenseGate.GateKind.NeedsActivation, manager.Gate.Kind);
@@ -230,6 +225,12 @@ public class LicensingTests : IDisposable
         Assert.NotEqual(LicenseGate.GateKind.Licensed, manager.Gate.Kind);
         Assert.False(manager.RequireUnlock(LicenseManager.UnlockReason.ImportOwnData, LicenseManager.UnlockOrigin.Menu));
         Assert.Equal(LicenseCredentialStore.KeyLookupState.Absent, LicenseCredentialStore.Read().State);
+
+        // A refused deactivation reaches the account panel as its message, and the key stays.
+        Assert.True(LicenseCredentialStore.Save("KEY-1"));
+        var refused = await Assert.ThrowsAsync<InvalidOperationException>(new LicenseManager(client, background: false).DeactivateAsync);
+        Assert.Equal(LicensingEnumMaps.UserMessageKey(LicensingErrorCode.InvalidLicense), refused.Message);
+        Assert.Equal("KEY-1", LicenseCredentialStore.Read().Key);
         server.Stop();
         await serving;
     }

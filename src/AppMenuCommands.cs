@@ -44,7 +44,7 @@ internal static partial class AppMenuCommands
 
     /// <summary>A message to support, in the user's mail program.</summary>
     public static void ContactSupport()
-        => Web.Open("mailto:" + (App.License?.SupportEmail ?? Licensing.LicensingConfig.FallbackSupportEmail));
+        => Web.Open("mailto:" + App.License?.SupportEmail);
 
     /// <summary>The Recent chooser, identical in every window: the most
     /// recently opened files, then the clear command. Rebuilt when the

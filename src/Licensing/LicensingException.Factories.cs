@@ -16,7 +16,4 @@ public sealed partial class LicensingException
 	/// <summary>A response arrived but could not be read.</summary>
 	public static LicensingException Decoding(Exception inner) =>
 		new(ErrorKind.Decoding, "The licensing server's answer could not be read.", inner: inner);
-
-	/// <summary>A failure of this app's own, with no server involved.</summary>
-	public static LicensingException Local(ErrorKind kind, string message) => new(kind, message);
 }

@@ -11,18 +11,15 @@ public sealed record ThirdPartyLicense(string Component, string Version, string 
     /// <summary>The licence and its version — "MIT · 2.88.8".</summary>
     public string Display => $"{License} · {Version}";
 
-    /// <summary>The licence text, read from the embedded resource named by <see cref="Resource"/>
-    /// (as the logical name or its last segment). Throws when this build carries no such resource.</summary>
+    /// <summary>The licence text, read from the embedded resource named by <see cref="Resource"/>.
+    /// Throws when this build carries no such resource.</summary>
     public string Text
     {
         get
         {
-            var assembly = typeof(ThirdPartyLicense).Assembly;
-            var name = assembly.GetManifestResourceNames()
-                .FirstOrDefault(n => n == Resource || n.EndsWith("." + Resource, System.StringComparison.Ordinal))
+            using var stream = typeof(ThirdPartyLicense).Assembly.GetManifestResourceStream(Resource)
                 ?? throw new System.InvalidOperationException(
                     $"The licence text '{Resource}' for {Component} is not embedded in this build.");
-            using var stream = assembly.GetManifestResourceStream(name)!;
             using var reader = new System.IO.StreamReader(stream);
             return reader.ReadToEnd();
         }

@@ -5,11 +5,10 @@ internal partial class StringTable
 /// <summary>
 /// Reads entry N of the table. The entries the licensing files call lie past 353, and neither their
 /// bytes nor their offsets are in this repository, so the read fails with
-/// <see cref="HiddenStringUnavailableException"/> unless the cache already holds the entry.
+/// <see cref="HiddenStringUnavailableException"/>.
 /// </summary>
 private static string Missing(int index) =>
-    (Cache is { } cache && index < cache.Length ? cache[index] : null)
-    ?? throw new HiddenStringUnavailableException("StringTable entry " + index);
+    throw new HiddenStringUnavailableException("StringTable entry " + index);
 public static string GetString637() => Missing(637);
 public static string GetString638() => Missing(638);
 public static string GetString704() => Missing(704);

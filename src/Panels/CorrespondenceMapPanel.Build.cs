@@ -15,8 +15,10 @@ public sealed partial class CorrespondenceMapPanel
         Ds.SetCorrespondenceMap(_analysisId, RowIdx(), ColIdx(), _dim1, _dim2, _inclMissing, FreqIdx(),
             _ellipses, _ellipsePercent);
         RefreshDimPickers();
+        var (zoom, tooltips) = Ds.GetInteraction(_analysisId);
+        _chart.EnableMarquee = zoom;
         _chart.Builder = (w, h) => BuildDisplayList(w, h) ?? new();
-        _chart.HitTester = HitTestChart;
+        _chart.HitTester = tooltips ? HitTestChart : null;
         _contentHost.Content = _chart;
         ComputeInspectorConfig();
         if (_inspectorVisible) ConfigureInspector();

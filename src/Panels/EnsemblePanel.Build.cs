@@ -28,6 +28,14 @@ public sealed partial class EnsemblePanel
 		_pdpSel = new HashSet<string>();
 		_treeExport = new DisplayListChartView();
 		_selectedNodeId = -1;
+		// A click on the tree selects the node under it (or none) and redraws the tree with it.
+		_treeExport.MouseLeftButtonUp += (_, e) =>
+		{
+			if (e.Handled) return;
+			var p = e.GetPosition(_treeExport);
+			_selectedNodeId = Ds.EnsembleNodeAt(_treeExport.ActualWidth, _treeExport.ActualHeight, p.X, p.Y, _analysisId);
+			_treeExport.InvalidateVisual();
+		};
 		LoadConfig();
 		_predictors.Remove(ResponseName);
 		_meta = Ds.GetEnsembleMeta(_analysisId) ?? new EnsembleMeta();

@@ -93,6 +93,11 @@ public sealed partial class HeatmapPanel
         if (_galleryActive)
         {
             _galleryPanelDisplay = keys.ConvertAll(k => (k.raw, k.display));
+            _galleryView.ConfigureCell = (i, cell) =>
+            {
+                if (i < keys.Count) cell.EnableRowMarking(Ds, _analysisId,
+                    Ds.HeatmapRowMarker(_analysisId, keys[i].raw, keys[i].display, Thumbnails.GalleryCell));
+            };
             _galleryView.SetCells(
                 keys.ConvertAll<Func<double, double, List<DrawOp>>>(k => (w, h) =>
                     Ds.HeatmapDisplayList(w, h, _analysisId, k.raw, k.display, Thumbnails.GalleryCell) ?? new()),

@@ -100,6 +100,11 @@ public sealed partial class ParetoPanel
         if (_galleryActive)
         {
             _galleryPanelDisplay = keys.ConvertAll(k => (k.raw, k.display));
+            _galleryView.ConfigureCell = (i, cell) =>
+            {
+                if (i < keys.Count) cell.EnableRowMarking(Ds, _analysisId,
+                    Ds.ParetoRowMarker(_analysisId, keys[i].raw, keys[i].display, Thumbnails.GalleryCell));
+            };
             _galleryView.SetCells(
                 keys.ConvertAll<Func<double, double, List<DrawOp>>>(k => (w, h) =>
                     Ds.ParetoDisplayList(w, h, _analysisId, k.raw, k.display, Thumbnails.GalleryCell) ?? new()),

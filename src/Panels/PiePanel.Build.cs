@@ -92,6 +92,11 @@ public sealed partial class PiePanel
         if (_galleryActive)
         {
             _galleryPanelDisplay = keys.ConvertAll(k => (k.Raw, k.Display));
+            _galleryView.ConfigureCell = (i, cell) =>
+            {
+                if (i < keys.Count) cell.EnableRowMarking(Ds, _analysisId,
+                    Ds.PieRowMarker(_analysisId, keys[i].Raw, keys[i].Display, Thumbnails.GalleryCell));
+            };
             _galleryView.SetCells(
                 keys.ConvertAll<Func<double, double, List<DrawOp>>>(k => (w, h) =>
                     Ds.PieDisplayList(w, h, _analysisId, k.Raw, k.Display, Thumbnails.GalleryCell) ?? new()),

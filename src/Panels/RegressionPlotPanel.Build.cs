@@ -22,8 +22,10 @@ namespace StratumWin.Panels
             }
             else
             {
+                var (zoom, tooltips) = Ds.GetInteraction(_analysisId);
+                _chart.EnableMarquee = zoom;
                 _chart.Builder = (w, h) => Ds.RegressionPlotDisplayList(w, h, _analysisId) ?? new List<DrawOp>();
-                _chart.HitTester = (px, py, w, h) => Ds.RegressionPlotHitTest(w, h, px, py, _analysisId);
+                _chart.HitTester = tooltips ? (px, py, w, h) => Ds.RegressionPlotHitTest(w, h, px, py, _analysisId) : null;
                 _contentHost.Content = _chart;
             }
             if (_inspectorVisible) ConfigureInspector();

@@ -58,8 +58,10 @@ public sealed partial class ReliabilityPlotPanel
     private void Rebuild()
     {
         RebuildRaise();
+        var (zoom, tooltips) = Ds.GetInteraction(_analysisId);
+        _chart.EnableMarquee = zoom;
         _chart.Builder = Display;
-        _chart.HitTester = Hover;
+        _chart.HitTester = tooltips ? Hover : null;
         _contentHost.Content = _chart;
         if (_inspectorVisible) ConfigureInspector();
         _chart.InvalidateVisual();

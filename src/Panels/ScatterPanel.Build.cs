@@ -147,6 +147,19 @@ public sealed partial class ScatterPanel
         UpdateControlVisibility();
         UpdateCorrelationChip();
 
+        int n = MatrixVariableCount;
+        if (MatrixActive && EngineConstants.ScatterMatrix.RequiresConfirmation(n) && _approvedMatrixSizeKey != MatrixSizeKey)
+        {
+            // The key is captured now, so the approval covers the matrix shown in this prompt.
+            var key = MatrixSizeKey;
+            _contentHost.Content = EmptyState.Make(
+                Loc.Fill("%lld variables selected — a matrix of %lld cells. Drawing it will take a moment.",
+                    n, EngineConstants.ScatterMatrixPayload.CellCount(n)),
+                Loc.T("Show the Matrix"), () => { _approvedMatrixSizeKey = key; Rebuild(); },
+                Loc.T("Draw the full matrix. Narrow the Variables selection instead if you only need part of it."));
+            return;
+        }
+
         var cells = Ds.ScatterGalleryCells(_analysisId);
         _galleryActive = cells.Count > 0;
         if (_galleryActive)

@@ -426,6 +426,7 @@ namespace StratumWin.Panels
                 // The bar moves before the body swaps, so the montage pane can take the bar before
                 // the table appears.
                 if (value) DetachControlBar(); else ReturnControlBar();
+                if (!value) ReturnInspector();
                 ShowMontageTable(value);
                 OnInMontagePaneChanged();
             }
@@ -487,6 +488,16 @@ namespace StratumWin.Panels
                 parent.Children.Remove(_inspector);
             }
             return _inspector;
+        }
+
+        /// Puts an inspector that HoistInspector took out back in its saved slot.
+        private void ReturnInspector()
+        {
+            if (_inspector == null || _inspectorHome is not { } home) return;
+            _inspectorHome = null;
+            if (_inspector.Parent is ContentControl host) host.Content = null;
+            var (parent, index) = home;
+            if (_inspector.Parent == null) parent.Children.Insert(Math.Min(index, parent.Children.Count), _inspector);
         }
 
         /// The panel's own Display Options content. Null when the panel has none.

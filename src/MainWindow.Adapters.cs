@@ -139,8 +139,26 @@ public partial class MainWindow
         if (_dataset is { } ds && DrillParent() is { } parent) DrillDownToClusterCenters(ds, parent);
     }
 
-    /// <summary>An Ask offer accepted: the guide opens on the answer the card names.</summary>
-    private void AcceptAskOffer(AskCard card) => OpenGuideMe(card);
+    /// <summary>An Ask offer accepted: a data card opens its command's dialog on its columns, with the
+    /// step that follows it (a stack's follow-up and setup, a derived column's plan and planned name),
+    /// whose line comes back to the Ask panel; any other card opens the guide on the answer it names.</summary>
+    private void AcceptAskOffer(AskCard card)
+    {
+        if (_dataset is not { } ds || string.IsNullOrEmpty(card.DataCommand))
+        {
+            OpenGuideMe(card);
+            return;
+        }
+        var seed = (card.Measures ?? new List<string>()).Select(ds.ColumnIndex).Where(i => i >= 0).ToList();
+        if (card.DataCommand == "stackColumns")
+            new Controls.StackColumnsDialog(ds, seed, card.FollowUp, ReportFollowUp, card.Stack) { Owner = this }.ShowDialog();
+        else if (card.DataCommand == "addColumn")
+        {
+            if (new Controls.AddColumnDialog(ds, card.Derive?.Then, card.Derive?.Name, ReportFollowUp) { Owner = this }.ShowDialog() == true)
+                AfterColumnsAdded();
+        }
+        else Datasheet()?.RunColumnsCommand(card.DataCommand);
+    }
 
     /// <summary>The Ask panel made cards: the sidebar takes them and the first is shown.</summary>
     private void OnAskCardBuilt(IReadOnlyList<string> built)

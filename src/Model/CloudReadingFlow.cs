@@ -14,7 +14,7 @@ public static partial class CloudReadingFlow
     /// <summary>This process's token, so an allowance with no reset date warns once per session.</summary>
     internal static readonly string SessionToken = System.Guid.NewGuid().ToString("N");
 
-    public static Allowance Allowance { get; private set; }
+    public static Allowance Allowance { get; private set; } = Allowance.Unknown;
 
     /// <summary>The program answering right now.</summary>
     public static Provider Provider(Preferences prefs) => AskAnswererFlow.AnswererProvider(prefs);

@@ -12,7 +12,9 @@ namespace StratumWin.Panels;
 public sealed partial class AskPanel
 {
     /// <summary>Reads one card: the engine's headline, the rest behind More, and — after a reading, when
-    /// the licence offers cloud readings — the button that asks for one.</summary>
+    /// the licence offers cloud readings and the hosted service writes the answerer's readings — the
+    /// button that asks for one. Another answerer writes its own readings and asks consent only when it
+    /// leaves the computer, so the card goes to the service only where that consent is asked.</summary>
     public void ShowReading(string analysisID, string analysisName)
     {
         var title = _ds.AskReadingTitle(analysisID);
@@ -35,7 +37,8 @@ public sealed partial class AskPanel
                 more.Children.Add(new TextBlock { Text = line, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 2, 0, 2) });
             _transcript.Children.Add(new Expander { Header = Loc.T("More"), Content = more, Margin = new Thickness(0, 2, 0, 4) });
         }
-        if (AskReading.ShowsFooter(outcome) && CloudLicense is not null)
+        if (AskReading.ShowsFooter(outcome) && CloudLicense is not null
+            && AskAnswererNative.Read(Preferences.Load().AskAnswerer).ReadingSource == CloudReadingNative.Offer.Included)
         {
             var read = new Button
             {

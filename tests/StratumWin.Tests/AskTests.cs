@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.Json;
 using StratumWin.Licensing;
@@ -132,8 +133,12 @@ public class AskTests
             }
         });
 
-        // A chat address with a path of its own: the model server's routes follow it.
-        var client = new LocalAskClient($"http://127.0.0.1:{port}/local");
+        // The preference the program reads points the client at this listener (Preferences' initialisers
+        // read the engine, so only that setting is set). A chat address with a path of its own: the model
+        // server's routes follow it.
+        var prefs = (Preferences)RuntimeHelpers.GetUninitializedObject(typeof(Preferences));
+        prefs.AskStratumLocalChatURL = server.Prefixes.Single() + "local";
+        var client = LocalAskClient.FromPreferences(prefs);
         var reports = new List<string>();
         var result = await client.PullAsync(new Progress<string>(reports.Add), CancellationToken.None);
 

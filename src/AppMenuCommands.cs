@@ -19,10 +19,10 @@ internal static partial class AppMenuCommands
         => new AboutWindow { Owner = owner }.ShowDialog();
     public static void CheckForUpdates() => Updater.CheckForUpdates();
 
-    /// <summary>The preferences window over <paramref name="owner"/>, on <paramref name="page"/>
-    /// when one is named.</summary>
+    /// <summary>The preferences window over <paramref name="owner"/>; no caller names a
+    /// <paramref name="page"/>.</summary>
     public static void ShowPreferences(Window owner, string? page = null)
-        => PreferencesWindow.Present(owner, page);
+        => PreferencesWindow.Present(owner);
 
     /// <summary>Help ▸ Housing Dashboards: the installed demo document, opened as a sample in a
     /// window of its own.</summary>

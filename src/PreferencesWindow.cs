@@ -9,17 +9,23 @@ using StratumWin.Model;
 namespace StratumWin;
 
 /// <summary>
-/// Preferences: every setting <see cref="PreferenceScopes"/> names, one field each, on a page by
-/// what it changes (general, numbers, charts, datasheet), and the licence page. An edit is saved,
-/// handed to the engine and repainted in the open windows through <see cref="PreferenceEditPipeline"/>.
+/// Preferences: the user's settings among those <see cref="PreferenceScopes"/> names, one field each,
+/// on a page by what it changes (general, numbers, charts, datasheet) or on Ask Stratum, and the
+/// licence page. An edit is saved, handed to the engine and repainted in the open windows through
+/// <see cref="PreferenceEditPipeline"/>.
 /// </summary>
 internal sealed class PreferencesWindow : Window
 {
-    public const string GeneralPage = "general";
-    public const string NumbersPage = "numbers";
-    public const string ChartsPage = "charts";
-    public const string DatasheetPage = "datasheet";
-    public const string LicensePage = "license";
+    /// <summary>Keys the program keeps for itself, not settings: the answers to its consent questions
+    /// and notices, the allowance period it last warned of, the reading pipeline the service sends, and
+    /// the docks' widths.</summary>
+    private static readonly HashSet<string> Kept =
+    [
+        nameof(Preferences.AskStratumConsentAsked), nameof(Preferences.AskCloudConsentAsked),
+        nameof(Preferences.AskStratumLocalNoticeShown), nameof(Preferences.AskAllowanceWarnedFor),
+        nameof(Preferences.CloudReadingPipeline), nameof(Preferences.ChartInspectorWidth),
+        nameof(Preferences.OrganizeWidth), nameof(Preferences.WorkflowWidth), nameof(Preferences.AskWidth),
+    ];
 
     private static PreferencesWindow? _open;
 
@@ -35,11 +41,10 @@ internal sealed class PreferencesWindow : Window
         WindowStartupLocation = WindowStartupLocation.CenterOwner;
         _pipeline = new PreferenceEditPipeline(Persist, _prefs.ApplyToEngine, Repaint,
             new DispatcherSettleScheduler(), TimeSpan.FromMilliseconds(250));
-        foreach (var (page, title) in new[] { (GeneralPage, Loc.T("General")), (NumbersPage, Loc.T("Numbers")),
-                     (ChartsPage, Loc.T("Charts")), (DatasheetPage, Loc.T("Datasheet")) })
-            _tabs.Items.Add(new TabItem { Header = title, Tag = page, Content = BuildPage(page) });
+        foreach (var page in new[] { Loc.T("General"), Loc.T("Numbers"), Loc.T("Charts"), Loc.T("Datasheet"), Loc.T("Ask Stratum") })
+            _tabs.Items.Add(new TabItem { Header = page, Content = BuildPage(page) });
         if (App.License is { } license)
-            _tabs.Items.Add(new TabItem { Header = Loc.T("License"), Tag = LicensePage, Content = new LicenseAccountPanel(license, this) });
+            _tabs.Items.Add(new TabItem { Header = Loc.T("License"), Content = new LicenseAccountPanel(license, this) });
         Content = _tabs;
         // A repaint still waiting for its settle lands before the window goes.
         Closed += (_, _) =>
@@ -49,9 +54,8 @@ internal sealed class PreferencesWindow : Window
         };
     }
 
-    /// <summary>Shows the one preferences window over <paramref name="owner"/>, on
-    /// <paramref name="page"/> when one is named.</summary>
-    public static void Present(Window owner, string? page)
+    /// <summary>Shows the one preferences window over <paramref name="owner"/>.</summary>
+    public static void Present(Window owner)
     {
         if (_open is null)
         {
@@ -60,18 +64,18 @@ internal sealed class PreferencesWindow : Window
             _open.Show();
         }
         _open.Activate();
-        if (page is not null && _open._tabs.Items.OfType<TabItem>().FirstOrDefault(t => (string)t.Tag == page) is { } tab)
-            tab.IsSelected = true;
     }
 
-    /// <summary>The page a setting is shown on: appearance with the general settings, then numbers,
-    /// charts and datasheet by the first part of the window they change.</summary>
-    private static string PageOf(PreferenceScope scope) =>
-        (scope & PreferenceScope.Appearance) != 0 ? GeneralPage
-        : (scope & PreferenceScope.Numbers) != 0 ? NumbersPage
-        : (scope & PreferenceScope.Graphics) != 0 ? ChartsPage
-        : (scope & PreferenceScope.Typography) != 0 ? DatasheetPage
-        : GeneralPage;
+    /// <summary>The page a setting is shown on: the answerer's and the cloud readings' settings on Ask
+    /// Stratum, appearance with the general settings, then numbers, charts and datasheet by the first
+    /// part of the window they change.</summary>
+    private static string PageOf(string key, PreferenceScope scope) =>
+        key.StartsWith("Ask") || key.StartsWith("CloudReading") ? Loc.T("Ask Stratum")
+        : (scope & PreferenceScope.Appearance) != 0 ? Loc.T("General")
+        : (scope & PreferenceScope.Numbers) != 0 ? Loc.T("Numbers")
+        : (scope & PreferenceScope.Graphics) != 0 ? Loc.T("Charts")
+        : (scope & PreferenceScope.Typography) != 0 ? Loc.T("Datasheet")
+        : Loc.T("General");
 
     private UIElement BuildPage(string page)
     {
@@ -80,7 +84,7 @@ internal sealed class PreferencesWindow : Window
         grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
         foreach (var (key, scope) in PreferenceScopes.All)
         {
-            if (PageOf(scope) != page) continue;
+            if (Kept.Contains(key) || PageOf(key, scope) != page) continue;
             var property = typeof(Preferences).GetProperty(key);
             if (property is null || Editor(property, scope) is not { } editor) continue;
             int row = grid.RowDefinitions.Count;

@@ -122,7 +122,7 @@ public partial class MainWindow : Window, IMontageHost {
             {
                 _workflowPanel = new WorkflowPanel(_dataset, _document, this,
                     () => StratumNative.CurrentColumn(_dataset.Handle));
-                _workflowPanel.CloseRequested += () => WorkflowButton.IsChecked = false;
+                _workflowPanel.CloseRequested += CloseWorkflowDock;
             }
             WorkflowDockHost.Content = _workflowPanel;
             WorkflowDockHost.Visibility = Visibility.Visible;

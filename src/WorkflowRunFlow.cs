@@ -28,6 +28,11 @@ internal static class WorkflowRunFlow
         IReadOnlyDictionary<string, List<string>>? answers = null)
     {
         var ds = window?.CurrentDataset;
+        // The engine reads the other open tables from their windows; a workflow's questions are
+        // asked unless the run already carries its answers.
+        WorkflowScripts.PublishOpenTables();
+        answers = answers is { Count: > 0 } ? answers : WorkflowAskDialog.Ask(owner, WorkflowScripts.Inputs(ds, script, file));
+        if (answers == null) { say(Loc.T("The workflow did not run."), false); return; }
         var check = WorkflowScripts.Check(ds, script, file, answers, 0, asNew, identity);
         if (!check.Ok) { say(Failed(check.Error, "The workflow has a problem."), true); return; }
         if (!MayRun(owner, check.Check.Confirm, check.Check.RunsCode, source, identity, () => script))
@@ -51,11 +56,13 @@ internal static class WorkflowRunFlow
     /// <summary>File ▸ Run Workflow and the favorites: runs a saved workflow file over the window's table.</summary>
     public static void RunFile(MainWindow window, Dataset ds, string path)
     {
-        var check = ds.CheckWorkflow(path);
+        WorkflowScripts.PublishOpenTables();
+        if (WorkflowAskDialog.Ask(window, WorkflowScripts.Inputs(ds, null, path)) is not { } answers) return;
+        var check = ds.CheckWorkflow(path, answers);
         if (!check.Ok) { Warn(window, Failed(check.Error, "The workflow has a problem.")); return; }
         if (!MayRun(window, check.Confirm, check.RunsCode, path, WorkflowCodeTrustQuestion.IdentityOf(path),
                 () => WorkflowScripts.Open(path).Text)) return;
-        var run = ds.RunWorkflow(path);
+        var run = ds.RunWorkflow(path, answers);
         window.NoteWorkflowLog(run.Core.Log);
         // With the pane closed the log has nowhere to show, so it comes up on its own.
         if (!window.WorkflowPaneOpen) WorkflowFiles.ShowLog(window, run.Core.Log);

@@ -103,6 +103,50 @@ internal static class WorkflowControlDialogs
         panel.Children.Add(list); panel.Children.Add(add);
         return panel;
     }
+    /// <summary>The Control command's dialog: its title and the settings of its kind, each written
+    /// into <paramref name="f"/> as it changes.</summary>
+    internal static (string Title, FrameworkElement Body) Form(WorkflowControlFormDto f)
+    {
+        var (grid, add) = Rows();
+        switch (f.Kind)
+        {
+            case "forEach":
+                add(Loc.T("Variable"), Box(f.Variable, v => f.Variable = v));
+                add(Loc.T("Over"), WorkflowResultsDialogs.Picker(Overs.Select(o => o.Value), f.Over, v => f.Over = v,
+                    v => Loc.T(Overs.First(o => o.Value == v).Label)));
+                add(Loc.T("Columns"), ListEditor(f.Columns, "Add Column"));
+                add(Loc.T("Values"), ListEditor(f.Values, "Add Value"));
+                add(Loc.T("Folder"), Box(f.Folder, v => f.Folder = v));
+                add(Loc.T("File extension"), Box(f.FileExtension, v => f.FileExtension = v, 80));
+                add(Loc.T("Level column"), Box(f.LevelColumn, v => f.LevelColumn = v));
+                add("", WorkflowRowsDialog.LocCheck("Go on when one pass fails", f.SkipsFailures, on => f.SkipsFailures = on));
+                break;
+            case "condition":
+                add(Loc.T("Condition"), Box(f.Condition, v => f.Condition = v));
+                break;
+            case "function":
+                add(Loc.T("Name"), Box(f.Name, v => f.Name = v));
+                add(Loc.T("Parameters"), ListEditor(f.Parameters, "Add Parameter"));
+                break;
+            case "invoke":
+                add(Loc.T("Function"), Box(f.Name, v => f.Name = v));
+                add(Loc.T("Arguments"), ListEditor(f.Arguments, "Add Argument"));
+                break;
+            default:
+                add(Loc.T("Language"), WorkflowResultsDialogs.Picker(new[] { "r", "python" }, f.Language, v => f.Language = v,
+                    v => v == "python" ? "Python" : "R"));
+                var code = Box(f.Code, v => f.Code = v, 420);
+                code.AcceptsReturn = true;
+                code.MinHeight = 160;
+                code.FontFamily = new FontFamily("Consolas");
+                add(Loc.T("Code"), code);
+                add(Loc.T("Inputs"), ListEditor(f.Inputs, "Add Input"));
+                add(Loc.T("Outputs"), ListEditor(f.Outputs, "Add Output"));
+                break;
+        }
+        return (Loc.T(TitleKey(f)), grid);
+    }
+
     /// <summary>
     /// Any kind not listed, including an empty one, is treated as code, and any language other than
     /// "python" gives the R title.

@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Text.Json;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -14,6 +16,63 @@ namespace StratumWin.Controls;
 /// </summary>
 internal static class WorkflowResultsDialogs
 {
+    /// <summary>The Results command's dialog: the title of its kind and its form's settings, with
+    /// the run's variables to insert.</summary>
+    internal static (string Title, FrameworkElement Body) Form(WorkflowResultsFormDto form, WorkflowResultsContextDto? context) =>
+        (Loc.T(TitleKey(form.Fields.TryGetValue("kind", out var kind) && kind.ValueKind == JsonValueKind.String ? kind.GetString()! : "")),
+         Fields(form.Fields, context?.Variables ?? []));
+
+    /// <summary>
+    /// A form's settings by name, as the engine sends them: text in a field that takes a variable,
+    /// yes or no as a check, a number as a number. Lists and groups, and the kind, pass through
+    /// unchanged; every other change is written back into <paramref name="fields"/>.
+    /// </summary>
+    internal static FrameworkElement Fields(Dictionary<string, JsonElement> fields, IReadOnlyList<string> variables)
+    {
+        var (grid, row) = Rows();
+        foreach (var (name, value) in fields.ToList())
+        {
+            switch (value.ValueKind)
+            {
+                case JsonValueKind.String when name != "kind":
+                    row(name, ValueField(value.GetString() ?? "", variables, v => fields[name] = JsonSerializer.SerializeToElement(v), appends: true));
+                    break;
+                case JsonValueKind.True or JsonValueKind.False:
+                    var check = new CheckBox { IsChecked = value.GetBoolean(), Margin = new Thickness(0, 4, 0, 4) };
+                    check.Click += (_, _) => fields[name] = JsonSerializer.SerializeToElement(check.IsChecked == true);
+                    row(name, check);
+                    break;
+                case JsonValueKind.Number:
+                    var number = new TextBox { Text = value.GetRawText(), MinWidth = 100, HorizontalAlignment = HorizontalAlignment.Left, Margin = new Thickness(0, 4, 0, 4) };
+                    // Text that does not read as a number leaves the setting as it was.
+                    number.TextChanged += (_, _) =>
+                    {
+                        if (double.TryParse(number.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out var n))
+                            fields[name] = JsonSerializer.SerializeToElement(n);
+                    };
+                    row(name, number);
+                    break;
+            }
+        }
+        return grid;
+    }
+
+    /// <summary>The value dialog's settings: the value's name and its formula, or the card, column
+    /// and row it reads (from the card's report when so checked), each written into
+    /// <paramref name="f"/>.</summary>
+    internal static FrameworkElement ValueForm(WorkflowValueFormDto f, WorkflowValueOpenDto open)
+    {
+        var (grid, row) = Rows();
+        row(Loc.T("Name"), ValueField(f.Name, [], v => f.Name = v));
+        row(Loc.T("Formula"), ValueField(f.Formula, open.Variables, v => f.Formula = v, appends: true));
+        row(Loc.T("Card"), Picker(open.Cards.Select(c => c.Name), f.Card, v => f.Card = v,
+            v => open.Cards.First(c => c.Name == v).Title));
+        row(Loc.T("Column"), ValueField(f.Column, [], v => f.Column = v));
+        row(Loc.T("Row"), ValueField(f.Row, [], v => f.Row = v));
+        row("", WorkflowRowsDialog.LocCheck("From the card's report", f.FromReport, on => f.FromReport = on));
+        return grid;
+    }
+
     /// <summary>
     /// Builds a two-column form grid and a callback that appends one labelled row per call, so rows
     /// appear in call order and the label column sizes to its widest caption.
@@ -87,7 +146,7 @@ internal static class WorkflowResultsDialogs
         return row;
     }
 
-    private static ComboBox Picker(
+    internal static ComboBox Picker(
         IEnumerable<string> options, string selected, Action<string> set,
         Func<string, string>? label = null)
     {

@@ -75,6 +75,20 @@ internal static class WorkflowRowsDialog
         catch { return null; }
     }
 
+    /// <summary>The rule a rows step keeps its rows by, edited in place as the Organize pane edits
+    /// its rules; a change of column or operator draws it again.</summary>
+    internal static FrameworkElement RuleEditor(OrgFilter rule, Dataset ds)
+    {
+        var numeric = Enumerable.Range(0, ds.ColumnCount)
+            .Where(c => ds.ColumnTypes[c] == StratumColumnType.Double).Select(c => ds.ColumnNames[c]);
+        var host = new ContentControl { Margin = new Thickness(0, 0, 0, 8) };
+        FilterRuleEditor? editor = null;
+        editor = new FilterRuleEditor(ds, numeric, () => { }, () => host.Content = editor!.Rule(rule, showEnable: false),
+            () => { }, () => false);
+        host.Content = editor.Rule(rule, showEnable: false);
+        return host;
+    }
+
     /// <summary>Grey explanatory text looked up by locale key.</summary>
     private static TextBlock Note(string key) => new()
     {

@@ -113,6 +113,8 @@ public sealed partial class WorkflowBlocksPanel
             Refresh(force: true);
             e.Handled = true;
         };
+        // A double click opens the step in its dialog.
+        card.MouseLeftButtonDown += (_, e) => { if (e.ClickCount == 2) { EditStep(block); e.Handled = true; } };
         WireDrag(card, () => new DataObject(BlockFormat, path), DragDropEffects.Move);
         if (block.Lanes.Count == 0) return card;
         var whole = new StackPanel();
@@ -174,41 +176,17 @@ public sealed partial class WorkflowBlocksPanel
         Refresh();
     }
 
-    /// <summary>Adds a card step at the path: the card is set up in a sheet over a copy of the
-    /// table, and Done writes it into the script; Cancel frees the setup.</summary>
+    /// <summary>Sets a card step up at the path (a new one from <paramref name="item"/>, or the
+    /// step there with ""): the card is set up in a sheet over a copy of the table, built in its
+    /// analysis's mode, and Done writes it into the script; Cancel frees the setup.</summary>
     private void SetUpCard(List<int> path, string item)
     {
         var open = WorkflowScripts.CardSetupOpen(_ds, _text() ?? "", path, item, _file(), null);
         if (!open.Ok) { Say(open.Error ?? ""); return; }
-        var status = new TextBlock { Foreground = Brushes.Firebrick, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 8, 0, 0) };
-        var dialog = new Window
-        {
-            Title = Loc.T("Set Up Card"), Width = 720, Height = 560,
-            WindowStartupLocation = WindowStartupLocation.CenterOwner, Owner = Window.GetWindow(this),
-            ShowInTaskbar = false, FontSize = Theme.StratumTheme.BodySize,
-        };
-        var done = new Button { Content = Loc.T("Done"), MinWidth = 92, IsDefault = true, Padding = new Thickness(0, 5, 0, 5) };
-        var cancel = new Button { Content = Loc.T("Cancel"), MinWidth = 92, IsCancel = true, Padding = new Thickness(0, 5, 0, 5), Margin = new Thickness(8, 0, 0, 0) };
-        done.Click += (_, _) =>
-        {
-            // A refusal keeps the sheet open and writes nothing.
-            var written = WorkflowScripts.CardSetupDone(open.Setup, _text());
-            if (!written.Ok) { status.Text = written.Error ?? ""; return; }
-            _setText(written.Text);
-            dialog.DialogResult = true;
-        };
-        var buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(0, 8, 0, 0) };
-        buttons.Children.Add(done);
-        buttons.Children.Add(cancel);
-        var body = new DockPanel { Margin = new Thickness(12) };
-        DockPanel.SetDock(buttons, Dock.Bottom);
-        DockPanel.SetDock(status, Dock.Bottom);
-        body.Children.Add(buttons);
-        body.Children.Add(status);
-        body.Children.Add(new ContentControl { Content = open.Dataset is { } copy ? _cardPanel(copy, open.Mode, open.AnalysisId) : null });
-        dialog.Content = body;
-        if (dialog.ShowDialog() == true) { Say(""); Refresh(); }
-        else WorkflowScripts.CardSetupFree(open.Setup);
+        var card = open.Dataset is { } copy
+            ? _cardPanel(copy, copy.Analyses().FirstOrDefault(a => a.Id == open.AnalysisId)?.Mode ?? "", open.AnalysisId) : null;
+        if (!Sheet(Loc.T("Set Up Card"), card, () => WorkflowScripts.CardSetupDone(open.Setup, _text()), form: false))
+            WorkflowScripts.CardSetupFree(open.Setup);
     }
 
     /// <summary>Where a new block goes when no gap was chosen: after the selected block.</summary>

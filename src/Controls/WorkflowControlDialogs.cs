@@ -207,6 +207,76 @@ public sealed class WorkflowLastRunPanel : System.Windows.Controls.StackPanel
         return line;
     }
 
+    /// <summary>
+    /// Shows the table's last runs from the document's record: each run that asked one of the
+    /// <paramref name="questions"/>, with its title, its stale note and those questions, whose
+    /// answers can be changed; <paramref name="hide"/> takes a question off. Nothing is rebuilt
+    /// while the record and the questions are as shown.
+    /// </summary>
+    public void Refresh(IReadOnlyCollection<string> questions, System.Action<string> hide)
+    {
+        var table = _table();
+        var json = table?.Owner?.LastRunsJson(table.TableKey) ?? "[]";
+        var shown = json + "\n" + string.Join("\n", questions);
+        if (shown == _shown) return;
+        _shown = shown;
+        Children.Clear();
+        List<WorkflowLastRunRow>? rows = null;
+        try { rows = System.Text.Json.JsonSerializer.Deserialize<List<WorkflowLastRunRow>>(json, WorkflowLastRunRow.Json); }
+        catch (System.Text.Json.JsonException) { }
+        foreach (var row in rows ?? new())
+        {
+            var asked = row.Controls.Where(c => questions.Contains(c.Name)).ToList();
+            if (asked.Count == 0) continue;
+            Children.Add(new TextBlock { Text = row.Title, FontWeight = FontWeights.SemiBold, Margin = new Thickness(0, 2, 0, 2) });
+            if (row.Stale) Children.Add(StaleNote(row, _rerun));
+            foreach (var control in asked) Children.Add(Question(row, control, hide));
+        }
+    }
+
+    /// <summary>One question with its answer: a list to choose from, or text taken when the box is
+    /// left. A changed answer runs the workflow again; the question's menu hides it.</summary>
+    private FrameworkElement Question(WorkflowLastRunRow row, WorkflowAnswerControlDto control, System.Action<string> hide)
+    {
+        var line = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal, Margin = new Thickness(0, 2, 0, 2) };
+        line.Children.Add(new TextBlock { Text = control.Prompt, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 6, 0) });
+        var current = control.Answer.FirstOrDefault() ?? "";
+        if (control.Face == "choice")
+        {
+            var menu = new ComboBox { MinWidth = 140, ItemsSource = control.Choices, SelectedItem = current };
+            menu.SelectionChanged += (_, _) => { if (menu.SelectedItem is string pick && pick != current) Answer(row, control, pick); };
+            line.Children.Add(menu);
+        }
+        else
+        {
+            var box = new TextBox { Text = current, MinWidth = 140 };
+            box.LostFocus += (_, _) => { if (box.Text != current) Answer(row, control, box.Text); };
+            line.Children.Add(box);
+        }
+        var off = new MenuItem { Header = Loc.T("Hide This Panel") };
+        off.Click += (_, _) => hide(control.Name);
+        line.ContextMenu = new ContextMenu { Items = { off } };
+        return line;
+    }
+
+    /// <summary>Runs the row's workflow again over the window's table with one answer changed: the
+    /// record is made the document's workflow, its kept answers are taken with the change, and the
+    /// run goes through the run flow. A refusal is said; a run tells the host.</summary>
+    private void Answer(WorkflowLastRunRow row, WorkflowAnswerControlDto control, string answer)
+    {
+        if (_table()?.Owner is not { } document || System.Windows.Window.GetWindow(this) is not MainWindow window) return;
+        var (ok, error) = document.PrepareRerun(row.Table, row.Id);
+        if (!ok) { Error(error); return; }
+        var answers = document.TakeRunAnswers();
+        answers[control.Name] = new List<string> { answer };
+        var path = document.WorkflowPath;
+        var failed = false;
+        WorkflowRunFlow.Run(window, window, document.WorkflowText, path, path,
+            (text, isError) => { if (isError) { failed = true; Error(text); } }, window.NoteWorkflowLog,
+            identity: WorkflowCodeTrustQuestion.IdentityOf(path), answers: answers);
+        if (!failed) _answered();
+    }
+
     private void Error(string m) => System.Windows.MessageBox.Show(
         System.Windows.Window.GetWindow(this), m, Loc.T("Could not change the answer"),
         System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);

@@ -420,17 +420,11 @@ public sealed partial class StratumControlBar : Border
         // belongs to. The callback runs only after the chip is built, and it still guards against
         // null.
         LiveChipHandle? handle = null;
+        var rows = new FormatRowsState { model = model, hasSubgroups = hasSubgroups, onChanged = onChanged };
         handle = AddLiveOptionsChip("Format",
             () => FormatChipLabel(model, hasSubgroups),
-            panel => FormatRows(panel, model, hasSubgroups, () =>
-            {
-                // The summary is refreshed and the rows rebuilt before onChanged runs, so the pill
-                // already shows the new format and every toggle re-checks its enabled state.
-                if (handle?.RefreshSummary != null)
-                    handle.RefreshSummary();
-                handle?.Rebuild();
-                onChanged();
-            }));
+            rows.BuildRows);
+        rows.handle = handle;
         return new ColumnPickerHandle(handle.Button, handle.RefreshSummary);
     }
 

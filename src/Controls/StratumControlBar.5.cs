@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -21,6 +22,11 @@ namespace StratumWin.Controls
         /// columns is disabled and says why.
         private sealed partial class FormatRowsState
         {
+            public SummaryFormatModel model;
+            public Func<bool> hasSubgroups;
+            public LiveChipHandle handle;
+            public Action onChanged;
+
             internal void BuildRows(StackPanel list)
             {
                 bool subs = hasSubgroups();
@@ -105,6 +111,11 @@ namespace StratumWin.Controls
             public List<(Button, int)> buttons;
             public int current;
             public Action<int> onChange;
+
+            internal void Refresh()
+            {
+                foreach (var (b, idx) in buttons) SegmentedLook.Apply(b, idx == current);
+            }
         }
 
         private sealed class SegmentButtonState
@@ -159,6 +170,35 @@ namespace StratumWin.Controls
             public TextBox box;
             public double? current;
             public Action<double?> onChange;
+
+            internal void Commit()
+            {
+                // A blank or whitespace-only field means Auto (null). NumberStyles.Float also allows
+                // surrounding whitespace around a number.
+                double? parsed = box.Text.Trim().Length == 0
+                    ? null
+                    : double.TryParse(box.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out var p)
+                        ? p
+                        // Unparseable text reverts rather than silently clearing a value the user typed by mistake.
+                        : current;
+                // When the field is still Auto, whitespace-only text is normalised back to an empty
+                // field.
+                if (!parsed.HasValue && !current.HasValue)
+                {
+                    box.Text = "";
+                    return;
+                }
+                if (parsed == current)
+                {
+                    // The text is reformatted even when nothing changed, so "2.50" and "2.5" both show
+                    // the canonical form.
+                    box.Text = current is { } c ? StatsFormat.FieldText(c, 3) : "";
+                    return;
+                }
+                current = parsed;
+                box.Text = current is { } v2 ? StatsFormat.FieldText(v2, 3) : "";
+                onChange(current);
+            }
 
             internal void OnLostFocus(object sender, RoutedEventArgs e)
             {
@@ -465,6 +505,27 @@ namespace StratumWin.Controls
             public bool currentOn;
             public Action<bool> onToggle;
             public StackPanel row;
+
+            internal void Commit()
+            {
+                // The value is settled before the toggle, so a toggle's listeners read the new value.
+                if (draft != null && StatsFormat.CommittedDraft(draft, current, double.MinValue, double.MaxValue) is { } typed)
+                {
+                    if (typed != current)
+                    {
+                        current = typed;
+                        onValue(typed);
+                    }
+                    box.Text = StatsFormat.FieldText(current, 3);
+                }
+                draft = null;
+                if (draftOn is { } nowOn && nowOn != currentOn)
+                {
+                    currentOn = nowOn;
+                    onToggle(nowOn);
+                }
+                draftOn = null;
+            }
 
             internal void OnTextChanged(object sender, TextChangedEventArgs e)
             {

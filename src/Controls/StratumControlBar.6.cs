@@ -13,7 +13,7 @@ namespace StratumWin.Controls;
 
 public sealed partial class StratumControlBar : Border
 {
-    private sealed partial class PercentField
+    private sealed partial class PercentSliderState
     {
         internal void CommitTyped()
         {
@@ -22,12 +22,12 @@ public sealed partial class StratumControlBar : Border
             var draft = StatsFormat.CommittedPercentDraft(typed, slider.Value, slider.Minimum, slider.Maximum);
             if (draft is { } committed)
                 slider.Value = committed;
-            lzq(slider.Value);
+            ShowValue(slider.Value);
         }
 
         internal void OnValueChanged(object a, RoutedPropertyChangedEventArgs<double> e)
         {
-            lzq(e.NewValue);
+            ShowValue(e.NewValue);
             onShown?.Invoke(e.NewValue);
         }
 
@@ -378,7 +378,7 @@ public sealed partial class StratumControlBar : Border
             foreach (var col in ColumnFilterQuery.SelectAllAdditions(ColumnFilterQuery.Filter(
                          columns, search.Text, columnTypeResolver ?? (_ => null), Show,
                          columnLevelResolver, columnMarkerResolver,
-                         layoutBacked: true),
+                         matchNames: true),
                      staged, excluded?.Invoke(), maxSelections))
                 staged.Add(col);
             Rebuild();
@@ -671,7 +671,7 @@ public sealed partial class StratumControlBar : Border
             var pool = ColumnFilterQuery.Offerable(columns, selection);
             var filtered = ColumnFilterQuery.Filter(pool, search.Text,
                 owner.ColumnTypeResolver ?? (_ => null), Show,
-                owner.ColumnLevelResolver, owner.ColumnMarkerResolver, layoutBacked: true);
+                owner.ColumnLevelResolver, owner.ColumnMarkerResolver, matchNames: true);
             var blocked = excluded?.Invoke() ?? null;
             var rows = new List<object>();
             if (allowNone || requireSelection)
@@ -698,7 +698,7 @@ public sealed partial class StratumControlBar : Border
             foreach (var col in ColumnFilterQuery.SelectAllAdditions(ColumnFilterQuery.Filter(
                          columns, search.Text, owner.ColumnTypeResolver ?? (_ => null), Show,
                          owner.ColumnLevelResolver, owner.ColumnMarkerResolver,
-                         layoutBacked: true),
+                         matchNames: true),
                      new HashSet<string>(staged), excluded?.Invoke(), maxSelections))
                 staged.Add(col);
             Rebuild();

@@ -119,15 +119,8 @@ public sealed partial class StratumControlBar : Border
         public static readonly BinControlVisibility SpecifyCount = new();
 
         /// <summary>Shows only the knob that belongs to <paramref name="rule"/>; a null knob is skipped.</summary>
-        public void Apply(FrameworkElement? binsStepper, FrameworkElement? widthField, int rule)
-        {
-            if (binsStepper != null)
-                binsStepper.Visibility = rule == EngineConstants.HistBinRuleUserCount
-                    ? Visibility.Visible : Visibility.Collapsed;
-            if (widthField != null)
-                widthField.Visibility = rule == EngineConstants.HistBinRuleUserWidth
-                    ? Visibility.Visible : Visibility.Collapsed;
-        }
+        public void Apply(FrameworkElement? binsStepper, FrameworkElement? widthField, int rule) =>
+            new BinRuleState { binsStepper = binsStepper, widthField = widthField }.ShowRuleFields(rule);
     }
 
     // ------------------ Summary format chip rows ------------------
@@ -141,40 +134,6 @@ public sealed partial class StratumControlBar : Border
         if (model.SubgroupRow && hasSubgroups()) parts.Add(Loc.T("Sub→Row"));
         if (model.StatCol) parts.Add(Loc.T("Stat→Col"));
         return parts.Count == 0 ? Loc.T("Default") : string.Join(", ", parts);
-    }
-
-    /// <summary>
-    /// The Format chip's rows: which dimensions ride as row or column identifiers. A toggle that would
-    /// leave no dimension in the columns is disabled and says why.
-    /// </summary>
-    private static void FormatRows(StackPanel list, SummaryFormatModel model, Func<bool> hasSubgroups, Action changed)
-    {
-        bool subs = hasSubgroups();
-        bool includingParameters = !model.ParamRow;
-        bool includingError = subs && !model.SubgroupRow;
-        bool includingStatistics = model.StatCol;
-        const string lastOne = "At least one dimension must remain in the columns — flip another toggle first.";
-        bool paramLast = Balanced(includingParameters, includingError, includingStatistics);
-        bool errorLast = Balanced(includingError, includingParameters, includingStatistics);
-        bool statLast = Balanced(includingStatistics, includingParameters, includingError);
-        list.Children.Add(ModelCheck("Parameter as Row Identifier", model.ParamRow, !paramLast,
-            paramLast ? lastOne : "Use the parameter dimension as a row identifier.", v => model.ParamRow = v));
-        list.Children.Add(ModelCheck("Sub-Group as Row Identifier", model.SubgroupRow, subs && !errorLast,
-            !subs ? "Pick at least one Sub-Group column to enable."
-                : errorLast ? lastOne : "Use the sub-group dimension as a row identifier.",
-            v => model.SubgroupRow = v));
-        list.Children.Add(ModelCheck("Statistics as Column Identifier", model.StatCol, !statLast,
-            statLast ? lastOne : "Use the statistic dimension as a column identifier.", v => model.StatCol = v));
-
-        CheckBox ModelCheck(string text, bool isOn, bool enabled, string tip, Action<bool> set)
-        {
-            var box = ChipCheck(text, isOn, v => { set(v); changed(); });
-            box.IsEnabled = enabled;
-            box.ToolTip = Loc.T(tip);
-            // The tooltip carries the reason a box is disabled.
-            ToolTipService.SetShowOnDisabled(box, true);
-            return box;
-        }
     }
 
     /// <summary>Whether the dimension named first is the only one left in the columns.</summary>
@@ -264,39 +223,18 @@ public sealed partial class StratumControlBar : Border
         var row = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 2, 0, 2) };
         row.Children.Add(check);
         row.Children.Add(box);
-        string? draft = null;
-        bool? draftOn = null;
-        bool currentOn = on, inPopup = false;
-        double current = value;
-        box.TextChanged += (_, _) => draft = box.Text;
-        check.Checked += (_, _) => { box.IsEnabled = true; draftOn = true; if (!inPopup) Commit(); };
-        check.Unchecked += (_, _) => { box.IsEnabled = false; draftOn = false; if (!inPopup) Commit(); };
-        row.Loaded += (_, _) => inPopup = InPopup(row);
-        box.LostFocus += (_, _) => { if (!inPopup) Commit(); };
-        box.KeyDown += (_, e) => { if (!inPopup && e.Key == Key.Enter) Commit(); };
-        SetDraftCommit(row, Commit);
-        return row;
-
-        void Commit()
+        var s = new ToggledNumberState
         {
-            // The value is settled before the toggle, so a toggle's listeners read the new value.
-            if (draft != null && StatsFormat.CommittedDraft(draft, current, double.MinValue, double.MaxValue) is { } typed)
-            {
-                if (typed != current)
-                {
-                    current = typed;
-                    onValue(typed);
-                }
-                box.Text = StatsFormat.FieldText(current, 3);
-            }
-            draft = null;
-            if (draftOn is { } nowOn && nowOn != currentOn)
-            {
-                currentOn = nowOn;
-                onToggle(nowOn);
-            }
-            draftOn = null;
-        }
+            box = box, current = value, onValue = onValue, currentOn = on, onToggle = onToggle, row = row,
+        };
+        box.TextChanged += s.OnTextChanged;
+        check.Checked += s.OnChecked;
+        check.Unchecked += s.OnUnchecked;
+        row.Loaded += s.OnLoaded;
+        box.LostFocus += s.OnLostFocus;
+        box.KeyDown += s.OnKeyDown;
+        SetDraftCommit(row, s.Commit);
+        return row;
     }
 
     /// <summary>The confidence level field, in percent within the engine's typed range; muted when not
@@ -356,18 +294,7 @@ public sealed partial class StratumControlBar : Border
         text.VerticalAlignment = VerticalAlignment.Center;
         text.Margin = new Thickness(0, 0, 8, 0);
         cell.Children.Add(text);
-        cell.Loaded += (_, _) =>
-        {
-            DependencyObject child = cell;
-            var parent = VisualTreeHelper.GetParent(child);
-            while (parent != null)
-            {
-                if ((bool)parent.GetValue(Grid.IsSharedSizeScopeProperty)) return;
-                child = parent;
-                parent = VisualTreeHelper.GetParent(child);
-            }
-            if (child != cell) child.SetValue(Grid.IsSharedSizeScopeProperty, true);
-        };
+        cell.Loaded += new SharedSizeScopeState { cell = cell }.OnLoaded;
         return cell;
     }
 
@@ -527,265 +454,5 @@ public sealed partial class StratumControlBar : Border
         s.toggle.Checked += s.OnToggleChecked;
         s.toggle.Unchecked += s.OnDismiss;
         return new ColumnPickerHandle(s.toggle, s.RefreshSummary);
-    }
-
-    /// <summary>The column picker's working state: the staged copy of the selection and its handlers.</summary>
-    private sealed class ColumnPickerState
-    {
-        public Func<string, string>? columnLabelResolver;
-        public Func<string, string> showResolver = n => n;
-        public string noneText = "";
-        public bool summaryShowsCount;
-        public TextBlock countText = null!;
-        public HashSet<string> staged = null!;
-        public int? maxSelections;
-        public bool single;
-        public Popup popup = null!;
-        public bool keysAreIdentifiers;
-        public bool requireSelection;
-        public ColumnPickerRowChoice? rowChoice;
-        public Dictionary<string, int> stagedChoices = null!;
-        public IReadOnlyList<string> columns = null!;
-        public ISet<string> selection = null!;
-        public TextBox search = null!;
-        public Func<string, string>? columnTypeResolver;
-        public Func<string, string>? columnLevelResolver;
-        public Func<string, IEnumerable<string>>? columnMarkerResolver;
-        public Func<ISet<string>>? excluded;
-        public bool allowNone;
-        public PickerList listPanel = null!;
-        public Button selectAll = null!;
-        public Func<string>? requireSelectionDefaultNow;
-        public string? requireSelectionDefault;
-        public TextBlock summary = null!;
-        public Action onCommitted = null!;
-        public int lastClosed;
-        public ToggleButton toggle = null!;
-        public StackPanel variablesHost = null!;
-
-        internal string Show(string name) => showResolver(name);
-
-        internal string SummaryFor(ISet<string> s) =>
-            ColumnPickerLabels.Summary(s.ToList(), noneText, Show, summaryShowsCount,
-                n => Loc.Fill("%lld selected", n), Loc.T("Multiple"));
-
-        internal void UpdateCount() => countText.Text = SelectedCountText(staged.Count, maxSelections);
-
-        internal UIElement BuildNoneRow()
-        {
-            if (single)
-                return PickRow(noneText, staged.Count == 0, () =>
-                {
-                    staged.Clear();
-                    popup.IsOpen = false;
-                });
-            var none = new CheckBox { Content = noneText, IsChecked = staged.Count == 0 };
-            none.FontSize = StratumTheme.BodySize;
-            none.Margin = new Thickness(0, 2, 0, 2);
-            none.Checked += (_, _) =>
-            {
-                staged.Clear();
-                Rebuild();
-                UpdateCount();
-            };
-            return none;
-        }
-
-        internal UIElement BuildColumnRow(string col, bool atCap)
-        {
-            bool checkedNow = staged.Contains(col);
-            string shown = Show(col);
-            // The raw name rides as a second line only when the label differs from it and keys are
-            // not identifiers.
-            string? underlying = keysAreIdentifiers || shown == col ? null : col;
-            if (single)
-                return PickRow(shown, checkedNow, () =>
-                {
-                    staged.Clear();
-                    staged.Add(col);
-                    popup.IsOpen = false;
-                }, underlying);
-            object content = shown;
-            if (underlying != null)
-                content = new StackPanel
-                {
-                    Orientation = Orientation.Vertical,
-                    Children =
-                    {
-                        new TextBlock { Text = shown, FontSize = StratumTheme.BodySize, TextWrapping = TextWrapping.Wrap },
-                        new TextBlock { Text = underlying, FontSize = StratumTheme.CaptionSize,
-                            Foreground = Secondary, TextTrimming = TextTrimming.CharacterEllipsis },
-                    },
-                };
-            var cb = new CheckBox { Content = content, IsChecked = checkedNow };
-            cb.FontSize = StratumTheme.BodySize;
-            cb.Margin = new Thickness(0, 2, 0, 2);
-            cb.IsEnabled = checkedNow || !atCap;
-            cb.Checked += (_, _) =>
-            {
-                // A box enabled in an earlier build can still fire at the cap; the tick is undone.
-                if (maxSelections is { } cap && staged.Count >= cap)
-                {
-                    cb.IsChecked = false;
-                    return;
-                }
-                staged.Add(col);
-                Rebuild();
-                UpdateCount();
-            };
-            cb.Unchecked += (_, _) =>
-            {
-                staged.Remove(col);
-                UpdateCount();
-                // A required picker keeps its last cleared box in view so it can be ticked again.
-                if (!requireSelection || staged.Count > 0)
-                    Rebuild();
-            };
-            // The segmented choice appears only on checked rows whose row choice gives a value; a
-            // choice staged in this session wins over the committed value.
-            if (!checkedNow || rowChoice is null)
-                return cb;
-            var vc = stagedChoices.TryGetValue(col, out int stg) ? stg : rowChoice.Value(col);
-            if (vc is not { } choice)
-                return cb;
-            var seg = DataDialogUi.Segmented(null!, rowChoice.Labels.ToList(), choice, i => stagedChoices[col] = i);
-            seg.Margin = new Thickness(8, 0, 4, 0);
-            var dock = new DockPanel { LastChildFill = true };
-            DockPanel.SetDock(seg, Dock.Right);
-            dock.Children.Add(seg);
-            dock.Children.Add(cb);
-            return dock;
-        }
-
-        internal void Rebuild()
-        {
-            bool atCap = maxSelections.HasValue && staged.Count >= maxSelections.GetValueOrDefault();
-            var pool = ColumnFilterQuery.Offerable(columns, selection);
-            var filtered = ColumnFilterQuery.Filter(pool, search.Text, columnTypeResolver ?? (_ => null!),
-                Show, columnLevelResolver, columnMarkerResolver, keysAreIdentifiers == false);
-            var blocked = excluded?.Invoke();
-            var rows = new List<object>();
-            // Single pickers offer None only when allowNone is set; multi pickers also when a
-            // selection is required, where it clears all and Commit refills.
-            if (single ? allowNone : allowNone || requireSelection)
-                rows.Add(PickerList.NoneRow);
-            foreach (var col in filtered)
-            {
-                if (blocked != null && blocked.Contains(col))
-                    continue;
-                rows.Add(col);
-            }
-            listPanel.SetRows(rows, item =>
-                item == PickerList.NoneRow ? BuildNoneRow() : BuildColumnRow((string)item, atCap));
-            selectAll.IsEnabled = ColumnFilterQuery.SelectAllAdditions(
-                filtered, staged, blocked, maxSelections).Count > 0;
-        }
-
-        internal void OnSearchChanged(object a, TextChangedEventArgs b) => Rebuild();
-
-        internal void SelectAllFiltered()
-        {
-            foreach (var col in ColumnFilterQuery.SelectAllAdditions(ColumnFilterQuery.Filter(
-                         columns, search.Text, columnTypeResolver ?? (_ => null!), Show,
-                         columnLevelResolver, columnMarkerResolver, matchNames: true),
-                     staged, excluded?.Invoke(), maxSelections))
-                staged.Add(col);
-            Rebuild();
-            UpdateCount();
-        }
-
-        internal void OnSelectAllClick(object a, RoutedEventArgs b) => SelectAllFiltered();
-
-        internal void OnKeyDown(object a, KeyEventArgs e)
-        {
-            if (e.Key != Key.A || (Keyboard.Modifiers & ModifierKeys.Control) == 0)
-                return;
-            // Ctrl+A in a non-empty search box selects its text instead.
-            if (search.IsKeyboardFocusWithin && search.Text.Length > 0)
-                return;
-            SelectAllFiltered();
-            e.Handled = true;
-        }
-
-        internal void Commit()
-        {
-            // A picker that requires a selection never commits an empty one while columns exist.
-            if (requireSelection && staged.Count == 0 && columns.Count > 0)
-            {
-                var exRevert = excluded?.Invoke();
-                bool valid(string c) => columns.Contains(c) && (exRevert == null || !exRevert.Contains(c));
-                string? seed = requireSelectionDefaultNow != null ? requireSelectionDefaultNow() : requireSelectionDefault;
-                bool notDate(string c) => (exRevert == null || !exRevert.Contains(c))
-                    && columnTypeResolver?.Invoke(c) != "date";
-                // The seed if still valid, else the first non-excluded non-date column, else the
-                // first non-excluded one.
-                string? pick = seed is { } sd && valid(sd) ? sd : columns.FirstOrDefault(notDate)
-                    ?? columns.FirstOrDefault(c => exRevert == null || !exRevert.Contains(c));
-                if (pick != null)
-                    staged.Add(pick);
-            }
-            if (rowChoice is not null)
-            {
-                var afterStaged = stagedChoices
-                    .Where(kv => staged.Contains(kv.Key))
-                    .ToDictionary(kv => kv.Key, kv => kv.Value);
-                // An unchanged set still commits when a staged column's choice changed.
-                if (staged.SetEquals(selection) && afterStaged.Count == 0)
-                    return;
-                summary.Text = SummaryFor(staged);
-                rowChoice.Commit(staged, afterStaged);
-                onCommitted();
-                return;
-            }
-            // The selection set is changed in place, so every holder of it sees the new contents.
-            if (!staged.SetEquals(selection))
-            {
-                selection.Clear();
-                foreach (var col in staged)
-                    selection.Add(col);
-                summary.Text = SummaryFor(selection);
-                onCommitted();
-            }
-        }
-
-        internal void OnToggleChecked(object a, RoutedEventArgs b)
-        {
-            if (Environment.TickCount - lastClosed < 250)
-            {
-                toggle.IsChecked = false;
-                return;
-            }
-            // Each open starts from the committed selection, with no staged choices.
-            staged = new HashSet<string>(selection);
-            stagedChoices.Clear();
-            showResolver = ColumnPickerLabels.Resolver(columns, columnLabelResolver);
-            search.Text = "";
-            Rebuild();
-            UpdateCount();
-            FillVariableRows(variablesHost, toggle, columns, excluded?.Invoke(), single, maxSelections,
-                cols => staged.SetEquals(cols),
-                v =>
-                {
-                    // A variable replaces the staged set outright; the close commits it.
-                    staged = new HashSet<string>(v.Columns);
-                    popup.IsOpen = false;
-                });
-            popup.IsOpen = true;
-        }
-
-        internal void OnDoneClick(object a, RoutedEventArgs b) => popup.IsOpen = false;
-
-        internal void OnDismiss(object a, RoutedEventArgs b) => popup.IsOpen = false;
-
-        internal void OnPopupClosed(object? a, EventArgs b)
-        {
-            lastClosed = Environment.TickCount;
-            toggle.IsChecked = false;
-            // Drafts inside the popover settle before the selection commits.
-            CommitDrafts(popup.Child);
-            Commit();
-        }
-
-        internal void RefreshSummary() => summary.Text = SummaryFor(selection);
     }
 }

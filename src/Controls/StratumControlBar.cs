@@ -384,36 +384,9 @@ public sealed partial class StratumControlBar : Border
             FontSize = StratumTheme.BodySize,
             ToolTip = Loc.T("Auto")
         };
-        void Commit()
-        {
-            // A blank or whitespace-only field means Auto (null). NumberStyles.Float also allows
-            // surrounding whitespace around a number.
-            double? parsed = box.Text.Trim().Length == 0
-                ? null
-                : double.TryParse(box.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out var p)
-                    ? p
-                    // Unparseable text reverts rather than silently clearing a value the user typed by mistake.
-                    : current;
-            // When the field is still Auto, whitespace-only text is normalised back to an empty
-            // field.
-            if (!parsed.HasValue && !current.HasValue)
-            {
-                box.Text = "";
-                return;
-            }
-            if (parsed == current)
-            {
-                // The text is reformatted even when nothing changed, so "2.50" and "2.5" both show
-                // the canonical form.
-                box.Text = current is { } c ? StatsFormat.FieldText(c, 3) : "";
-                return;
-            }
-            current = parsed;
-            box.Text = current is { } v2 ? StatsFormat.FieldText(v2, 3) : "";
-            onChange(current);
-        }
-        box.LostFocus += (_, _) => Commit();
-        box.KeyDown += (_, e) => { if (e.Key == Key.Enter) Commit(); };
+        var s = new OptionalNumberFieldState { box = box, current = current, onChange = onChange };
+        box.LostFocus += s.OnLostFocus;
+        box.KeyDown += s.OnKeyDown;
         var panel = new StackPanel { Orientation = Orientation.Horizontal };
         panel.Children.Add(Label(label));
         panel.Children.Add(box);

@@ -186,6 +186,14 @@ public static class StatsFormat
         return double.IsNaN(v) || v == current ? null : v;
     }
 
+    /// <summary>The fraction a typed percent draft commits within the bounds; null as for
+    /// <see cref="CommittedDraft"/>.</summary>
+    public static double? CommittedPercentDraft(string draft, double current, double min, double max, int fractionDigits = 0)
+    {
+        double v = CommittedPercentDraftRaw(draft ?? "", draft is null ? 0 : 1, current, min, max, fractionDigits);
+        return double.IsNaN(v) || v == current ? null : v;
+    }
+
     /// <summary>The whole number a typed draft commits within the bounds; null as for
     /// <see cref="CommittedDraft"/>, so a caller passing int.MinValue as current learns only
     /// whether the draft parsed.</summary>

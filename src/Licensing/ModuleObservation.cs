@@ -15,3 +15,6 @@ internal sealed record ModuleObservation(
     string Detail)
 {
 }
+
+/// <summary>What checking a module's signature found.</summary>
+internal enum ModuleState { Signed }

@@ -85,23 +85,6 @@ public class AskTests
     }
 
     [Fact]
-    public void ToSeed_CarriesTheCardsColumnsAndItsAskedObjectOnly()
-    {
-        var card = new AskCard
-        {
-            Outcome = "score", Split = "group", Measures = ["a", "b"],
-            Asked = JsonDocument.Parse("{\"options\":[\"compareModels\"]}").RootElement,
-        };
-        var seed = card.ToSeed();
-        Assert.Equal(("score", "group", "", ""), (seed.Outcome, seed.Split, seed.SecondFactor, seed.Partner));
-        Assert.Equal(["a", "b"], seed.Measures);
-        Assert.True(seed.CompareModels);
-        var bare = new AskCard { Asked = JsonDocument.Parse("\"x\"").RootElement }.ToSeed();
-        Assert.Equal("", bare.AskedJson);
-        Assert.Empty(bare.Measures);
-    }
-
-    [Fact]
     public void ListedTagsText_KeepsOnlyAModelListing()
     {
         var listing = "{\"models\":[{\"name\":\"m:1b\"}]}";

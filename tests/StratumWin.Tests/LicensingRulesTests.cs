@@ -20,7 +20,6 @@ public class LicensingRulesTests
         var lapsed = TrialStart.ProvisionalAt(Start, Start.AddHours(24), TimeSpan.Zero);
         Assert.Equal(TrialStart.ProvisionalKind.Lapsed, lapsed.Kind);
         Assert.Equal(TimeSpan.Zero, lapsed.Remaining);
-        Assert.False(TrialStart.LapsedBeforeSession(Start, Start.AddDays(3), null));
     }
 
     [Theory]

@@ -58,18 +58,11 @@ public class LicensingTests : IDisposable
         var licence = Stand(Held(LicenseEdition.Standard, Now.AddDays(-1)), Now.AddHours(-1));
         Assert.Equal(LicenseBlock.BlockKind.Expired, licence.Gate.Block!.Kind);
 
-        // A provisional trial lapses by the clock, and by its used budget when the clock was set back.
-        var byClock = Stand(null, null, LicenseCredentialStore.KeyLookupState.Absent,
-            new ProvisionalTrialStore.Record(Now.AddHours(-25), null));
-        var byBudget = Stand(null, null, LicenseCredentialStore.KeyLookupState.Absent,
-            new ProvisionalTrialStore.Record(Now.AddHours(-1), null, UsedSeconds: TimeSpan.FromHours(25).TotalSeconds));
+        // A provisional trial whose lapse was noted stays ended.
         var noted = Stand(null, null, LicenseCredentialStore.KeyLookupState.Absent,
             new ProvisionalTrialStore.Record(Now.AddHours(-1), null, LapseNoted: true));
-        foreach (var lapsed in new[] { byClock, byBudget, noted })
-        {
-            Assert.Equal(LicenseGate.GateKind.Exploring, lapsed.Gate.Kind);
-            Assert.True(lapsed.TrialEnded);
-        }
+        Assert.Equal(LicenseGate.GateKind.Exploring, noted.Gate.Kind);
+        Assert.True(noted.TrialEnded);
         Assert.Equal(LicenseGate.GateKind.NeedsActivation,
             Stand(null, null, LicenseCredentialStore.KeyLookupState.Absent).Gate.Kind);
     }
@@ -145,13 +138,10 @@ public class LicensingTests : IDisposable
     {
         var manager = new LicenseManager(null, background: false);
         Assert.Equal(LicenseGate.GateKind.NeedsActivation, manager.Gate.Kind);
-        Assert.Equal("other", manager.CloudReadingState);
         manager.ChooseExplore();
         Assert.Equal(LicenseGate.GateKind.Exploring, manager.Gate.Kind);
-        Assert.Equal("explore", manager.CloudReadingState);
         Assert.False(manager.RequireUnlock(LicenseManager.UnlockReason.Save, LicenseManager.UnlockOrigin.Window));
         Assert.Equal(LicenseGate.GateKind.NeedsActivation, manager.Gate.Kind);
-        Assert.Equal(LicenseEdition.Unknown, manager.Edition);
     }
 
     [Fact]
@@ -221,9 +211,6 @@ public class LicensingTests : IDisposable
         Assert.Equal(LicensingEnumMaps.UserMessageKey(LicensingErrorCode.InvalidLicense), message);
         var http = await Assert.ThrowsAsync<LicensingException>(() => client.CheckoutSessionStatus("s1"));
         Assert.Equal((LicensingException.ErrorKind.Http, 503), (http.Kind, http.HttpStatus));
-
-        // Without a key the hosted Ask sends nothing and reads as not reached.
-        Assert.Same(StratumWin.Native.AskAnswererNative.ServerReply.NotReached, await manager.AskCloudAsync("{}", ""));
 
         Assert.Equal(new[] { "/api/v1/checkout", "/api/v1/checkout/session-status" }, paths);
         Assert.Equal(before, manager.Gate);

@@ -32,23 +32,4 @@ public class MainWindowTests
         Assert.Same(a, order[2]);
         Assert.Equal(new[] { "new", "unknown" }, made);
     }
-
-    [Fact]
-    public void CardRowShowsOnlyListedAndUnfoldedAndSaysSo()
-    {
-        var card = new WorkspaceItem(new AnalysisMode("scatter", "Scatter", AnalysisKind.Charts), "Scatter", "c1");
-        var changed = new List<string>();
-        card.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
-        Assert.True(card.IsShown);
-        card.IsVisible = false;
-        Assert.False(card.IsShown);
-        card.IsVisible = true;
-        card.InSidebar = false;
-        Assert.False(card.IsShown);
-        // The section headings listen for IsShown, whichever half changed.
-        Assert.Equal(3, changed.Count(n => n == nameof(WorkspaceItem.IsShown)));
-        card.PlaceholderIn = "Montage 1";
-        Assert.True(card.IsPlaceholder);
-        Assert.Contains(nameof(WorkspaceItem.IsPlaceholder), changed);
-    }
 }

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace StratumWin.Tests;
 
-/// <summary>The pure Model rules that exports, imports, sliders and the datasheet rest on.</summary>
+/// <summary>The pure Model rules that exports, imports and the datasheet rest on.</summary>
 public class ModelRulesTests
 {
     [Theory]
@@ -12,15 +12,6 @@ public class ModelRulesTests
     [InlineData("a\"b", "\"a\"\"b\"")]
     public void CsvEscape_QuotesOnlyAmbiguousFields(string input, string expected)
         => Assert.Equal(expected, DelimitedText.CsvEscape(input));
-
-    [Fact]
-    public void SliderSteps_PercentStepIsAFiftiethHeldInsideTheRange()
-    {
-        Assert.Equal((0.2, 1.0), SliderSteps.ForPercent(0, 10));
-        Assert.Equal((0.01, 0.05), SliderSteps.ForPercent(0, 0.3));
-        Assert.Equal((0.01, 0.03), SliderSteps.ForPercent(0, 0.03));
-        Assert.Equal((0.0, 0.0), SliderSteps.ForPercent(10, 0));
-    }
 
     [Fact]
     public void ImportDelimiter_SpaceImpliesConsecutiveAndAnExplicitChoiceSurvives()

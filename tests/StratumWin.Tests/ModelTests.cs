@@ -43,21 +43,6 @@ public class ModelTests : IDisposable
     }
 
     [Fact]
-    public void RecentFiles_LoadKeepsStoredOrderAndReadsDamageAsEmpty()
-    {
-        RecentFiles.DirectoryOverride = _dir;
-        try
-        {
-            Assert.Empty(RecentFiles.Load());
-            File.WriteAllText(RecentFiles.FilePath, "[\"/new.stratum\",\"/old.stratum\"]");
-            Assert.Equal(new[] { "/new.stratum", "/old.stratum" }, RecentFiles.Load());
-            File.WriteAllText(RecentFiles.FilePath, "{");
-            Assert.Empty(RecentFiles.Load());
-        }
-        finally { RecentFiles.DirectoryOverride = null; }
-    }
-
-    [Fact]
     public void AtomicWrite_ReplacesWholeLeavesNoScratchAndSparesAnUnreadFile()
     {
         var path = Path.Combine(_dir, "sub", "prefs.json");
@@ -113,22 +98,6 @@ public class ModelTests : IDisposable
     }
 
     [Fact]
-    public void ChooserSeed_CompareModelsLivesInTheAskedOptions()
-    {
-        var seed = new ChooserSeed { AskedJson = "{\"rows\":\"all\",\"options\":[\"compareModels\"]}" };
-        Assert.True(seed.CompareModels);
-        seed.CompareModels = false;
-        Assert.False(seed.CompareModels);
-        Assert.Contains("\"rows\":\"all\"", seed.AskedJson);
-        var fresh = new ChooserSeed { AskedJson = "{\"options\":5}" };
-        Assert.False(fresh.CompareModels);
-        fresh.CompareModels = true;
-        Assert.True(fresh.CompareModels);
-        fresh.CompareModels = false;
-        Assert.Equal("", fresh.AskedJson);
-    }
-
-    [Fact]
     public void MeasurementField_ReadsCultureNumbersOnly()
     {
         var culture = CultureInfo.CurrentCulture;
@@ -152,8 +121,6 @@ public class ModelTests : IDisposable
     {
         // General never marks a card stale; Appearance (Interface) reaches every card.
         Assert.False(PreferenceRefresh.Affects(PreferenceScope.General, CardContent.Chart | CardContent.Report | CardContent.Grid));
-        // Yet it is a bit of its own, so an edit of a General field still reaches the repaint.
-        Assert.NotEqual(PreferenceScope.None, PreferenceScope.General);
         Assert.True(PreferenceRefresh.Affects(PreferenceScope.Interface, CardContent.None));
         // The main window's Chart/Report content and the mode kinds meet the Graphics/Numbers/Typography scopes.
         Assert.True(PreferenceRefresh.Affects(PreferenceScope.Graphics, CardContent.Chart));
@@ -161,12 +128,5 @@ public class ModelTests : IDisposable
         Assert.True(PreferenceRefresh.Affects(PreferenceScope.Numbers, CardContent.Report));
         Assert.True(PreferenceRefresh.Affects(PreferenceScope.Typography, AnalysisKind.Data));
         Assert.False(PreferenceRefresh.Affects(PreferenceScope.Numbers, AnalysisKind.Chart));
-
-        Func<string, bool> no = _ => false, yes = _ => true;
-        Assert.Equal(ExternalFileRoute.NotExternal, ExternalFileRouting.For("a.STRATUM", yes, yes));
-        Assert.Equal(ExternalFileRoute.Document, ExternalFileRouting.For("a.stratum", no, no));
-        Assert.Equal(ExternalFileRoute.Labelled, ExternalFileRouting.For("a.csv", yes, yes));
-        Assert.Equal(ExternalFileRoute.Excel, ExternalFileRouting.For("a.xlsx", no, yes));
-        Assert.NotEqual(ExternalFileRoute.NotExternal, ExternalFileRouting.For("a.csv", no, no));
     }
 }

@@ -11,8 +11,14 @@ public static partial class PrintPageRenderer
                               ContentDrawer draw, float titleSize)
     {
         var (side, top, bottom) = Margins(chrome);
-        var content = PrintPageGeometry.ContentRect(side, top, bottom, pageW, pageH);
-        var (header, title, footer) = PrintPageGeometry.Baselines(top, bottom, pageH, chrome.HasTitle, titleSize, ChromeSize);
+        var content = new SKRect(side, top, pageW - side, pageH - bottom);
+        // Baselines: the title just above the content, the header centred in the top margin above
+        // the title's room (never above one line from the page top), the footer centred in the
+        // bottom margin.
+        float title = top - titleSize * 0.6f;
+        float band = chrome.HasTitle ? top - titleSize * 1.6f : top;
+        float header = Math.Max(ChromeSize, band / 2f + ChromeSize / 3f);
+        float footer = pageH - bottom / 2f + ChromeSize / 3f;
         if (chrome.HasHeader)
             DrawZoneRow(canvas, chrome.headerLeft, chrome.headerCenter, chrome.headerRight, pageW, side, header);
         if (chrome.HasTitle)
@@ -30,6 +36,6 @@ public static partial class PrintPageRenderer
     public static SKRect ContentRect(ResolvedChrome chrome, float pageW, float pageH)
     {
         var (side, top, bottom) = Margins(chrome);
-        return PrintPageGeometry.ContentRect(side, top, bottom, pageW, pageH);
+        return new SKRect(side, top, pageW - side, pageH - bottom);
     }
 }

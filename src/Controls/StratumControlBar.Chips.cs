@@ -112,6 +112,32 @@ public sealed partial class StratumControlBar : Border
         });
     }
 
+    /// <summary>
+    /// The Gallery picker: the gallery columns plus, while parameters are offered, an "Each
+    /// Parameter" entry that stands for the parameter gallery flag. The picker edits a proxy set;
+    /// committing writes the columns back to <paramref name="gallery"/> and the entry to the flag.
+    /// The handle's Refresh reloads the proxy.
+    /// </summary>
+    public ColumnPickerHandle AddGalleryPicker(IReadOnlyList<string> columns, ISet<string> gallery,
+        Func<bool> offersParameters, Func<bool> paramGallery, Action<bool> setParamGallery, Action onCommitted,
+        Func<ISet<string>>? excluded)
+    {
+        var s = new GalleryPickerState
+        {
+            proxy = new HashSet<string>(), gallery = gallery, offersParameters = offersParameters,
+            paramGallery = paramGallery, setParamGallery = setParamGallery, onCommitted = onCommitted,
+            excluded = excluded, bar = this,
+        };
+        s.LoadProxy();
+        var items = new List<string> { ParameterGalleryToken };
+        items.AddRange(columns);
+        s.inner = ColumnPicker("Gallery", items, s.proxy, s.CommitProxy, excluded: s.Excluded,
+            columnLabelResolver: s.Label, columnTypeResolver: ColumnTypeResolver,
+            columnLevelResolver: ColumnLevelResolver, columnMarkerResolver: ColumnMarkerResolver, pill: true);
+        AddContent(s.inner.Button);
+        return new ColumnPickerHandle(s.inner.Button, s.Refresh);
+    }
+
     /// <summary>Which bin knob a histogram bin rule shows.</summary>
     private sealed class BinControlVisibility
     {

@@ -16,8 +16,14 @@ namespace StratumWin.Panels
 
         /// The primary column for a parameter set: current while it is still picked, else the
         /// first picked axis entry, else -1.
-        protected static int PrimaryPick(List<(string Name, int Index)> axis, ISet<string> picked, int current) =>
-            AnalysisPanelRules.PrimaryPick(axis, picked, current);
+        protected static int PrimaryPick(List<(string Name, int Index)> axis, ISet<string> picked, int current)
+        {
+            foreach (var a in axis)
+                if (a.Index == current && picked.Contains(a.Name)) return current;
+            foreach (var a in axis)
+                if (picked.Contains(a.Name)) return a.Index;
+            return -1;
+        }
 
         /// Lays a sectioned report out: the first section in <paramref name="main"/> under
         /// <paramref name="mainHeader"/>, each further one as a titled section added to

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Windows.Controls;
 using StratumWin.Charts;
 using StratumWin.Controls;
@@ -150,8 +153,16 @@ public sealed partial class ControlChartPanel
         list.Children.Add(StratumControlBar.ChipActionRow("No Rules", DisableAllRules));
     }
 
-    /// <summary>Records one rule's run length in the per-rule map sent to the engine.</summary>
-    private void SetRunLength(int rule, int k) => _ruleRunLengths = ControlChartRules.WithRunLength(_ruleRunLengths, rule, k);
+    /// <summary>Records one rule's run length in the per-rule map (a JSON object keyed by rule
+    /// number) sent to the engine; an empty or unreadable map starts afresh.</summary>
+    private void SetRunLength(int rule, int k)
+    {
+        JsonObject lengths;
+        try { lengths = JsonNode.Parse(string.IsNullOrEmpty(_ruleRunLengths) ? "{}" : _ruleRunLengths) as JsonObject ?? new JsonObject(); }
+        catch (JsonException) { lengths = new JsonObject(); }
+        lengths[rule.ToString(CultureInfo.InvariantCulture)] = k;
+        _ruleRunLengths = lengths.ToJsonString();
+    }
 
     /// <summary>Writes the options to the engine and shows the chart, or the gallery when the
     /// engine makes one.</summary>

@@ -8,24 +8,6 @@ using StratumWin.Native;
 
 namespace StratumWin.Panels;
 
-/// <summary>Where a layout sketch's slots fall on a page, apart from any drawing.</summary>
-internal static class MontageSketchGeometry
-{
-    /// <summary>The slot rectangles of <paramref name="c"/>'s sketch on a page
-    /// <paramref name="w"/> by <paramref name="h"/>, each inset by half of
-    /// <paramref name="gap"/> so neighbouring slots stay apart; a slot too small for the gap
-    /// keeps no width or height.</summary>
-    internal static List<(double X, double Y, double W, double H)> Cells(MontageLayoutChoice c,
-        double w, double h, double gap)
-    {
-        var cells = new List<(double, double, double, double)>();
-        foreach (var (x, y, sw, sh) in c.Sketch)
-            cells.Add((x * w + gap / 2, y * h + gap / 2,
-                Math.Max(0, sw * w - gap), Math.Max(0, sh * h - gap)));
-        return cells;
-    }
-}
-
 internal static partial class MontageSketch
 {
     /// <summary>The layout's page sketch: the page outlined, each slot filled.</summary>
@@ -42,15 +24,17 @@ internal static partial class MontageSketch
             Width = w, Height = h, Stroke = new SolidColorBrush(Gray), StrokeThickness = 1,
             RadiusX = 2, RadiusY = 2, Fill = Brushes.White,
         });
-        foreach (var (x, y, cw, ch) in MontageSketchGeometry.Cells(c, w, h, gap))
+        // Each slot is inset by half the gap so neighbours stay apart; one too small for the gap
+        // keeps no width or height.
+        foreach (var (x, y, sw, sh) in c.Sketch)
         {
             var slot = new Rectangle
             {
-                Width = cw, Height = ch, RadiusX = 1.5, RadiusY = 1.5,
+                Width = Math.Max(0, sw * w - gap), Height = Math.Max(0, sh * h - gap), RadiusX = 1.5, RadiusY = 1.5,
                 Fill = new SolidColorBrush(Gray) { Opacity = 0.45 },
             };
-            Canvas.SetLeft(slot, x);
-            Canvas.SetTop(slot, y);
+            Canvas.SetLeft(slot, x * w + gap / 2);
+            Canvas.SetTop(slot, y * h + gap / 2);
             canvas.Children.Add(slot);
         }
         return canvas;

@@ -170,7 +170,15 @@ public sealed partial class ScatterPanel
             var sections = Ds.ScatterGallerySections(_analysisId);
             if (sections.Count > 1)
             {
-                _galleryView.SetSectionedCells(builders, legend, columns, ChartPanelRules.SectionStarts(sections), hits, heading,
+                // Each section's first cell: the sections' counts summed in order.
+                var starts = new List<(string Request, int Start)>();
+                int start = 0;
+                foreach (var (label, count) in sections)
+                {
+                    starts.Add((label, start));
+                    start += count;
+                }
+                _galleryView.SetSectionedCells(builders, legend, columns, starts, hits, heading,
                     cellTitles: _galleryPanelDisplay);
             }
             else

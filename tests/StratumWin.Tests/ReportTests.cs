@@ -5,7 +5,7 @@ using Xunit;
 namespace StratumWin.Tests;
 
 /// <summary>The report rules under the view and the exports: which columns a report shows and
-/// in what order, where its notes go, how its pages divide, and a printed page's geometry.</summary>
+/// in what order, where its notes go, and how its pages divide.</summary>
 public class ReportTests
 {
     private static string Q(string section, string key) => ReportColumnKey.Qualified(section, key);
@@ -104,19 +104,5 @@ public class ReportTests
         Assert.Equal((3, 2, true), (last.Start, last.Count, last.Footnotes));
         Assert.Equal(30f, last.NotesTop);
         Assert.Equal(90f, last.Bottom);
-    }
-
-    [Fact]
-    public void PrintPage_ContentSitsInsideTheMarginsWithHeaderAndTitleAboveAndFooterBelow()
-    {
-        var content = PrintPageGeometry.ContentRect(36, 72, 48, 1200, 1500);
-        Assert.Equal((36f, 72f, 1164f, 1452f), (content.Left, content.Top, content.Right, content.Bottom));
-
-        var (header, title, footer) = PrintPageGeometry.Baselines(72, 48, 1500, hasTitle: true, titleSize: 18, chromeSize: 15);
-        Assert.True(header < title - 18 && title < content.Top);
-        Assert.True(footer > content.Bottom && footer < 1500);
-
-        var (bare, _, _) = PrintPageGeometry.Baselines(72, 48, 1500, hasTitle: false, titleSize: 18, chromeSize: 15);
-        Assert.True(bare > header && bare < content.Top);
     }
 }

@@ -79,8 +79,8 @@ public class NativeRecordsTests
     [Fact]
     public void WorkflowForms_GoBackToTheEngineUnchanged()
     {
-        // The options Dataset.JsonOpts sets: camelCase out, any case in.
-        var opts = new JsonSerializerOptions { PropertyNamingPolicy = JsonNamingPolicy.CamelCase, PropertyNameCaseInsensitive = true };
+        // The options the workflow readers use.
+        var opts = Dataset.JsonOpts;
         const string form = """{"kind":"filter","parts":[{"column":"Age","op":"atLeast","value":18}],"negate":false}""";
 
         var open = JsonSerializer.Deserialize<WorkflowRuleOpenDto>("""{"ok":true,"form":""" + form + "}", opts)!;

@@ -5,9 +5,6 @@ using System.Windows;
 using System.Windows.Automation;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Windows.Input;
-using System.Windows.Media;
-using System.Windows.Threading;
 using StratumWin.Native;
 using StratumWin.Theme;
 
@@ -49,46 +46,13 @@ public sealed partial class StratumControlBar : Border
             Child = PopoverHost(list),
         };
 
-        void Rebuild()
-        {
-            // Drafts in the old rows are committed before the rows are cleared.
-            CommitDrafts(list);
-            list.Children.Clear();
-            list.Children.Add(new TextBlock
-            {
-                Text = Loc.T(label),
-                FontWeight = FontWeights.SemiBold,
-                FontSize = StratumTheme.BodySize,
-                Margin = new Thickness(0, 0, 0, 4),
-            });
-            build(list);
-        }
-
-        int lastClosed = 0;
-        toggle.Checked += (_, _) =>
-        {
-            // The click that just closed the popover through StaysOpen=false does not reopen it.
-            if (Environment.TickCount - lastClosed < 250) { toggle.IsChecked = false; return; }
-            Rebuild();
-            popup.IsOpen = true;
-        };
-        toggle.Unchecked += (_, _) => popup.IsOpen = false;
-        popup.Closed += (_, _) =>
-        {
-            lastClosed = Environment.TickCount;
-            toggle.IsChecked = false;
-            CommitDrafts(popup.Child);
-            line.Text = summary();
-        };
-
-        return new LiveChipHandle
-        {
-            Button = toggle,
-            RefreshSummary = () => line.Text = summary(),
-            // Queued at Background priority, so rows are not replaced while one of their own
-            // handlers is still running.
-            Rebuild = () => list.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(Rebuild)),
-        };
+        var s = new PopupMenuState { toggle = toggle, summary = summary, list = list, label = label, build = build, popup = popup };
+        var shown = new PopupMenuLineState { line = line, owner = s };
+        toggle.Checked += s.OnChecked;
+        toggle.Unchecked += s.OnUnchecked;
+        popup.Closed += s.OnClosed;
+        popup.Closed += (_, _) => shown.RefreshLine();
+        return new LiveChipHandle { Button = toggle, RefreshSummary = shown.RefreshLine, Rebuild = s.RebuildLater };
     }
 
     /// <summary>An options chip on the bar whose rows get an action that refreshes the chip's summary.</summary>

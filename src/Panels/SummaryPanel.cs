@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using StratumWin.Controls;
 using StratumWin.Native;
+using StratumWin.Theme;
 using Native = StratumWin.Native;
 
 namespace StratumWin.Panels
@@ -73,26 +74,87 @@ namespace StratumWin.Panels
         private string StatisticsSummary() =>
             _selectedPicks.Count == 0 ? Loc.T("None") : string.Join(" · ", _selectedPicks.Select(p => p.DisplayName));
 
-        /// <summary>One check per catalog statistic, grouped under the catalog's captions; the
-        /// hidden confidence element is left out.</summary>
+        /// <summary>The catalog's statistics under their captions, run through the engine's picker
+        /// state: a check per row, a level field and "+" copy on a percentile or confidence row, the
+        /// engine's footer and Clear. Closing the chip makes the picker's picks the panel's.</summary>
         private void BuildStatisticRows(StackPanel list, Action update, List<Native.SummaryStatGroupDto> catalog)
         {
-            foreach (var g in catalog)
+            var state = SummaryPickerState.Open(_selectedPicks);
+            // Typed level text by row id, applied on "+" and on close; it survives the row rebuilds.
+            var drafts = new Dictionary<int, string>();
+            var rows = new StackPanel();
+            var footer = new TextBlock { FontSize = StratumTheme.CaptionSize, Margin = new Thickness(0, 6, 0, 2) };
+            list.Children.Add(rows);
+            list.Children.Add(footer);
+            list.Children.Add(StratumControlBar.ChipActionRow("Clear", () => { state.ClearAll(); Refresh(); }));
+            StratumControlBar.SetDraftCommit(footer, () =>
             {
-                var leaves = g.Leaves.Where(l => !l.Confidence).ToList();
-                if (leaves.Count == 0) continue;
-                list.Children.Add(StratumControlBar.ChipCaption(g.Label));
-                foreach (var leaf in leaves)
+                foreach (var id in drafts.Keys.ToList()) EditLevel(id);
+                var picks = state.Close();
+                if (picks.SequenceEqual(_selectedPicks)) return;
+                _selectedPicks.Clear();
+                _selectedPicks.AddRange(picks);
+                Rebuild();
+                update();
+            });
+            Refresh();
+
+            void EditLevel(int id)
+            {
+                if (drafts.Remove(id, out var text) && StatsFormat.FieldNumber(text) is double level)
+                    state.SetLevel(id, level);
+            }
+
+            void Refresh()
+            {
+                rows.Children.Clear();
+                foreach (var g in catalog)
                 {
-                    var raw = leaf.Raw;
-                    list.Children.Add(StratumControlBar.ChipCheck(leaf.Display, _selectedPicks.Any(p => p.Stat == raw), on =>
-                    {
-                        if (on) _selectedPicks.Add(new Native.SummaryPick(raw, null));
-                        else _selectedPicks.RemoveAll(p => p.Stat == raw);
-                        Rebuild();
-                        update();
-                    }));
+                    rows.Children.Add(StratumControlBar.ChipCaption(g.Label));
+                    foreach (var leaf in g.Leaves)
+                        foreach (var row in state.RowsFor(leaf.Raw))
+                            rows.Children.Add(StatisticRow(leaf, row));
                 }
+                footer.Text = SummaryPickerFooter.Render(state.StateJson, Loc.T);
+            }
+
+            FrameworkElement StatisticRow(Native.SummaryStatLeafDto leaf, SummaryPickerState.Row row)
+            {
+                var id = row.Id;
+                bool leveled = row.Level is not null && (leaf.Confidence || leaf.QPercent);
+                var line = new DockPanel { LastChildFill = false };
+                line.Children.Add(StratumControlBar.ChipCheck(leveled ? "" : leaf.Display, state.IsChecked(id), on =>
+                {
+                    if (state.IsChecked(id) != on) state.Toggle(id);
+                    Refresh();
+                }));
+                if (leveled)
+                {
+                    var field = new TextBox
+                    {
+                        Text = drafts.TryGetValue(id, out var d) ? d : StatsFormat.FieldText(row.Level!.Value, 2),
+                        Width = 48,
+                        IsEnabled = state.IsChecked(id),
+                        VerticalAlignment = VerticalAlignment.Center,
+                        TextAlignment = TextAlignment.Right,
+                    };
+                    field.TextChanged += (_, _) => drafts[id] = field.Text;
+                    var plus = new Button { Content = "+", ToolTip = Loc.T("Add another at a different level"), Margin = new Thickness(4, 0, 0, 0) };
+                    plus.Click += (_, _) => { EditLevel(id); state.AddCopy(id); Refresh(); };
+                    DockPanel.SetDock(plus, Dock.Right);
+                    line.Children.Add(new TextBlock { Text = leaf.Confidence ? leaf.LevelPrefix + "(" : "Q(", VerticalAlignment = VerticalAlignment.Center });
+                    line.Children.Add(field);
+                    line.Children.Add(new TextBlock { Text = leaf.Confidence ? "%)" + leaf.LevelSuffix : "%)", VerticalAlignment = VerticalAlignment.Center });
+                    line.Children.Add(plus);
+                }
+                // A checked row shows its place in the picked order.
+                if (state.Position(id) is int pos and > 0)
+                {
+                    var order = new TextBlock { Text = pos.ToString(), FontSize = StratumTheme.CaptionSize, Foreground = StratumTheme.SecondaryText, Margin = new Thickness(6, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
+                    DockPanel.SetDock(order, Dock.Right);
+                    line.Children.Add(order);
+                }
+                return line;
             }
         }
 

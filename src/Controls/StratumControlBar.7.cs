@@ -10,14 +10,25 @@ namespace StratumWin.Controls;
 
 public sealed partial class StratumControlBar : Border
 {
-    private sealed partial class bdr
+    /// <summary>
+    /// Appearance styles for a live chip; the summary text alone, a title above the summary, or a
+    /// value with step buttons.
+    /// </summary>
+    public enum LiveChipFace
+    {
+        PlainSummary,
+        TitleOverSummary,
+        ValueUpDown,
+    }
+
+    private sealed partial class OrderedColumnPickerState
     {
         /// <summary>
-        /// The Select All button and Ctrl+A share mch, so both act the same way.
+        /// The Select All button and Ctrl+A share SelectAllFiltered, so both act the same way.
         /// </summary>
         internal void OnSelectAllClick(object sender, RoutedEventArgs e)
         {
-            mch();
+            SelectAllFiltered();
         }
 
         internal void OnPopupKeyDown(object sender, KeyEventArgs e)
@@ -28,7 +39,7 @@ public sealed partial class StratumControlBar : Border
             // While the search box has focus and holds text, Ctrl+A is left to the text box for
             // selecting text rather than taking over as select-all.
             if (search.IsKeyboardFocusWithin && search.Text.Length > 0) return;
-            mch();
+            SelectAllFiltered();
             e.Handled = true;
         }
 
@@ -50,7 +61,7 @@ public sealed partial class StratumControlBar : Border
                                    && (exRevert == null || !exRevert.Contains(requireSelectionDefault))
                     ? requireSelectionDefault
                     : columns.FirstOrDefault(c => (exRevert == null || !exRevert.Contains(c))
-                                                  && mbv.ColumnTypeResolver?.Invoke(c) != "date")
+                                                  && owner.ColumnTypeResolver?.Invoke(c) != "date")
                       ?? columns.FirstOrDefault(c => exRevert == null || !exRevert.Contains(c));
                 if (fallback != null) staged.Add(fallback);
             }
@@ -58,13 +69,13 @@ public sealed partial class StratumControlBar : Border
             {
                 selection.Clear();
                 foreach (var column in staged) selection.Add(column);
-                summary.Text = mca(selection);
+                summary.Text = SummaryFor(selection);
                 onCommitted();
             }
             // With a summary override, the text is rebuilt even when nothing changed, so the
             // override is reapplied.
             if (summaryOverride != null)
-                summary.Text = mca(selection);
+                summary.Text = SummaryFor(selection);
         }
 
         internal void OnToggleChecked(object sender, RoutedEventArgs e)
@@ -81,8 +92,8 @@ public sealed partial class StratumControlBar : Border
             // CommitStaged when the popup closes.
             staged = new List<string>(selection);
             search.Text = "";
-            mcf();
-            mcb();
+            Rebuild();
+            UpdateCount();
             FillVariableRows(variablesHost, toggle, columns, excluded?.Invoke(), false, maxSelections,
                 MatchesStaged, AdoptVariable);
             if (accessory != null)
@@ -127,15 +138,15 @@ public sealed partial class StratumControlBar : Border
 
         internal void RefreshSummary()
         {
-            summary.Text = mca(selection);
+            summary.Text = SummaryFor(selection);
         }
     }
 
-    private sealed class VariableRow
+    private sealed class OrderedVariableRow
     {
         public CheckBox cb = null!;
         public string col = null!;
-        public bdr owner = null!;
+        public OrderedColumnPickerState owner = null!;
 
         internal void OnChecked(object sender, RoutedEventArgs e)
         {
@@ -150,30 +161,30 @@ public sealed partial class StratumControlBar : Border
             // column already staged.
             if (!owner.staged.Contains(col))
                 owner.staged.Add(col);
-            owner.mcf();
-            owner.mcb();
+            owner.Rebuild();
+            owner.UpdateCount();
         }
 
         internal void OnUnchecked(object sender, RoutedEventArgs e)
         {
             owner.staged.Remove(col);
-            owner.mcb();
-            owner.mcf();
+            owner.UpdateCount();
+            owner.Rebuild();
         }
     }
 
     private sealed class VariableRowFactory
     {
         public bool atCap;
-        public bdr owner = null!;
+        public OrderedColumnPickerState owner = null!;
 
         internal UIElement BuildRow(object item)
         {
             // PickerList.NoneRow is a sentinel object, compared by reference; any other item is a
             // column name.
             if (item != PickerList.NoneRow)
-                return owner.mce((string)item, atCap);
-            return owner.mcc();
+                return owner.BuildColumnRow((string)item, atCap);
+            return owner.BuildNoneRow();
         }
     }
 
@@ -196,7 +207,7 @@ public sealed partial class StratumControlBar : Border
         {
             // Names that map to no index are dropped by the filter before the labels are stored.
             ds.SetPointLabels(analysisId,
-                selection.Select(n => ds.ColumnIndex(n)).Where(baz.lrq.lsv), "");
+                selection.Select(n => ds.ColumnIndex(n)).Where(i => i >= 0), "");
             onChanged();
         }
 

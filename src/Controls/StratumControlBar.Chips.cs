@@ -63,17 +63,36 @@ public sealed partial class StratumControlBar : Border
         return handle.Button;
     }
 
-    /// <summary>The Point Labels picker: the columns whose values label the drawn points.</summary>
+    /// <summary>
+    /// The Point Labels picker: the columns whose values label the drawn points, in the order they
+    /// were ticked. Committing stores them through <see cref="PointLabelsChip.Apply"/>; the face shows
+    /// <see cref="PointLabelsChip.Summary"/>.
+    /// </summary>
     public ColumnPickerHandle AddPointLabelsPicker(Dataset ds, string analysisId, Action changed)
     {
         var state = ds.GetPointLabels(analysisId) ?? new PointLabelsState();
-        var selection = new HashSet<string>(state.ColumnNames);
-        return AddColumnPicker("Point Labels", ds.ColumnNames, selection, () =>
+        var chip = new PointLabelsChip
         {
-            // Names that no longer map to a column are dropped before the labels are stored.
-            ds.SetPointLabels(analysisId, selection.Select(ds.ColumnIndex).Where(i => i >= 0));
-            changed();
-        });
+            names = ds.ColumnNames, ds = ds, analysisId = analysisId, state = state,
+            selection = new List<string>(state.ColumnNames), onChanged = changed,
+        };
+        var s = new OrderedColumnPickerState
+        {
+            owner = this, columns = chip.names, selection = chip.selection, staged = new List<string>(chip.selection),
+            summaryOverride = chip.Summary, onCommitted = chip.Apply, allowNone = true,
+        };
+        s.showResolver2 = ColumnPickerLabels.Resolver(s.columns, s.LabelFor);
+        (s.summary, s.toggle, s.search, s.variablesHost, s.listPanel, s.countText, s.selectAll, var done, s.popup) =
+            PickerParts("Point Labels", s.SummaryFor(s.selection), true);
+        s.search.TextChanged += s.OnSearchChanged;
+        s.selectAll.Click += s.OnSelectAllClick;
+        done.Click += s.OnApplyClick;
+        s.popup.KeyDown += s.OnPopupKeyDown;
+        s.popup.Closed += s.OnPopupClosed;
+        s.toggle.Checked += s.OnToggleChecked;
+        s.toggle.Unchecked += s.OnCloseClick;
+        AddItem(s.toggle);
+        return new ColumnPickerHandle(s.toggle, s.RefreshSummary);
     }
 
     /// <summary>
@@ -115,15 +134,19 @@ public sealed partial class StratumControlBar : Border
 
     // ------------------ Summary format chip rows ------------------
 
-    /// <summary>The Format chip's summary: the active layout choices, or "Default".</summary>
+    /// <summary>The label of the Format chip: the active layout choices, or the default.</summary>
     private static string FormatChipLabel(SummaryFormatModel model, Func<bool> hasSubgroups)
     {
         var parts = new List<string>();
+        // Parts keep a fixed order, so ParamRow and StatCol together read "Param→Row, Stat→Col".
         if (model.ParamRow) parts.Add(Loc.T("Param→Row"));
-        // Sub→Row is named only when sub-groups exist, since it has no effect otherwise.
+        // Sub→Row is listed only when subgroups exist, so the label does not name a layout that
+        // has no effect.
         if (model.SubgroupRow && hasSubgroups()) parts.Add(Loc.T("Sub→Row"));
         if (model.StatCol) parts.Add(Loc.T("Stat→Col"));
-        return parts.Count == 0 ? Loc.T("Default") : string.Join(", ", parts);
+        // With nothing active the chip reads "Default" rather than an empty label.
+        if (parts.Count == 0) return Loc.T("Default");
+        return string.Join(", ", parts);
     }
 
     /// <summary>Whether the dimension named first is the only one left in the columns.</summary>
@@ -376,65 +399,9 @@ public sealed partial class StratumControlBar : Border
             staged = new HashSet<string>(selection),
         };
         s.showResolver = ColumnPickerLabels.Resolver(columns, columnLabelResolver);
-        s.summary = new TextBlock
-        {
-            Text = s.SummaryFor(selection),
-            FontSize = StratumTheme.CaptionSize,
-            Foreground = Secondary,
-            TextTrimming = TextTrimming.CharacterEllipsis,
-            MaxWidth = 200,
-        };
-        s.toggle = new ToggleButton
-        {
-            Content = ControlBarFace.Pill(label, s.summary),
-            VerticalAlignment = VerticalAlignment.Center,
-            HorizontalContentAlignment = HorizontalAlignment.Left,
-        };
-        if (pill) ControlBarPill.Apply(s.toggle);
-
-        s.search = new TextBox { Margin = new Thickness(0, 0, 0, 6), FontSize = StratumTheme.BodySize };
-        AutomationProperties.SetName(s.search, Loc.T("Search"));
-        s.listPanel = new PickerList();
-        s.variablesHost = new StackPanel();
-        s.countText = new TextBlock
-        {
-            FontSize = StratumTheme.CaptionSize,
-            Foreground = Secondary,
-            VerticalAlignment = VerticalAlignment.Center,
-            Margin = new Thickness(8, 0, 8, 0),
-        };
-        s.selectAll = new Button { Content = Loc.T("Select All"), Padding = new Thickness(8, 2, 8, 2) };
-        var done = new Button { Content = Loc.T("Done"), Padding = new Thickness(12, 2, 12, 2), IsDefault = true };
+        (s.summary, s.toggle, s.search, s.variablesHost, s.listPanel, s.countText, s.selectAll, var done, s.popup) =
+            PickerParts(label, s.SummaryFor(selection), pill);
         if (s.single) s.selectAll.Visibility = Visibility.Collapsed;
-
-        var footer = new DockPanel { Margin = new Thickness(0, 6, 0, 0), LastChildFill = true };
-        DockPanel.SetDock(s.selectAll, Dock.Left);
-        DockPanel.SetDock(done, Dock.Right);
-        footer.Children.Add(s.selectAll);
-        footer.Children.Add(done);
-        footer.Children.Add(s.countText);
-
-        var content = new StackPanel { Margin = new Thickness(8), MinWidth = 260 };
-        content.Children.Add(new TextBlock
-        {
-            Text = Loc.T(label),
-            FontWeight = FontWeights.SemiBold,
-            FontSize = StratumTheme.BodySize,
-            Margin = new Thickness(0, 0, 0, 6),
-        });
-        content.Children.Add(s.search);
-        content.Children.Add(s.variablesHost);
-        content.Children.Add(s.listPanel);
-        content.Children.Add(footer);
-        s.popup = new OwnedPopup
-        {
-            PlacementTarget = s.toggle,
-            Placement = PlacementMode.Bottom,
-            StaysOpen = false,
-            AllowsTransparency = true,
-            Child = PopoverHost(content),
-        };
-        FocusFilterOnOpen(s.popup, s.search);
 
         s.search.TextChanged += s.OnSearchChanged;
         s.selectAll.Click += s.OnSelectAllClick;
@@ -444,5 +411,74 @@ public sealed partial class StratumControlBar : Border
         s.toggle.Checked += s.OnToggleChecked;
         s.toggle.Unchecked += s.OnDismiss;
         return new ColumnPickerHandle(s.toggle, s.RefreshSummary);
+    }
+
+    /// <summary>
+    /// The column pickers' parts: a toggle showing the label over <paramref name="summaryText"/>, and
+    /// its popover of the label, a search box, the variables, the list, and a footer of Select All,
+    /// the count and Done.
+    /// </summary>
+    private static (TextBlock, ToggleButton, TextBox, StackPanel, PickerList, TextBlock, Button, Button, OwnedPopup)
+        PickerParts(string label, string summaryText, bool pill)
+    {
+        var summary = new TextBlock
+        {
+            Text = summaryText,
+            FontSize = StratumTheme.CaptionSize,
+            Foreground = Secondary,
+            TextTrimming = TextTrimming.CharacterEllipsis,
+            MaxWidth = 200,
+        };
+        var toggle = new ToggleButton
+        {
+            Content = ControlBarFace.Pill(label, summary),
+            VerticalAlignment = VerticalAlignment.Center,
+            HorizontalContentAlignment = HorizontalAlignment.Left,
+        };
+        if (pill) ControlBarPill.Apply(toggle);
+
+        var search = new TextBox { Margin = new Thickness(0, 0, 0, 6), FontSize = StratumTheme.BodySize };
+        AutomationProperties.SetName(search, Loc.T("Search"));
+        var listPanel = new PickerList();
+        var variablesHost = new StackPanel();
+        var countText = new TextBlock
+        {
+            FontSize = StratumTheme.CaptionSize,
+            Foreground = Secondary,
+            VerticalAlignment = VerticalAlignment.Center,
+            Margin = new Thickness(8, 0, 8, 0),
+        };
+        var selectAll = new Button { Content = Loc.T("Select All"), Padding = new Thickness(8, 2, 8, 2) };
+        var done = new Button { Content = Loc.T("Done"), Padding = new Thickness(12, 2, 12, 2), IsDefault = true };
+
+        var footer = new DockPanel { Margin = new Thickness(0, 6, 0, 0), LastChildFill = true };
+        DockPanel.SetDock(selectAll, Dock.Left);
+        DockPanel.SetDock(done, Dock.Right);
+        footer.Children.Add(selectAll);
+        footer.Children.Add(done);
+        footer.Children.Add(countText);
+
+        var content = new StackPanel { Margin = new Thickness(8), MinWidth = 260 };
+        content.Children.Add(new TextBlock
+        {
+            Text = Loc.T(label),
+            FontWeight = FontWeights.SemiBold,
+            FontSize = StratumTheme.BodySize,
+            Margin = new Thickness(0, 0, 0, 6),
+        });
+        content.Children.Add(search);
+        content.Children.Add(variablesHost);
+        content.Children.Add(listPanel);
+        content.Children.Add(footer);
+        var popup = new OwnedPopup
+        {
+            PlacementTarget = toggle,
+            Placement = PlacementMode.Bottom,
+            StaysOpen = false,
+            AllowsTransparency = true,
+            Child = PopoverHost(content),
+        };
+        FocusFilterOnOpen(popup, search);
+        return (summary, toggle, search, variablesHost, listPanel, countText, selectAll, done, popup);
     }
 }

@@ -260,7 +260,8 @@ public partial class App : Application
             "Stratum", MessageBoxButton.OK, MessageBoxImage.Warning);
     }
 
-    private static readonly CrashLog.Gate _logGate = new();
+    private static string _lastMessage;
+    private static int _logCount;
     private static bool _benignLogged;
 
     private static void Log(string source, Exception ex)
@@ -268,7 +269,9 @@ public partial class App : Application
         if (ex is null) return;
         // A message equal to the previous one is skipped, and once 201 entries are written,
         // nothing more is logged. The benign path above bypasses this cap.
-        if (!_logGate.Admit(ex.Message)) return;   // cap noise
+        if (ex.Message == _lastMessage || _logCount > 200) return;   // cap noise
+        _lastMessage = ex.Message;
+        _logCount++;
         WriteLogEntry(source, ex);
     }
 

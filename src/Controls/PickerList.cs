@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Windows;
+using System.Windows.Controls.Primitives;
 
 namespace StratumWin.Controls;
 
@@ -26,4 +27,26 @@ public sealed class PickerList : VirtualizingItemList
     /// </summary>
     public void SetRows(System.Collections.IList rows, Func<object, UIElement> rowFactory)
         => SetItems(rows, rowFactory);
+
+    /// <summary>The text of the row at an index, read by <see cref="Reset"/>.</summary>
+    public Func<int, string> RowText { get; set; } = _ => "";
+
+    /// <summary>
+    /// Installs <paramref name="count"/> index rows through <see cref="SetRows"/>, each showing
+    /// <see cref="RowText"/> with a checkmark where <paramref name="isChecked"/> holds. A pick closes
+    /// the popover holding the list, then hands the index to <paramref name="onPick"/>. The flag
+    /// both callbacks get tells whether the row is the <paramref name="selected"/> one.
+    /// </summary>
+    public void Reset(int count, int selected, Func<int, bool> isChecked,
+        Func<int, bool, bool>? isDisabled, Action<int, bool> onPick)
+        => SetRows(Enumerable.Range(0, count).Cast<object>().ToList(), item =>
+        {
+            int i = (int)item;
+            return StratumControlBar.PickRow(RowText(i), isChecked(i), () =>
+            {
+                for (DependencyObject? p = Parent; p != null; p = LogicalTreeHelper.GetParent(p))
+                    if (p is Popup popup) { popup.IsOpen = false; break; }
+                onPick(i, i == selected);
+            }, null, isDisabled?.Invoke(i, i == selected) ?? false);
+        });
 }

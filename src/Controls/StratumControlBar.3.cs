@@ -71,6 +71,7 @@ public sealed partial class StratumControlBar : Border
         Func<string, string> show = n => n;
 
         var shown = new List<string>();
+        listPanel.RowText = i => show(shown[i]);
         void Refill()
         {
             string filter = search.Text.Trim();
@@ -81,7 +82,7 @@ public sealed partial class StratumControlBar : Border
                 || show(c).Contains(filter, StringComparison.OrdinalIgnoreCase)).ToList();
             // The callback indexes shown as it is when the row is picked. That matches the rows
             // only because Reset runs again on every filter change.
-            FillIndexRows(listPanel, shown.Count, i => show(shown[i]), _ => false, null, i =>
+            listPanel.Reset(shown.Count, -1, _ => false, null, (i, _) =>
             {
                 // The popover is closed before onAdd runs, so a handler that changes the bar or
                 // reopens a picker does not find this popover still open.
@@ -177,6 +178,7 @@ public sealed partial class StratumControlBar : Border
         }, icon: false);
 
         var listPanel = new PickerList(maxHeight: 320);
+        listPanel.RowText = i => items[i];
 
         var content = new StackPanel { Margin = new Thickness(8), MinWidth = 160 };
         content.Children.Add(new TextBlock { Text = Loc.T(label), FontWeight = FontWeights.SemiBold,
@@ -207,8 +209,9 @@ public sealed partial class StratumControlBar : Border
             // The list is rebuilt on each open so the checkmark follows current. The highlighted
             // index passed here is still the original selected, not current. With an empty list
             // nothing can be picked, so items[i] is never reached with -1.
-            FillIndexRows(listPanel, items.Count, i => items[i], i => i == current, isDisabled,
-                i => { popup.IsOpen = false; current = i; value.Text = items[i]; onChange(i); });
+            listPanel.Reset(items.Count, selected, i => i == current,
+                (i, sel) => isDisabled?.Invoke(i) ?? false,
+                (i, b) => { current = i; value.Text = items[i]; onChange(i); });
             popup.IsOpen = true;
         };
         toggle.Unchecked += (_, _) => popup.IsOpen = false;
@@ -309,7 +312,7 @@ public sealed partial class StratumControlBar : Border
             void Add(string text, bool enabled, Action onClick)
             {
                 var item = new MenuItem { Padding = new Thickness(12, 6, 12, 6) };
-                item.Header = new TextBlock { Text = text, TextTrimming = TextTrimming.CharacterEllipsis };
+                ItemText.SetTruncating(item, text);
                 item.IsEnabled = enabled;
                 // The popover closes before the action runs, so an action that opens a dialog or
                 // another popover does not compete with this one.
@@ -376,6 +379,7 @@ public sealed partial class StratumControlBar : Border
         var handle = new MenuPickerHandle(toggle, value, list, current);
 
         var listPanel = new PickerList(maxHeight: 320);
+        listPanel.RowText = i => list[i];
 
         var content = new StackPanel { Margin = new Thickness(8), MinWidth = 160 };
         content.Children.Add(new TextBlock { Text = Loc.T(label), FontWeight = FontWeights.SemiBold,
@@ -402,8 +406,8 @@ public sealed partial class StratumControlBar : Border
             if (Environment.TickCount - lastClosed < 250) { toggle.IsChecked = false; return; }
             // The selection is read from the handle on each open, so changes made from code
             // through the handle show up the next time the list opens.
-            FillIndexRows(listPanel, list.Count, i => list[i], i => i == handle.SelectedIndex, null,
-                i => { popup.IsOpen = false; handle.SetSelected(i); onChange(i); });
+            listPanel.Reset(list.Count, handle.SelectedIndex, i => i == handle.SelectedIndex, null,
+                (i, b) => { handle.SetSelected(i); onChange(i); });
             popup.IsOpen = true;
         };
         toggle.Unchecked += (_, _) => popup.IsOpen = false;

@@ -312,17 +312,6 @@ public sealed partial class StratumControlBar : Border
     /// <summary>The − and + of a bar stepper.</summary>
     private static Button PopupButton(string glyph) => EmoButton(glyph);
 
-    /// <summary>Fills a picker list with one check row per index; <paramref name="onPick"/> gets the index.</summary>
-    private static void FillIndexRows(PickerList list, int count, Func<int, string> text, Func<int, bool> isChecked,
-        Func<int, bool>? isDisabled, Action<int> onPick)
-    {
-        list.SetRows(Enumerable.Range(0, count).Cast<object>().ToList(), item =>
-        {
-            int i = (int)item;
-            return PickRow(text(i), isChecked(i), () => onPick(i), null, isDisabled?.Invoke(i) ?? false);
-        });
-    }
-
     // ------------------ The column picker ------------------
 
     /// <summary>

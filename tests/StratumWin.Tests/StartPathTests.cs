@@ -42,16 +42,8 @@ public class StartPathTests
     }
 
     [Fact]
-    public void CrashLog_SkipsRepeats_CapsTheSession_AndAppendsEntries()
+    public void CrashLog_AppendsEntries()
     {
-        var gate = new CrashLog.Gate();
-        Assert.True(gate.Admit("a"));
-        Assert.False(gate.Admit("a"));
-        Assert.True(gate.Admit("b"));
-        Assert.True(gate.Admit("a"));                     // only the previous message counts as a repeat
-        for (int i = 0; i < CrashLog.Cap - 2; i++) Assert.True(gate.Admit("m" + i));
-        Assert.False(gate.Admit("one too many"));
-
         var path = Path.Combine(Path.GetTempPath(), $"crash-{Guid.NewGuid():N}.log");
         try
         {

@@ -266,6 +266,7 @@ public sealed partial class GalleryChartView : DockPanel, IChartImageSource
         // This handler is never removed, so the gallery receives events from every cell it has
         // realized for as long as those cells live.
         canvas.PlotSpanChanged += ScheduleHeadingLayout;
+        canvas.EnableMarquee = true;
         ConfigureCell?.Invoke(index, canvas);
         var frame = new Border
         {

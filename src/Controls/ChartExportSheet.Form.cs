@@ -172,8 +172,8 @@ public sealed partial class ChartExportSheet
         var figure = ShowsPrintFigure ? PrintFigure() : null;
         if (MontageTabPictures(fmt) is { } montage)
         {
-            // A print figure's width and dpi set the pictures' width in pixels.
-            if (figure is { } f) scale = f.PixelsWide / layout.CanvasWidth;
+            // A print figure's scale sets the pictures' pixels, and its dpi their tag.
+            if (figure is { } f) scale = (float)f.Scale;
             if (WriteMontageTabPictures(montage, dlg.FileName, ext, layout.CanvasWidth, layout.CanvasHeight, scale, fmt, figure))
                 Finished();
             return;

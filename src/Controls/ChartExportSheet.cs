@@ -224,7 +224,7 @@ public sealed partial class ChartExportSheet : Window
             page =>
                 PrintPageRenderer.EncodeBitmap(montage.PageChromes[page],
                     cw, ch, scale, fmt,
-                    PrintPageRenderer.PanelDrawer(montage, page, renderScale: figure?.SuperSampling ?? 1, colors: PrintFilterStyle.None)),
+                    PrintPageRenderer.PanelDrawer(montage, page, renderScale: figure?.SuperSampling ?? 1, colors: PrintFilterStyle.None), figure?.TaggedDpi),
             File.WriteAllBytes);
         var warning = GalleryPageWriter.WarningFor(result, n, Loc.T);
         if (warning != null) Warn(warning);

@@ -49,7 +49,7 @@ public static partial class PrintPageRenderer
         return pages;
     }
 
-    public static byte[] EncodeBitmap(ResolvedChrome chrome, float pageW, float pageH, float scale, string format, ContentDrawer draw)
+    public static byte[] EncodeBitmap(ResolvedChrome chrome, float pageW, float pageH, float scale, string format, ContentDrawer draw, double? dpi = null)
     {
         // SVG output is vector and ignores scale; only raster formats use the surface below.
         if (SvgEncoder.Handles(format))
@@ -73,7 +73,7 @@ public static partial class PrintPageRenderer
         Render(canvas, pageW, pageH, chrome, draw, TitleSizeNow());
         canvas.Flush();   // GPU surfaces draw lazily; the pixels aren't there until flushed
         using var image = surface.Snapshot();
-        return RasterEncoder.Encode(image, format, scale);
+        return dpi is { } d ? RasterEncoder.Encode(image, format, d, d) : RasterEncoder.Encode(image, format, scale);
     }
 
     /// <summary>Multi-page PDF via SkDocument (vector — no rasterization). One page per entry

@@ -19,6 +19,7 @@ public sealed partial class CorrespondenceMapPanel
         _chart.EnableMarquee = zoom;
         _chart.Builder = (w, h) => BuildDisplayList(w, h) ?? new();
         _chart.HitTester = tooltips ? HitTestChart : null;
+        _chart.EnableRowMarking(Ds, _analysisId, Ds.CorrespondenceMapRowMarker(_analysisId));
         _contentHost.Content = _chart;
         ComputeInspectorConfig();
         if (_inspectorVisible) ConfigureInspector();

@@ -56,6 +56,11 @@ public sealed partial class TreemapPanel
         if (_galleryActive)
         {
             _galleryPanelDisplay = keys.ConvertAll(k => (k.Raw, k.Display));
+            _galleryView.ConfigureCell = (i, cell) =>
+            {
+                if (i < keys.Count) cell.EnableRowMarking(Ds, _analysisId,
+                    Ds.TreemapRowMarker(_analysisId, keys[i].Raw, keys[i].Display, Thumbnails.GalleryCell));
+            };
             _galleryView.SetCells(
                 keys.ConvertAll<Func<double, double, List<DrawOp>>>(k => (w, h) =>
                     Ds.TreemapDisplayList(w, h, _analysisId, k.Raw, k.Display, Thumbnails.GalleryCell) ?? new()),
@@ -71,6 +76,8 @@ public sealed partial class TreemapPanel
             _galleryPanelDisplay = new();
             _chart.Builder = ChartDisplayList;
             _chart.HitTester = (px, py, w, h) => Ds.TreemapHitTest(w, h, px, py, _analysisId);
+            _chart.EnableMarquee = true;
+            _chart.EnableRowMarking(Ds, _analysisId, Ds.TreemapRowMarker(_analysisId));
             _contentHost.Content = _chart;
         }
         ComputeInspectorConfig(category);

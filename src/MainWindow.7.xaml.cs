@@ -196,7 +196,7 @@ public partial class MainWindow : Window, IMontageHost
             {
                 // DoDragDrop blocks until the drop completes; the payload carries only the card id
                 // under the card drag format.
-                DragDrop.DoDragDrop(source, new DataObject(CardDragFormat, cardId), DragDropEffects.Move | DragDropEffects.Copy);
+                DragDrop.DoDragDrop(source, new DataObject(CardDragFormat, cardId), DragDropEffects.Move);
             }
             finally
             {

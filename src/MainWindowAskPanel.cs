@@ -165,7 +165,7 @@ public partial class MainWindow : Window, IMontageHost
         data.SetData(CardDragFormat, cardId);
         // DoDragDrop blocks until the drop ends. The finally block clears the drop indicators and
         // the drag state even if the drop throws.
-        try { DragDrop.DoDragDrop(source, data, DragDropEffects.Move | DragDropEffects.Copy); }
+        try { DragDrop.DoDragDrop(source, data, DragDropEffects.Move); }
         finally { HideSidebarIndicator(); HideCanvasDropBand(); CardDrag.End(); }
     }
 

@@ -98,13 +98,13 @@ public sealed partial class MontagePanel
         prompt.DragOver += (_, e) =>
         {
             e.Handled = true;
-            e.Effects = Can() ? DragDropEffects.Copy : DragDropEffects.None;
+            e.Effects = Can() ? DragDropEffects.Move : DragDropEffects.None;
         };
         prompt.Drop += (_, e) =>
         {
             e.Handled = true;
             bool done = Can() && MontageApi.Add(Handle, Id, CardDrag.CardId!, Prefs);
-            e.Effects = done ? DragDropEffects.Copy : DragDropEffects.None;
+            e.Effects = done ? DragDropEffects.Move : DragDropEffects.None;
             // The panes are laid out after the drop returns, while the drag source may still be finishing.
             if (done) _ = Dispatcher.BeginInvoke(TreeChanged);
         };

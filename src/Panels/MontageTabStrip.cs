@@ -140,7 +140,7 @@ internal sealed partial class MontageTabStrip : Border
             e.Handled = true;
             bool accept = can();
             SetBand(accept);
-            e.Effects = accept ? DragDropEffects.Copy : DragDropEffects.None;
+            e.Effects = accept ? DragDropEffects.Move : DragDropEffects.None;
         };
         target.DragLeave += (_, _) => SetBand(false);
         target.Drop += (_, e) =>
@@ -148,7 +148,7 @@ internal sealed partial class MontageTabStrip : Border
             e.Handled = true;
             SetBand(false);
             if (!perform()) { e.Effects = DragDropEffects.None; return; }
-            e.Effects = DragDropEffects.Copy;
+            e.Effects = DragDropEffects.Move;
             // The tab rebuild is queued rather than run inside Drop, since it clears the row that
             // holds the button still handling this event.
             _ = Dispatcher.BeginInvoke(() => _m.TabsChanged(structural: true));

@@ -554,6 +554,7 @@ namespace StratumWin
         public void RunMontageFunction(string montageId, string function, string label,
             Dictionary<string, string> values)
         {
+            if (LockedFeaturePanel.LockingWorkflows() != null) { ShowWorkflowPane(); return; }
             if (_dataset is { } ds)
                 WorkflowFunctionButton.Press(this, this, ds, montageId, function, label, values);
         }

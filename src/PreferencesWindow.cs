@@ -29,7 +29,7 @@ internal sealed class PreferencesWindow : Window
 
     private static PreferencesWindow? _open;
 
-    private readonly Preferences _prefs = Preferences.Load();
+    private Preferences _prefs = Preferences.Load();
     private readonly PreferenceEditPipeline _pipeline;
     private readonly TabControl _tabs = new() { Margin = new Thickness(8) };
 
@@ -39,7 +39,7 @@ internal sealed class PreferencesWindow : Window
         Width = 640;
         Height = 600;
         WindowStartupLocation = WindowStartupLocation.CenterOwner;
-        _pipeline = new PreferenceEditPipeline(Persist, _prefs.ApplyToEngine, Repaint,
+        _pipeline = new PreferenceEditPipeline(Persist, () => _prefs.ApplyToEngine(), Repaint,
             new DispatcherSettleScheduler(), TimeSpan.FromMilliseconds(250));
         foreach (var page in new[] { Loc.T("General"), Loc.T("Numbers"), Loc.T("Charts"), Loc.T("Datasheet"), Loc.T("Ask Stratum") })
             _tabs.Items.Add(new TabItem { Header = page, Content = BuildPage(page) });
@@ -158,8 +158,11 @@ internal sealed class PreferencesWindow : Window
         }
     }
 
+    /// <summary>An edit loads the saved settings afresh and changes only its own, so what the program
+    /// saved while the window was open (consent answers, dock widths, trusted code) is kept.</summary>
     private void Commit(PreferenceScope scope, Action change)
     {
+        _prefs = Preferences.Load();
         change();
         _pipeline.Edit(scope, incidental: false);
     }

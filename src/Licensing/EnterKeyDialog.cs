@@ -73,7 +73,7 @@ namespace StratumWin.Licensing
             var failure = await _m.ActivateKeyAsync(_key.Text);
             if (failure is null)
             {
-                DialogResult = true;
+                if (IsLoaded) DialogResult = true;
                 return;
             }
             _error.Text = failure;

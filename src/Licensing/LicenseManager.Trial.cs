@@ -79,7 +79,8 @@ public sealed partial class LicenseManager
             _provisional?.StartedAt, cancel);
         if (!response.TrialAllowed || string.IsNullOrEmpty(response.LicenseKey))
             throw LicensingException.Backend(LicensingErrorCode.TrialAlreadyUsed, "trial not allowed");
-        if (BundledEula(response.CurrentEulaVersion, response.CurrentEulaSha256s) is { } eula)
+        if (BundledEula(response.CurrentEulaVersion, response.CurrentEulaSha256s,
+            response.Edition ?? LicenseEdition.Trial) is { } eula)
             await _api.EulaAccept(response.LicenseKey, _fingerprint, eula.Version, eula.Sha256, eula.Locale,
                 false, Loc.Locale, MarketingConsent.Region, MarketingConsent.DefaultOptInForCurrentRegion, cancel);
         return await KeepVerifiedKeyAsync(response.LicenseKey, cancel);
@@ -204,16 +205,24 @@ public sealed partial class LicenseManager
     }
 
     /// <summary>
-    /// The bundled EULA for the UI language: of the version the server requires, verified against its
-    /// per-locale hashes, when it named them; else of this build's version. Null when none ships.
+    /// The bundled EULA for the UI language: of the version the server requires, verified in BestBundled's
+    /// locale order against the hash the server's per-edition map gives <paramref name="edition"/>, when it
+    /// named hashes (an edition it does not name verifies none); else of this build's version. Null when none ships.
     /// </summary>
-    private static EulaDocument? BundledEula(string? version, Dictionary<string, string>? hashes) =>
-        EulaDocument.BestBundled(version ?? LicensingConfig.BundledEulaVersion, hashes ?? new Dictionary<string, string>());
+    private static EulaDocument? BundledEula(string? version, Dictionary<string, string>? hashes, LicenseEdition edition)
+    {
+        var byLocale = new Dictionary<string, string>();
+        if (hashes is { Count: > 0 })
+            byLocale[EulaDocument.LocaleResolver()] = byLocale[ie.bmd.bp()] =
+                hashes.GetValueOrDefault(LicensingEnumMaps.Edition[edition], "");
+        return EulaDocument.BestBundled(version ?? LicensingConfig.BundledEulaVersion, byLocale);
+    }
 
     /// <summary>The EULA awaiting acceptance, with the key it binds; null when none is pending or none ships.</summary>
     public PendingEula? PendingEula =>
         Gate.Kind == LicenseGate.GateKind.NeedsEula && _key is { } key
-        && BundledEula(_lastValidation?.Eula?.Version, _lastValidation?.Eula?.CurrentEulaSha256s) is { } document
+        && BundledEula(_lastValidation?.Eula?.Version, _lastValidation?.Eula?.CurrentEulaSha256s,
+            _entitlement?.Edition ?? _cache.LastKnownEdition ?? LicenseEdition.Unknown) is { } document
             ? new PendingEula(document, key)
             : null;
 

@@ -64,7 +64,7 @@ public partial class MainWindow : Window, IMontageHost {
         p.Changed += OnOrganizeChanged;
         p.SelectCardRequested += id => SelectCard(id);
         p.SetCard(InspectorCardId(), true);
-        p.CloseRequested += () => OrganizeButton.IsChecked = false;
+        p.CloseRequested += CloseOrganizeDock;
         return p;
     }
 

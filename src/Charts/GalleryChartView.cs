@@ -280,7 +280,7 @@ public sealed partial class GalleryChartView : DockPanel, IChartImageSource
         };
         // Each frame captures its own index, so the click reports the model position and not the
         // visual slot.
-        frame.MouseLeftButtonUp += (_, _) => CellClicked?.Invoke(index);
+        frame.AddHandler(UIElement.MouseLeftButtonUpEvent, new System.Windows.Input.MouseButtonEventHandler((_, _) => CellClicked?.Invoke(index)), handledEventsToo: true);
         return frame;
     }
 

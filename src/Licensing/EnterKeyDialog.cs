@@ -12,6 +12,7 @@ namespace StratumWin.Licensing
         private readonly TextBox _key;
         private readonly TextBlock _error;
         private readonly Button _activate;
+        private bool _closed;       // the window has closed
 
         /// <summary>
         /// The key box, its error line, and Activate / Cancel. Activate closes the dialog with true
@@ -64,6 +65,7 @@ namespace StratumWin.Licensing
             root.Children.Add(buttons);
             Content = root;
             Loaded += (_, _) => _key.Focus();
+            Closed += (_, _) => _closed = true;
         }
 
         private async void OnActivate(object sender, RoutedEventArgs e)
@@ -73,7 +75,7 @@ namespace StratumWin.Licensing
             var failure = await _m.ActivateKeyAsync(_key.Text);
             if (failure is null)
             {
-                if (IsLoaded) DialogResult = true;
+                if (!_closed) DialogResult = true;
                 return;
             }
             _error.Text = failure;

@@ -124,7 +124,7 @@ public sealed partial class LicenseAccountPanel : ScrollViewer
             var choose = NavyButtons.Navy("SubEndedCardSeePlans");
             choose.HorizontalAlignment = HorizontalAlignment.Left;
             choose.IsEnabled = !_working;
-            choose.Click += (_, _) => new PurchaseOptionsDialog(_m, _m.AccountEmail, [CheckoutIntent.NewStandard, CheckoutIntent.NewPro]) { Owner = _owner }.ShowDialog();
+            choose.Click += (_, _) => ShowPurchase(new PurchaseOptionsDialog(_m, _m.AccountEmail, [CheckoutIntent.NewStandard, CheckoutIntent.NewPro]) { Owner = _owner });
 
             panel.Children.Add(Section("SettingsUpdatesCardTitle",
                 InfoRow("SettingsAccountStatus", BuildStatusText()),
@@ -187,7 +187,7 @@ public sealed partial class LicenseAccountPanel : ScrollViewer
             var upgrade = NavyButtons.Navy(_m.Edition == LicenseEdition.Free ? "SettingsGoPro" : "SettingsUpgradeToPro");
             upgrade.HorizontalAlignment = HorizontalAlignment.Left;
             upgrade.IsEnabled = !_working;
-            upgrade.Click += (_, _) => new PurchaseOptionsDialog(_m, null, upgradeIntents) { Owner = _owner }.ShowDialog();
+            upgrade.Click += (_, _) => ShowPurchase(new PurchaseOptionsDialog(_m, null, upgradeIntents) { Owner = _owner });
             actions.Add(upgrade);
         }
         if (_m.LicenseType == LicenseType.Subscription && !_m.SubscriptionEnded)
@@ -204,7 +204,7 @@ public sealed partial class LicenseAccountPanel : ScrollViewer
         actions.Add(AccountLink("SettingsBuyNewLicense", async () =>
         {
             var dialog = new PurchaseOptionsDialog(_m, _m.AccountEmail, [CheckoutIntent.NewStandard, CheckoutIntent.NewPro]) { Owner = _owner };
-            dialog.ShowDialog();
+            ShowPurchase(dialog);
         }));
 
         var deactivate = NavyButtons.Navy("SettingsDeactivateThisComputer");
@@ -237,6 +237,14 @@ public sealed partial class LicenseAccountPanel : ScrollViewer
     /// Stores the text and its colour flag and re-renders; the message stays until another message
     /// replaces it.
     /// </summary>
+    // The purchase dialog can send the user to key entry, which opens only after it has closed,
+    // as the gate does.
+    private void ShowPurchase(PurchaseOptionsDialog dialog)
+    {
+        dialog.ShowDialog();
+        if (dialog.RequestedEnterKey) new EnterKeyDialog(_m) { Owner = _owner }.ShowDialog();
+    }
+
     private void ShowMessage(string message, bool isError)
     {
         _message = message;

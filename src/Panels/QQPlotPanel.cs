@@ -269,9 +269,9 @@ public sealed partial class QQPlotPanel : AnalysisPanel
     internal static void SetShown(FrameworkElement c, bool show)
     {
         var vis = show ? Visibility.Visible : Visibility.Collapsed;
-        // A checkbox is hidden by itself. Other controls hide through their parent so any label
-        // wrapper goes too; a null control is ignored.
-        if (c is CheckBox)
+        // A checkbox or pill (any toggle) is hidden by itself. Other controls hide through their
+        // parent so any label wrapper goes too; a null control is ignored.
+        if (c is System.Windows.Controls.Primitives.ToggleButton)
         {
             c.Visibility = vis;
             return;

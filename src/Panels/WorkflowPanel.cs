@@ -48,9 +48,9 @@ public sealed class WorkflowPanel : Border
         _record.Click += (_, _) => { _document.RecordWorkflow(_record.IsChecked == true); Poll(); };
         var bar = new WrapPanel { Margin = new Thickness(8, 0, 8, 6) };
         bar.Children.Add(_record);
-        bar.Children.Add(Tool("New", () => WorkflowSaving.StartNew(_window, _document, _ds)));
-        bar.Children.Add(Tool("Open…", () => WorkflowSaving.Open(_window, _document, _ds)));
-        bar.Children.Add(Tool("Save", () => WorkflowSaving.Save(_window, _document, _ds)));
+        bar.Children.Add(Tool("New", () => { WorkflowSaving.StartNew(_window, _document, _ds); Poll(); }));
+        bar.Children.Add(Tool("Open…", () => { WorkflowSaving.Open(_window, _document, _ds); Poll(); }));
+        bar.Children.Add(Tool("Save", () => { WorkflowSaving.Save(_window, _document, _ds); Poll(); }));
         bar.Children.Add(Tool("Check", () => WorkflowRunFlow.Check(_window, _ds, _document.WorkflowText, _document.WorkflowPath, Say)));
         bar.Children.Add(Tool("Run", Run));
         DockPanel.SetDock(bar, Dock.Top);

@@ -714,6 +714,10 @@ public partial class MainWindow : Window, IMontageHost
         {
             refresh.RefreshFromData();
         }
+        else if (item.NeedsDataRefresh && item.Content is DatasheetView sheet)
+        {
+            sheet.Refresh(rows: true);
+        }
         item.NeedsDataRefresh = false;
         DetailHost.Content = item.Content;
         AfterCardShown(item);

@@ -400,7 +400,7 @@ public partial class MainWindow : Window, IMontageHost {
         {
             if (current.Content is DatasheetView datasheet)
             {
-                if (!rebuildGrid) datasheet.Refresh();
+                if (!rebuildGrid) datasheet.Refresh(rows: deliberate);  // an Organize change may reorder or filter rows
             }
             else if (!content && CardViewMoved(current))
             {
@@ -417,7 +417,7 @@ public partial class MainWindow : Window, IMontageHost {
         }
         RefreshCardFilterChrome();
         foreach (var item in SidebarList.Items.OfType<WorkspaceItem>())
-            if (item != SidebarList.SelectedItem && item.Content is AnalysisPanel)
+            if (item != SidebarList.SelectedItem && item.Content is AnalysisPanel or DatasheetView)
                 item.NeedsDataRefresh = true;
         ScheduleThumbnailRefresh(deliberate: deliberate);
     }

@@ -158,9 +158,10 @@ public partial class MainWindow
             new Controls.StackColumnsDialog(ds, seed, card.FollowUp, ReportFollowUp, card.Stack) { Owner = this }.ShowDialog();
         else if (card.DataCommand == "addColumn")
         {
-            if (new Controls.AddColumnDialog(ds, card.Derive?.Then, card.Derive?.Name, ReportFollowUp) { Owner = this }.ShowDialog() == true)
+            if (new Controls.AddColumnDialog(ds, card.Derive?.Then, card.Derive?.Name, ReportFollowUp, card.Derive?.Expression) { Owner = this }.ShowDialog() == true)
                 AfterColumnsAdded();
         }
+        else if (seed.Count > 0) Datasheet()?.RunColumnsCommand(card.DataCommand, seed);
         else Datasheet()?.RunColumnsCommand(card.DataCommand);
     }
 

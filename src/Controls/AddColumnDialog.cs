@@ -34,8 +34,9 @@ public sealed class AddColumnDialog : Window
     /// <summary>A name, a storage type, an optional formula and whether the column is an identifier.
     /// <paramref name="then"/> is an Ask plan to run once the column exists, with
     /// <paramref name="plannedName"/> the name it planned; its line goes to
-    /// <paramref name="reportFollowUp"/>.</summary>
-    public AddColumnDialog(Dataset ds, string? then = null, string? plannedName = null, Action<AskFollowUpMade>? reportFollowUp = null)
+    /// <paramref name="reportFollowUp"/>. <paramref name="formula"/> fills the formula box (an Ask
+    /// derive's expression).</summary>
+    public AddColumnDialog(Dataset ds, string? then = null, string? plannedName = null, Action<AskFollowUpMade>? reportFollowUp = null, string? formula = null)
     {
         _ds = ds;
         _then = then ?? "";
@@ -46,7 +47,7 @@ public sealed class AddColumnDialog : Window
         _type = new ComboBox { HorizontalAlignment = HorizontalAlignment.Left, MinWidth = 180 };
         foreach (var (title, tag) in Types) _type.Items.Add(new ComboBoxItem { Content = title, Tag = tag });
         _type.SelectedIndex = 0;
-        _formula = new TextBox { AcceptsReturn = true, TextWrapping = TextWrapping.Wrap, Height = 64,
+        _formula = new TextBox { Text = formula ?? "", AcceptsReturn = true, TextWrapping = TextWrapping.Wrap, Height = 64,
             VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
         _identifier = new CheckBox { Content = Loc.T("Column identifier"), Margin = new Thickness(0, 4, 0, 0) };
         _status = new TextBlock { TextWrapping = TextWrapping.Wrap, VerticalAlignment = VerticalAlignment.Center };

@@ -36,6 +36,10 @@ public sealed partial class DatasheetView
     /// <summary>Runs a data-menu column command on the cursor's column and the selected columns.</summary>
     public void RunColumnsCommand(string tag) => RunColumnsCommand(tag, CursorColumn, SelectedColumns());
 
+    /// <summary>Runs a data-menu column command on <paramref name="columns"/> (an Ask card's), the
+    /// first taking the cursor's place.</summary>
+    public void RunColumnsCommand(string tag, IReadOnlyList<int> columns) => RunColumnsCommand(tag, columns[0], columns);
+
     /// <summary>The columns the selected cells are in (or the Navigator's selection while it shows),
     /// else the cursor's column.</summary>
     private IReadOnlyList<int> SelectedColumns()

@@ -116,18 +116,19 @@ public sealed partial class DatasheetView : UserControl
     }
 
     /// <summary>Reads the dataset again after a change: new columns rebuild the grid's columns, a new
-    /// row count its rows, otherwise the shown rows re-read their cells.</summary>
-    public void Refresh() => Reread(false);
+    /// row count or <paramref name="rows"/> (the row order or filter may have changed) its rows,
+    /// otherwise the shown rows re-read their cells.</summary>
+    public void Refresh(bool rows = false) => Reread(false, rows);
 
     /// <summary>As <see cref="Refresh"/>; <paramref name="columns"/> rebuilds the grid's columns even
     /// when the column set kept its identity (a type, label or identifier changed).</summary>
-    private void Reread(bool columns)
+    private void Reread(bool columns, bool rows = false)
     {
         if (_ds == null) return;
         // The dataset's row count and column lists are read again, since they are cached.
         _ds.RefreshColumns();
         if (columns || _ds.ColumnsHashKey != _columnsKey) BuildColumns();
-        if (_ds.RowCount != _rowCount) ResetRows();
+        if (rows || _ds.RowCount != _rowCount) ResetRows();
         else foreach (var p in RealizedRows()) { p.NotifyChanged(); p.NotifyMarkChanged(); p.NotifyStyleChanged(); }
         if (_navigatorShown) _navigator.Refresh();
         else _navigatorStale = true;
@@ -158,7 +159,7 @@ public sealed partial class DatasheetView : UserControl
 
     private void AfterReplay()
     {
-        Reread(true);
+        Reread(true, rows: true);
         DataChanged?.Invoke();
     }
 

@@ -99,7 +99,7 @@ namespace StratumWin.Controls
         private static Brush Frozen(Brush b) { b.Freeze(); return b; }
 
         /// <summary>True while the row is selected. Reads the native flag per get like IsMarked; refresh via NotifyRowSelectionChanged.</summary>
-        public bool IsRowSelected => _ds.DatasheetRowIsSelected(AbsoluteRow);
+        public bool IsRowSelected => _ds.DatasheetRowIsSelected(DisplayRow);
 
         public void NotifyRowSelectionChanged() => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsRowSelected)));
 

@@ -219,6 +219,7 @@ public static class CardFilterApi
     /// <summary>
     /// The order the card presents its freshly built report tables in: entry i is the given
     /// position of the table that goes to slot i. Null when there is no card or no usable answer.
+    /// Each given table first takes the card's column labels, headers and notes from the answer.
     /// </summary>
     public static IReadOnlyList<int>? PresentReportTables(IntPtr ds, string card,
         IReadOnlyList<(string Key, ReportTable Table)> tables)
@@ -226,7 +227,13 @@ public static class CardFilterApi
         if (card.Length == 0) return null;
         var json = JsonSerializer.Serialize(
             tables.Select(t => new { key = t.Key, table = t.Table.Materialize() }), WriteOpts);
-        var order = Read<List<int>>(Take(ReportTablesPresent(ds, card, json)));
+        var answer = Read<TablesAnswer>(Take(ReportTablesPresent(ds, card, json)));
+        for (var i = 0; i < tables.Count; i++)
+        {
+            if (i < answer.labels.Count && i < answer.headers.Count) Relabel(tables[i].Table, answer.labels[i], answer.headers[i]);
+            if (i < answer.notes.Count) tables[i].Table.Footnotes = answer.notes[i];
+        }
+        var order = answer.order;
         return order.Count == tables.Count && order.All(i => i >= 0 && i < tables.Count) ? order : null;
     }
 

@@ -233,10 +233,6 @@ public sealed partial class LicenseAccountPanel : ScrollViewer
         Content = panel;
     }
 
-    /// <summary>
-    /// Stores the text and its colour flag and re-renders; the message stays until another message
-    /// replaces it.
-    /// </summary>
     // The purchase dialog can send the user to key entry, which opens only after it has closed,
     // as the gate does.
     private void ShowPurchase(PurchaseOptionsDialog dialog)
@@ -245,6 +241,10 @@ public sealed partial class LicenseAccountPanel : ScrollViewer
         if (dialog.RequestedEnterKey) new EnterKeyDialog(_m) { Owner = _owner }.ShowDialog();
     }
 
+    /// <summary>
+    /// Stores the text and its colour flag and re-renders; the message stays until another message
+    /// replaces it.
+    /// </summary>
     private void ShowMessage(string message, bool isError)
     {
         _message = message;

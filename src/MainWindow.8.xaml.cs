@@ -26,7 +26,8 @@ public partial class MainWindow : Window, IMontageHost {
 	sealed class RenameTabDialog : Window {
 		private readonly TextBox _name;
 		public string TabName => _name.Text;
-		/// <summary>The tab's title above a field holding its name, with Cancel and OK.</summary>
+		/// <summary>The tab's name above a field holding its title (its name while it has none), with
+		/// Cancel and OK.</summary>
 		public RenameTabDialog(string title, string name) {
 			Title = Loc.T("Rename Tab");
 			Width = 360;
@@ -34,14 +35,14 @@ public partial class MainWindow : Window, IMontageHost {
 			ResizeMode = ResizeMode.NoResize;
 			WindowStartupLocation = WindowStartupLocation.CenterOwner;
 			ShowInTaskbar = false;
-			_name = new TextBox { Text = name, Margin = new Thickness(0, 4, 0, 0) };
+			_name = new TextBox { Text = title.Length > 0 ? title : name, Margin = new Thickness(0, 4, 0, 0) };
 			var cancel = new Button { Content = Loc.T("Cancel"), MinWidth = 80, IsCancel = true, Margin = new Thickness(0, 0, 8, 0) };
 			var ok = new Button { Content = Loc.T("OK"), MinWidth = 80, IsDefault = true };
 			ok.Click += (_, _) => Ok();
 			Content = new StackPanel {
 				Margin = new Thickness(16),
 				Children = {
-					new TextBlock { Text = title },
+					new TextBlock { Text = name },
 					_name,
 					new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right,
 						Margin = new Thickness(0, 12, 0, 0), Children = { cancel, ok } },

@@ -203,6 +203,7 @@ public partial class MainWindow
         WalkThroughDockHost.Child = view;
         UpdateWalkThroughDockVisibility();
         AttachTourSpotlight(view);
+        view.Start();
         GrowForDockedRail();
         App.License?.NoteOnboarding(ExploreEvent.OnboardingShown, WalkThroughView.FlavorToken(flavor));
     }

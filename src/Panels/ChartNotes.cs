@@ -165,12 +165,11 @@ namespace StratumWin.Panels
                 addRect.Visibility = addOval.Visibility = (onC || (h is { } sel3 && !ChartNotes.IsLabel(sel3.note) && !ChartNotes.HasInsetRect(sel3.note))) ? Visibility.Visible : Visibility.Collapsed;
                 // Edit and Add Arrow show only for labels or notes that already carry an arrow.
                 editNoteItem.Visibility = arrowItem.Visibility = h is { } sel4 && (ChartNotes.IsLabel(sel4.note) || ChartNotes.HasArrow(sel4.note)) ? Visibility.Visible : Visibility.Collapsed;
-                editNoteItem.IsEnabled = editable;
-                // Add Arrow is disabled for labels and for notes that already have one, so it
-                // stays enabled only when nothing was hit.
-                arrowItem.IsEnabled = !(h is { } sel5 && (ChartNotes.IsLabel(sel5.note) || ChartNotes.HasArrow(sel5.note)));
-                // Delete needs a hit, and a hit shape that touches data may only be deleted when
-                // it is also editable.
+                // Edit Note opens a hit label's editor; Add Arrow gives a hit label without an
+                // arrow one.
+                editNoteItem.IsEnabled = h is { } sel5 && ChartNotes.IsLabel(sel5.note);
+                arrowItem.IsEnabled = h is { } sel6 && ChartNotes.IsLabel(sel6.note) && !ChartNotes.HasArrow(sel6.note);
+                // Delete needs a hit: a shape always, a label only when it touches no data.
                 deleteItem.IsEnabled = h != null && (editable || !touchesData);
             };
         }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -19,6 +20,8 @@ public sealed partial class MontagePanel
     {
         public string Pane { get; set; } = "";
         public string Card { get; set; } = "";
+        /// <summary>Stops following the card's title.</summary>
+        public Action? Unwatch { get; set; }
     }
 
     /// <summary>The shown panes, by card.</summary>
@@ -151,6 +154,13 @@ public sealed partial class MontagePanel
             BorderBrush = Brushes.Transparent, Background = Brushes.White, AllowDrop = true,
         };
         var frame = new PaneFrame(border, letter, title, body, band) { Card = card };
+        // The header follows the card's title (a new column picked, a rename).
+        if (_host.CardTitleSource(card) is { } titles)
+        {
+            PropertyChangedEventHandler changed = (_, _) => title.Text = _host.CardTitle(card);
+            titles.PropertyChanged += changed;
+            frame.Unwatch = () => titles.PropertyChanged -= changed;
+        }
 
         var content = _host.PaneContent(card);
         if (content is AnalysisPanel panel)
@@ -175,6 +185,7 @@ public sealed partial class MontagePanel
     /// <summary>Gives a pane's body back: its card takes its own bar again.</summary>
     private void Release(PaneFrame frame)
     {
+        frame.Unwatch?.Invoke();
         if (frame.Body.Content is AnalysisPanel p && !IsReleased)
         {
             if (ReferenceEquals(_paneBar.Content, p.ControlBar)) _paneBar.Content = null;

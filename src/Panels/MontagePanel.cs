@@ -170,6 +170,13 @@ public sealed partial class MontagePanel : AnalysisPanel
         RaiseChanged();
     }
 
+    /// <summary>The data changed: each pane reads its data again.</summary>
+    protected override void ReloadContent()
+    {
+        foreach (var frame in _frames.Values)
+            if (frame.Body.Content is AnalysisPanel p) p.RefreshFromData();
+    }
+
     /// <summary>The montage's look changed in the inspector.</summary>
     private void StyleChanged()
     {
@@ -227,8 +234,11 @@ public sealed partial class MontagePanel : AnalysisPanel
 
     protected override void OnReleased()
     {
-        // The pane cards live on: each takes its own bar back.
+        // The pane cards live on: each takes its own bar back and leaves its pane body.
         foreach (var frame in _frames.Values)
+        {
             if (frame.Body.Content is AnalysisPanel p) p.InMontagePane = false;
+            Release(frame);
+        }
     }
 }

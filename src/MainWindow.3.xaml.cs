@@ -32,6 +32,8 @@ public partial class MainWindow
                 Loc.T("Print"), MessageBoxButton.OK, MessageBoxImage.Information);
             return;
         }
+        // A card locked by a licence exits quietly, as Export does.
+        if (LockingLicence(item) != null) return;
         if (item.Mode.Key == "grid")
         {
             MessageBox.Show(this,
@@ -651,6 +653,8 @@ private void BuildDataMenu() =>
         {
             return;
         }
+        // A card locked by a licence copies nothing, as Export does.
+        if (LockingLicence(item) != null) return;
         if (item.Mode.Key == "grid")
         {
             // On the datasheet only a plain copy copies the cell selection; a copy with a chosen
@@ -758,8 +762,10 @@ private void BuildDataMenu() =>
             {
                 return null;
             }
-            // The report is rendered at a scale of 2 for the clipboard image.
-            byte[]? png = sheet.RenderReportPng(2f);
+            // The report is rendered at a scale of 2 for the clipboard image; the sheet is closed
+            // after, as RunUnshown closes it, so an unshown sheet never lingers.
+            byte[]? png = null;
+            RunUnshown(sheet, () => png = sheet.RenderReportPng(2f));
             if (png is null)
             {
                 return null;

@@ -495,9 +495,10 @@ public sealed partial class LicenseManager
     }
 
     /// <summary>
-    /// The background: validates a stored key at once, then every tick outside Explore re-derives the
-    /// standing (so an expiry or a lapsed provisional trial takes effect), counts the provisional
-    /// trial's use, revalidates when due and offers a provisional trial to the server.
+    /// The background: validates a stored key at once, then every tick outside Explore (and its trial
+    /// invitation) re-derives the standing (so an expiry or a lapsed provisional trial takes effect),
+    /// counts the provisional trial's use, revalidates when due and offers a provisional trial to the
+    /// server.
     /// </summary>
     private async Task RunBackgroundAsync(CancellationToken stop)
     {
@@ -514,9 +515,11 @@ public sealed partial class LicenseManager
                 var now = DateTime.UtcNow;
                 var elapsed = now - lastTick;
                 lastTick = now;
-                // Explore stands until the user leaves it (a trial, a key, or quit): no re-derived
-                // standing and no unanswered validation replaces it.
-                if (Gate.Kind == LicenseGate.GateKind.Exploring) continue;
+                // Explore stands until the user leaves it (a trial, a key, or quit), and so does the
+                // trial invitation shown over it: no re-derived standing and no unanswered validation
+                // replaces either.
+                if (Gate.Kind == LicenseGate.GateKind.Exploring
+                    || (_invitedFromExplore && Gate.Kind == LicenseGate.GateKind.NeedsActivation)) continue;
                 if (_provisional is not null && _key is null)
                 {
                     await OnUi(() => CountProvisional(elapsed < TimeSpan.Zero ? TimeSpan.Zero : elapsed, now));

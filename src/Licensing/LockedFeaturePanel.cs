@@ -71,7 +71,12 @@ public static class LockedFeaturePanel
                 buy.HorizontalAlignment = HorizontalAlignment.Center;
                 buy.Margin = new Thickness(0, 16, 0, 0);
                 buy.Click += (_, _) =>
-                    new PurchaseOptionsDialog(license, license.AccountEmail, intents) { Owner = owner }.ShowDialog();
+                {
+                    var dialog = new PurchaseOptionsDialog(license, license.AccountEmail, intents) { Owner = owner };
+                    dialog.ShowDialog();
+                    // The purchase dialog can send the user to key entry, which opens only after it has closed.
+                    if (dialog.RequestedEnterKey) new EnterKeyDialog(license) { Owner = owner }.ShowDialog();
+                };
                 stack.Children.Add(buy);
                 break;
             case LockedFeatureUpgrade.SubscriptionUpgrade:

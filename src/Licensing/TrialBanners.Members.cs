@@ -78,7 +78,12 @@ public static partial class TrialBanners
         text.Inlines.Add(new Run(sentence.Before));
         var link = new Hyperlink(new Run(sentence.Link)) { Foreground = StratumTheme.AccentText };
         link.Click += (_, _) =>
-            new PurchaseOptionsDialog(m, m.AccountEmail, [CheckoutIntent.NewStandard, CheckoutIntent.NewPro]) { Owner = w }.ShowDialog();
+        {
+            var dialog = new PurchaseOptionsDialog(m, m.AccountEmail, [CheckoutIntent.NewStandard, CheckoutIntent.NewPro]) { Owner = w };
+            dialog.ShowDialog();
+            // The purchase dialog can send the user to key entry, which opens only after it has closed.
+            if (dialog.RequestedEnterKey) new EnterKeyDialog(m) { Owner = w }.ShowDialog();
+        };
         text.Inlines.Add(link);
         text.Inlines.Add(new Run(sentence.After));
         return new Border { Child = row, Padding = new Thickness(12, 6, 12, 6) };

@@ -20,7 +20,12 @@ public static partial class TrialBanners
         // With no intents given, both the standard and pro purchases are offered.
         CheckoutIntent[] actual = intents ?? [CheckoutIntent.NewStandard, CheckoutIntent.NewPro];
         button.Click += (_, _) =>
-            new PurchaseOptionsDialog(m, m.AccountEmail, actual, billing) { Owner = w }.ShowDialog();
+        {
+            var dialog = new PurchaseOptionsDialog(m, m.AccountEmail, actual, billing) { Owner = w };
+            dialog.ShowDialog();
+            // The purchase dialog can send the user to key entry, which opens only after it has closed.
+            if (dialog.RequestedEnterKey) new EnterKeyDialog(m) { Owner = w }.ShowDialog();
+        };
         return button;
     }
     static TextBlock Caption() => new() { Text = Loc.T(StringTable.Text718()), Foreground = Theming.MediumLight, VerticalAlignment = System.Windows.VerticalAlignment.Center };

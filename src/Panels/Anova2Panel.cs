@@ -121,8 +121,12 @@ namespace StratumWin.Panels
                 _factors.AddRange(discrete.Where(n => factorSel.Contains(n) && !_factors.Contains(n)));
                 Rebuild();
             }, true, 2).Button, "anova2.factors");
-            Hints.WithHint(Bar.AddColumnPicker("Covariates", numeric, _covariates, () => { SyncRobustVisibility(); Rebuild(); },
-                excluded: CovariatesExcluded).Button, "anova2.covariates");
+            // The pick is committed through the Pro lock first, as AnovaPanel's; a reverted pick does not refit.
+            CovariatesProLock covariatesLock = null;
+            var covariates = Bar.AddColumnPicker("Covariates", numeric, _covariates,
+                () => { if (covariatesLock.Commit()) { SyncRobustVisibility(); Rebuild(); } }, excluded: CovariatesExcluded);
+            covariatesLock = new CovariatesProLock(covariates.Button, _covariates);
+            Hints.WithHint(covariates.Button, "anova2.covariates");
             Bar.AddDivider();
             Hints.WithHint(Bar.AddStepper("Min Group Size", _minGroupSize, 1, 1000, OnMinGroupSizeChanged), "anova2.minGroupSize");
             Hints.WithHint(Bar.AddToggle("Interaction", _interaction, OnInteractionChanged), "anova2.interaction");

@@ -110,7 +110,7 @@ public partial class MainWindow
     }
 
     /// <summary>Data menu column commands run on the datasheet (its dialogs, its cursor and
-    /// selected columns); Filter This Card filters the selected card.</summary>
+    /// selected columns); Filter This Card filters the selected card; Rebuild rebuilds the table.</summary>
     private void RunColumnsFromMenuBar(string tag)
     {
         if (_dataset is null) return;
@@ -119,6 +119,8 @@ public partial class MainWindow
             if (CanFilterSelectedCard && SidebarList.SelectedItem is WorkspaceItem card) RunCardFilterCommand(card, tag);
             return;
         }
+        // Rebuild Table rebuilds the current table from its recipe, as the table strip's Rebuild does.
+        if (tag == "rebuildTable") { RebuildTable(_dataset.TableKey); return; }
         Datasheet()?.RunColumnsCommand(tag);
     }
 

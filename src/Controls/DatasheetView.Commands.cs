@@ -33,8 +33,10 @@ public sealed partial class DatasheetView
         public const string LinkSuffix = "Link";
     }
 
-    /// <summary>Runs a data-menu column command on the cursor's column and the selected columns.</summary>
-    public void RunColumnsCommand(string tag) => RunColumnsCommand(tag, CursorColumn, SelectedColumns());
+    /// <summary>Runs a data-menu column command on the cursor's column (the Navigator's first selected
+    /// column while it shows) and the selected columns.</summary>
+    public void RunColumnsCommand(string tag) =>
+        RunColumnsCommand(tag, _navigatorShown ? _navigator.SelectedColumns().FirstOrDefault(-1) : CursorColumn, SelectedColumns());
 
     /// <summary>Runs a data-menu column command on <paramref name="columns"/> (an Ask card's), the
     /// first taking the cursor's place.</summary>
@@ -72,7 +74,8 @@ public sealed partial class DatasheetView
     {
         if (_ds == null) return;
         var ds = _ds;
-        var owner = Window.GetWindow(this);
+        // Run from the menu bar while another card is in front, the card is in no window.
+        var owner = Window.GetWindow(this) ?? MainWindow.WindowHolding(ds);
         if (Entry(tag) is { OnTitle: not null })
         {
             _frozen = !_frozen;
@@ -149,7 +152,7 @@ public sealed partial class DatasheetView
     /// rows are read again and the change is reported.</summary>
     private void ShowThenReload(Window dialog)
     {
-        dialog.Owner = Window.GetWindow(this);
+        dialog.Owner = Window.GetWindow(this) ?? MainWindow.WindowHolding(_ds);
         if (dialog.ShowDialog() == true) AfterColumnsChanged();
     }
 

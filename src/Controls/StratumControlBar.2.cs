@@ -295,8 +295,18 @@ namespace StratumWin.Controls
                 // removed, when they are hidden.
                 SetRowEnabled(picker, shown());
                 list.Children.Add(picker);
-                var bits = mask();
-                setMask(bits);
+                // One check per statistic and a Defaults row, muted with Normality.
+                var state = new ScaleOptionsState { shown = shown, setShown = setShown, mask = mask, setMask = setMask,
+                    handle = handle, normality = normality, normalityCode = normalityCode, setNormality = setNormality };
+                foreach (var (name, bit) in BoxStatBits.All)
+                {
+                    var check = ChipCheck(name, (mask() & bit) != 0, new ScaleBitState { bit = bit, owner = state }.OnBitToggled);
+                    SetRowEnabled(check, shown());
+                    list.Children.Add(check);
+                }
+                var defaults = ChipActionRow("Defaults", () => state.OnDefaults(null, null));
+                SetRowEnabled(defaults, shown());
+                list.Children.Add(defaults);
             });
             return handle;
         }

@@ -37,6 +37,7 @@ namespace StratumWin.Panels
             TitleSection(mainHeader, first.Label);
             main.SectionKey = first.SectionKey;
             main.SectionLabel = first.Label;
+            SeedReportHidden(main, rebuild);
             main.Load(first.Table, banner);
             for (int i = 1; i < sections.Count; i++)
             {

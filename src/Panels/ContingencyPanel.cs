@@ -171,6 +171,7 @@ public sealed partial class ContingencyPanel : AnalysisPanel
         _currentBanner = b.Banner;
         _report.SectionKey = sections[0].SectionKey;
         _report.SectionLabel = sections[0].Label;
+        SeedReportHidden(_report, Rebuild);
         _report.Load(sections[0].Table, b.Banner);
         foreach (var x in sections.Skip(1))
         {

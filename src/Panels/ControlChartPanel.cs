@@ -341,7 +341,7 @@ public sealed partial class ControlChartPanel : AnalysisPanel
         var exclude = new MenuItem();
         exclude.Click += (_, _) =>
         {
-            Ds.ControlChartClearExclusions(_analysisId);
+            Ds.ControlChartToggleExclusion(_analysisId, _chart.ActualWidth, _chart.ActualHeight, _menuPoint.X, _menuPoint.Y);
             Rebuild();
         };
         var includeAll = new MenuItem { Header = Loc.T("Include All Points in Limits") };
@@ -361,7 +361,11 @@ public sealed partial class ControlChartPanel : AnalysisPanel
             // Enabled state is recomputed on every open, because exclusions change outside the
             // menu.
             var hasExclusions = Ds.ControlChartHasExclusions(_analysisId);
-            exclude.IsEnabled = hasExclusions;
+            // The point under the right-click on the drawn chart: 0 none, 1 included, 2 excluded.
+            _menuPoint = System.Windows.Input.Mouse.GetPosition(_chart);
+            int state = IsTableView() ? Ds.ControlChartExclusionState(_analysisId, _chart.ActualWidth, _chart.ActualHeight, _menuPoint.X, _menuPoint.Y) : 0;
+            exclude.Header = state == 2 ? Loc.T("Include Point in Limits") : Loc.T("Exclude Point from Limits");
+            exclude.IsEnabled = state != 0;
             includeAll.IsEnabled = hasExclusions;
         };
         _notes.AttachTo(menu);

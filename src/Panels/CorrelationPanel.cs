@@ -93,12 +93,12 @@ public sealed class CorrelationPanel : AnalysisPanel
     }
 
     /// The drill menu for a body cell: the row's parameter (its first non-empty row label) against
-    /// the column's parameter (its label).
+    /// the column's parameter (the engine's label, kept when Format relabels the column).
     ContextMenu? CellMenu(string row, string columnKey)
     {
         if (_currentReport == null || !int.TryParse(row, out int r) || r < 0 || r >= _currentReport.RowLabels.Count) return null;
         var rowVar = _currentReport.RowLabels[r].FirstOrDefault(l => l.Length > 0) ?? "";
-        var colVar = _currentReport.Columns.Find(c => c.Key == columnKey)?.Label ?? "";
+        var colVar = _currentReport.Columns.Find(c => c.Key == columnKey) is { } col ? col.EngineLabel ?? col.Label : "";
         return BuildCellContextMenu(rowVar, colVar);
     }
 

@@ -127,6 +127,9 @@ public partial class App : Application
         License = new LicenseManager();
         LocalAskClient local = LocalAskClient.FromPreferences(Preferences.Load());
         AskPanel.DefaultLocal = AskAnswererNative.LocalShips ? local : null;
+        // The saved preferences reach the engine once at start; each later edit applies them again.
+        // ApplyToEngine logs a failure and leaves the engine's defaults.
+        Preferences.Load().ApplyToEngine();
 
         // Anything other than Licensed passes through the gate before any session window.
         bool gated = License.Gate.Kind != LicenseGate.GateKind.Licensed;

@@ -297,6 +297,7 @@ public partial class MainWindow : Window, IMontageHost
         // This must come after BindCurrentTable so that _dataset refers to the new table.
         MaybePresentWalkThrough();
         WelcomeWindow.NoteDatasetsChanged();
+        WorkflowScripts.PublishOpenTables();
     }
 
     /// <summary>Presents the walk-through when one is pending or onboarding should open on its own.</summary>
@@ -595,6 +596,7 @@ public partial class MainWindow : Window, IMontageHost
         _document = null;
         _dataset = null;
         WelcomeWindow.NoteDatasetsChanged();
+        WorkflowScripts.PublishOpenTables();
     }
 
     /// <summary>Saves to the .stratum file the dataset came from, or to a path the user picks.</summary>

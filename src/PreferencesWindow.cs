@@ -3,8 +3,10 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 using StratumWin.Licensing;
 using StratumWin.Model;
+using StratumWin.Native;
 
 namespace StratumWin;
 
@@ -103,6 +105,7 @@ internal sealed class PreferencesWindow : Window
     private FrameworkElement? Editor(PropertyInfo property, PreferenceScope scope)
     {
         var key = property.Name;
+        if (key == nameof(Preferences.CloudReadingProvider)) return OwnKeyEditor(scope);
         if (property.PropertyType == typeof(bool))
         {
             var box = new CheckBox { IsChecked = (bool)property.GetValue(_prefs)!, Margin = new Thickness(0, 3, 0, 3), VerticalAlignment = VerticalAlignment.Center };
@@ -131,6 +134,45 @@ internal sealed class PreferencesWindow : Window
         field.LostFocus += (_, _) => Take();
         field.KeyDown += (_, e) => { if (e.Key == Key.Enter) Take(); };
         return field;
+    }
+
+    /// <summary>The own-key answerer's provider, chosen from the cloud models offered for one's own key;
+    /// a box that stores the provider's API key in the credential store, never in the preferences; and
+    /// a line naming the provider and whether its key is saved.</summary>
+    private FrameworkElement OwnKeyEditor(PreferenceScope scope)
+    {
+        var choices = AskAnswererNative.OwnKeyPicker();
+        var stored = AskAnswererNative.OwnKeyProviderId(_prefs.CloudReadingProvider);
+        var picker = new ComboBox { ItemsSource = choices, DisplayMemberPath = nameof(CloudReadingNative.PickerChoice.Label),
+            SelectedItem = choices.FirstOrDefault(c => c.Id == stored), MinWidth = 160, HorizontalAlignment = HorizontalAlignment.Left };
+        var keyBox = new PasswordBox { MinWidth = 160, Margin = new Thickness(0, 3, 0, 0), HorizontalAlignment = HorizontalAlignment.Left,
+            ToolTip = Loc.T("Your API key for this provider, kept on this computer") };
+        var status = new TextBlock { TextWrapping = TextWrapping.Wrap, Foreground = Brushes.Gray, Margin = new Thickness(0, 3, 0, 0) };
+        void ShowStatus() => status.Text = AskAnswererFlow.OwnKeyProvider(_prefs) is { } provider
+            ? AskAnswererNative.OwnKeyLine(provider.DisplayName, ProviderCredentialStore.HasKey(provider.Id)) : "";
+        picker.SelectionChanged += (_, _) =>
+        {
+            if (picker.SelectedItem is not CloudReadingNative.PickerChoice choice) return;
+            Commit(scope, () => _prefs.CloudReadingProvider = choice.Id);
+            ShowStatus();
+        };
+        void SaveKey()
+        {
+            if (keyBox.Password.Length == 0 || AskAnswererFlow.OwnKeyProvider(_prefs) is not { } provider) return;
+            if (!ProviderCredentialStore.Save(provider.Id, keyBox.Password))
+                MessageBox.Show(this, Loc.T("The key could not be saved on this computer."), Loc.T("Ask Stratum"),
+                    MessageBoxButton.OK, MessageBoxImage.Warning);
+            keyBox.Clear();
+            ShowStatus();
+        }
+        keyBox.LostFocus += (_, _) => SaveKey();
+        keyBox.KeyDown += (_, e) => { if (e.Key == Key.Enter) SaveKey(); };
+        ShowStatus();
+        var panel = new StackPanel { Margin = new Thickness(0, 3, 0, 3) };
+        panel.Children.Add(picker);
+        panel.Children.Add(keyBox);
+        panel.Children.Add(status);
+        return panel;
     }
 
     /// <summary>The typed text as the setting's value; null when it is not one.</summary>

@@ -1,3 +1,5 @@
+using System.Text;
+
 namespace StratumWin.Licensing;
 
 /// <summary>The API keys of the cloud providers a person answers with: one Credential Manager entry per
@@ -5,6 +7,9 @@ namespace StratumWin.Licensing;
 /// <see cref="LicenseCredentialStore.DirectoryOverride"/>).</summary>
 public static class ProviderCredentialStore
 {
+    /// <summary>Fixed user name, so each write replaces the provider's one entry.</summary>
+    private const string UserName = "api_key";
+
     private static string Target(string providerId) => LicensingConfig.CredentialTarget + ".provider." + providerId;
 
     /// <summary>Whether a key is stored for the provider.</summary>
@@ -18,4 +23,8 @@ public static class ProviderCredentialStore
         var lookup = LicenseCredentialStore.Interpret(raw.Ok, raw.Win32Error, raw.Blob);
         return lookup.State == LicenseCredentialStore.KeyLookupState.Found && lookup.Key.Length > 0 ? lookup.Key : null;
     }
+
+    /// <summary>Stores the provider's key; false on a failed write.</summary>
+    public static bool Save(string providerId, string key) =>
+        LicenseCredentialStore.WithCredential(Target(providerId), UserName, Encoding.UTF8.GetBytes(key));
 }

@@ -13,11 +13,12 @@ namespace StratumWin.Native
             foreach (var file in files) {
                 // Files are written in the order given; a bad base64 string throws FormatException
                 // and stops the loop, leaving earlier files already written.
-                var saved = Dataset.WriteExportFile(file.Path, Convert.FromBase64String(file.Data));
-                // Keeps the first non-null saved path; later paths do not replace it.
-                first ??= saved;
+                var error = Dataset.WriteExportFile(file.Path, Convert.FromBase64String(file.Data));
+                // WriteExportFile returns null when written, else its message; keeps the first
+                // written file's own path, and later paths do not replace it.
+                if (error is null) first ??= file.Path;
             }
-            // Null when there are no files or none reported a saved path.
+            // Null when there are no files or none was written.
             return first;
         }
 

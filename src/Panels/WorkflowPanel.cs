@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Threading;
 using StratumWin.Controls;
 using StratumWin.Model;
 using StratumWin.Native;
@@ -28,6 +29,9 @@ public sealed class WorkflowPanel : Border
     private readonly WorkflowBlocksPanel _blocks;
     private readonly WorkflowLogPanel _log;
     private readonly TextBlock _status = new() { Margin = new Thickness(10, 4, 10, 6), TextWrapping = TextWrapping.Wrap, Foreground = Brushes.Gray };
+    // While the dock shows, the document's workflow is read again now and then, so steps that
+    // recording adds appear.
+    private readonly DispatcherTimer _poll = new() { Interval = TimeSpan.FromSeconds(1) };
 
     /// <summary>The dock over <paramref name="ds"/> in <paramref name="window"/>.
     /// <paramref name="currentColumn"/> is the grid's current column; nothing in the dock reads it yet.</summary>
@@ -66,7 +70,9 @@ public sealed class WorkflowPanel : Border
         _root.Children.Add(_blocks);
         Child = _root;
 
-        Loaded += (_, _) => Poll();
+        _poll.Tick += (_, _) => { if (IsVisible) Poll(); };
+        Loaded += (_, _) => { Poll(); _poll.Start(); };
+        Unloaded += (_, _) => _poll.Stop();
         ReapplyPreferences();
     }
 

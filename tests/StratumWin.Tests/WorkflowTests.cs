@@ -32,4 +32,20 @@ public class WorkflowTests
         // An unsaved workflow has no identity, so nothing of it is remembered as trusted.
         Assert.Equal("", WorkflowCodeTrustQuestion.IdentityOf(null));
     }
+
+    [Fact]
+    public void ARunsSavedPathIsTheFirstFileWrittenNeverAnError()
+    {
+        var dir = Directory.CreateTempSubdirectory();
+        try
+        {
+            var unwritable = Path.Combine(dir.FullName, "missing", "a.csv");
+            var written = Path.Combine(dir.FullName, "b.csv");
+            var files = new[] { new StratumWin.Native.WorkflowRunResult.File { Path = unwritable, Data = "eA==" },
+                new StratumWin.Native.WorkflowRunResult.File { Path = written, Data = "eA==" } };
+            Assert.Equal(written, StratumWin.Native.WorkflowFiles.Write(files));
+            Assert.Equal("x", File.ReadAllText(written));
+        }
+        finally { dir.Delete(true); }
+    }
 }

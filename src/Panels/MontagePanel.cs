@@ -165,8 +165,7 @@ public sealed partial class MontagePanel : AnalysisPanel
     /// <summary>The filter narrowed every pane: each reads its data again.</summary>
     private void FilterChanged()
     {
-        foreach (var frame in _frames.Values)
-            if (frame.Body.Content is AnalysisPanel p) p.RefreshFromData();
+        ReloadContent();
         RaiseChanged();
     }
 

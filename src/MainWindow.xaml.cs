@@ -138,6 +138,7 @@ namespace StratumWin
             WireCanvasRowsLine();
             WatchSectionHeadings();
             ((System.Collections.Specialized.INotifyCollectionChanged)SidebarList.Items).CollectionChanged += OnWorkspaceItemsChanged;
+            ((System.Collections.Specialized.INotifyCollectionChanged)SidebarList.Items).CollectionChanged += OnNotebookStateChanged;
             if (App.License is { } license)
             {
                 license.StateChanged += OnLicenceStateChanged;

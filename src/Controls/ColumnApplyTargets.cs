@@ -157,6 +157,9 @@ internal sealed class ColumnApplyTargets : StackPanel
             panel.Children.Add(fileOption);
             panel.Children.Add(new Separator { Margin = new Thickness(0, 0, 0, 6) });
         }
+        // The search box and list come back from the previous popup before this one takes them.
+        (_search.Parent as Panel)?.Children.Remove(_search);
+        if (_list.Parent is ScrollViewer previous) previous.Content = null;
         columnArea.Children.Add(_search);
         columnArea.Children.Add(new ScrollViewer
         {

@@ -218,6 +218,8 @@ public sealed partial class ColumnDefinitionDialog : Window
     void RebuildFormatBody()
     {
         _formatBody.Children.Clear();
+        // The one preview text leaves the old preview row before the new body puts it in its own.
+        (_formatPreview.Parent as Panel)?.Children.Remove(_formatPreview);
         // The kind is recomputed from the draft type on every rebuild. The preview and the copy
         // menu both read it.
         _formatKind = Dataset.ColumnFormatKindForType(DraftTypeKey);
@@ -534,10 +536,10 @@ public sealed partial class ColumnDefinitionDialog : Window
         // A negative index means no press landed on a row, or this drop has already been taken, so
         // nothing moves.
         if (from < 0) return;
-        // ShownOrder hands back either the stored list or a fresh copy of the orderable levels.
+        // The drag edits a copy of the shown order (the stored list or the orderable levels).
         // The edited list is then stored, so a first drag turns the evidence's order into an
         // explicit one.
-        var levels = ShownOrder;
+        var levels = ShownOrder.ToList();
         var moving = levels[from];
         // A drag drops a level into the gap between rows where it was let go: the pointer is
         // mapped through InsertionGapAt, and removing the row first shifts everything below it

@@ -295,10 +295,10 @@ public sealed partial class NavigatorPanel : UserControl
             // drag.
             if (!_dragging && Math.Abs(dy) > 4) { _dragging = true; Mouse.OverrideCursor = Cursors.Hand; }
             if (!_dragging) return;
-            // Only the drag direction picks the slot: upward drops into the gap above the source
-            // row, downward into the gap below, so one drag moves a row at most one place.
-            // Example: from 3 dragging down gives gap 4.
-            int gap = dy < 0 ? _dragFrom : _dragFrom + 1;
+            // Only the drag direction picks the slot: upward drops into the gap above the row
+            // before the source, downward into the gap below the row after it, inside the section,
+            // so one drag moves a row at most one place. Example: from 3 dragging down gives gap 5.
+            int gap = dy < 0 ? Math.Max(_dragFrom - 1, 0) : Math.Min(_dragFrom + 2, order.Count);
             ShowIndicator(panel, RowDropIndicatorY(panel, _dragFrom, gap));
             e.Handled = true;
         };
@@ -311,7 +311,7 @@ public sealed partial class NavigatorPanel : UserControl
             if (was)
             {
                 var pt = e.GetPosition(panel); var dy = pt.Y - _dragStartPt.Y;
-                int gap = dy < 0 ? from : from + 1;
+                int gap = dy < 0 ? Math.Max(from - 1, 0) : Math.Min(from + 2, order.Count);
                 HideIndicator();
                 // The commit runs after the mouse-up handler returns, because a successful reorder
                 // calls Rebuild, which replaces the panel and the handle this handler belongs to.

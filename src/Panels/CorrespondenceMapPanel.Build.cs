@@ -30,6 +30,6 @@ public sealed partial class CorrespondenceMapPanel
     {
         if (_inspector == null) return;
         _inspector.Configure(new List<(string, string)>(), 1, _seriesKeysForInspector, CorrespondenceMapAnnotationKinds,
-            Ds.LegendTabShows(_analysisId), Ds.AnalysisAutoTitle(_analysisId), Ds.AxisKinds(_analysisId));
+            Ds.LegendTabShows(_analysisId), Ds.AnalysisAutoTitle(_analysisId), Ds.AxisKinds(_analysisId), allowsAnnotationStamps: false);
     }
 }

@@ -82,7 +82,11 @@ public partial class MainWindow : Window, IMontageHost
         // here.
         if (e.NewItems != null)
             foreach (var item in e.NewItems.OfType<WorkspaceItem>())
+            {
                 item.PropertyChanged += OnWorkspaceItemPropertyChanged;
+                // A locked card is recorded, so an upgrade that unlocks it later refreshes its pane.
+                if (IsLocked(item)) _lockedCards?.Add(item);
+            }
         RefreshSectionHeadings();
     }
 

@@ -92,8 +92,6 @@ public partial class MainWindow : Window, IMontageHost
         for (int i = 0; i < SidebarList.Items.Count; i++)
             if (SidebarList.Items[i] is AliasRow) { pos = i; break; }
         SidebarList.Items.Insert(pos, item);
-        // A locked card is recorded, so an upgrade that unlocks it later refreshes its pane.
-        if (IsLocked(item)) _lockedCards?.Add(item);
     }
 
     /// <summary>Rebuilds the alias rows of the sidebar — a header row per alias table, then its

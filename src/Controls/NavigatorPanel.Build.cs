@@ -24,7 +24,7 @@ public sealed partial class NavigatorPanel
         };
         _rowMenu = new ContextMenu();
         _rowMenu.Opened += OnRowMenuOpened;
-        _scroll.MouseLeftButtonDown += OnBackgroundMouseDown;
+        _root.MouseLeftButtonDown += OnBackgroundMouseDown;
         Content = _scroll;
     }
 

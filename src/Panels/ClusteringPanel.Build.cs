@@ -70,6 +70,17 @@ public sealed partial class ClusteringPanel
     private FrameworkElement Toggle(string label, bool on, Action<bool> set) =>
         Bar.AddToggle(label, on, v => { set(v); Rebuild(); });
 
+    /// <summary>A Diagnostics toggle. K-Means and the hierarchical views each show one over the one
+    /// flag, so a change to either gives the other the same tick; that box's own handler finds the flag
+    /// already set and does not rebuild again.</summary>
+    private FrameworkElement DiagnosticsToggle() => Bar.AddToggle("Diagnostics", _showDiagnostics, v =>
+    {
+        if (v == _showDiagnostics) return;
+        _showDiagnostics = v;
+        ((System.Windows.Controls.CheckBox)_diagCtl).IsChecked = ((System.Windows.Controls.CheckBox)_dendroDiagCtl).IsChecked = v;
+        Rebuild();
+    });
+
     /// <summary>A single-column axis picker over the numeric columns.</summary>
     private FrameworkElement AxisPicker(string label, Func<string> get, Action<string> set)
     {
@@ -106,10 +117,10 @@ public sealed partial class ClusteringPanel
         _xCtl = AxisPicker("X", () => _axisX, v => _axisX = v);
         _yCtl = AxisPicker("Y", () => _axisY, v => _axisY = v);
         _centroidsCtl = Toggle("Centroids", _showCentroids, v => _showCentroids = v);
-        _diagCtl = Toggle("Diagnostics", _showDiagnostics, v => _showDiagnostics = v);
+        _diagCtl = DiagnosticsToggle();
         _colorCutCtl = Toggle("Color by Cut", _colorCut, v => _colorCut = v);
         _detailCtl = MakeStepper("Leaves", 2, 500, 1, () => _dendroLeaves, v => _dendroLeaves = v);
-        _dendroDiagCtl = Toggle("Diagnostics", _showDiagnostics, v => _showDiagnostics = v);
+        _dendroDiagCtl = DiagnosticsToggle();
         Bar.AddDivider();
         _addColumnBtn = Bar.AddButton("Add Cluster Column", () => AddClusterColumnRequested?.Invoke());
         UpdateControlVisibility();

@@ -7,7 +7,7 @@ namespace StratumWin.Panels;
 /// <summary>Side-by-side comparison of fitted models. The table lays out on
 /// the UI thread (fast). The model fits themselves run on a background thread.
 /// Until the first result returns, the panel shows the busy state.</summary>
-public sealed class ModelComparisonPanel : AnalysisPanel
+public sealed class ModelComparisonPanel : AnalysisPanel, IComparisonSupply
 {
     private readonly ReportView _report;
     private readonly string _analysisId;
@@ -25,6 +25,10 @@ public sealed class ModelComparisonPanel : AnalysisPanel
     // build every panel does on first show (a fast table must not flash the
     // spinner).
     private bool _fitting;
+
+    /// <summary>The table's data sequence when the fit whose result is shown began; -1 (no sequence)
+    /// until a result arrives.</summary>
+    public long SupplyReadySeq { get; private set; } = -1;
 
     public override string AnalysisId => _analysisId;
 
@@ -88,6 +92,7 @@ public sealed class ModelComparisonPanel : AnalysisPanel
         RebuildRaise();
         _renderedKey = Ds.ModelComparisonInputKey(_analysisId);
         var token = ++_rebuildToken;
+        var seq = Ds.DataSeq;
         // _fitting holds the returned flag: true means the render callback comes later from the
         // background fit, false means no background fit is in flight and the empty placeholder is
         // shown straight away.
@@ -99,6 +104,7 @@ public sealed class ModelComparisonPanel : AnalysisPanel
                 // The busy flag is cleared before Show, so AsyncContentPending is already false
                 // when ContentSettled runs.
                 _fitting = false;
+                SupplyReadySeq = seq;
                 Show(b);
                 RaisePreviewChanged();
                 ContentSettled();
@@ -114,6 +120,7 @@ public sealed class ModelComparisonPanel : AnalysisPanel
         }
         else
         {
+            SupplyReadySeq = -1;
             Show(null);
         }
     }

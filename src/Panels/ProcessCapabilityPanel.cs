@@ -311,6 +311,7 @@ namespace StratumWin.Panels
                 Height = 320, MaxWidth = StratumWin.Theme.StratumTheme.HistogramMaxContentWidth,
                 HorizontalAlignment = HorizontalAlignment.Left,
                 Builder = ZoomDisplayList,
+                EnableMarquee = true,
             };
             _histChart.EnableRowMarking(Ds, _analysisId, Ds.ProcessCapabilityRowMarker(_analysisId));
             _histChart.EnableZoom(Ds, _analysisId, ZoomGeometry, _histChart.InvalidateVisual);

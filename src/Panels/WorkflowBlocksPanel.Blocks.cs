@@ -185,7 +185,12 @@ public sealed partial class WorkflowBlocksPanel
         if (!open.Ok) { Say(open.Error ?? ""); return; }
         var card = open.Dataset is { } copy
             ? _cardPanel(copy, copy.Analyses().FirstOrDefault(a => a.Id == open.AnalysisId)?.Mode ?? "", open.AnalysisId) : null;
-        if (!Sheet(Loc.T("Set Up Card"), card, () => WorkflowScripts.CardSetupDone(open.Setup, _text()), form: false))
+        // The card's pickers offer the workflow's column variables; a picked one is bound on Done.
+        var chosen = new List<string>();
+        if (card is DependencyObject d)
+            StratumWin.Controls.StratumControlBar.SetPickerVariables(d,
+                new(WorkflowScripts.CardSetupVariables(open.Setup), chosen.Add));
+        if (!Sheet(Loc.T("Set Up Card"), card, () => WorkflowScripts.CardSetupDone(open.Setup, _text(), chosen), form: false))
             WorkflowScripts.CardSetupFree(open.Setup);
     }
 

@@ -91,11 +91,17 @@ internal static class SingleInstance
         {
             try
             {
-                using var server = first ?? NewServer();
-                first = null;
-                await server.WaitForConnectionAsync(stop);
-                using var reader = new StreamReader(server, Encoding.UTF8);
-                var args = JsonSerializer.Deserialize<string[]>(await reader.ReadToEndAsync(stop)) ?? [];
+                string[] args;
+                using (var server = first ?? NewServer())
+                {
+                    first = null;
+                    await server.WaitForConnectionAsync(stop);
+                    using var reader = new StreamReader(server, Encoding.UTF8);
+                    args = JsonSerializer.Deserialize<string[]>(await reader.ReadToEndAsync(stop)) ?? [];
+                }
+                // The pipe that carried it is closed and the next one open before the hand-off
+                // runs, so a copy it starts is read by that next pipe and not lost in this one.
+                first = NewServer();
                 post(() => Deliver(args));
             }
             catch (OperationCanceledException) { return; }
@@ -103,6 +109,7 @@ internal static class SingleInstance
             catch (IOException) { }
             catch (JsonException) { }
         }
+        first?.Dispose();
     }
 
     /// <summary>From now on arguments go to <paramref name="open"/>; those that arrived earlier

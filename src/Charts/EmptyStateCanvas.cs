@@ -155,9 +155,9 @@ public static class EmptyStateCanvas
         boundsPath.AddRect(new SKRect(x - stroke, y, x + box + stroke, y + box + stroke));
         below.SetPath(boundsPath);
         using var abovePath = new SKPath();
-        abovePath.AddRect(new SKRect(x - stroke, y - stroke, x + box + stroke, PY(12)));
-        // Removing everything above the ground line leaves only the band below it, so the filled
-        // curve shows just under the ground bar.
+        abovePath.AddRect(new SKRect(x - stroke, PY(12), x + box + stroke, y + box + stroke));
+        // Removing everything below the ground line leaves the area above it, so the filled
+        // curve rests on the ground bar.
         below.Op(abovePath, SKRegionOperation.Difference);
         canvas.ClipRegion(below);
         canvas.DrawPath(area, ink);

@@ -109,12 +109,13 @@ public static class ControlBarFace
     /// </summary>
     public static void SetPillTitle(System.Windows.Controls.ContentControl pill, string label)
     {
-        // This depends on the Options-with-summary layout: the outer panel's first child is the
-        // stacked panel, and its first child is the title. If a pill's content has any other
-        // shape, nothing changes.
-        if (pill.Content is Panel face && face.Children.Count > 0
-            && face.Children[0] is Panel row && row.Children.Count > 0
-            && row.Children[0] is TextBlock text)
+        // This depends on the Pill layout, where the face is the stacked panel, or the
+        // Options-with-summary layout, where the stacked panel is the outer panel's second child,
+        // after the glyph; the stacked panel's first child is the title. If a pill's content has
+        // any other shape, nothing changes.
+        var row = pill.Content is StackPanel { Orientation: Orientation.Vertical } stack ? stack
+            : pill.Content is Panel face && face.Children.Count > 1 ? face.Children[1] as Panel : null;
+        if (row is { Children.Count: > 0 } && row.Children[0] is TextBlock text)
         {
             // The label goes through Loc.T here, just as it does when the chip is first built, so
             // pass the untranslated key.

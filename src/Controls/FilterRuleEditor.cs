@@ -195,7 +195,7 @@ internal sealed partial class FilterRuleEditor
             // appending to the old numbers.
             f.nums = new List<double>();
             _ds.SetFilterRuleDays(col, f.op, ref newFrom, ref newTo, f.nums);
-            _commit();
+            _commitAndRebuild();
         }
 
         if (verb.Range)

@@ -670,7 +670,9 @@ public sealed partial class GuideMeDialog : Window
             : "Matched pairs would make this a paired test instead.",
         "readableModel"  => answer == "counts"
             ? "The other answers treat it as a measurement: a straight-line fit, or the lowest error."
-            : "The other answer gives a model with lower error and no readable coefficients.",
+            : answer == "accurate"
+                ? "The other answer gives a model with readable coefficients, usually at some cost in accuracy."
+                : "The other answer gives a model with lower error and no readable coefficients.",
         "classifier"     => answer == "counts"
             ? "The other answers treat its values as groups: a tree of rules, or an odds ratio for each."
             : answer == "oddsRatios"

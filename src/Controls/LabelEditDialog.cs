@@ -89,9 +89,10 @@ public sealed partial class LabelEditDialog : Window
     private void Commit()
     {
         WrittenColumn = _ds.WriteLabel(_chartId, _prompt.Rows, SelectedColumn, _text.Text);
-        // An empty result keeps the dialog open, since DialogResult stays false; this assumes
+        // An empty result keeps the dialog open, since DialogResult is left unset; this assumes
         // WriteLabel does not return null.
-        DialogResult = WrittenColumn.Length > 0;
+        if (WrittenColumn.Length > 0)
+            DialogResult = true;
     }
 
     private void ColumnSelectionChanged(object sender, SelectionChangedEventArgs e)

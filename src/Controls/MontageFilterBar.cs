@@ -376,8 +376,8 @@ internal sealed partial class MontageFilterBar : Border
             // Setting a range end drops the named choices, so the range alone decides.
             list.Children.Add(StratumControlBar.LabeledChipRow(Loc.T("From"), picker(f.Low, first, d => Change(f.Column, t => { t.Named = new(); t.Low = StoredDate.Seconds(d); }))));
             list.Children.Add(StratumControlBar.LabeledChipRow(Loc.T("To"), picker(f.High, last, d => Change(f.Column, t => { t.Named = new(); t.High = StoredDate.Seconds(d); }))));
-            // "Every Value" clears Levels only. Low and High go through Change untouched.
-            if (f.Low is not null || f.High is not null) list.Children.Add(StratumControlBar.ChipActionRow(Loc.T("Every Value"), () => Change(f.Column, t => t.Levels = new List<string>())));
+            // "Every Value" clears Levels and both range ends.
+            if (f.Low is not null || f.High is not null) list.Children.Add(StratumControlBar.ChipActionRow(Loc.T("Every Value"), () => Change(f.Column, t => { t.Levels = new List<string>(); t.Low = null; t.High = null; })));
         }
         else if (f.Choices is { Low: double lo, High: double hi })
         {
@@ -386,7 +386,7 @@ internal sealed partial class MontageFilterBar : Border
             // as that span end rather than blank.
             list.Children.Add(StratumControlBar.ChipDoubleField("From", f.Low ?? lo, double.MinValue, double.MaxValue, v => Change(f.Column, t => { t.Named = new(); t.Low = v; }), null, 3, null));
             list.Children.Add(StratumControlBar.ChipDoubleField("To", f.High ?? hi, double.MinValue, double.MaxValue, v => Change(f.Column, t => { t.Named = new(); t.High = v; }), null, 3, null));
-            if (f.Low != null || f.High != null) list.Children.Add(StratumControlBar.ChipActionRow(Loc.T("Every Value"), () => Change(f.Column, t => t.Levels = new List<string>())));
+            if (f.Low != null || f.High != null) list.Children.Add(StratumControlBar.ChipActionRow(Loc.T("Every Value"), () => Change(f.Column, t => { t.Levels = new List<string>(); t.Low = null; t.High = null; })));
         }
         else
             list.Children.Add(StratumControlBar.ChipExplanation(Loc.T("This table has no such column.")));

@@ -69,7 +69,7 @@ public sealed partial class StratumControlBar : Border
             // (StaysOpen = false closes on the outside press), so it must not reopen; the toggle
             // is reset to unchecked instead. Environment.TickCount wraps, but the subtraction
             // stays correct across the wrap.
-            if (Environment.TickCount - lastClosed < 250) { toggle.IsChecked = false; return; }
+            if ((uint)(Environment.TickCount - lastClosed) < 250) { toggle.IsChecked = false; return; }
             // Content is rebuilt on every open so checkbox states and labels reflect current data
             // rather than what existed when the chip was made.
             popup.Child = PopoverHost(buildContent());
@@ -167,7 +167,7 @@ public sealed partial class StratumControlBar : Border
         int lastClosed = 0;
         toggle.Click += (_, _) =>
         {
-            if (Environment.TickCount - lastClosed < 250) { toggle.IsChecked = false; return; }
+            if ((uint)(Environment.TickCount - lastClosed) < 250) { toggle.IsChecked = false; return; }
             // Rebuilt at open so each row's Disabled() is evaluated against the current state, not
             // the state at construction.
             popup.Child = PopoverHost(Build());
@@ -243,7 +243,7 @@ public sealed partial class StratumControlBar : Border
         int lastClosed = 0;
         toggle.Click += (_, _) =>
         {
-            if (Environment.TickCount - lastClosed < 250) { toggle.IsChecked = false; return; }
+            if ((uint)(Environment.TickCount - lastClosed) < 250) { toggle.IsChecked = false; return; }
             // Repopulated on each open so the highlighted row matches handle.Current.
             Populate();
             popup.IsOpen = true;
@@ -484,7 +484,7 @@ public sealed partial class StratumControlBar : Border
         var footerMargin = new Thickness(8, 4, 8, 4);
         var clearBtn = new Button { Content = Loc.T("Clear"), Margin = footerMargin, Padding = new Thickness(12, 6, 12, 6), HorizontalAlignment = HorizontalAlignment.Left };
         var cancel = new Button { Content = Loc.T("Cancel"), Margin = footerMargin, Padding = new Thickness(16, 6, 16, 6) };
-        var apply = new Button { Content = Loc.T("Apply"), Margin = footerMargin, Padding = new Thickness(16, 6, 16, 6), IsEnabled = false };
+        var apply = new Button { Content = Loc.T("Apply"), Margin = footerMargin, Padding = new Thickness(16, 6, 16, 6), IsEnabled = true };
 
         // Clear is hidden when nothing is committed; it acts on the committed selection, not the
         // session state.
@@ -518,6 +518,15 @@ public sealed partial class StratumControlBar : Border
             MaxHeight = 360,
         };
         draftPanel.Children.Add(scroller);
+        var footer = new DockPanel { LastChildFill = false };
+        footer.Children.Add(countText);
+        DockPanel.SetDock(clearBtn, Dock.Left);
+        footer.Children.Add(clearBtn);
+        DockPanel.SetDock(apply, Dock.Right);
+        footer.Children.Add(apply);
+        DockPanel.SetDock(cancel, Dock.Right);
+        footer.Children.Add(cancel);
+        draftPanel.Children.Add(footer);
 
         popup = new OwnedPopup
         {
@@ -528,7 +537,7 @@ public sealed partial class StratumControlBar : Border
         int lastClosed = 0;
         toggle.Click += (_, _) =>
         {
-            if (Environment.TickCount - lastClosed < 250) { toggle.IsChecked = false; return; }
+            if ((uint)(Environment.TickCount - lastClosed) < 250) { toggle.IsChecked = false; return; }
             // A new session from the committed selection, with drafts cleared, so each open starts
             // from what is applied.
             state = SummaryPickerState.Open(selection);

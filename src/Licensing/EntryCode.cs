@@ -84,8 +84,8 @@ namespace StratumWin.Licensing
         private readonly object _routerLock = new object();
 
         /// <summary>
-        /// One client is shared by every instance. Its 120 second timeout bounds each request,
-        /// pulls included.
+        /// One client is shared by every instance. Its 120 second timeout bounds each request
+        /// until its reply is read; a pull's streamed body is read outside it.
         /// </summary>
         private static readonly HttpClient Http = new HttpClient
         {
@@ -150,7 +150,7 @@ namespace StratumWin.Licensing
                 if (runtime.IsRunning) return "";
                 // Prepared but not started: ask once before bringing it up.
                 if (await Probe(runtime.OllamaEndpoint, EngineConstants.Ask.AvailabilityTimeoutSeconds, CancellationToken.None).ConfigureAwait(false))
-                    return EngineConstants.Ask.RouterServingMessage;
+                    return "";
                 return EngineConstants.Ask.NotRunningYetMessage;
             }
             // Auto-host: a loopback chat endpoint with no service answering it
@@ -314,12 +314,12 @@ namespace StratumWin.Licensing
             {
                 var request = new HttpRequestMessage(HttpMethod.Post, PullUri(endpoint));
                 request.Content = new StringContent(Json(0, (st, en) => en.Serialize(st, AppJsonContext.Default.ChatRequest)), Encoding.UTF8, "application/json");
-                // The pull stream is read whole before any line is parsed, so progress lines are
-                // reported only after the server finishes.
-                using var response = await Http.SendAsync(request, HttpCompletionOption.ResponseContentRead, cancel).ConfigureAwait(false);
+                // The pull stream is read line by line as the server sends it, so progress lines
+                // are reported while the download runs.
+                using var response = await Http.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cancel).ConfigureAwait(false);
                 if (!response.IsSuccessStatusCode) return RuntimeSetup.NotRunningMessage;
-                var body = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-                using var reader = new StringReader(body);
+                using var body = await response.Content.ReadAsStreamAsync(cancel).ConfigureAwait(false);
+                using var reader = new StreamReader(body);
                 string? line;
                 while ((line = await reader.ReadLineAsync().ConfigureAwait(false)) != null)
                 {

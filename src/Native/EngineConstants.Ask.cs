@@ -28,8 +28,6 @@ namespace StratumWin.Native
             public string NoInferenceReason { get; set; } = "";
 
             public string ReadyMessage { get; set; } = Loc.T("Ready");
-            public string RouterServingMessage { get; set; } =
-                Loc.T("A model server is answering at the local AI runtime's address. To ask it, set that address in Preferences ▸ Ask Stratum.");
             public string NotRunningYetMessage { get; set; } = Loc.T("The local AI runtime is not running yet.");
             public string AutoHostNotStartedMessage { get; set; } = Loc.T("The local AI runtime was not started.");
             public string UnloadedAfterPrepareMessage { get; set; } =

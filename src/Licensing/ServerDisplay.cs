@@ -58,5 +58,13 @@ public sealed class ServerDisplay
 
 public sealed record ServerDisplayAction(string Id, string Label, string? Path = null)
 {
-    public ServerDisplayKind? Kind => ServerDisplay.KindOf(Id);
+    public ServerDisplayKind? Kind => KindOf(Id);
+
+    static ServerDisplayKind? KindOf(string id)
+    {
+        if (ServerDisplay.Kinds is null) return null;
+        foreach (var (kindId, kind) in ServerDisplay.Kinds)
+            if (kindId == id) return kind;
+        return null;
+    }
 }

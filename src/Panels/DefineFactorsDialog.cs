@@ -362,8 +362,12 @@ namespace StratumWin.Panels
         {
             // Level name texts that were typed but never committed are applied before the result
             // is taken; a rejected text reverts to the last accepted names.
+            var typed = new List<string>(_namesText);
             for (int i = 0; i < _draft.Factors.Count; i++)
+            {
+                if (i < typed.Count && i < _namesText.Count) _namesText[i] = typed[i];
                 ApplyNames(i);
+            }
             // The result is a copy, so nothing the dialog does afterwards can reach it.
             Result = Copy(_draft);
             DialogResult = true;

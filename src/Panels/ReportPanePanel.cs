@@ -319,9 +319,9 @@ internal sealed class ReportPanePanel : Border
         if (!group.canMove)
         {
             line.Children.Add(new TextBlock { Text = caption, VerticalAlignment = VerticalAlignment.Center });
-            // Up is enabled only from the third table on, so these buttons never move a table into
-            // the first slot or the first table anywhere higher. The destination uses the same
-            // numbering as the down button. For example, the table at 2 sends "2\t1".
+            // Up is enabled from the second table on, so the first table never moves anywhere
+            // higher. The destination uses the same numbering as the down button. For example,
+            // the table at 2 sends "2\t1".
             return line;
         }
         // Right-docked items stack from the edge inward, so down, added first, sits rightmost with
@@ -334,7 +334,7 @@ internal sealed class ReportPanePanel : Border
         DockPanel.SetDock(down, Dock.Right);
         line.Children.Add(down);
         var up = OrganizePanel.SmallButton("▲");
-        up.IsEnabled = position > 1;
+        up.IsEnabled = position > 0;
         up.Click += (_, _) => Write("moveTable", string.Join("\t", position.ToString(CultureInfo.InvariantCulture), (position - 1).ToString(CultureInfo.InvariantCulture)));
         DockPanel.SetDock(up, Dock.Right);
         line.Children.Add(up);

@@ -155,10 +155,11 @@ public sealed partial class ViolinPanel : AnalysisPanel
         if (_contentHost.Content is GalleryChartView)
         {
             // A gallery has to be redrawn from scratch; the flag marks the rebuild as render-only
-            // and the finally always clears it, even if Rebuild throws. The early return also
-            // skips RaiseChanged for gallery edits.
+            // and the finally always clears it, even if Rebuild throws. Gallery edits are reported
+            // as document changes before the early return.
             _renderOnly = true;
             try { Rebuild(); } finally { _renderOnly = false; }
+            if (_built) RaiseChanged();   // Appearance edits are document edits.
             return;
         }
         else if (_contentHost.Content is DisplayListChartView view)

@@ -228,7 +228,7 @@ public sealed partial class BarPanel : AnalysisPanel {
     void OnInspectorChanged(){
         // In gallery mode an inspector edit re-renders the gallery with _renderOnly set. The
         // finally resets the flag even if Rebuild throws.
-        if(_galleryActive){_renderOnly=true;try{Rebuild();}finally{_renderOnly=false;}return;}
+        if(_galleryActive){_renderOnly=true;try{Rebuild();}finally{_renderOnly=false;}if(_built)RaiseChanged();return;}
         _chart.InvalidateVisual();
         // Change notifications are held back until the panel has finished its first build.
         if(_built)RaiseChanged();

@@ -217,6 +217,7 @@ public sealed partial class BoxWhiskerPanel : AnalysisPanel
         {
             _renderOnly = true;
             try { Rebuild(); } finally { _renderOnly = false; }
+            if (_built) RaiseChanged();
             return;
         }
         // A single chart only needs a repaint to pick up inspector styling.

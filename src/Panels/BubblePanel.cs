@@ -207,6 +207,7 @@ public sealed partial class BubblePanel : AnalysisPanel
             // The flag stays raised only for the synchronous Rebuild; the finally clears it even
             // if the rebuild throws, so later rebuilds are never left render-only.
             try { Rebuild(); } finally { _renderOnly = false; }
+            if (_built) RaiseChanged();
         }
         else
         {

@@ -99,8 +99,8 @@ public sealed partial class ContourPlotPanel : AnalysisPanel
     }
 
     /// <summary>The inspector edited the chart config: re-render the gallery (render-only while rebuilding)
-    /// or repaint the interactive chart in place without a reload. In interactive mode also raise the
-    /// card's changed notification once the panel is built.</summary>
+    /// or repaint the interactive chart in place without a reload, then raise the card's changed
+    /// notification once the panel is built.</summary>
     private void OnInspectorChanged()
     {
         if (_galleryActive)
@@ -109,6 +109,7 @@ public sealed partial class ContourPlotPanel : AnalysisPanel
             // if Rebuild throws, so later rebuilds are not stuck in render-only mode.
             _renderOnly = true;
             try { Rebuild(); } finally { _renderOnly = false; }
+            if (_built) RaiseChanged();
             return;
         }
         // Interactive mode repaints in place instead of reloading. The changed notification is

@@ -452,6 +452,7 @@ public sealed partial class ControlChartPanel : AnalysisPanel
             {
                 _renderOnly = false;
             }
+            if (_built) RaiseChanged();
         }
         else
         {

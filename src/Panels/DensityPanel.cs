@@ -195,12 +195,13 @@ public sealed partial class DensityPanel : AnalysisPanel
     {
         if (_contentHost.Content is GalleryChartView)
         {
-            // Display-only change: rebuild the gallery cells without raising Changed.
+            // Display-only change: rebuild the gallery cells, then raise Changed once.
             _renderOnly = true;
             // The finally block resets the render-only flag even if rebuilding throws, so later
             // rebuilds raise Changed normally.
             try { Rebuild(); }
             finally { _renderOnly = false; }
+            if (_built) RaiseChanged();
         }
         else
         {

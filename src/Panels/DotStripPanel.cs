@@ -125,14 +125,14 @@ public sealed partial class DotStripPanel : AnalysisPanel
             _renderOnly = true;
             try { Rebuild(); }
             finally { _renderOnly = false; }
-            // The gallery path returns before RaiseChanged, so an inspector change on a gallery
-            // never raises Changed from here.
+            if (_built) RaiseChanged();
             return;
         }
         else if (_contentHost.Content is DisplayListChartView cell)
         {
             cell.InvalidateVisual();
         }
+        if (_built) RaiseChanged();
         // Nothing is raised before the first build, so inspector changes made while the panel is
         // being set up stay local.
         if (_built) { RaiseChanged(); }

@@ -151,11 +151,12 @@ public sealed partial class ECDFPanel : AnalysisPanel
     {
         if (_contentHost.Content is GalleryChartView)
         {
-            // Display-only change: rebuild the gallery cells without raising Changed.
+            // Display-only change: rebuild the gallery cells, then raise Changed once.
             _renderOnly = true;
             // The finally block clears the render-only flag even when the rebuild throws.
             try { Rebuild(); }
             finally { _renderOnly = false; }
+            if (_built) RaiseChanged();
         }
         else
         {

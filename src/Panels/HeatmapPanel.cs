@@ -147,6 +147,7 @@ public sealed partial class HeatmapPanel : AnalysisPanel
         {
             // Gallery cards are re-rendered under _renderOnly; finally guarantees the flag resets.
             _renderOnly = true; try { Rebuild(); } finally { _renderOnly = false; }
+            if (_built) RaiseChanged();
             return;
         }
         _chart.InvalidateVisual();

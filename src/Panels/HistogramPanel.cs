@@ -176,6 +176,7 @@ public sealed partial class HistogramPanel : AnalysisPanel
             // clears it even when the rebuild throws.
             _renderOnly = true;              // styling-only: skip the data summary rebuild
             try { Rebuild(); } finally { _renderOnly = false; }
+            if (_built) RaiseChanged();
             return;
         }
         // A single chart redraws in place from its display list, so the data is not aggregated

@@ -103,7 +103,7 @@ public sealed partial class MosaicPanel : AnalysisPanel {
     void OnInspectorChanged(){
         // While the gallery is active, inspector edits re-render with _renderOnly set. The finally
         // clears the flag even if Rebuild throws.
-        if(_galleryActive){_renderOnly=true;try{Rebuild();}finally{_renderOnly=false;}return;}
+        if(_galleryActive){_renderOnly=true;try{Rebuild();}finally{_renderOnly=false;}if(_built)RaiseChanged();return;}
         _chart.InvalidateVisual();
         // Change notifications are sent only after the first build.
         if(_built)RaiseChanged();

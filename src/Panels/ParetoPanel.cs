@@ -184,9 +184,9 @@ public sealed partial class ParetoPanel : AnalysisPanel
     private void OnInspectorChanged()
     {
         // The render-only flag is reset in finally so a failing rebuild cannot leave later
-        // rebuilds stuck in render-only mode. The gallery path returns before the change
-        // notification.
-        if (_galleryActive) { _renderOnly = true; try { Rebuild(); } finally { _renderOnly = false; } return; }
+        // rebuilds stuck in render-only mode. The gallery path raises the change notification
+        // before it returns.
+        if (_galleryActive) { _renderOnly = true; try { Rebuild(); } finally { _renderOnly = false; } if (_built) RaiseChanged(); return; }
         _chart.InvalidateVisual();
         // Edits made before the first build finishes raise no change event.
         if (_built) RaiseChanged();

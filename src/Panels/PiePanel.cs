@@ -135,6 +135,7 @@ public sealed partial class PiePanel : AnalysisPanel
         if (_galleryActive)
         {
             _renderOnly = true; try { Rebuild(); } finally { _renderOnly = false; }
+            if (_built) RaiseChanged();
             return;
         }
         // A single chart only needs a redraw; Changed is held back until the first build so

@@ -218,7 +218,7 @@ public sealed partial class QQPlotPanel : AnalysisPanel
     {
         // In gallery mode every tile must redraw. The flag is reset in finally so a throwing
         // rebuild cannot leave later rebuilds in render-only mode.
-        if (_galleryActive) { _renderOnly = true; try { Rebuild(); } finally { _renderOnly = false; } return; }   // gallery: re-render every tile
+        if (_galleryActive) { _renderOnly = true; try { Rebuild(); } finally { _renderOnly = false; } if (_built) RaiseChanged(); return; }   // gallery: re-render every tile
         _chart.InvalidateVisual();
         // A single chart only invalidates. Change is raised only after the first build so setup
         // edits do not mark the analysis dirty.

@@ -306,6 +306,7 @@ public sealed partial class ScatterPanel : AnalysisPanel
             _renderOnly = true;
             try { Rebuild(); }
             finally { _renderOnly = false; }
+            if (_built) RaiseChanged();
             return;
         }
 

@@ -197,10 +197,11 @@ public sealed partial class TreemapPanel : AnalysisPanel
         if (_galleryActive)
         {
             // While live, a full Rebuild (which re-activates the gallery) runs
-            // render-only and Changed isn't emitted.
+            // render-only, and Changed is raised once after it.
             _renderOnly = true;
             try { Rebuild(); }
             finally { _renderOnly = false; }
+            if (_built) RaiseChanged();
         }
         else
         {

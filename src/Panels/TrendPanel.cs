@@ -254,6 +254,7 @@ namespace StratumWin.Panels
                 // The flag must be cleared in finally so a throwing rebuild cannot leave later
                 // rebuilds stuck in render-only mode.
                 try { Rebuild(); } finally { _renderOnly = false; }
+                if (_built) RaiseChanged();
                 return;
             }
             // Outside gallery mode the inspector edits only styling, so a repaint is enough and

@@ -102,4 +102,16 @@ public class ChartsTests
         Assert.Equal(SKColors.White, pixels.GetPixel(45, 45));
         Assert.Equal(SKColors.Blue, pixels.GetPixel(65, 65));
     }
+
+    [Fact]
+    public void EmptyStateGlyph_FillsUnderItsCurveDownToTheGroundBar()
+    {
+        using var surface = SKSurface.Create(new SKImageInfo(100, 100));
+        surface.Canvas.Clear(SKColors.Transparent);
+        EmptyStateCanvas.DrawGlyph(surface.Canvas, 0, 0, 100);
+        using var image = surface.Snapshot();
+        using var pixels = SKBitmap.FromImage(image);
+        // 80% across and 20% up lies under the curve and above the ground bar at 12%.
+        Assert.Equal(SKColor.Parse("#A8A8A3"), pixels.GetPixel(80, 80));
+    }
 }

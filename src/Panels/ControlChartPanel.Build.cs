@@ -71,7 +71,7 @@ public sealed partial class ControlChartPanel
         _chartArea.Children.Add(_plotGrid);
         Host.Content = _chartArea;
 
-        _notes = new SingleChartNotes(_chart, _noteOverlay, Ds, _analysisId, IsTableView, CurrentPlot, AfterRebuild);
+        _notes = new SingleChartNotes(_chart, _noteOverlay, Ds, _analysisId, IsChartShown, CurrentPlot, AfterRebuild);
         AttachChartContextMenu(BuildChartContextMenu());
         _chart.EnableMarquee = true;
         _chart.EnableRowMarking(Ds, _analysisId, Ds.ControlChartRowMarker(_analysisId));

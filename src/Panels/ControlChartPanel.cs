@@ -363,7 +363,7 @@ public sealed partial class ControlChartPanel : AnalysisPanel
             var hasExclusions = Ds.ControlChartHasExclusions(_analysisId);
             // The point under the right-click on the drawn chart: 0 none, 1 included, 2 excluded.
             _menuPoint = System.Windows.Input.Mouse.GetPosition(_chart);
-            int state = IsTableView() ? Ds.ControlChartExclusionState(_analysisId, _chart.ActualWidth, _chart.ActualHeight, _menuPoint.X, _menuPoint.Y) : 0;
+            int state = IsChartShown() ? Ds.ControlChartExclusionState(_analysisId, _chart.ActualWidth, _chart.ActualHeight, _menuPoint.X, _menuPoint.Y) : 0;
             exclude.Header = state == 2 ? Loc.T("Include Point in Limits") : Loc.T("Exclude Point from Limits");
             exclude.IsEnabled = state != 0;
             includeAll.IsEnabled = hasExclusions;
@@ -479,7 +479,7 @@ public sealed partial class ControlChartPanel : AnalysisPanel
         return name.Length == 0 ? Array.Empty<string>() : new[] { name };
     }
 
-    private bool IsTableView() => ReferenceEquals(_contentHost.Content, _chart);
+    private bool IsChartShown() => ReferenceEquals(_contentHost.Content, _chart);
 
     // Notifies the host of a change once built and refreshes the inspector.
     private void AfterRebuild()

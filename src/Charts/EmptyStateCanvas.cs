@@ -148,18 +148,18 @@ public static class EmptyStateCanvas
 
         using var ink = new SKPaint { Color = GlyphInk, IsAntialias = true, Style = SKPaintStyle.Fill };
         canvas.Save();
-        using var below = new SKRegion();
+        using var above = new SKRegion();
         using var boundsPath = new SKPath();
         // The clip starts at the glyph top and reaches one stroke past the box on every other
         // side, so the stroked edges are not cut off.
         boundsPath.AddRect(new SKRect(x - stroke, y, x + box + stroke, y + box + stroke));
-        below.SetPath(boundsPath);
-        using var abovePath = new SKPath();
-        abovePath.AddRect(new SKRect(x - stroke, PY(12), x + box + stroke, y + box + stroke));
+        above.SetPath(boundsPath);
+        using var groundPath = new SKPath();
+        groundPath.AddRect(new SKRect(x - stroke, PY(12), x + box + stroke, y + box + stroke));
         // Removing everything below the ground line leaves the area above it, so the filled
         // curve rests on the ground bar.
-        below.Op(abovePath, SKRegionOperation.Difference);
-        canvas.ClipRegion(below);
+        above.Op(groundPath, SKRegionOperation.Difference);
+        canvas.ClipRegion(above);
         canvas.DrawPath(area, ink);
         canvas.Restore();
 

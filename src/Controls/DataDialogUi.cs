@@ -228,7 +228,7 @@ internal static partial class DataDialogUi
             // A click on the toggle closes the popup through StaysOpen=false first, then checks
             // the toggle again; within 250 ms of a close that check is undone so the click reads
             // as a close. TickCount wraps, but the subtraction stays correct across the wrap.
-            if ((uint)(Environment.TickCount - lastClosed) < 250) { toggle.IsChecked = false; return; }
+            if ((uint)(Environment.TickCount - lastClosed) < InfoDisclosure.ReopenGuardMilliseconds) { toggle.IsChecked = false; return; }
             // Clearing the search runs Rebuild through TextChanged when the text was not already
             // empty; the explicit Rebuild covers the case where it was empty and shows the current
             // selection mark.

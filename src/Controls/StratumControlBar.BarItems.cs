@@ -123,7 +123,7 @@ public sealed partial class StratumControlBar : Border
             // within the last 250 ms, that click was the one that closed it, so the toggle is
             // unchecked again instead of reopening. Environment.TickCount wraps, but the
             // subtraction still gives the right elapsed time across the wrap.
-            if ((uint)(Environment.TickCount - lastClosed) < 250) { toggle.IsChecked = false; return; }
+            if ((uint)(Environment.TickCount - lastClosed) < InfoDisclosure.ReopenGuardMilliseconds) { toggle.IsChecked = false; return; }
             Refill();
             popup.IsOpen = true;
         };
@@ -205,7 +205,7 @@ public sealed partial class StratumControlBar : Border
         int lastClosed = 0;
         toggle.Checked += (_, _) =>
         {
-            if ((uint)(Environment.TickCount - lastClosed) < 250) { toggle.IsChecked = false; return; }
+            if ((uint)(Environment.TickCount - lastClosed) < InfoDisclosure.ReopenGuardMilliseconds) { toggle.IsChecked = false; return; }
             // The list is rebuilt on each open so the checkmark follows current. The highlighted
             // index passed here is still the original selected, not current. With an empty list
             // nothing can be picked, so items[i] is never reached with -1.
@@ -245,7 +245,7 @@ public sealed partial class StratumControlBar : Border
         int lastClosed = 0;
         toggle.Checked += (_, _) =>
         {
-            if ((uint)(Environment.TickCount - lastClosed) < 250) { toggle.IsChecked = false; return; }
+            if ((uint)(Environment.TickCount - lastClosed) < InfoDisclosure.ReopenGuardMilliseconds) { toggle.IsChecked = false; return; }
             // The content is built fresh on every open, so the popover reflects the values as they
             // are now and not as they were on the last open.
             popup.Child = PopoverHost(buildContent());
@@ -336,7 +336,7 @@ public sealed partial class StratumControlBar : Border
         int lastClosed = 0;
         toggle.Checked += (_, _) =>
         {
-            if ((uint)(Environment.TickCount - lastClosed) < 250) { toggle.IsChecked = false; return; }
+            if ((uint)(Environment.TickCount - lastClosed) < InfoDisclosure.ReopenGuardMilliseconds) { toggle.IsChecked = false; return; }
             Open();
         };
         toggle.Unchecked += (_, _) => popup.IsOpen = false;
@@ -403,7 +403,7 @@ public sealed partial class StratumControlBar : Border
         int lastClosed = 0;
         toggle.Checked += (_, _) =>
         {
-            if ((uint)(Environment.TickCount - lastClosed) < 250) { toggle.IsChecked = false; return; }
+            if ((uint)(Environment.TickCount - lastClosed) < InfoDisclosure.ReopenGuardMilliseconds) { toggle.IsChecked = false; return; }
             // The selection is read from the handle on each open, so changes made from code
             // through the handle show up the next time the list opens.
             listPanel.Reset(list.Count, handle.SelectedIndex, i => i == handle.SelectedIndex, null,

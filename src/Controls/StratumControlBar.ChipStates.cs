@@ -298,7 +298,7 @@ namespace StratumWin.Controls
                 // the 250 ms window still holds across the wrap. The popup closing on an outside
                 // click already unchecks the toggle; without this check, that same click would
                 // open it again.
-                if ((uint)(Environment.TickCount - lastClosed) < 250)
+                if ((uint)(Environment.TickCount - lastClosed) < InfoDisclosure.ReopenGuardMilliseconds)
                 {
                     toggle.IsChecked = false;
                     return;
@@ -363,7 +363,7 @@ namespace StratumWin.Controls
             {
                 // Same 250 ms guard as the popup chip, so a click that just closed the menu does
                 // not reopen it.
-                if ((uint)(Environment.TickCount - lastClosed) < 250)
+                if ((uint)(Environment.TickCount - lastClosed) < InfoDisclosure.ReopenGuardMilliseconds)
                 {
                     toggle.IsChecked = false;
                     return;

@@ -456,7 +456,7 @@ public sealed partial class StratumControlBar : Border
             // A click on the toggle that lands within 250 ms of the popup closing is treated as
             // the same click that dismissed it, so the popup stays closed instead of reopening at
             // once.
-            if ((uint)(Environment.TickCount - lastClosed) < 250)
+            if ((uint)(Environment.TickCount - lastClosed) < InfoDisclosure.ReopenGuardMilliseconds)
             {
                 toggle.IsChecked = false;
                 return;

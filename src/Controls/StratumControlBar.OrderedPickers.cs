@@ -83,7 +83,7 @@ public sealed partial class StratumControlBar : Border
             // A click on the toggle that lands within 250 ms of the popup closing is the same
             // click that dismissed the popup, so it is undone here rather than reopening the
             // popup.
-            if ((uint)(Environment.TickCount - lastClosed) < 250)
+            if ((uint)(Environment.TickCount - lastClosed) < InfoDisclosure.ReopenGuardMilliseconds)
             {
                 toggle.IsChecked = false;
                 return;
@@ -289,7 +289,7 @@ public sealed partial class StratumControlBar : Border
 
         internal void OnToggleChecked(object sender, RoutedEventArgs e)
         {
-            if ((uint)(Environment.TickCount - lastClosed) < 250)
+            if ((uint)(Environment.TickCount - lastClosed) < InfoDisclosure.ReopenGuardMilliseconds)
             {
                 toggle.IsChecked = false;
                 return;
@@ -351,7 +351,7 @@ public sealed partial class StratumControlBar : Border
 
         internal void OnToggleChecked(object sender, RoutedEventArgs e)
         {
-            if ((uint)(Environment.TickCount - lastClosed) < 250)
+            if ((uint)(Environment.TickCount - lastClosed) < InfoDisclosure.ReopenGuardMilliseconds)
             {
                 toggle.IsChecked = false;
                 return;

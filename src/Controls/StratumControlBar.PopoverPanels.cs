@@ -69,7 +69,7 @@ public sealed partial class StratumControlBar : Border
             // (StaysOpen = false closes on the outside press), so it must not reopen; the toggle
             // is reset to unchecked instead. Environment.TickCount wraps, but the subtraction
             // stays correct across the wrap.
-            if ((uint)(Environment.TickCount - lastClosed) < 250) { toggle.IsChecked = false; return; }
+            if ((uint)(Environment.TickCount - lastClosed) < InfoDisclosure.ReopenGuardMilliseconds) { toggle.IsChecked = false; return; }
             // Content is rebuilt on every open so checkbox states and labels reflect current data
             // rather than what existed when the chip was made.
             popup.Child = PopoverHost(buildContent());
@@ -167,7 +167,7 @@ public sealed partial class StratumControlBar : Border
         int lastClosed = 0;
         toggle.Click += (_, _) =>
         {
-            if ((uint)(Environment.TickCount - lastClosed) < 250) { toggle.IsChecked = false; return; }
+            if ((uint)(Environment.TickCount - lastClosed) < InfoDisclosure.ReopenGuardMilliseconds) { toggle.IsChecked = false; return; }
             // Rebuilt at open so each row's Disabled() is evaluated against the current state, not
             // the state at construction.
             popup.Child = PopoverHost(Build());
@@ -243,7 +243,7 @@ public sealed partial class StratumControlBar : Border
         int lastClosed = 0;
         toggle.Click += (_, _) =>
         {
-            if ((uint)(Environment.TickCount - lastClosed) < 250) { toggle.IsChecked = false; return; }
+            if ((uint)(Environment.TickCount - lastClosed) < InfoDisclosure.ReopenGuardMilliseconds) { toggle.IsChecked = false; return; }
             // Repopulated on each open so the highlighted row matches handle.Current.
             Populate();
             popup.IsOpen = true;
@@ -537,7 +537,7 @@ public sealed partial class StratumControlBar : Border
         int lastClosed = 0;
         toggle.Click += (_, _) =>
         {
-            if ((uint)(Environment.TickCount - lastClosed) < 250) { toggle.IsChecked = false; return; }
+            if ((uint)(Environment.TickCount - lastClosed) < InfoDisclosure.ReopenGuardMilliseconds) { toggle.IsChecked = false; return; }
             // A new session from the committed selection, with drafts cleared, so each open starts
             // from what is applied.
             state = SummaryPickerState.Open(selection);

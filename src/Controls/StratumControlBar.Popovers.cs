@@ -71,7 +71,7 @@ namespace StratumWin.Controls
                 // A click on the chip that lands within 250 ms of the panel closing is the same
                 // click that dismissed it through StaysOpen=false, so the toggle is pushed back
                 // unchecked instead of reopening the panel at once.
-                if ((uint)(Environment.TickCount - lastClosed) < 250) { toggle.IsChecked = false; return; }
+                if ((uint)(Environment.TickCount - lastClosed) < InfoDisclosure.ReopenGuardMilliseconds) { toggle.IsChecked = false; return; }
                 // The contents are rebuilt on every open, so each popover shows the current
                 // settings and not a form left from an earlier open.
                 popup.Child = PopoverHost(buildContents());

@@ -573,11 +573,13 @@ public sealed partial class NavigatorPanel : UserControl
                 // Insert slot in the full identifier list: k counts non-dragged headers whose
                 // midpoint lies left of the pointer. Past the last header the slot is one after
                 // it. Example: 3 identifiers, drag 0 to the far right, so nonSelected is [1,2] and
-                // to is 3.
+                // the slot is 3.
                 int to = k == nonSelected.Count ? nonSelected.Last() + 1 : nonSelected[k];
-                // The slot may equal Count, which means after the last identifier.
-                // MoveDescriptorRow gets a value in the range 0 to Count.
-                to = Math.Max(0, Math.Min(_descNames.Count, to));
+                // MoveDescriptorRow takes the index the identifier ends at, as Move Left and Move
+                // Right pass it, so a slot past the source shifts down by one: the slot 3 above
+                // gives 2.
+                if (to > from) to--;
+                to = Math.Max(0, Math.Min(_descNames.Count - 1, to));
                 HideDescIndicator();
                 // This is deferred for the same reason as the row drop: MoveDescriptor rebuilds
                 // the header grid that contains this cell.
